@@ -1,0 +1,24 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// One ambition-type condition, grouped by blockidx with not/or flags.
+/// </summary>
+[System.Serializable]
+public class AmbitionDependency
+{
+    public int blockidx;
+    public bool logic_not;
+    public bool logic_or;
+    public AmbitionType type;
+    public int value;
+
+    public AmbitionDependency(int blockidx, AmbitionType type, bool logic_not, bool logic_or, int value)
+    {
+        this.blockidx = blockidx;
+        this.type = type;
+        this.logic_not = logic_not;
+        this.logic_or = logic_or;
+        this.value = value;
+    }
+}

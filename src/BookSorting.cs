@@ -1,0 +1,8 @@
+/// <summary>
+/// Time is 0, so unset sorting means Time.
+/// </summary>
+public enum BookSorting
+{
+  Time,
+  Alpha,
+}

@@ -1,0 +1,13 @@
+/// <summary>
+/// Default is 0; the platform values follow in listed order.
+/// </summary>
+public enum BuildPlatform
+{
+  Default,
+  SteamMainAPP,
+  SteamMainAPPDemo,
+  SteamPrologueLive,
+  GogMainAPP,
+  GogPrologue,
+  Discord,
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Unknown is 0, so an unset calling reads as Unknown.
+/// </summary>
+public enum CallingType
+{
+  Unknown,
+  Trader,
+  Mercenary,
+  Explorer,
+}

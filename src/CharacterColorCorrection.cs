@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class CharacterColorCorrection
+{
+    public Character character;
+    public Color color;
+}
