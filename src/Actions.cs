@@ -294,7 +294,7 @@ public class PropertyAction
 		string below = (property.target == PropertyTarget.Companion) ? "on "+(rcharacter?rcharacter.GetName():"null") : "";
 		// The market part is shown only when a block exists and its mode is not None. With qty 5
 		// and priceRate 80 it reads "market=<mode> 5 for 80%".
-		string market = (marketBlock != null && marketBlock.mode != ValueMode.None) ? "market="+marketBlock.mode+" "+marketBlock.qty+" for "+marketBlock.priceRate+"%" : "";
+		string market = (marketBlock != null && marketBlock.mode != PriceMode.None) ? "market="+marketBlock.mode+" "+marketBlock.qty+" for "+marketBlock.priceRate+"%" : "";
 		// Each prop quantity goes on its own line above the main summary. With two entries the
 		// result is three lines.
 		if(rprop != null) foreach(PropQty pq in rprop) prefix = prefix+"prop="+pq.prop+" value="+pq.qty+"\n";

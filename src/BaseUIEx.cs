@@ -67,7 +67,7 @@ public class BaseUIEx : MonoBehaviour
 
 	private static BaseUIEx instance;
 
-	private Game game;
+	public static Game game;
 	private Tooltip tooltip;
 	private Canvas canvas;
 	private CanvasGroup canvasGroup;
@@ -77,7 +77,7 @@ public class BaseUIEx : MonoBehaviour
 		if (instance == null)
 		{
 			instance = Instantiate(Resources.Load<BaseUIEx>("Caravan/BaseUI/BaseUI"));
-			instance.game = game;
+			BaseUIEx.game = game;
 			instance.canvas = instance.GetComponent<Canvas>();
 			instance.canvasGroup = instance.GetComponent<CanvasGroup>();
 
@@ -532,9 +532,9 @@ public class BaseUIEx : MonoBehaviour
 				game.caravan.ShowTutorialCharacter();
 
 			if (game.caravan.characters.Count == 0)
-				newCharUI.ApplyCharacter(null, showPerks: false);
+				newCharUI.ApplyCharacter(null);
 			else
-				newCharUI.ApplyCharacter(game.caravan.characters[Caravan.charIndex % game.caravan.characters.Count], showPerks: false);
+				newCharUI.ApplyCharacter(game.caravan.characters[Caravan.charIndex % game.caravan.characters.Count]);
 
 		}
 		else if (tabIndex == 3)

@@ -5,7 +5,6 @@ using TMPro;
 using System.Collections.Generic;
 using Vagrus.Data;
 using Vagrus;
-using Vagrus.Scripting;
 
 public class BookUI : MonoBehaviour
 {

@@ -10,4 +10,12 @@ public enum BuildPlatform
   GogMainAPP,
   GogPrologue,
   Discord,
+  Steam,
+  Gog,
+  SteamVa,
+  SteamEa,
+  GogEa,
+  SteamAlpha,
+  SteamDemo,
+  GogAlpha,
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Video;
 using TMPro;
 using UnityEngine.UI;
 
@@ -414,7 +413,7 @@ public class CampUI : MonoBehaviour
             }
             CompanionCircle companionCircle = comradeTransform.GetComponent<CompanionCircle>();
             companionCircle.defendButton.spriteState = compResetState;
-            companionCircle.defendButton.targetGraphic.sprite = compResetBaseState;
+            ((Image)companionCircle.defendButton.targetGraphic).sprite = compResetBaseState;
             companionCircle.canvas = this.canvas;
             box.circles.Add(companionCircle);
             idx++;

@@ -543,7 +543,7 @@ public partial class Caravan : MonoBehaviour {
 		// when a view refuses to close.
 		for(int i = 0; i < 16; i++) {
 			MenuType menu = GetTopUI();
-			if(menu == MenuType.None) break;
+			if(menu == MenuType.Unknown) break;
 
 			foreach(MenuType close in menuList) {
 				// Caravan stands for the group Crew, Cargo, Role and Character, so any of those on

@@ -4,17 +4,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using SimpleJSON;
 using Vagrus;
 using Vagrus.Data;
-using Steamworks;
-using Steamworks.ServerList;
-using Coffee.UIExtensions;
-using static UnityEngine.Mathf;
-using static GameEvent;
-using static EventPart;
-using static Stat;
-using static GameLogEntry;
 
 public partial class Caravan : MonoBehaviour
 {
@@ -217,7 +208,7 @@ public partial class Caravan : MonoBehaviour
 	/// </summary>
 	public void ShowUI(MenuType menuType, bool show)
 	{
-		if (menuType == MenuType.None)
+		if (menuType == MenuType.Unknown)
 		{
 			return;
 		}
@@ -348,7 +339,7 @@ public partial class Caravan : MonoBehaviour
 	/// </summary>
 	public void ToggleUI(MenuType menuType, bool fromConsole = false, bool restore = false)
 	{
-		if (menuType == MenuType.None)
+		if (menuType == MenuType.Unknown)
 		{
 			return;
 		}
@@ -469,7 +460,7 @@ public partial class Caravan : MonoBehaviour
 	/// </summary>
 	public void OpenUI(MenuType menuType, bool fromConsole = false, bool restore = false, int order = -1)
 	{
-		if (menuType == MenuType.None)
+		if (menuType == MenuType.Unknown)
 		{
 			return;
 		}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Galaxy.Api;
 using Vagrus;
 using Vagrus.UI;
 using System;
@@ -408,7 +407,7 @@ public partial class Caravan : MonoBehaviour
         excludeMenus.Add(MenuType.Codex);
         excludeMenus.Add(MenuType.Journal);
         excludeMenus.Add(MenuType.Chart);
-        CloseUIs(excludeMenus, closeAll: true);
+        CloseUIs(excludeMenus);
 
         if (pin == 1) {
             if (BaseUIEx.IsOpenStoryUI) {
@@ -432,7 +431,7 @@ public partial class Caravan : MonoBehaviour
             return;
         }
 
-        if (!IsEnabledCaravanUI(headOnly: false, MenuType.Story)) {
+        if (!IsEnabledCaravanUI(false, MenuType.Story)) {
             return;
         }
 
@@ -513,7 +512,7 @@ public partial class Caravan : MonoBehaviour
         excludeMenus.Add(MenuType.Chart);
         excludeMenus.Add(MenuType.Leader);
         excludeMenus.Add(MenuType.Caravan);
-        CloseUIs(excludeMenus, closeAll: true);
+        CloseUIs(excludeMenus);
 
         if (pin == 1) {
             curNode.Click();
@@ -560,7 +559,7 @@ public partial class Caravan : MonoBehaviour
         excludeMenus.Add(MenuType.Codex);
         excludeMenus.Add(MenuType.Journal);
         excludeMenus.Add(MenuType.Chart);
-        CloseUIs(excludeMenus, closeAll: true);
+        CloseUIs(excludeMenus);
 
         if (pin == 1) {
             if (IsOpenMiniCaravanUI()) {
@@ -663,7 +662,7 @@ public partial class Caravan : MonoBehaviour
         excludeMenus.Add(MenuType.Journal);
         excludeMenus.Add(MenuType.Chart);
         excludeMenus.Add(MenuType.Leader);
-        CloseUIs(excludeMenus, closeAll: true);
+        CloseUIs(excludeMenus);
 
         if (pin == 1) {
             OpenUI(MenuType.Character);
@@ -698,7 +697,7 @@ public partial class Caravan : MonoBehaviour
         excludeMenus.Add(MenuType.Journal);
         excludeMenus.Add(MenuType.Chart);
         excludeMenus.Add(MenuType.Leader);
-        CloseUIs(excludeMenus, closeAll: true);
+        CloseUIs(excludeMenus);
 
         ShowTutorialCursor(CharUI2.GetTutorialTargetCharacter(pin));
     }
@@ -720,7 +719,7 @@ public partial class Caravan : MonoBehaviour
         excludeMenus.Add(MenuType.Journal);
         excludeMenus.Add(MenuType.Chart);
         excludeMenus.Add(MenuType.Leader);
-        CloseUIs(excludeMenus, closeAll: true);
+        CloseUIs(excludeMenus);
 
         Character character = Character.FindByUID("recwzF7ddPAMPsFhh");
         if (BaseUIEx.IsOpenPerkUI) {
@@ -772,7 +771,7 @@ public partial class Caravan : MonoBehaviour
         excludeMenus.Add(MenuType.Codex);
         excludeMenus.Add(MenuType.Journal);
         excludeMenus.Add(MenuType.Chart);
-        CloseUIs(excludeMenus, closeAll: true);
+        CloseUIs(excludeMenus);
 
         if (pin == 1) {
             OpenUI(MenuType.Crew);
@@ -804,7 +803,7 @@ public partial class Caravan : MonoBehaviour
         excludeMenus.Add(MenuType.Journal);
         excludeMenus.Add(MenuType.Chart);
         excludeMenus.Add(MenuType.Caravan);
-        CloseUIs(excludeMenus, closeAll: true);
+        CloseUIs(excludeMenus);
 
         if (pin == 1) {
             if (game.map.IsMapChartVisible()) {
@@ -823,7 +822,7 @@ public partial class Caravan : MonoBehaviour
         excludeMenus.Add(MenuType.Codex);
         excludeMenus.Add(MenuType.Journal);
         excludeMenus.Add(MenuType.Chart);
-        CloseUIs(excludeMenus, closeAll: true);
+        CloseUIs(excludeMenus);
 
         Tutorial tutorial = Tutorial.FindByName("MapChart");
         if(tutorial.IsRegistered()) {
@@ -846,7 +845,7 @@ public partial class Caravan : MonoBehaviour
         excludeMenus.Add(MenuType.Codex);
         excludeMenus.Add(MenuType.Journal);
         excludeMenus.Add(MenuType.Caravan);
-        CloseUIs(excludeMenus, closeAll: true);
+        CloseUIs(excludeMenus);
 
         if (pin == 1) {
             if (IsOpenChartUI()) {
@@ -1072,7 +1071,7 @@ public partial class Caravan : MonoBehaviour
     /// </summary>
     public bool IsTop(bool checkMouseOver = false)
     {
-        if(IsOpenAnyDynamicUI(ignoreMiniCaravanUI: true)) {
+        if(IsOpenAnyDynamicUI(true)) {
             return false;
         }
 
@@ -1099,7 +1098,7 @@ public partial class Caravan : MonoBehaviour
 
     public void ShowUIDebugInfo()
     {
-        List<UIStore> uiStores = GetAllUI(openOnly: false);
+        List<UIStore> uiStores = GetAllUI(false);
 
         int traceIndex = 0;
         Trace.Set(traceIndex++, "BaseUI.order", BaseUI.order.ToString());

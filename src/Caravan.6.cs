@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using System.Linq;
 using System.Collections.Generic;
 using Vagrus.Data;
-using Achievements;
 
 ///////////////////////////////////////////////////////////////////////////////
 

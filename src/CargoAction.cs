@@ -10,4 +10,5 @@ public enum CargoAction
   Move,
   Offer,
   CancelOffer,
+  Add,
 }

@@ -7,4 +7,5 @@ public enum CargoStashPosition
   EndOfLine,
   EndOfCargoRight,
   EndOfCargoLeft,
+  None,
 }

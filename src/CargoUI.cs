@@ -127,7 +127,7 @@ public class CargoUI : BaseUI
 
     private void Start()
     {
-        FindBaseComponents(fixedOrder: -1);
+        FindBaseComponents(-1);
         FindComponents();
     }
 

@@ -552,7 +552,7 @@ public class ChartUI : MonoBehaviour {
 
 		buttonMercenary = legendInstance.transform.Find("Holder/FilterGroup/ButtonMercenary").GetComponent<ButtonUI>();
 		buttonMercenary.SetToggleMode(true, "taskfilter");
-		buttonMercenary.SetClickMethod(ToggleTaskFilter, (int)TaskType.Combat);
+		buttonMercenary.SetClickMethod(ToggleTaskFilter, (int)TaskType.Mercenary);
 		buttonMercenary.Visible(IsTaskFilterButtonVisible());
 
 		buttonTrade = legendInstance.transform.Find("Holder/FilterGroup/ButtonTrade").GetComponent<ButtonUI>();
@@ -568,12 +568,12 @@ public class ChartUI : MonoBehaviour {
 
 		buttonPassenger = legendInstance.transform.Find("Holder/FilterGroup/ButtonPassenger").GetComponent<ButtonUI>();
 		buttonPassenger.SetToggleMode(true, "taskfilter");
-		buttonPassenger.SetClickMethod(ToggleTaskFilter, (int)TaskType.PassengerTransport);
+		buttonPassenger.SetClickMethod(ToggleTaskFilter, (int)TaskType.Passenger);
 		buttonPassenger.Visible(IsTaskFilterButtonVisible());
 
 		buttonShowAll = legendInstance.transform.Find("Holder/FilterGroup/ButtonShowAll").GetComponent<ButtonUI>();
 		buttonShowAll.SetToggleMode(true, "taskfilter");
-		buttonShowAll.SetClickMethod(ToggleTaskFilter, -(int)TaskFilterMode.All);
+		buttonShowAll.SetClickMethod(ToggleTaskFilter, -(int)TaskFilterMode.ShowAll);
 		buttonShowAll.Visible(IsTaskFilterButtonVisible());
 		buttonShowAll.Select(true);
 
@@ -780,7 +780,7 @@ public class ChartUI : MonoBehaviour {
 
 	void BuildChartRegions(){
 		foreach(Region region in Region.GetPool()){
-			if(region.poiLevel != POILevel.None) {
+			if(region.poiLevel != POILevel.Default) {
 				ChartRegion chartRegion = new ChartRegion();
 
 				GameObject go = Instantiate(regionTextPrefab) as GameObject;
@@ -1054,7 +1054,7 @@ public class ChartUI : MonoBehaviour {
 
 		if(openHistory) {
 			openHistory = false;
-			priceHistoryBox.Show();
+			priceHistoryBox.Show(true);
 		}
 
 		if (closeRefreshPriceBox) {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Facepunch.Steamworks;
 
 /// <summary>
 /// Lays out the twelve board fields, two sides of three rows with two fields each, and fades the

@@ -276,7 +276,7 @@ public class CombatCharacter : ICharacterDisplay {
 	}
 	
 	public bool AtPreferredRow() {
-		if (GetRowPreference() == CharacterRowPreference.Frontline && heroCombat.IsFrontRow(this))
+		if (GetRowPreference() == CharacterRowPreference.Melee && heroCombat.IsFrontRow(this))
 			return true;
 		if (GetRowPreference() == CharacterRowPreference.Ranged && heroCombat.IsBackRow(this))
 			return true;

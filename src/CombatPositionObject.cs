@@ -1,4 +1,3 @@
-using Facepunch.Steamworks;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -616,7 +615,7 @@ public class CombatPositionObject : MonoBehaviour
                     // Before combat begins, the Impervious perk is shown with the impervious
                     // colours. After that, the colours follow the immunity to non-magical attacks
                     // instead.
-                    if ((heroCombat.status == CombatStatus.Init || heroCombat.status == CombatStatus.PlayerDeployment || heroCombat.status == CombatStatus.PrepareBeginCombat) && cChar.gchar.HasPerk("Impervious"))
+                    if ((heroCombat.status == CombatStatus.Initialize || heroCombat.status == CombatStatus.PlayerDeployment || heroCombat.status == CombatStatus.PrepareBeginCombat) && cChar.gchar.HasPerk("Impervious"))
                     {
                         actual_HealthBar.GetComponent<SpriteRenderer>().sprite = ImperviousHealthColor;
                         actual_HealthBar_Fantom.GetComponent<SpriteRenderer>().sprite = ImperviousFantomHealthColor;

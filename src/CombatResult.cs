@@ -9,4 +9,5 @@ public enum CombatResult
   Surrender,
   Waiting,
   Undecided,
+  Flee,
 }

@@ -4,10 +4,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
-using FPUtils;
 using System.Linq;
 using Vagrus.UI;
-using Vagrus.AIScripting;
 
 // ReSharper disable once CheckNamespace
 public partial class CombatUI : MonoBehaviour

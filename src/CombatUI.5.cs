@@ -114,7 +114,7 @@ public partial class CombatUI : MonoBehaviour
 
                 // Enemy fighters get Skip and Forfeit only in a test build with autofight off and
                 // only on their own step.
-                if (Game.IsTest() && combatUI.heroCombat.autofight.fight == HeroCombatAutoFight.No && cchar == combatUI.heroCombat.stepChar)
+                if (Game.IsTest() && combatUI.heroCombat.autofight.fight == FightMode.BothPlayer && cchar == combatUI.heroCombat.stepChar)
                 {
                     buttonForfeit.gameObject.SetActive(forfeitHideTime > Time.time);
                     buttonSkip.gameObject.SetActive(true);

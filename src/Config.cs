@@ -202,6 +202,7 @@ public class TutorialStatus
     public bool checkPoint7Saved = false;
     public bool checkPoint8Saved = false;
     public bool checkPoint9Saved = false;
+    public bool save119 = false;
     public bool scrapHeapEnterSettlement = false;
     public bool forcePickEvent = false;
     public bool gameOver = false;

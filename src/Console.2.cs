@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Vagrus.Data;
 using System;
-using Steamworks;
 
 public partial class Console : MonoBehaviour
 {
@@ -3284,7 +3283,7 @@ public partial class Console : MonoBehaviour
 					output.Add("taskEvent=" + (taskEvent ? taskEvent.GetName() : "null"));
 					output.Add("ccEvent=" + (crewCombatEvent ? crewCombatEvent.GetName() : "null"));
 
-					if (result == FailReason.None)
+					if (result == FailReason.Success)
 						output.Add("TRUE dependency on " + node.GetName());
 					else
 						output.Add("FALSE dependency on " + node.GetName() + "\nREASON: " + result);
@@ -3537,7 +3536,7 @@ public partial class Console : MonoBehaviour
 					bool noBeast = false;
 
 					FailReason result = GameEvent.IsEventAllowed(gameEvent, node, occurrence, CityEventType.None, EventCategory.Normal, unlimited, noBeast);
-					if (result == FailReason.None)
+					if (result == FailReason.Success)
 						output.Add("TRUE dependency on " + node.GetName() + " (" + occurenceString + ")");
 					else
 						output.Add("FALSE dependency on " + node.GetName() + " (" + occurenceString + ")\nREASON: " + result);
@@ -3559,7 +3558,7 @@ public partial class Console : MonoBehaviour
 					EventOccurrence occurrence = String.ParseEnum<EventOccurrence>(collection3, EventOccurrence.Unknown);
 					string occurenceString = (occurrence != EventOccurrence.Unknown ? occurrence.ToString() : "Any occurence");
 					FailReason result = GameEvent.IsEventAllowed(gameEvent, node, occurrence, CityEventType.None, EventCategory.CrewCombat);
-					if (result == FailReason.None)
+					if (result == FailReason.Success)
 						output.Add("TRUE dependency on " + node.GetName() + " (" + occurenceString + ")");
 					else
 						output.Add("FALSE dependency on " + node.GetName() + " (" + occurenceString + ")\nREASON: " + result);
@@ -3579,7 +3578,7 @@ public partial class Console : MonoBehaviour
 					EventOccurrence occurrence = String.ParseEnum<EventOccurrence>(collection3, EventOccurrence.Unknown);
 					string occurenceString = (occurrence != EventOccurrence.Unknown ? occurrence.ToString() : "Any occurence");
 					FailReason result = GameEvent.IsEventAllowed(gameEvent, node, occurrence, CityEventType.None, EventCategory.Task);
-					if (result == FailReason.None)
+					if (result == FailReason.Success)
 						output.Add("TRUE dependency on " + node.GetName() + " (" + occurenceString + ")");
 					else
 						output.Add("FALSE dependency on " + node.GetName() + " (" + occurenceString + ")\nREASON: " + result);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Vagrus.Types;
 using System;
 using System.IO;
 

@@ -127,11 +127,11 @@ public class CrewCircleDoubleBox {
 			str += "Units:\n";
 			if(crewCombatGroup.side == CrewSide.Player){
 				Prop cstype = Property.ToCombatStrength(crewCombatGroup.prop);
-				// Crew props that have no combat strength or defense mapping return Prop.NONE and
+				// Crew props that have no combat strength or defense mapping return Prop.None and
 				// add no section.
-				if(cstype != Prop.NONE){ str += Game.game.caravan.GetPropertyTooltip(cstype, true, false, false)+"\n\n"; }
+				if(cstype != Prop.None){ str += Game.game.caravan.GetPropertyTooltip(cstype, true, false, false)+"\n\n"; }
 				Prop deftype = Property.ToDefense(crewCombatGroup.prop);
-				if(deftype != Prop.NONE){ str += Game.game.caravan.GetPropertyTooltip(deftype, true, false, false)+"\n\n"; }
+				if(deftype != Prop.None){ str += Game.game.caravan.GetPropertyTooltip(deftype, true, false, false)+"\n\n"; }
 			}
 			else{
 				if(crewCombatGroup.IsElite()){

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Vagrus;
 using TMPro;
-using static Drametec;
 
 public class CrewCombat
 {
@@ -1004,7 +1003,7 @@ public class CrewCombat
 			var iconTagString = "<sprite=\"icon_collector\" index=24>";
 			var repChangeText = TextTemplate.GetText(TextTemplateType.GameLog, "FactionReputationChange");
 			repChangeText = repChangeText.Replace("%icon%", iconTagString);
-			repChangeText = repChangeText.Replace("%amount%", Drametec.String.Sign(template.reputation));
+			repChangeText = repChangeText.Replace("%amount%", String.Sign(template.reputation));
 			repChangeText = repChangeText.Replace("%faction%", template.faction.GetName());
 			GameLogUI.Add(GameLogType.Faction, repChangeText, "faction_" + template.faction.airtableUID);
 		}
@@ -1249,7 +1248,7 @@ public class CrewCombat
 
 	void CalculatePlayerIsAttacker()
 	{
-		EnemyDisposition disposition = (choiceCrewCombat == null || choiceCrewCombat.disposition == EnemyDisposition.Unknown) ? template.enemyDisposition : choiceCrewCombat.disposition;
+		EnemyDisposition disposition = (choiceCrewCombat == null || choiceCrewCombat.disposition == EnemyDisposition.None) ? template.enemyDisposition : choiceCrewCombat.disposition;
 		switch (disposition)
 		{
 			case EnemyDisposition.Attacker:
@@ -3231,7 +3230,7 @@ public class CrewCombat
 	public void ScheduleHealOrGameOver()
     {
 		if (crewCombatFightUI.IsPlayingRoundAnimations()) Debug.LogWarning("Heal or GameOver scheduled too early");
-		if (scheduleStatus==null) scheduleStatus = new ScheduleStatus(IsAlive(CrewSide.Player)?CrewCombatStatus.Heal:CrewCombatStatus.GameOver);
+		if (scheduleStatus==null) scheduleStatus = new ScheduleStatus(IsAlive(CrewSide.Player)?CrewCombatStatus.Heal:CrewCombatStatus.End, 0f);
 		healOrGameOverScheduled = false;
     }
 
@@ -3475,7 +3474,7 @@ public class CrewCombat
 				if (IsFleeFight()) deduction++;
 				game.caravan.AddProperty(Prop.Vigor, -deduction);
 				game.caravan.AddProperty(Prop.Grit, increaseGrit);
-				roundendtext = Drametec.String.Sign(-deduction) + " Vigor\n" + ((IsFleeFight()) ? "" : increaseGrit.ToString() + " Grit");
+				roundendtext = String.Sign(-deduction) + " Vigor\n" + ((IsFleeFight()) ? "" : increaseGrit.ToString() + " Grit");
 			}
 			//add up victory points if not aftermath
 			if (!IsAftermath())
@@ -3800,13 +3799,13 @@ public class CrewCombat
 		{
 			int fromCasualties = Mathf.RoundToInt(Mathf.Min(3f, 6f * playerCasualties / GetCrewCount(CrewSide.Player, Prop.None, false)));
 			game.caravan.AddProperty(Prop.Morale, -fromCasualties);
-			CombatLog(Drametec.String.Sign(-fromCasualties) + " Morale due to your casualties");
+			CombatLog(String.Sign(-fromCasualties) + " Morale due to your casualties");
 		}
 
 		//lootswaps
 		if (roundStat.propList.Count > 0 || roundStat.cargoList.Count > 0) CombatLog("<b>" + (IsEnemyAttacker() ? "The Enemy" + (HasAttribute("recnAcHsmQshE5uCC") || HasAttribute("recJkbi93ymTdNY48") ? " ravages</b>" : " grabs</b>") : "Your Crew grabs</b>"));
-		foreach (var propQty in roundStat.propList) CombatLog(Drametec.String.Sign(propQty.qty) + " " + game.caravan.FindProperty(propQty.prop).GetName(), aftermathLogEnabled);
-		foreach (var goodsQty in roundStat.cargoList) CombatLog(Drametec.String.Sign(goodsQty.qty) + " " + goodsQty.goods.GetName(), aftermathLogEnabled);
+		foreach (var propQty in roundStat.propList) CombatLog(String.Sign(propQty.qty) + " " + game.caravan.FindProperty(propQty.prop).GetName(), aftermathLogEnabled);
+		foreach (var goodsQty in roundStat.cargoList) CombatLog(String.Sign(goodsQty.qty) + " " + goodsQty.goods.GetName(), aftermathLogEnabled);
 
 		//footer
 		if (!IsAppeaseSuccessful()) CombatLog("<b>End of round ------------------------------</b>", true);
@@ -4045,7 +4044,7 @@ public class CrewCombat
 
 	void TakeCrew(Prop prop, Opposition opposition = Opposition.Defender)
 	{
-		if (opposition == Opposition.None) return; //used by swap initiative
+		if (opposition == Opposition.Unknown) return; //used by swap initiative
 		if (prop == Prop.Passenger)
         {
 			return;
@@ -4104,7 +4103,7 @@ public class CrewCombat
 	{
 		int cost = _sub == int.MaxValue ? _qty : _sub;
 		int resQty = 0;
-		if (opposition == Opposition.None) return; //used by swap initiative
+		if (opposition == Opposition.Unknown) return; //used by swap initiative
 		CrewSide side = CrewSide.Unknown;
 		if (IsPlayerDefender()) side = opposition == Opposition.Defender ? CrewSide.Player : CrewSide.Enemy;
 		else

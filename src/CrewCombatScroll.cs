@@ -35,7 +35,7 @@ public class CrewCombatScroll
     else if (side == ScrollSide.Right)
       this.RightInit();
     // The scroller needs the content found above, so it is set up after the side-specific init.
-    this.scroller = new Scroller(crewCombatFightUI.crewCombatUI.canvas, this.mask, Direction.Vertical, 150f);
+    this.scroller = new Scroller(crewCombatFightUI.crewCombatUI.canvas, this.mask, -1, 150f);
     this.scroller.Initialize();
   }
 

@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityEngine.Rendering;
 using System.Text.RegularExpressions;
 
 public class CrewUI : BaseUI 

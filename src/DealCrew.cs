@@ -8,7 +8,7 @@ public class DealCrew{
     public int qty;
     public string text;
 
-    public DealCrew(DealType type, Prop prop, int qty, string text){
+    public DealCrew(DealType type, Prop prop, int qty, string text = ""){
         this.type = type;
         this.prop = prop;
         this.qty = qty;

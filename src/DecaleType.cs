@@ -46,4 +46,6 @@ public enum DecaleType
   PrepareEffect,
   TubeBig,
   TubeSmall,
+  None,
+  BackgroundTile,
 }

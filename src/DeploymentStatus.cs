@@ -5,4 +5,5 @@ public enum DeploymentStatus
 {
   SelectCharacter,
   SelectPosition,
+  Standby,
 }

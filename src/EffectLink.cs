@@ -31,4 +31,8 @@ public enum EffectLink
   Skill3,
   Skill4,
   Obstacle,
+  CombatDiminishingReturnsEvade10,
+  CombatDiminishingReturnsEvade100,
+  CombatDiminishingReturnsResist10,
+  CombatDiminishingReturnsResist100,
 }

@@ -12,4 +12,5 @@ public enum EffectResistType
   Impediment,
   Magic,
   Poison,
+  Physical,
 }

@@ -20,4 +20,5 @@ public enum EffectSubCategory
   Taunt,
   Materialize,
   Withdraw,
+  Resistance,
 }

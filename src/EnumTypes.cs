@@ -78,7 +78,8 @@ public enum TaskFilterMode
 {
     Filter,
     ShowAll,
-    HideAll
+    HideAll,
+    None
 }
 
 public enum TaskStatus
@@ -246,7 +247,9 @@ public enum SortingOrder
 {
     Relevant,
     FactionName,
-    TaskLevel
+    TaskLevel,
+    None,
+    FactionRelation
 }
 
 public enum SourceLevelCategory
@@ -262,5 +265,6 @@ public enum SourceLevelCategory
     NotMuchInterest,
     OnDemand,
     NotOnSupply,
-    NotOnDemand
+    NotOnDemand,
+    Food
 }

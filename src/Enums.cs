@@ -232,7 +232,8 @@ public enum HFType
 	Hunting = 0,
 	Foraging = 1,
 	OddJobs = 2,
-	Healing = 3
+	Healing = 3,
+	Scout = 4
 }
 
 public enum HealRestriction
@@ -428,7 +429,9 @@ public enum KeyType
 	CombatPauseTest = 52,
 	CombatFightModeTest = 53,
 	DevConsole = 54,
-	DevDebug = 55
+	DevDebug = 55,
+	Escape = 59,
+	Pause = 60
 }
 
 public enum LeaderTab
@@ -521,7 +524,10 @@ public enum MercenaryTaskType
 	Destroy = 11,
 	Assasinate = 12,
 	Sabotage = 13,
-	BringBack = 14
+	BringBack = 14,
+	Guard = 15,
+	MilitaryEscort = 16,
+	PassengerTransport = 17
 }
 
 public enum MixedPerkType
@@ -683,6 +689,9 @@ public enum PassengerUse
 	AddPrepReadyRemoveReady = 6
 }
 
+/// <summary>
+/// Active states can be clicked and Fill states draw a filled slot. HiddenLevel counts as inactive.
+/// </summary>
 public enum PerkButtonStatus
 {
 	InactiveEmpty = 0,
@@ -1004,7 +1013,49 @@ public enum Prop
 	RESImped = 255,
 	RESBleed = 256,
 	RESPoison = 257,
-	RESAll = 258
+	RESAll = 258,
+	SaleAmount = 259,
+	Goods = 260,
+	EnchantedDamageOutput = 261,
+	EnchantedDamageInput = 262,
+	ImperviousWardOutput = 263,
+	ImperviousWardInput = 264,
+	VitalityOutput = 265,
+	VitalityInput = 266,
+	AttackBaseOutput = 267,
+	AttackBaseInput = 268,
+	DefenseBaseOutput = 269,
+	DefenseBaseInput = 270,
+	ChaseBaseCombat = 271,
+	FleeBaseCombat = 272,
+	FleeBaseCombatEnemy = 273,
+	ChaseBaseCombatEnemy = 274,
+	Bunk = 275,
+	SendToLocation = 276,
+	TravelTo = 277,
+	NewTravelTo = 278,
+	Torches = 279,
+	Heliocyanin = 280,
+	Quickmoves = 281,
+	Marl = 282,
+	Bravery7 = 283,
+	Bravery = 284,
+	Recklessness = 285,
+	Boldness = 286,
+	Luck = 287,
+	Welfare = 288,
+	DaysDormant = 289,
+	DaysRiding = 290,
+	DaysWalking = 291,
+	RidingSpeed = 292,
+	WalkingSpeed = 293,
+	Heal = 294,
+	PeopleCount = 295,
+	PeopleBarterPower = 296,
+	Men = 297,
+	Beasts = 298,
+	Dice = 299,
+	Equipment = 300
 }
 
 public enum PropertyDurationType
@@ -1183,7 +1234,9 @@ public enum ScoutSprite
 	CrewCombatHP = 35,
 	ExplorationHP = 34,
 	HuntingIcon = 38,
-	ForagingIcon = 39
+	ForagingIcon = 39,
+	FoodAndWater = 40,
+	Materials = 41
 }
 
 public enum ScoutType

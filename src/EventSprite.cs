@@ -46,4 +46,5 @@ public enum EventSprite
   ActionEquipmentIcon = 6,
   ActionGearIcon = 6,
   ActionItemIcon = 6,
+  PropertyIcon = 29,
 }

@@ -740,7 +740,7 @@ public class EventUI : MonoBehaviour
         foreach (PropertyAction s in action.properties) {
 			if(s.marketBlock != null)
 			{
-				if (s.marketBlock.mode != MarketMode.None)
+				if (s.marketBlock.mode != PriceMode.None)
 				{
 					if (s.property)
 					{

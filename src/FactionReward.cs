@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Vagrus.AI;
 using Vagrus.Data;
 
 using UnityEngine;
-using Discord;
 
 [Serializable]
 public class FactionReward

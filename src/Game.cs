@@ -1586,7 +1586,7 @@ public class Game : MonoBehaviour
             // Close all UI
             caravan.storedUIs.Clear();
             caravan.storedUIs.AddRange(caravan.GetAllUI(false));
-            caravan.SaveAllUI();
+            caravan.SaveAllUI(false);
             caravan.CloseAllUI();
         }
         // The wrapper restores the stored UIs before the caller's callback runs.
@@ -2438,7 +2438,7 @@ public class Game : MonoBehaviour
     {
         // In test mode a forced result overrides the roll: AlwaysSuccess passes, any other forced
         // result fails.
-        if (IsTest() && Console.testresult != TestResult.Random)
+        if (IsTest() && Console.testresult != TestResult.Normal)
         {
             if (Console.testresult != TestResult.AlwaysSuccess) return false;
             return true;
@@ -2451,7 +2451,7 @@ public class Game : MonoBehaviour
 
     public static bool Test(int chance, out int result, bool realRandom = false)
     {
-        if (IsTest() && Console.testresult != TestResult.Random)
+        if (IsTest() && Console.testresult != TestResult.Normal)
         {
             // Forced results report 0 on success and 100 on failure.
             result = (Console.testresult == TestResult.AlwaysSuccess) ? 0 : 100;
@@ -2472,7 +2472,7 @@ public class Game : MonoBehaviour
     // Test by Chance enum
     public static bool Test(Chance chance)
     {
-        if (IsTest() && Console.testresult != TestResult.Random)
+        if (IsTest() && Console.testresult != TestResult.Normal)
         {
             if (Console.testresult != TestResult.AlwaysSuccess) return false;
             return true;
@@ -2487,7 +2487,7 @@ public class Game : MonoBehaviour
     // Test by Chance enum, result in integer
     public static bool Test(Chance chance, out int result)
     {
-        if (IsTest() && Console.testresult != TestResult.Random)
+        if (IsTest() && Console.testresult != TestResult.Normal)
         {
             result = (Console.testresult == TestResult.AlwaysSuccess) ? 0 : 100;
             if (Console.testresult != TestResult.AlwaysSuccess) return false;
@@ -3349,7 +3349,7 @@ public class Game : MonoBehaviour
     {
         // Buy / Sell is selected for merchant action
         MarketBlock marketBlock = goodsAction.marketBlock;
-        if (marketBlock != null && marketBlock.mode != MarketMode.Ignore)
+        if (marketBlock != null && marketBlock.mode != PriceMode.None)
         {
             int qty = marketBlock.qty;
             int price = goodsAction.goods.GetMarketPrice(marketBlock);
@@ -3487,7 +3487,7 @@ public class Game : MonoBehaviour
     {
         // Buy / Sell is selected for merchant action
         MarketBlock marketBlock = itemAction.marketBlock;
-        if (marketBlock != null && marketBlock.mode != MarketMode.Ignore)
+        if (marketBlock != null && marketBlock.mode != PriceMode.None)
         {
             int qty = marketBlock.qty;
             int price = itemAction.item.GetMarketPrice(marketBlock);
@@ -3560,7 +3560,7 @@ public class Game : MonoBehaviour
     {
         // Buy / Sell is selected for merchant action
         MarketBlock marketBlock = gearAction.marketBlock;
-        if (marketBlock != null && marketBlock.mode != MarketMode.Ignore)
+        if (marketBlock != null && marketBlock.mode != PriceMode.None)
         {
             int qty = marketBlock.qty;
             int price = gearAction.gear.GetMarketPrice(marketBlock);
@@ -3615,7 +3615,7 @@ public class Game : MonoBehaviour
     {
         // Buy / Sell is selected for merchant action
         MarketBlock marketBlock = equipmentAction.marketBlock;
-        if (marketBlock != null && marketBlock.mode != MarketMode.Ignore)
+        if (marketBlock != null && marketBlock.mode != PriceMode.None)
         {
             int qty = marketBlock.qty;
             int price = equipmentAction.equipment.GetMarketPrice(marketBlock);
@@ -3664,11 +3664,11 @@ public class Game : MonoBehaviour
     public bool RunAction(CharacterAction characterAction, bool simulate = false)
     {
         // Add/Remove a character (always one)
-        if (characterAction.type != ValueType.AddValue || characterAction.stat == CharacterStat.None)
+        if (characterAction.type != ValueType.AddValue || characterAction.stat == CharacterStat.Unknown)
         {
             // Only a non-health action with type None changes party membership; other non-AddValue
             // cases fall through to stat handling.
-            if (characterAction.stat != CharacterStat.Health && characterAction.type == ValueType.None)
+            if (characterAction.stat != CharacterStat.Health && characterAction.type == ValueType.Unknown)
             {
                 // Side character add/remove/resetting
                 Character character = characterAction.GetCharacter();
@@ -3755,7 +3755,7 @@ public class Game : MonoBehaviour
         // Selected characters ok
         foreach (GameCharacter gchar in gcharList)
         {
-            if (characterAction.type == ValueType.AddValue && characterAction.stat != CharacterStat.None)
+            if (characterAction.type == ValueType.AddValue && characterAction.stat != CharacterStat.Unknown)
             {
                 if (caravan.ModifyCharacterStat(gchar, characterAction.stat, characterAction.health, characterAction.value, simulate))
                 {
@@ -3826,7 +3826,7 @@ public class Game : MonoBehaviour
             Console.ActionLog("SettlementType." + nodeAction.settlementType.ToString() + " @" + node.GetName());
             node.OverrideSettlementType(nodeAction.settlementType);
         }
-        else if (nodeAction.condition != Condition.None)
+        else if (nodeAction.condition != NodeCondition.None)
         {
             if (nodeAction.conditionCmd == 1 || nodeAction.conditionCmd == 2)
             {
@@ -3845,12 +3845,12 @@ public class Game : MonoBehaviour
         {
             node.AddBeastType(nodeAction.beastType);
         }
-        else if (nodeAction.contraband != NodeStatus.Forbidden)
+        else if (nodeAction.contraband != 0)
         {
             Console.ActionLog("Contraband " + nodeAction.contraband.ToString() + " @" + node.GetName());
             node.OverrideContraband(nodeAction.contraband);
         }
-        else if (nodeAction.slavery != NodeStatus.Forbidden)
+        else if (nodeAction.slavery != 0)
         {
             Console.ActionLog("Slavery " + nodeAction.slavery.ToString() + " @" + node.GetName());
             node.OverrideSlavery(nodeAction.slavery);
@@ -3950,7 +3950,7 @@ public class Game : MonoBehaviour
 
         // Buy / Sell is selected for merchant action
         MarketBlock marketBlock = propertyAction.marketBlock;
-        if (marketBlock != null && marketBlock.mode != MarketMode.Ignore)
+        if (marketBlock != null && marketBlock.mode != PriceMode.None)
         {
             // Property remove is not supported now (use status instead except crew)
 
@@ -4204,7 +4204,7 @@ public class Game : MonoBehaviour
 
     public bool RunAction(TaskAction taskAction, bool simulate = false)
     {
-        if (taskAction.status != TaskStatus.Unknown)
+        if (taskAction.status != TaskStatus.None)
         {
             // Replace the task in the holder
             if (taskAction.tradeTask) return caravan.taskHolder.SetStatus(taskAction.tradeTask, taskAction.status, simulate);

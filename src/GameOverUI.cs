@@ -90,7 +90,7 @@ public class GameOverUI : MonoBehaviour
     {
         Console.ClickLog("gameover.ClickLoad");
         Close();
-        game.caravan.OpenMainMenuUI(false, loadmenu: true);
+        game.caravan.OpenMainMenuUI(false);
         // Double negation uses Unity's bool conversion, so a destroyed menu counts as absent as
         // well as a null one.
         if (!!game.caravan.mainMenuUI) game.caravan.mainMenuUI.WillOpenLoadMenu();

@@ -248,14 +248,14 @@ public class GoodsQty
     public int GetWorth(bool marketPrice = false)
     {
         // Uses GetQty, so float quantities count only in whole units.
-        return 0 + GetQty() * goods.GetPrice(marketPrice ? PriceMode.Market : PriceMode.Base); ;
+        return 0 + GetQty() * goods.GetPrice(marketPrice ? PriceMode.Local : PriceMode.Base); ;
     }
 
     public static int GetWorth(ref List<GoodsQty> list, bool marketPrice = false, Node destNode = null)
     {
         int count = 0;
         foreach (GoodsQty gq in list)
-            if(gq.goods) count += gq.GetQty() * gq.goods.GetPrice(marketPrice ? PriceMode.Market : PriceMode.Base, destNode);
+            if(gq.goods) count += gq.GetQty() * gq.goods.GetPrice(marketPrice ? PriceMode.Local : PriceMode.Base, destNode);
         return count;
     }
 

@@ -6,25 +6,6 @@ using UnityEngine.UI;
 
 public partial class HeroCombat : MonoBehaviour
 {
-	private IEnumerator ArcaneLeechDelayed(CombatCharacter attacker, CombatCharacter targetChar, int leechPow)
-	{
-		// Waits one frame so the power gain is applied after the current resolution step has
-		// finished, not in the middle of it.
-		yield return null;
-		// A destiny point is always added before the power, whatever leech amount is passed.
-		AddDestinyPoint();
-		AddPower(attacker, leechPow, Skill.FindSpecialByIndex(Game.SpecialSkillIndex.ArcaneLeech));
-	}
-
-	private IEnumerator SiphonDelayed(CombatCharacter attacker, int siphonpow)
-	{
-		// Same one-frame delay as the leech, so the siphoned power also lands after the current
-		// step.
-		yield return null;
-		AddDestinyPoint();
-		AddPower(attacker, siphonpow, Skill.FindSpecialByIndex(Game.SpecialSkillIndex.Siphon));
-	}
-
 	void CombatDebug(string msg, bool error = false)
 	{
 		// Builds one line with the whole turn state, so a log entry can be matched to a round and

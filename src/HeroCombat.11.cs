@@ -35,7 +35,7 @@ public partial class HeroCombat : MonoBehaviour
 
 		DumpCombatLog();
 
-		StartCoroutine(AddReviveDecals());
+		StartCoroutine(new ReviveDecaleRoutine(0) { owner = this });
 	}
 
 	/// <summary>
@@ -58,7 +58,7 @@ public partial class HeroCombat : MonoBehaviour
 		CombatVerboseLog("PrepareEndClash", true);
 		status = CombatStatus.ClashEndAnim;
 
-		InitCamera();
+		InitCamera(false);
 		combatBoard.PrepareEndClash();
 
 		foreach (CombatCharacter cchar in characters)
@@ -82,7 +82,7 @@ public partial class HeroCombat : MonoBehaviour
 
 		DumpCombatLog();
 
-		StartCoroutine(AddReviveDecals());
+		StartCoroutine(new ReviveDecaleRoutine(0) { owner = this });
 	}
 
 	private void AfterClashEnd()
@@ -116,41 +116,6 @@ public partial class HeroCombat : MonoBehaviour
 			}
 		}
 		afterClashActionList = null;
-	}
-
-	private IEnumerator AddReviveDecals()
-	{
-		// compute revive with the end-clash animation loop
-		// (to not use unnecessary frame and then have a 1 frame desynch)
-		foreach (CombatCharacter cchar in characters)
-		{
-			if (cchar.HasTriggeredRevive())
-			{
-				// Only allies on the same side as the fallen character are checked for a revive
-				// skill.
-				List<CombatCharacter> friends = cchar.player ? charactersplayers : charactersenemies;
-				foreach (CombatCharacter friend in friends)
-				{
-					if (friend == cchar)
-						continue;
-
-					if (friend.IsDead() || !friend.hasReviveSkill)
-						continue;
-
-					// The proc is recorded on the reviver's stats, and a separate ActiveEffect
-					// instance is built for the floating text.
-					friend.stats.procRevive.Add(new ActiveEffect(null, EffectManager.GetEffectByAirTableID("recQOFRiUMzkNLVwN"), 1, 0));
-					ActiveEffect item = new ActiveEffect(null, EffectManager.GetEffectByAirTableID("recQOFRiUMzkNLVwN"), 1, 0);
-					AddTextDecale(friend, DecaleType.Effect, item, DecaleColor.SAME);
-					AddPoseidonAnim(friend);
-
-					// only one revive is allowed with each skill activation
-					break;
-				}
-			}
-		}
-
-		yield break;
 	}
 
 	private void EndClash()
@@ -1121,7 +1086,7 @@ public partial class HeroCombat : MonoBehaviour
 		return lst;
 	}
 
-	private List<CombatPosition> GetEvadePositions(CombatPosition cpos, List<CombatPosition> extraReservedPos)
+	private List<CombatPosition> GetEvadePositions(CombatPosition cpos, List<CombatPosition> extraReservedPos = null)
 	{
 		CombatCharacter cchar = GetCharacterAtPosition(cpos);
 		List<CombatPosition> ret = new List<CombatPosition>();

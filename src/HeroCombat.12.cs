@@ -218,7 +218,7 @@ public partial class HeroCombat : MonoBehaviour
 					if(!simulate)
 					{
 						CombatVerboseLog(cchar.GetName()+" flagged to kill");
-						if(delayed) StartCoroutine(StartKillAudioVisualDelayed(cchar));
+						if(delayed) StartCoroutine(new KillDecaleRoutine(0) { owner = this, cchar = cchar });
 						else 
 						{
 							AddKillDecale(cchar);
@@ -548,7 +548,7 @@ public partial class HeroCombat : MonoBehaviour
 		if(Game.GUIButton("NO DAMAGE", ref cx, ref y, width, height, fontSize, "right")) {invulnerability = !invulnerability; CombatVerboseLog("[invulnerability "+(invulnerability ? "on": "off")+"]");}
 		GUI.color = lockturn ? Color.green : Color.white;
 		if(Game.GUIButton("LOCK TURN", ref cx, ref y, width, height, fontSize, "right")) {lockturn = !lockturn; CombatVerboseLog("[lockturn "+(lockturn ? "on": "off")+"]");}
-		GUI.color = testAttack==TestAttack.None ? Color.white : Color.green;
+		GUI.color = testAttack==TestAttack.Force ? Color.white : Color.green;
 		// Cycling runs through the values one by one and returns from ForceEvade to Force.
 		if(Game.GUIButton(testAttack.ToString(), ref cx, ref y, width, height, fontSize, "right")) {if(testAttack==TestAttack.ForceEvade) testAttack = TestAttack.Force; else testAttack = (TestAttack)(((int)testAttack)+1); CombatVerboseLog("[testAttack "+testAttack.ToString()+"]");}
 		GUI.color = Color.white;

@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using UnityEngine.SocialPlatforms.Impl;
 
 public partial class HeroCombat : MonoBehaviour
 {

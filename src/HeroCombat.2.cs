@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -46,9 +45,9 @@ public partial class HeroCombat : MonoBehaviour {
 		this.testAttack = TestAttack.Force;
 		this.verboseLog = false;
 		this.needNextRound = false;
-		// Test builds default to manual fighting, so every turn waits for input. Other builds
-		// fight automatically.
-		this.autofight.fight = ((!Game.IsTest()) ? FightMode.Auto : FightMode.Manual);
+		// Test builds default to manual fighting of both sides, so every turn waits for input.
+		// Other builds let the AI fight the enemy side.
+		this.autofight.fight = ((!Game.IsTest()) ? FightMode.AI : FightMode.BothPlayer);
 		this.autofight.nextUpdate = Game.GetTime();
 		// Auto-fight pacing range; its values are read in UpdateAutoFight.
 		this.autofight.delay = new FloatRange(3f, 0f, 3f, 0f, 0.25f);
@@ -340,7 +339,7 @@ public partial class HeroCombat : MonoBehaviour {
 				{
 					num = AiTweak.UseSkillDelay;
 				}
-				if (this.selectSkill.prepareAnim != CharacterAnim.Idle)
+				if (this.selectSkill.prepareAnim != AnimType.Idle)
 				{
 					this.SetAnimPhase(this.stepChar, this.selectSkill.prepareAnim, 0f, false, false);
 					// The preparation animation's duration replaces the AI delay, scaled by combat
@@ -1081,6 +1080,4 @@ public partial class HeroCombat : MonoBehaviour {
 			}
 		}
 	}
-
-	public HeroCombat simCombat;
 }

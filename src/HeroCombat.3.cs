@@ -87,7 +87,7 @@ public partial class HeroCombat : MonoBehaviour
         combatCharacter.impedresist = combatCharacter.gchar.GetProperty(ImpactProperty.RESImped, true);
         combatCharacter.bleedresist = combatCharacter.gchar.GetProperty(ImpactProperty.RESBleed, true);
         combatCharacter.poisonresist = combatCharacter.gchar.GetProperty(ImpactProperty.RESPoison, true);
-        if (character.GetDefendType() != Defend.None)
+        if (character.GetDefendType() != DefendType.None)
         {
             combatCharacter.defend = character.GetDefendType();
         }
@@ -184,7 +184,7 @@ public partial class HeroCombat : MonoBehaviour
             {
                 combatCharacter.poisonresist = initialChar.poisonresist;
             }
-            if (initialChar.defend != Defend.None)
+            if (initialChar.defend != DefendType.None)
             {
                 combatCharacter.defend = initialChar.defend;
             }
@@ -437,7 +437,7 @@ public partial class HeroCombat : MonoBehaviour
             combatCharacter.impedresist = combatCharacter.gchar.GetProperty(ImpactProperty.RESImped, true);
             combatCharacter.bleedresist = combatCharacter.gchar.GetProperty(ImpactProperty.RESBleed, true);
             combatCharacter.poisonresist = combatCharacter.gchar.GetProperty(ImpactProperty.RESPoison, true);
-            if (character.GetDefendType() != Defend.None)
+            if (character.GetDefendType() != DefendType.None)
             {
                 combatCharacter.defend = character.GetDefendType();
             }
@@ -519,7 +519,7 @@ public partial class HeroCombat : MonoBehaviour
                 {
                     combatCharacter.poisonresist = initialChar.poisonresist;
                 }
-                if (initialChar.defend != Defend.None)
+                if (initialChar.defend != DefendType.None)
                 {
                     combatCharacter.defend = initialChar.defend;
                 }

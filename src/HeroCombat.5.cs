@@ -41,7 +41,7 @@ public partial class HeroCombat : MonoBehaviour {
 		textDecales.Clear();
 		// Status effects run first because they can drop vitality; the checks below then down or
 		// kill anyone they took to zero.
-		CharacterExecuteStatEffects(cchar, false);
+		CharacterExecuteStatEffects(cchar, false, false);
 		ShowDigitTextDecales();
 
 		// Overwatch is removed at the start of this character's own turn, so it lasts until the

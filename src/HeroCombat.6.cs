@@ -131,10 +131,10 @@ public partial class HeroCombat : MonoBehaviour {
 		return (combatUI.uiLeader.aidBtn.IsActive() || combatUI.uiLeader.empowerBtn.IsActive() || combatUI.uiLeader.inspireBtn.IsActive() || combatUI.uiLeader.prepareBtn.IsActive());
 	}
 	public bool IsCharacterAvailForActiveRF(CombatCharacter cchar) {
-		if ((combatUI.uiLeader.aidBtn.IsActive() && CanUseAid(cchar)==CombatError.OK) ||
-			(combatUI.uiLeader.empowerBtn.IsActive() && CanUseEmpower(cchar)==CombatError.OK) ||
-			(combatUI.uiLeader.inspireBtn.IsActive() && CanUseInspire(cchar)==CombatError.OK) ||
-			(combatUI.uiLeader.prepareBtn.IsActive() && CanUsePrepare(cchar)==CombatError.OK)
+		if ((combatUI.uiLeader.aidBtn.IsActive() && CanUseAid(cchar)==0) ||
+			(combatUI.uiLeader.empowerBtn.IsActive() && CanUseEmpower(cchar)==0) ||
+			(combatUI.uiLeader.inspireBtn.IsActive() && CanUseInspire(cchar)==0) ||
+			(combatUI.uiLeader.prepareBtn.IsActive() && CanUsePrepare(cchar)==0)
 			) return true;
 		return false;
 	}
@@ -313,7 +313,7 @@ public partial class HeroCombat : MonoBehaviour {
 			if (!simulate)	GetCharacterPosition(cchar).field.cposO.Update_HealthBar_EffectBar_SortingOrder(cchar);
 
 			// character DISPLAY: selection/non-selection + decales + shadow + color/cloak + visibility + anim + invert + scale
-			bool skillPreparePhase = (selectSkill!=null && (status == CombatStatus.SkillDelay) && (selectSkill.prepareAnim != SkillPreparationAnimation.None));
+			bool skillPreparePhase = (selectSkill!=null && (status == CombatStatus.SkillDelay) && (selectSkill.prepareAnim != AnimType.None));
 			float opacity = combatBoard.GetCharOpacity() * GetCharacterSelectionOpacity(cchar, skillPreparePhase);
 			// hack for attacker and target to override charcoverage opacity
 			if (IsClashStatus() && (cchar.clash.attacker || cchar.clash.target)) opacity = 1f;
@@ -340,7 +340,7 @@ public partial class HeroCombat : MonoBehaviour {
 	}
 
 	bool SkillNeedsTimeBeforeClash(Skill skill) {
-		return (skill.NeedsPreMovement() || skill.prepareAnim != SkillPreparationAnimation.None);
+		return (skill.NeedsPreMovement() || skill.prepareAnim != AnimType.None);
 	}
 	void UpdateCharacterVisibility(CombatCharacter cchar) {
 		if (IsClashStatus()) {
@@ -427,7 +427,7 @@ public partial class HeroCombat : MonoBehaviour {
 	/// <summary>
 	/// Positions are 1-based; 0 or a value above the array size throws.
 	/// </summary>
-	public CombatPosition GetCharacterPosition(int pos, bool player) {
+	public CombatPosition GetCharacterPosition(int pos, bool player = true) {
 		if (player) return playerPos[pos-1];
 		return enemyPos[pos-1];
 	}

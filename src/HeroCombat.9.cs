@@ -338,38 +338,4 @@ public partial class HeroCombat : MonoBehaviour {
     if ((Object) effectProp != (Object) null)
       effectPropList.Insert(0, effectProp);
   }
-
-  private IEnumerator StartAttackReactionLate(
-    CombatCharacter targetChar,
-    AnimType animType,
-    SfxCategory sfx,
-    DecaleType decale) {
-    // Delayed so the reaction and decal follow the attack animation.
-    yield return new WaitForSeconds(0.25f);
-    targetChar.StartReaction(animType, sfx);
-    this.ShowDecaleForPos(targetChar, decale);
-    yield return null;
-  }
-
-  private IEnumerator StartKillAudioVisualDelayed(CombatCharacter cchar) {
-    yield return new WaitForSeconds(0.3f);
-    cchar.OnKilled();
-    yield return null;
-  }
-
-  private IEnumerator ShowTextDecalesDelayed() {
-    yield return new WaitForSeconds(0.5f);
-    foreach (ScreenCharacter screenCharacter in this.screenCharacterList) {
-      if (screenCharacter.cchar != null && screenCharacter.cchar.isAlly &&
-          !screenCharacter.cchar.IsMarkedToKill()) {
-        // Each living ally not marked to kill loses 2 power and shows a floating text with its
-        // name and the arena nickname.
-        screenCharacter.cchar.DecreasePower(2);
-        CombatTextEffect.pInstance.AddToDisplay(
-          screenCharacter.charPos.presence, screenCharacter.cchar.character.GetName() + "\n" +
-                                            Language.stConst.ReadKey("COMBAT_ARENA_NICKNAME"), -3, -6,
-          true);
-      }
-    }
-  }
 }

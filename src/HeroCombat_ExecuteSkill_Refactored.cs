@@ -153,7 +153,7 @@ public partial class HeroCombat : MonoBehaviour
                         // it lines up with the clash. Other skills play it immediately.
                         if (SkillNeedsTimeBeforeClash(skill))
                         {
-                            StartCoroutine(StartAttackReactionLate(target, AnimType.Defend, SfxCategory.Armor, DecaleType.Block));
+                            StartCoroutine(new ClashEffectRoutine(0) { owner = this, targetChar = target, animType = AnimType.Defend, sfx = SfxCategory.Armor, decale = DecaleType.Block });
                         }
                         else
                         {
@@ -308,7 +308,7 @@ public partial class HeroCombat : MonoBehaviour
 
                         if (SkillNeedsTimeBeforeClash(skill))
                         {
-                            StartCoroutine(StartAttackReactionLate(target, AnimType.Defend, SfxCategory.Cheer, DecaleType.Evade));
+                            StartCoroutine(new ClashEffectRoutine(0) { owner = this, targetChar = target, animType = AnimType.Defend, sfx = SfxCategory.Cheer, decale = DecaleType.Evade });
                         }
                         else
                         {
@@ -1027,7 +1027,7 @@ public partial class HeroCombat : MonoBehaviour
             if (damage > 0 && attacker != null && attacker.gchar.perks.HasPerk(Perk.FindByUID("recFCIbmoyPjkuYWk")) && target.GetPower(true) > 0)
             {
                 int powerAmount = 1;
-                StartCoroutine(ArcaneLeechDelayed(attacker, target, powerAmount));
+                StartCoroutine(new LeechPowerRoutine(0) { owner = this, attacker = attacker, targetChar = target, leechPow = powerAmount });
 
                 if (!simulate)
                 {
@@ -1044,7 +1044,7 @@ public partial class HeroCombat : MonoBehaviour
                 int siphonAmount = Mathf.Max(0, Mathf.RoundToInt(damage * 0.2f));
                 if (siphonAmount > 0)
                 {
-                    StartCoroutine(SiphonDelayed(attacker, siphonAmount));
+                    StartCoroutine(new SiphonPowerRoutine(0) { owner = this, attacker = attacker, siphonpow = siphonAmount });
 
                     if (!simulate)
                         textDecales.Add(new TextDecale(attacker, DecaleType.Digit, siphonAmount, DigitColor.PowerPlus, false));
@@ -1177,7 +1177,7 @@ public partial class HeroCombat : MonoBehaviour
         // Skills with a wind-up show their text decales after a delay and return early.
         if (SkillNeedsTimeBeforeClash(skill))
         {
-            StartCoroutine(ShowTextDecalesDelayed());
+            StartCoroutine(new ShowDecalesRoutine(0) { owner = this });
             return;
         }
 

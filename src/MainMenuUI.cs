@@ -1565,7 +1565,7 @@ public class MainMenuUI : MonoBehaviour
 			Keybinding.IsListening = false;
 			StopCoroutine(currentWaitForKeyCoroutine);
 		}
-		foreach (MenuOption mOption in menuOptions) if (mOption.menuKeybind != null) mOption.menuKeybind.keybind.Refresh();
+		foreach (MenuOption mOption in menuOptions) if (mOption.menuKeybind != null) mOption.menuKeybind.keybind.Refresh(false);
 		SaveKeybinding();
 	}
 	/// <summary>
@@ -1576,7 +1576,7 @@ public class MainMenuUI : MonoBehaviour
 	{
 		foreach (MenuOption mOption in menuOptions)
 		{
-			if (mOption.menuKeybind != null && mOption.menuKeybind.keybind.type == type) { mOption.menuKeybind.keybind.Refresh(); return; }
+			if (mOption.menuKeybind != null && mOption.menuKeybind.keybind.type == type) { mOption.menuKeybind.keybind.Refresh(false); return; }
 		}
 	}
 	/// <summary>

@@ -7,7 +7,6 @@ using Events = UnityEngine.Events;
 
 using Audio = UnityEngine.Audio;
 
-using String = Utility.String;
 
 /// <summary>
 /// Map screen controller. StartGame builds the HUD once, guarded by started, and Update does

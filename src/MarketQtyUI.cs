@@ -233,7 +233,7 @@ public class MarketQtyUI : MonoBehaviour
 
 		MarketProduct product = null;
 		bool isBuy = true;
-		if(cargoAction == CargoAction.DragBuy && goodsDrag.marketBox.product.category == CategoryType.Marketplace)
+		if(cargoAction == CargoAction.DragBuy && goodsDrag.marketBox.product.category == MarketCategory.Cargo)
 			product = goodsDrag.marketBox.product;
 		else if(cargoAction == CargoAction.DragSell && goodsDrag.goodsBox != null)
 		{
@@ -261,7 +261,7 @@ public class MarketQtyUI : MonoBehaviour
 	private void UpdateMarketValues()
 	{
 		Goods goods = null;
-		if (cargoAction == CargoAction.DragBuy && goodsDrag.marketBox.product.category == CategoryType.Marketplace)
+		if (cargoAction == CargoAction.DragBuy && goodsDrag.marketBox.product.category == MarketCategory.Cargo)
 			goods = goodsDrag.marketBox.product.goods;
 		else if (cargoAction == CargoAction.DragSell && goodsDrag.goodsBox != null)
 			goods = goodsDrag.goodsBox.slot.goods;
@@ -526,7 +526,7 @@ public class MarketQtyUI : MonoBehaviour
         if (qtyType == QtyType.Market && Game.IsShiftKey())
         {
             Goods goods = null;
-            if (cargoAction == CargoAction.DragBuy && goodsDrag.marketBox.product.category == CategoryType.Marketplace)
+            if (cargoAction == CargoAction.DragBuy && goodsDrag.marketBox.product.category == MarketCategory.Cargo)
                 goods = goodsDrag.marketBox.product.goods;
             else if (cargoAction == CargoAction.DragSell && goodsDrag.goodsBox != null)
                 goods = goodsDrag.goodsBox.slot.goods;
@@ -632,7 +632,7 @@ public class MarketQtyUI : MonoBehaviour
 	private int GetNormalPrice()
 	{
 		MarketProduct product = null;
-		if (cargoAction == CargoAction.DragBuy && goodsDrag.marketBox.product.category == CategoryType.Marketplace)
+		if (cargoAction == CargoAction.DragBuy && goodsDrag.marketBox.product.category == MarketCategory.Cargo)
 			product = goodsDrag.marketBox.product;
 		else if (cargoAction == CargoAction.DragSell && goodsDrag.goodsBox != null)
 			product = game.caravan.curNode.FindProduct(goodsDrag.goodsBox.slot.goods);
@@ -678,7 +678,7 @@ public class MarketQtyUI : MonoBehaviour
 
 		if (cargoAction == CargoAction.DragBuy || cargoAction == CargoAction.Add)
 		{
-			if (goodsDrag.marketBox.product.category == CategoryType.Marketplace)
+			if (goodsDrag.marketBox.product.category == MarketCategory.Cargo)
 			{
 				Goods goods = goodsDrag.marketBox.product.goods;
 				int freeQty = game.caravan.cargo.GetFreeQtyForGoods(goods, false);
@@ -718,7 +718,7 @@ public class MarketQtyUI : MonoBehaviour
 
         if (cargoAction == CargoAction.DragBuy || cargoAction == CargoAction.Add)
         {
-            if (goodsDrag.marketBox.product.category == CategoryType.Marketplace)
+            if (goodsDrag.marketBox.product.category == MarketCategory.Cargo)
             {
                 goods = goodsDrag.marketBox.product.goods;
                 int freeQty = game.caravan.cargo.GetFreeQtyForGoods(goods, false);
@@ -787,7 +787,7 @@ public class MarketQtyUI : MonoBehaviour
 
 		if (cargoAction == CargoAction.DragBuy || cargoAction == CargoAction.Add)
 		{
-			if (goodsDrag.marketBox.product.category == CategoryType.Marketplace)
+			if (goodsDrag.marketBox.product.category == MarketCategory.Cargo)
 			{
 				qty = goodsDrag.qty;
 				MarketProduct product = goodsDrag.marketBox.product;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using TMPro;
-using Steamworks;
 public class MiniCaravanUI : MonoBehaviour
 {
     static public Game    game = null;

@@ -1,7 +1,5 @@
-using SimpleJSON;
 using System;
 using System.Collections.Generic;
-using TTDynamicLoader;
 using UnityEngine;
 using UnityEngine.UI;
 

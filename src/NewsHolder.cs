@@ -45,7 +45,7 @@ public class NewsHolder
 			{
 				if (simulate)
 				{
-					num += item.GetPrice(copyOnly: false);
+					num += item.GetPrice(false);
 				}
 				else
 				{
@@ -63,7 +63,7 @@ public class NewsHolder
 		{
 			if (item.IsEnabledToSell())
 			{
-				num += item.GetPrice(copyOnly: false);
+				num += item.GetPrice(false);
 			}
 		}
 		return num;

@@ -1,4 +1,3 @@
-using I2.Loc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using static UnityEngine.EventSystems.EventTrigger;
 
 public partial class Node : MonoBehaviour
 {
@@ -759,7 +757,7 @@ public partial class Node : MonoBehaviour
 
             PassengerUse passUse = mTask.GetPassengerUse();
 
-            if (passUse != PassengerUse.NoPass)
+            if (passUse != PassengerUse.Unknown)
             {
                 recommendedPassTarget = mTask.GeneratePassengersTarget(passenger, taskLevel);
 

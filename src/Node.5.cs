@@ -3,12 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using TMPro;
-using UnityEngine.Scripting;
 using Vagrus.UI;
-using Encyclopedia;
-using Event = Vagrus.Event;
-using Vagrus.AI;
-using Vagrus.Gameplay;
 
 public partial class Node : MonoBehaviour
 {
@@ -228,7 +223,7 @@ public partial class Node : MonoBehaviour
     public void GenerateNewOffers(bool refresh = true, List<Faction> newOffersFactions = null)
     {
         if (refresh)
-            RefreshAvailOffers();
+            RefreshAvailOffers(false);
 
         int stock;
         int normalizedPrice;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityStandardAssets.ImageEffects;
 
 using Assets.Scripts.MapProclamationSystem;
 public partial class Node : MonoBehaviour 
@@ -186,7 +184,7 @@ public partial class Node : MonoBehaviour
     /// </summary>
     public POILevel GetPOILevel(bool returnDefault = false)
     {
-        if(poiLevel != POILevel.Unknown)
+        if(poiLevel != POILevel.Default)
         return poiLevel;
 
         switch(GetSettlementType())
@@ -582,7 +580,7 @@ public partial class Node : MonoBehaviour
     public MarketProduct FindProduct(Goods goods)
     {
         foreach(MarketProduct p in products)
-            if(p.category == MarketCategory.Goods && p.goods == goods)
+            if(p.category == MarketCategory.Cargo && p.goods == goods)
                 return p;
 
         return null;

@@ -63,7 +63,7 @@ public class PassengerTweak
         // Floor on min and ceil on max make the shown percentages cover the real rolled rate.
         tipMinRate = (int)Mathf.Floor(100.0f * min);
         tipMaxRate = (int)Mathf.Ceil(100.0f * max);
-        if (!Vagrus.Game.Test(defaultChance))
+        if (!Game.Test(defaultChance))
             return 0;
         var tipRate = Game.GetFloatRandom(min, max);
         // Truncates toward zero, so small payments can yield a tip of 0.

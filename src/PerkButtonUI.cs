@@ -3,11 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 
-/// <summary>
-/// Active states can be clicked and Fill states draw a filled slot. HiddenLevel counts as inactive.
-/// </summary>
-public enum PerkButtonStatus { InactiveEmpty, InactiveFill, ActiveEmpty, ActiveFill, HiddenLevel }
-
 public class PerkButtonUI : MonoBehaviour
 {
     public static Game game;

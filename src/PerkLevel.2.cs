@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using Vagrus.AI;
 using Vagrus.Data;
 
 using UnityEngine;
-using Discord;
 
 /// <summary>
 /// A perk level is enacted only when every listed perk has reached the required level.

@@ -252,7 +252,7 @@ public class PerkManager
     {
         if (!perk) return false;
         if (!perk.IsAvailable()) return false;
-        if (perkGroup == PerkGroup.Leader && !perk.leaderCompatible) return false;
+        if (perkGroup == PerkGroup.Vagrus && !perk.leaderCompatible) return false;
         List<PerkLevelDependency> deps = new List<PerkLevelDependency>();
         foreach (PerkLevelDependency dependency in perk.dependencies)
             if (dependency.perklevel == level) deps.Add(dependency);

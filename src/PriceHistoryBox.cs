@@ -1,13 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Facepunch.Steamworks;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.SceneManagement;
-using Steamworks;
-using static Utils;
 
 // PriceHistoryBox
 public class PriceHistoryBox
@@ -341,7 +337,7 @@ public class PriceHistoryBox
         PriceHistoryBox.goodsCatGroup = _goodsCatGroup;
 
         // Disallow option 0
-        if (PriceHistoryBox.goodsCatGroup == GoodsCatGroup.None) PriceHistoryBox.goodsCatGroup = GoodsCatGroup.All;
+        if (PriceHistoryBox.goodsCatGroup == GoodsCatGroup.Unknown) PriceHistoryBox.goodsCatGroup = GoodsCatGroup.All;
 
     }
 

@@ -46,7 +46,7 @@ public class RefreshPricesRow
 	{
 		// The refresh day is the current day count minus the row's days, so with 30 days the
 		// prices are those of 30 days ago.
-		int locationDay = Game.game.calendar.GetDayCount(Season.Spring, 0) - days;
+		int locationDay = Game.game.calendar.GetDayCount(0, 0) - days;
 
 		// Refreshes only when the known prices are older than that day; otherwise nothing is
 		// charged.

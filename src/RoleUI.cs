@@ -384,7 +384,7 @@ public class RoleUI : BaseUI
         Console.ClickLog("deputies.CompanionStat " + circle.GetCharacter().GameName(false));
 
         Caravan.charIndex = game.caravan.characters.IndexOf(circle.GetCharacter().GetGameCharacter());
-        BaseUIEx.Instance.OnLeftTabClicked((int)ECaravanTab.Stats);
+        BaseUIEx.Instance.OnLeftTabClicked(2);
     }
 
     public void ButtonReset()

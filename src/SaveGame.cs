@@ -1489,10 +1489,10 @@ public class SaveGame {
 
 		leader.SetName(saveData.leaderName);
 		// An Unassigned type or a zero faceId in the save falls back to the leader's default.
-		leader.SetCallingType(saveData.callingType != CallingType.Unassigned ? saveData.callingType : leader.GetDefaultCallingType());
-		leader.SetBackgroundType(saveData.backgroundType != BackgroundType.Unassigned ? saveData.backgroundType : leader.GetDefaultBackgroundType());
-		leader.SetAmbitionType(saveData.ambitionType != AmbitionType.Unassigned ? saveData.ambitionType : leader.GetDefaultAmbitionType());
-		leader.SetRaceType(saveData.raceType != RaceType.Unassigned ? saveData.raceType : leader.GetDefaultRaceType());
+		leader.SetCallingType(saveData.callingType != CallingType.Unknown ? saveData.callingType : leader.GetDefaultCallingType());
+		leader.SetBackgroundType(saveData.backgroundType != BackgroundType.Unknown ? saveData.backgroundType : leader.GetDefaultBackgroundType());
+		leader.SetAmbitionType(saveData.ambitionType != AmbitionType.Unknown ? saveData.ambitionType : leader.GetDefaultAmbitionType());
+		leader.SetRaceType(saveData.raceType != RaceType.Unknown ? saveData.raceType : leader.GetDefaultRaceType());
 		leader.SetFaceId(saveData.faceId != 0 ? saveData.faceId : leader.GetDefaultFaceId());
 
         // Newer saves hold leaderPerks. Saves that only have vagrusPerks load those into the

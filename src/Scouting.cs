@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Coffee.UIExtensions;
 
 /// <summary>
 /// Tracks the scouting picture for the nodes next to the caravan: one ScoutNode per neighbour, plus

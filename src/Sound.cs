@@ -504,6 +504,8 @@ public class Sound : MonoBehaviour
 		this.music.playAudioClip = null;
 	}
 
+	public void SetMusicTargetVolume() => SetMusicTargetVolume(this.music.playVolume);
+
 	public void SetMusicTargetVolume(float volume, bool instant = false)
 	{
 		this.music.volumeTarget = volume;

@@ -4,9 +4,13 @@ using System.Text;
 using System.Collections.Generic;
 using System.Globalization;
 
-public class String {
+public static class String {
 
   // *** STRING HANDLING ***
+
+    public static bool IsNullOrEmpty(string str) => string.IsNullOrEmpty(str);
+
+    public static int CompareOrder(string a, string b) => string.CompareOrdinal(a, b);
 
     public static string JoinAnd(object[] list, string separator1 = ", ", string separator2 = ", and ") {
 
@@ -139,7 +143,7 @@ public class String {
   // *** NUMBER TO STRING ***
 
     // return substring. Support for negative index and length.
-    public static string Sub(string str, int _start, int _len = 0) {
+    public static string Sub(this string str, int _start, int _len = 0) {
         int    len = str.Length;
         int start = 0;
 
@@ -381,7 +385,7 @@ public class String {
         return Char.ToUpper(str[0]) + Sub(str, 1, 0);
     }
 
-    public static string ToRoman(int _num) {
+    public static string ToRoman(this int _num) {
         int num = _num;
 
         if (num < 0) num = 0;
@@ -462,7 +466,7 @@ public class String {
         if (colorize == Colorize.Paper) return VisualTweak.Red;
         if (colorize == Colorize.Vagrus) return VisualTweak.VagrusRed;
         if (colorize == Colorize.Tooltip) return Tooltip.red;
-        // The Nothing style and any other unlisted style get black.
+        // The None style and any other unlisted style get black.
         return "#000";
     }
 
@@ -693,7 +697,7 @@ public class String {
     public static string FormatCustomEffect(Effect effect, Colorize colorize = Colorize.Paper) {
         string title = effect.GetTitle();
 
-        if (colorize == Colorize.Nothing) return title;
+        if (colorize == Colorize.None) return title;
 
         string colorDefault = colorize == Colorize.Paper ? VisualTweak.Black : (colorize == Colorize.Tooltip ? Tooltip.white : VisualTweak.VagrusBlack);
         string colorGreen = colorize == Colorize.Paper ? VisualTweak.Green : (colorize == Colorize.Tooltip ? Tooltip.green : VisualTweak.VagrusGreen);
@@ -740,7 +744,7 @@ public class String {
 
         if (verbose) if (mod.limit > 0) output += "(" + mod.limit + ")";
 
-        if (colorize == Colorize.Nothing) return output;
+        if (colorize == Colorize.None) return output;
 
         string colorDefault = colorize == Colorize.Paper ? VisualTweak.Black : (colorize == Colorize.Tooltip ? Tooltip.white : VisualTweak.VagrusBlack);
         string colorGreen = colorize == Colorize.Paper ? VisualTweak.Green : (colorize == Colorize.Tooltip ? Tooltip.green : VisualTweak.VagrusGreen);
@@ -816,15 +820,15 @@ public class String {
         return "<color=#f44>" + (underline ? "<u>" : "") + text + (underline ? "</u>" : "") + "</color>";
     }
 
-    public static string DebugFloat(float val, int precision = 3) {
+    public static string DebugFloat(this float val, int precision = 3) {
         return val.ToString("F" + precision);
     }
 
-    public static string DebugVector(Vector2 vec, int precision = 3) {
+    public static string DebugVector(this Vector2 vec, int precision = 3) {
         return "x:" + vec.x.ToString("F" + precision) + "  y:" + vec.y.ToString("F" + precision);
     }
 
-    public static string DebugVector(Vector3 vec, int precision = 3) {
+    public static string DebugVector(this Vector3 vec, int precision = 3) {
         return "x:" + vec.x.ToString("F" + precision) + "  y:"+vec.y.ToString("F" + precision);
     }
 

@@ -1,6 +1,4 @@
-using SimpleJSON;
 using System.Collections.Generic;
-using TTDynamicLoader;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -71,7 +71,7 @@ public class TimeLimitUI : MonoBehaviour
         // Close first so this screen's sorting slot is returned before the caravan UI is closed
         // and all of it is reloaded.
         Close();
-        game.caravan.CloseCaravanUI(fast: false);
+        game.caravan.CloseCaravanUI(false);
         game.caravan.LoadAllUI();
     }
 

@@ -221,15 +221,15 @@ public class VagrusCreationUI : MonoBehaviour
         string[] words = Tooltip.GetDescription("VagrusNameGeneratorButtons").Split(';');
 
         buttonMale = nameBlock.transform.Find("GenerationText/ButtonHolder/ButtonMale").GetComponent<Button>();
-        buttonMale.onClick.AddListener(() => GenerateName(Vagrus.NameGender.Male));
+        buttonMale.onClick.AddListener(() => GenerateName(NameGender.Male));
         tooltip.AddLink("vagruscreation", "buttonMale", words[0], canvas.gameObject, buttonMale.gameObject);
         
         buttonFemale = nameBlock.transform.Find("GenerationText/ButtonHolder/ButtonFemale").GetComponent<Button>();
-        buttonFemale.onClick.AddListener(() => GenerateName(Vagrus.NameGender.Female));
+        buttonFemale.onClick.AddListener(() => GenerateName(NameGender.Female));
         tooltip.AddLink("vagruscreation", "buttonFemale", words[1], canvas.gameObject, buttonFemale.gameObject);
         
         buttonBothGender = nameBlock.transform.Find("GenerationText/ButtonHolder/ButtonBothGender").GetComponent<Button>();
-        buttonBothGender.onClick.AddListener(() => GenerateName(Vagrus.NameGender.Both));
+        buttonBothGender.onClick.AddListener(() => GenerateName(NameGender.Both));
         tooltip.AddLink("vagruscreation", "buttonBothGender", words[2], canvas.gameObject, buttonBothGender.gameObject);
         
         vcsteps.Clear();
@@ -271,7 +271,7 @@ public class VagrusCreationUI : MonoBehaviour
         }
         return null;
     }
-    private void GenerateName(Vagrus.NameGender gender)
+    private void GenerateName(NameGender gender)
     {
         if (vagrusNameGen.Gender != gender) {
             vagrusNameGen.SetGender(gender);
@@ -738,8 +738,8 @@ public class VagrusCreationUI : MonoBehaviour
         sortedFactions.Sort((a, b) => a.GetName().CompareTo(b.GetName()));
         foreach (FactionReputation fr in sortedFactions) {
             string name = VagrusCreationTweak.ReputationPrefix;
-            Vagrus.String.Replace(ref name, "%repu%", Vagrus.String.Sign(fr.reputation, true));
-            Vagrus.String.Replace(ref name, "%faction%", fr.faction.GetName(false));
+            String.Replace(ref name, "%repu%", String.Sign(fr.reputation, true));
+            String.Replace(ref name, "%faction%", fr.faction.GetName(false));
             string row = "<link=vclink_faction_" + fr.faction.GetUID() + ">" + name + "</link>";
             rows.Add(row);
         }
@@ -828,7 +828,7 @@ public class VagrusCreationUI : MonoBehaviour
     /// </summary>
     private string GetBonusRow(int qty, string name, string post = "s")
     {
-        return "" + "<link=vclink_" + name + ">" + Vagrus.String.PluralSign(qty, name, post) + "</link>";
+        return "" + "<link=vclink_" + name + ">" + String.PluralSign(qty, name, post) + "</link>";
     }
     private void UpdateNameRight()
     {
@@ -1189,18 +1189,18 @@ public class VagrusCreationUI : MonoBehaviour
     private void UpdateCostTooltips()
     {
         string res = Tooltip.GetDescription("LeaderResourcefulnessButtonPlus");
-        Vagrus.String.Replace(ref res, "%resourcefulnesscost%", LeaderTweak.GetResourcefulnessCost(virtualVagrus.maxresourcefulness));
+        String.Replace(ref res, "%resourcefulnesscost%", LeaderTweak.GetResourcefulnessCost(virtualVagrus.maxresourcefulness));
         buttonResourcefulnessPlus.UpdateTooltip(res);
         string rest = Tooltip.GetDescription("LeaderResourcefulnessDisabledButtonPlus");
-        Vagrus.String.Replace(ref rest, "%resourcefulnesscost%", LeaderTweak.GetResourcefulnessCost(virtualVagrus.maxresourcefulness));
+        String.Replace(ref rest, "%resourcefulnesscost%", LeaderTweak.GetResourcefulnessCost(virtualVagrus.maxresourcefulness));
         buttonResourcefulnessPlus.UpdateInactiveTooltip(rest);
         
         string auc = Tooltip.GetDescription("LeaderAuthorityButtonPlus");
-        Vagrus.String.Replace(ref auc, "%authoritycost%", LeaderTweak.GetAuthorityCost(virtualVagrus.authority));
+        String.Replace(ref auc, "%authoritycost%", LeaderTweak.GetAuthorityCost(virtualVagrus.authority));
         buttonAuthorityPlus.UpdateTooltip(auc);
         string auct = (virtualVagrus.authority == game.caravan.GetProperty(Prop.MaxAuthority)) ? Tooltip.GetDescription("LeaderAuthorityDisabledMaxButtonPlus") : Tooltip.GetDescription("LeaderAuthorityDisabledButtonPlus");
-        Vagrus.String.Replace(ref auct, "%authoritycost%", LeaderTweak.GetAuthorityCost(virtualVagrus.authority));
-        Vagrus.String.Replace(ref auct, "%maxauthority%", game.caravan.GetProperty(Prop.MaxAuthority).ToString());
+        String.Replace(ref auct, "%authoritycost%", LeaderTweak.GetAuthorityCost(virtualVagrus.authority));
+        String.Replace(ref auct, "%maxauthority%", game.caravan.GetProperty(Prop.MaxAuthority).ToString());
         buttonAuthorityPlus.UpdateInactiveTooltip(auct);
     }
     

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 
-using Vagrus.AI;
 using Vagrus.Data;
 
 using UnityEngine;
-using Discord;
 
 /// <summary>
 /// Draft copy of a character's perk sheet: levels and point pools are changed here and compared

@@ -1,7 +1,6 @@
 using System;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Core;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -382,7 +381,7 @@ namespace Vagrus.UI
 			bool isBuy = false;
 			foreach (GoodsAction goodsAction in action.goods)
 			{
-				if (goodsAction.marketBlock != null && goodsAction.goods && goodsAction.marketBlock.mode != MarketBlock.Mode.Sold && (!goodsAction.hide || Game.IsTest()))
+				if (goodsAction.marketBlock != null && goodsAction.goods && goodsAction.marketBlock.mode != PriceMode.None && (!goodsAction.hide || Game.IsTest()))
 				{
 					boxCount++;
 
@@ -430,7 +429,7 @@ namespace Vagrus.UI
 			string fullItemTooltipString = "";
 			foreach (ItemAction itemAction in action.items)
 			{
-				if (itemAction.marketBlock != null && itemAction.item && itemAction.marketBlock.mode != MarketBlock.Mode.Sold && (!itemAction.hide || Game.IsTest()))
+				if (itemAction.marketBlock != null && itemAction.item && itemAction.marketBlock.mode != PriceMode.None && (!itemAction.hide || Game.IsTest()))
 				{
 					boxCount++;
 
@@ -470,7 +469,7 @@ namespace Vagrus.UI
 
 			foreach (EquipmentAction equipmentAction in action.equipments)
 			{
-				if (equipmentAction.marketBlock != null && equipmentAction.equipment && equipmentAction.marketBlock.mode != MarketBlock.Mode.Sold && (!equipmentAction.hide || Game.IsTest()))
+				if (equipmentAction.marketBlock != null && equipmentAction.equipment && equipmentAction.marketBlock.mode != PriceMode.None && (!equipmentAction.hide || Game.IsTest()))
 				{
 					boxCount++;
 
@@ -505,7 +504,7 @@ namespace Vagrus.UI
 
 			foreach (GearAction gearAction in action.gears)
 			{
-				if (gearAction.marketBlock != null && gearAction.gear && gearAction.marketBlock.mode != MarketBlock.Mode.Sold && (!gearAction.hide || Game.IsTest()))
+				if (gearAction.marketBlock != null && gearAction.gear && gearAction.marketBlock.mode != PriceMode.None && (!gearAction.hide || Game.IsTest()))
 				{
 					boxCount++;
 

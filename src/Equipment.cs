@@ -1,0 +1,118 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Vagrus.Data;
+
+/// <summary>
+/// Caravan equipment, mounted in the equipment slots of its categories. Mounted equipment gives its
+/// effects to the caravan and its granted perks to the leader.
+/// </summary>
+public class Equipment : AirTableItem<Equipment>
+{
+	public string name;
+	public string title;
+	public string description;
+	public string icon;
+	public int price;
+	public WareRarity rarity;
+	public List<EquipmentCategory> categories = new List<EquipmentCategory>();
+	public List<string> effectIds = new List<string>();
+	public List<string> dependencyIds = new List<string>();
+	public List<string> perkRequirementIds = new List<string>();
+	public List<string> perkGrantedIds = new List<string>();
+	public List<string> perkGrantedLevel2Ids = new List<string>();
+
+	List<TradeHistory> tradeHistory = new List<TradeHistory>();
+	List<Effect> _effects;
+	List<Dependency> _dependencies;
+	List<Perk> _perkRequirements, _perkGranted, _perkGrantedLevel2;
+	Sprite sprite;
+
+	public List<Effect> effects => _effects ??= Effect.FindAllByUID(effectIds);
+	public List<Dependency> dependencies => _dependencies ??= Dependency.FindAllByUID(dependencyIds);
+	public List<Perk> perkRequirements => _perkRequirements ??= Perk.FindAllByUID(perkRequirementIds);
+	public List<Perk> perkGranted => _perkGranted ??= Perk.FindAllByUID(perkGrantedIds);
+	public List<Perk> perkGrantedLevel2 => _perkGrantedLevel2 ??= Perk.FindAllByUID(perkGrantedLevel2Ids);
+
+	public override string GetName() => name;
+	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;
+
+	/// <summary>
+	/// Runs after every table is loaded: references are resolved again against the final pools.
+	/// </summary>
+	public static void PostInit()
+	{
+		foreach (Equipment equipment in pool.Values)
+		{
+			equipment._effects = null;
+			equipment._dependencies = null;
+			equipment._perkRequirements = equipment._perkGranted = equipment._perkGrantedLevel2 = null;
+		}
+	}
+
+	public static void LoadIcons()
+	{
+		foreach (Equipment equipment in pool.Values) equipment.sprite = Game.LoadSprite("Equipment/Icons/", equipment.icon);
+	}
+
+	public Sprite GetIcon() => sprite;
+
+	// Granted perks count on the leader as effect levels: 1 each, 2 for the level-2 list
+	public void AddGrantedPerks()
+	{
+		foreach (Perk perk in perkGranted) Game.game.leader.perks.AddEffect(perk, 1, true);
+		foreach (Perk perk in perkGrantedLevel2) Game.game.leader.perks.AddEffect(perk, 2, true);
+	}
+
+	public void RemoveGrantedPerks()
+	{
+		foreach (Perk perk in perkGranted) Game.game.leader.perks.SubEffect(perk, 1);
+		foreach (Perk perk in perkGrantedLevel2) Game.game.leader.perks.SubEffect(perk, 2);
+	}
+
+	/// <summary>
+	/// Local is the current market's price; a market that does not trade it gives the base price.
+	/// </summary>
+	public int GetPrice(PriceMode mode = PriceMode.Base)
+	{
+		if (mode == PriceMode.Local && Game.game.caravan.curNode)
+		{
+			int local = Game.game.caravan.curNode.GetProductPrice(GetID());
+			if (local > 0) return local;
+		}
+		return price;
+	}
+
+	public int GetMarketPrice(MarketBlock marketBlock)
+	{
+		return Mathf.RoundToInt(GetPrice(PriceMode.Local) * Mathf.Abs(marketBlock.qty) * marketBlock.priceRate / 100f);
+	}
+
+	public void AddTradeHistory(int price, int qty)
+	{
+		tradeHistory.Add(new TradeHistory(price, qty, Game.game.calendar.GetDayStamp()));
+	}
+
+	public List<TradeHistory> GetTradeHistory() => tradeHistory;
+	public void ClearTradeHistory() => tradeHistory.Clear();
+
+	public static void Load(EquipmentSave save)
+	{
+		Equipment equipment = FindByUID(save.uid);
+		if (equipment) equipment.tradeHistory = new List<TradeHistory>(save.tradeHistory);
+	}
+
+	public string GetTooltip(bool showPrice = true, bool showRequirements = true)
+	{
+		string s = "<b>" + GetTitle() + "</b>";
+		if (!string.IsNullOrEmpty(description)) s += "\n" + description;
+		foreach (Effect effect in effects) s += "\n" + effect.Format();
+		if (showRequirements)
+		{
+			foreach (Perk perk in perkRequirements) s += "\nRequires " + perk.GetName();
+			foreach (Perk perk in perkGranted) s += "\nGrants " + perk.GetName();
+			foreach (Perk perk in perkGrantedLevel2) s += "\nGrants " + perk.GetName() + " II";
+		}
+		if (showPrice) s += "\n\nBase price: " + price;
+		return s;
+	}
+}

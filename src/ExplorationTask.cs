@@ -1,0 +1,19 @@
+using Vagrus.Data;
+
+/// <summary>
+/// An exploration task template of a faction.
+/// </summary>
+public class ExplorationTask : AirTableItem<ExplorationTask>
+{
+	public string name;
+	public string title;
+	public ExplorationTaskType type;
+	public string factionId;
+
+	Faction _faction;
+
+	public Faction faction => _faction ??= Faction.FindByUID(factionId);
+
+	public override string GetName() => name;
+	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;
+}

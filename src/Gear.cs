@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Vagrus.Data;
+
+/// <summary>
+/// Personal gear worn by a companion. Mounted gear gives its effects and impacts to the wearer and
+/// its granted perks to the wearer's perks.
+/// </summary>
+public class Gear : AirTableItem<Gear>
+{
+	public string name;
+	public string title;
+	public string description;
+	public string icon;
+	public int price;
+	public WareRarity rarity;
+	public List<string> effectIds = new List<string>();
+	// Older impact modifiers, as two lists of the same length: the property and its modification
+	public List<ImpactProperty> impactProps = new List<ImpactProperty>();
+	public List<string> impactMods = new List<string>();
+	public List<string> perkRequirementIds = new List<string>();
+	public List<string> perkGrantedIds = new List<string>();
+	public List<string> perkGrantedLevel2Ids = new List<string>();
+
+	public List<ImpactBlock> effectsOld = new List<ImpactBlock>();
+
+	List<Effect> _effects;
+	List<Perk> _perkRequirements, _perkGranted, _perkGrantedLevel2;
+	Sprite sprite;
+
+	public List<Effect> effects => _effects ??= Effect.FindAllByUID(effectIds);
+	public List<Perk> perkRequirements => _perkRequirements ??= Perk.FindAllByUID(perkRequirementIds);
+	public List<Perk> perkGranted => _perkGranted ??= Perk.FindAllByUID(perkGrantedIds);
+	public List<Perk> perkGrantedLevel2 => _perkGrantedLevel2 ??= Perk.FindAllByUID(perkGrantedLevel2Ids);
+
+	public override string GetName() => name;
+	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;
+
+	public override void LoadFromJSON(string jsonData)
+	{
+		base.LoadFromJSON(jsonData);
+		effectsOld = new List<ImpactBlock>();
+		for (int i = 0; i < impactProps.Count && i < impactMods.Count; i++)
+			if (String.ParseModification(impactMods[i], out ModValue mod)) effectsOld.Add(new ImpactBlock(impactProps[i], mod));
+	}
+
+	/// <summary>
+	/// Runs after every table is loaded: references are resolved again against the final pools.
+	/// </summary>
+	public static void PostInit()
+	{
+		foreach (Gear gear in pool.Values)
+		{
+			gear._effects = null;
+			gear._perkRequirements = gear._perkGranted = gear._perkGrantedLevel2 = null;
+		}
+	}
+
+	public static void LoadIcons()
+	{
+		foreach (Gear gear in pool.Values) gear.sprite = Game.LoadSprite("Gear/Icons/", gear.icon);
+	}
+
+	public Sprite GetIcon() => sprite;
+
+	// Granted perks count on the wearer as effect levels: 1 each, 2 for the level-2 list
+	public void AddGrantedPerks(Character character)
+	{
+		GameCharacter gchar = Game.game.caravan.GetGameCharacter(character);
+		if (gchar == null) return;
+		foreach (Perk perk in perkGranted) gchar.perks.AddEffect(perk, 1, true);
+		foreach (Perk perk in perkGrantedLevel2) gchar.perks.AddEffect(perk, 2, true);
+	}
+
+	public void RemoveGrantedPerks(Character character)
+	{
+		GameCharacter gchar = Game.game.caravan.GetGameCharacter(character);
+		if (gchar == null) return;
+		foreach (Perk perk in perkGranted) gchar.perks.SubEffect(perk, 1);
+		foreach (Perk perk in perkGrantedLevel2) gchar.perks.SubEffect(perk, 2);
+	}
+
+	/// <summary>
+	/// Local is the current market's price; a market that does not trade it gives the base price.
+	/// </summary>
+	public int GetPrice(PriceMode mode = PriceMode.Base)
+	{
+		if (mode == PriceMode.Local && Game.game.caravan.curNode)
+		{
+			int local = Game.game.caravan.curNode.GetProductPrice(GetID());
+			if (local > 0) return local;
+		}
+		return price;
+	}
+
+	public int GetMarketPrice(MarketBlock marketBlock)
+	{
+		return Mathf.RoundToInt(GetPrice(PriceMode.Local) * Mathf.Abs(marketBlock.qty) * marketBlock.priceRate / 100f);
+	}
+
+	/// <summary>
+	/// With a character, requirements that character does not meet are marked; mountChar names the
+	/// companion wearing it.
+	/// </summary>
+	public string GetTooltip(Character character = null, Character mountChar = null)
+	{
+		string s = "<b>" + GetTitle() + "</b>";
+		if (!string.IsNullOrEmpty(description)) s += "\n" + description;
+		foreach (Effect effect in effects) s += "\n" + effect.Format(Colorize.Tooltip);
+		if (effectsOld.Count > 0) s += "\n" + ImpactBlock.ToString(effectsOld, Colorize.Tooltip);
+		foreach (Perk perk in perkGranted) s += "\nGrants " + perk.GetName();
+		foreach (Perk perk in perkGrantedLevel2) s += "\nGrants " + perk.GetName() + " II";
+		foreach (Perk perk in perkRequirements)
+		{
+			bool met = !character || Game.game.leader.GetPerkLevelCompanion(perk, character, false, false, true) > 0;
+			s += "\n" + (met ? "" : "<color=" + VisualTweak.Red + ">") + "Requires " + perk.GetName() + (met ? "" : "</color>");
+		}
+		if (mountChar) s += "\nWorn by " + mountChar.GameName();
+		return s;
+	}
+}

@@ -1,0 +1,5 @@
+using Vagrus.Data;
+
+public class SourceLevel : AirTableItem<SourceLevel>
+{
+}

@@ -1,0 +1,165 @@
+// Stand-in for the Unity engine: the serializer's part. It fills a placeholder's serialized fields as a prefab would leave them, and copies objects for Instantiate.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine
+{
+	static class Prefabs
+	{
+		const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+		const int MaxNesting = 4;
+		static readonly Assembly engine = typeof(Object).Assembly;
+		static readonly object skip = new object();
+		static readonly HashSet<Type> filling = new HashSet<Type>();
+
+		internal static bool Serialized(FieldInfo f) => !f.IsStatic && !f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
+
+		// The types Unity's serializer writes: plain values, engine objects (when refs), one-dimensional arrays and List<T> of those, serializable classes and structs.
+		internal static bool Serializable(Type t, bool refs)
+		{
+			if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
+			if (t.IsArray) return t.GetArrayRank() == 1 && !t.GetElementType().IsArray && Serializable(t.GetElementType(), refs);
+			if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0], refs);
+			if (typeof(Object).IsAssignableFrom(t)) return refs;
+			if (t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t) || t.Namespace != null && t.Namespace.StartsWith("System")) return false;
+			return t.IsSerializable || t.Assembly == engine;
+		}
+
+		internal static object New(Type t) => t.IsValueType || t.GetConstructor(Declared & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+
+		// A component on a placeholder: its script's serialized fields that are null get blank values, children and assets.
+		internal static void Fill(Component c)
+		{
+			Type type = c.GetType();
+			if (type.Assembly == engine || filling.Count >= MaxNesting || !filling.Add(type)) return;
+			try
+			{
+				for (Type t = type; t.Assembly != engine; t = t.BaseType) FillFields(c, t, c.transform, 0);
+			}
+			finally { filling.Remove(type); }
+		}
+
+		static void FillFields(object o, Type t, Transform owner, int depth)
+		{
+			foreach (FieldInfo f in t.GetFields(Declared))
+			{
+				if (!Serialized(f) || f.GetValue(o) != null) continue;
+				object v = Blank(f.FieldType, f.Name, owner, depth);
+				if (v != null) f.SetValue(o, v);
+			}
+		}
+
+		static object Blank(Type t, string name, Transform owner, int depth)
+		{
+			if (t == typeof(string)) return "";
+			if (!Serializable(t, true) || t.IsValueType) return null;
+			if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+			if (t.IsGenericType) return Activator.CreateInstance(t);
+			if (typeof(Object).IsAssignableFrom(t))
+			{
+				if (owner is null) return null;
+				if (t == typeof(GameObject)) return owner.Find(name).gameObject;
+				if (typeof(Component).IsAssignableFrom(t)) return filling.Contains(t) ? null : owner.Find(name).GetComponent(t);
+				return Resources.Blank(t, name);
+			}
+			object o = New(t);
+			if (t.Assembly != engine && depth < 10)
+				for (Type b = t; b != typeof(object); b = b.BaseType) FillFields(o, b, null, depth + 1);
+			return o;
+		}
+
+		// Instantiate: a GameObject or component is copied with its whole object, children and components; references into the copied hierarchy point at the copies.
+		internal static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
+		{
+			if (original is null) throw new ArgumentException("The Object you want to instantiate is null.");
+			GameObject src = original as GameObject ?? (original as Component)?.gameObject;
+			if (src is null) return original.Copy();
+			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
+			GameObject root;
+			Player.suspend++;
+			try
+			{
+				root = Tree(src, map, SceneManagement.SceneManager.Target);
+				root.name = src.name + "(Clone)";
+				foreach (KeyValuePair<Object, Object> pair in map)
+					if (pair.Key is Component c && c is not Transform) CopyFields(c, (Component)pair.Value, map);
+				if (parent is not null) root.transform.SetParent(parent, worldStays);
+				if (position.HasValue)
+				{
+					root.transform.position = position.Value;
+					root.transform.rotation = rotation.Value;
+				}
+			}
+			finally { Player.suspend--; }
+			Player.RefreshTree(root);
+			return map[original];
+		}
+
+		static GameObject Tree(GameObject src, Dictionary<Object, Object> map, SceneManagement.SceneData scene)
+		{
+			GameObject g = new GameObject(src.name, scene, src.transform is RectTransform, src.lenient) { tag = src.tag, layer = src.layer, hideFlags = src.hideFlags };
+			g.self = src.self;
+			map[src] = g;
+			map[src.transform] = g.transform;
+			g.transform.CopyFrom(src.transform);
+			foreach (Component c in src.comps)
+			{
+				if (c is Transform) continue;
+				Component d = (Component)New(c.GetType());
+				g.Attach(d);
+				map[c] = d;
+				if (c is Behaviour b) ((Behaviour)d).on = b.on;
+			}
+			foreach (Transform k in src.transform.kids) Tree(k.go, map, null).transform.SetParent(g.transform, false);
+			return g;
+		}
+
+		// A script's serialized fields; all fields of the engine's own components.
+		static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth = 0)
+		{
+			for (Type t = from.GetType(); t != typeof(object) && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+			{
+				bool all = t.Assembly == engine;
+				foreach (FieldInfo f in t.GetFields(Declared))
+				{
+					if (!all && !Serialized(f)) continue;
+					object v = Copy(f.GetValue(from), map, depth);
+					if (v != skip) f.SetValue(to, v);
+				}
+			}
+		}
+
+		static object Copy(object v, Dictionary<Object, Object> map, int depth)
+		{
+			if (v is null) return null;
+			if (v is Object o) return map.TryGetValue(o, out Object m) ? m : o;
+			Type t = v.GetType();
+			if (t.IsValueType || v is string) return v;
+			if (depth >= 10 || !Serializable(t, true)) return skip;
+			if (v is Array a)
+			{
+				Array b = Array.CreateInstance(t.GetElementType(), a.Length);
+				for (int i = 0; i < a.Length; i++) b.SetValue(Item(a.GetValue(i), map, depth), i);
+				return b;
+			}
+			if (v is IList list)
+			{
+				IList l = (IList)Activator.CreateInstance(t);
+				foreach (object e in list) l.Add(Item(e, map, depth));
+				return l;
+			}
+			object n = New(t);
+			CopyFields(v, n, map, depth + 1);
+			return n;
+		}
+
+		static object Item(object v, Dictionary<Object, Object> map, int depth)
+		{
+			object c = Copy(v, map, depth + 1);
+			return c == skip ? null : c;
+		}
+	}
+}

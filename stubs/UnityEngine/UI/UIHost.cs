@@ -1,0 +1,237 @@
+// Stand-in for Unity UI's renderer and input module (not a Unity name): prints what the canvases
+// show, finds a UI object by its path and clicks it, sending the pointer events a mouse click sends.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using TMPro;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public static class UIHost
+	{
+		static List<GameObject> hovered = new List<GameObject>();
+
+		internal static IEnumerable<T> All<T>(GameObject go) where T : class => go.comps.OfType<T>();
+		internal static T Get<T>(GameObject go) where T : class => All<T>(go).FirstOrDefault();
+
+		// A part of a component's standard prefab, found (or, on a placeholder, made) by its path.
+		internal static T Part<T>(Component owner, string path) where T : Component
+		{
+			Transform t = owner.transform.Find(path);
+			return t != null ? t.GetComponent<T>() : null;
+		}
+
+		// The active objects from t down, parents before children, in sibling order.
+		internal static void Walk(Transform t, Action<Transform> visit)
+		{
+			if (!t.gameObject.activeSelf) return;
+			visit(t);
+			for (int i = 0; i < t.childCount; i++) Walk(t.GetChild(i), visit);
+		}
+
+		static bool Receives(Component c) => !(c is Behaviour b) || (b.enabled && b.gameObject.activeInHierarchy);
+
+		// Sends an event to every handler on the object, as ExecuteEvents.Execute does.
+		internal static bool Execute<T>(GameObject go, Action<T> send) where T : class
+		{
+			if (go == null) return false;
+			var handlers = go.comps.Where(c => c is T && Receives(c)).ToList();
+			foreach (Component c in handlers) send(c as T);
+			return handlers.Count > 0;
+		}
+
+		// The object or its nearest parent that handles the event.
+		static GameObject Handler<T>(GameObject go) where T : class
+		{
+			for (Transform t = go.transform; t != null; t = t.parent)
+				if (t.gameObject.comps.Any(c => c is T && Receives(c))) return t.gameObject;
+			return null;
+		}
+
+		static bool UnderCanvas(Transform t)
+		{
+			for (t = t.parent; t != null; t = t.parent) if (Get<Canvas>(t.gameObject) != null) return true;
+			return false;
+		}
+
+		static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+		static IEnumerable<Transform> Roots()
+		{
+			return Canvas.Fit().Select(c => { Transform t = c.transform; while (t.parent != null) t = t.parent; return t; }).Distinct();
+		}
+
+		// Hidden: under a disabled canvas or a canvas group faded out.
+		static bool Hidden(Transform t)
+		{
+			Canvas canvas = Get<Canvas>(t.gameObject);
+			CanvasGroup group = Get<CanvasGroup>(t.gameObject);
+			return (canvas != null && !canvas.enabled) || (group != null && group.enabled && group.alpha <= 0f);
+		}
+
+		public static GameObject Find(string path)
+		{
+			path = path.Trim().Trim('/');
+			GameObject found = null;
+			int best = 0;
+			foreach (Transform root in Roots())
+			{
+				var all = new List<Transform>();
+				Collect(root, all);
+				foreach (Transform t in all)
+				{
+					string full = PathOf(t);
+					int score = full == path ? 2 : full.EndsWith("/" + path) ? 1 : 0;
+					if (score > 0 && t.gameObject.activeInHierarchy) score += 2;
+					if (score > best) { best = score; found = t.gameObject; }
+				}
+			}
+			return found;
+		}
+
+		static void Collect(Transform t, List<Transform> all)
+		{
+			all.Add(t);
+			for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), all);
+		}
+
+		static Vector2 ScreenPoint(GameObject go)
+		{
+			if (!(go.transform is RectTransform rt)) return go.transform.position;
+			var c = new Vector3[4];
+			rt.GetWorldCorners(c);
+			return (c[0] + c[2]) / 2f;
+		}
+
+		public static bool Click(string path)
+		{
+			GameObject go = Find(path);
+			if (go == null || !go.activeInHierarchy) return false;
+			EventSystem es = EventSystem.current;
+			var e = new PointerEventData(es) { position = ScreenPoint(go) };
+			Input.SetMouse(e.position);
+
+			// The pointer moves onto the object: exits from what it leaves, enters into what it reaches.
+			var chain = new List<GameObject>();
+			for (Transform t = go.transform; t != null; t = t.parent) chain.Add(t.gameObject);
+			foreach (GameObject old in hovered.Where(h => h != null && !chain.Contains(h)).ToList()) Execute<IPointerExitHandler>(old, h => h.OnPointerExit(e));
+			foreach (GameObject now in chain.Where(c => !hovered.Contains(c)).ToList()) Execute<IPointerEnterHandler>(now, h => h.OnPointerEnter(e));
+			hovered = chain;
+
+			GameObject selectable = Handler<ISelectHandler>(go);
+			if (es != null && selectable != es.currentSelectedGameObject) es.SetSelectedGameObject(null, e);
+			GameObject press = Handler<IPointerDownHandler>(go);
+			Execute<IPointerDownHandler>(press, h => h.OnPointerDown(e));
+			GameObject click = Handler<IPointerClickHandler>(go);
+			press ??= click;
+			Execute<IPointerUpHandler>(press, h => h.OnPointerUp(e));
+			if (click != null && !go.activeInHierarchy) click = null;
+			Execute<IPointerClickHandler>(click, h => h.OnPointerClick(e));
+
+			GameObject target = click ?? press;
+			if (target == null) return false;
+			Selectable s = Get<Selectable>(target);
+			return s == null || (s.IsActive() && s.IsInteractable());
+		}
+
+		public static string Print()
+		{
+			var canvases = Canvas.Fit()
+				.Where(c => c.enabled && c.gameObject.activeInHierarchy)
+				.Where(c => c.overrideSorting || !UnderCanvas(c.transform))
+				.ToList();
+			var sb = new StringBuilder();
+			var consumed = new HashSet<Transform>();
+			foreach (Canvas c in canvases.OrderBy(c => c.sortingOrder))
+			{
+				bool hidden = false;
+				for (Transform t = c.transform; t != null; t = t.parent) hidden |= Hidden(t);
+				if (hidden) continue;
+				sb.Append(PathOf(c.transform)).Append(" (canvas ").Append(c.sortingOrder).Append(")\n");
+				for (int i = 0; i < c.transform.childCount; i++) PrintNode(c.transform.GetChild(i), 1, "", sb, consumed, canvases);
+			}
+			return sb.ToString();
+		}
+
+		static void PrintNode(Transform t, int depth, string prefix, StringBuilder sb, HashSet<Transform> consumed, List<Canvas> canvases)
+		{
+			if (!t.gameObject.activeSelf || Hidden(t)) return;
+			Canvas canvas = Get<Canvas>(t.gameObject);
+			if (canvas != null && canvases.Contains(canvas)) return;
+			string name = prefix + t.name, shows = Shows(t, consumed);
+			if (shows != null)
+			{
+				sb.Append(' ', 2 * depth).Append(name).Append(shows).Append('\n');
+				depth++;
+				name = null;
+			}
+			for (int i = 0; i < t.childCount; i++) PrintNode(t.GetChild(i), depth, name == null ? "" : name + "/", sb, consumed, canvases);
+		}
+
+		static string Shows(Transform t, HashSet<Transform> consumed)
+		{
+			var sb = new StringBuilder();
+			foreach (Selectable s in All<Selectable>(t.gameObject))
+			{
+				string what = s switch
+				{
+					Button _ => "Button",
+					Toggle toggle => "Toggle " + (toggle.isOn ? "on" : "off"),
+					Slider slider => "Slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture),
+					TMP_InputField field => "InputField \"" + field.text + "\"",
+					TMP_Dropdown dropdown => "Dropdown \"" + (dropdown.captionText != null ? Plain(dropdown.captionText.text) : "") + "\"",
+					_ => null,
+				};
+				if (what == null) continue;
+				sb.Append(" [").Append(what).Append(s.enabled && s.IsInteractable() ? "]" : " (disabled)]");
+				// A button or toggle shows its label inline; a field or dropdown already shows its text.
+				Fold(t, s is Button || s is Toggle ? sb : null, consumed);
+			}
+			string text = consumed.Contains(t) ? null : TextOf(t.gameObject);
+			if (text != null) sb.Append(" \"").Append(text).Append('"');
+			return sb.Length > 0 ? sb.ToString() : null;
+		}
+
+		static void Fold(Transform t, StringBuilder sb, HashSet<Transform> consumed)
+		{
+			for (int i = 0; i < t.childCount; i++)
+			{
+				Transform c = t.GetChild(i);
+				if (!c.gameObject.activeSelf || Hidden(c) || Get<Selectable>(c.gameObject) != null) continue;
+				string text = TextOf(c.gameObject);
+				if (text != null)
+				{
+					sb?.Append(" \"").Append(text).Append('"');
+					consumed.Add(c);
+				}
+				Fold(c, sb, consumed);
+			}
+		}
+
+		static string TextOf(GameObject go)
+		{
+			foreach (Graphic g in All<Graphic>(go))
+			{
+				string text = g is TMP_Text tmp ? tmp.text : g is Text txt ? txt.text : null;
+				if (text == null || !g.enabled || g.color.a <= 0f) continue;
+				CanvasRenderer r = Get<CanvasRenderer>(go);
+				if (r != null && r.GetAlpha() <= 0f) continue;
+				text = Plain(text);
+				if (text.Length > 0) return text;
+			}
+			return null;
+		}
+
+		// The text as it reads: tags dropped, line breaks shown as " / ".
+		static string Plain(string text)
+		{
+			text = Regex.Replace(text ?? "", @"<br>|\r?\n", " / ");
+			text = Regex.Replace(text, "<[^<>]*>", "");
+			return Regex.Replace(text, @"\s+", " ").Trim();
+		}
+	}
+}
