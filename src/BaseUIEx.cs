@@ -148,7 +148,7 @@ public class BaseUIEx : MonoBehaviour
 		// The pre-camp sorting order is captured only once per settlement camp: the -1 sentinel
 		// stops a second Show from overwriting it with an already raised order. ButtonCloseLeft
 		// restores this value and resets it to -1.
-		if (instance.game.camp.campMode == CampMode.Settlement && instance.gameObject.activeSelf && orderBeforeCamping == -1)
+		if (game.camp.campMode == CampMode.Settlement && instance.gameObject.activeSelf && orderBeforeCamping == -1)
 			orderBeforeCamping = instance.canvas.sortingOrder;
 		if (forcedOrder != -1)
 			instance.canvas.sortingOrder = forcedOrder;
@@ -237,7 +237,7 @@ public class BaseUIEx : MonoBehaviour
 				break;
 		}
 
-		if (instance.game.camp.IsCamping() && instance.game.camp.campMode == CampMode.Settlement)
+		if (game.camp.IsCamping() && game.camp.campMode == CampMode.Settlement)
 			instance.ShowRightSide(false);
 
 		if (openSettlement)
@@ -643,7 +643,7 @@ public class BaseUIEx : MonoBehaviour
 		{
 			// Closing the left side while camping in a settlement lowers the shared order by the
 			// 20 added in Show and restores the order saved before camping.
-			if (instance.game.camp.IsCamping() && instance.game.camp.campMode == CampMode.Settlement)
+			if (game.camp.IsCamping() && game.camp.campMode == CampMode.Settlement)
 			{
 				ShowRightSide(true);
 				DecreaseOrder(20);

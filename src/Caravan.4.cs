@@ -549,7 +549,7 @@ public partial class Caravan : MonoBehaviour
     {
         GameEvent gameEvent = Game.GetActiveEvent();
         if(gameEvent != null) {
-            gameEvent.eventUI.Show();
+            gameEvent.eventUI.Show(true);
         }
     }
 

@@ -653,7 +653,7 @@ public partial class Caravan : MonoBehaviour
 
 		Node.UpdateConditions();
 
-		if (InSettlement()) curNode.GenerateResources(change_stock: true);
+		if (InSettlement()) curNode.GenerateResources(true);
 
 		++daysWithoutEvent;
 		++daysWithoutCrewCombat;

@@ -31,6 +31,7 @@ public partial class Caravan : MonoBehaviour
 	float timeToNextNode;
 	float stopFlagMovingTime;
 	bool rangesDirty = true;
+	int settledMaxMove, settledMaxMarch;
 	int refreshFrame = -10;
 
 	public bool loaded;
@@ -191,10 +192,11 @@ public partial class Caravan : MonoBehaviour
 		InvalidateUI();
 	}
 
+	// After changes to the caravan the planned path stays only while it can still be planned.
 	public void InvalidatePath()
 	{
 		if (moving) return;
-		ClearPath();
+		if (!IsEmptyPath() && Node.GetPathMovePoints(movePath, 0) > GetMaxPlanningMovement()) ClearPath();
 		Node.CloseRadialUI();
 		InvalidateMovementRange();
 	}
@@ -249,28 +251,40 @@ public partial class Caravan : MonoBehaviour
 		bool created = virtualVagrus != null && virtualVagrus.IsInitialized();
 		int insight = GetProperty(Prop.Insight, false), authority = GetProperty(Prop.Authority, false);
 		int rf = GetProperty(Prop.Resourcefulness, false), maxrf = GetProperty(Prop.MaxResourcefulness, false);
+		InitialMix mix = new InitialMix(Initial.GetList(true));
 		CreationReset();
 		AddAvailableEnemies();
-		LoadFromInitial(new InitialMix(Initial.GetList(true)), !created);
-		if (created)
+		if (!created)
 		{
-			SetProperty(Prop.MaxResourcefulness, maxrf);
-			SetProperty(Prop.Resourcefulness, rf);
-			SetProperty(Prop.Authority, authority);
-			SetProperty(Prop.Insight, insight);
+			// As the creation screen sets them.
+			maxrf = rf = mix.resourcefulness;
+			authority = mix.authority;
+			insight = mix.insight;
+			game.leader.perks.RemoveAll();
+			foreach (PerkLevel perkLevel in mix.leaderperks) game.leader.perks.AddBase(perkLevel.perk, perkLevel.level, false, false);
 		}
+		SetProperty(Prop.MaxResourcefulness, maxrf);
+		SetProperty(Prop.Resourcefulness, rf);
+		SetProperty(Prop.Authority, authority);
+		SetProperty(Prop.Insight, insight);
+		// The initials give the camp statuses the caravan starts with.
+		if (mix.morale != 0) SetProperty(Prop.Morale, 0);
+		if (mix.nutrition != 0) SetProperty(Prop.Nutrition, 0);
+		if (mix.obedience != 0) SetProperty(Prop.Obedience, 0);
+		if (mix.vigor != 0) SetProperty(Prop.Vigor, 0);
+		LoadFromInitial(mix, false);
 		shouldStartFirstTutorial = Game.IsVanilla();
 		Node start = Node.FindByName("NodeSTARTING");
 		if (!start) Game.Exception("Starting node NodeSTARTING not found");
 		PlaceAtNode(start);
-		RefreshMovementPoints(false, false);
+		UpdateMaxMovements(true);
 		Property.UpdateStatuses(DependencyScope.Always);
 		Property.ClampAll();
 	}
 
 	/// <summary>
-	/// Adds what an initial mix gives: stats, leader perks, crew, money, goods, items, gear,
-	/// equipment and reputations.
+	/// Adds what an initial mix gives, as bonuses: leader stats and perks, crew, money, camp
+	/// statuses, goods, items, gear, equipment and reputations.
 	/// </summary>
 	public void LoadFromInitial(InitialMix mix, bool leaderStats = true)
 	{
@@ -311,6 +325,10 @@ public partial class Caravan : MonoBehaviour
 		InvalidateUI();
 	}
 
+	/// <summary>
+	/// Before a loaded save is applied the caravan may stand nowhere yet; loading then places it
+	/// through TeleportToNode.
+	/// </summary>
 	public void StartGame(bool newgame)
 	{
 		if (!comitatusFig)
@@ -321,20 +339,28 @@ public partial class Caravan : MonoBehaviour
 		UpdateFlag();
 		// The prologue shows the flag once its movement tutorial starts.
 		ShowFlag(!(newgame && Game.IsPrologueTutorial()));
-		comitatusTargetPosition = curNode.transform.position;
-		UpdatePosition(true);
-		game.map.SetCameraPosition(comitatusTargetPosition, true);
 		regionMusic.Reset();
 		hackLines.Clear();
-		ClearPath();
-		SetTargetNode(null, true);
+		movePath.Clear();
+		savedMovePath.Clear();
+		moving = false;
 		if (!Game.IsPrologueTutorial())
 		{
 			OpenCalendarUI();
 			OpenMiniCaravanUI();
 		}
-		curNode.BuildHFChances(false);
-		PullExploreEvent();
+		if (curNode)
+		{
+			comitatusTargetPosition = curNode.transform.position;
+			UpdatePosition(true);
+			game.map.SetCameraPosition(comitatusTargetPosition, true);
+			SetTargetNode(null, true);
+			if (newgame)
+			{
+				curNode.BuildHFChances(false);
+				PullExploreEvent();
+			}
+		}
 		InvalidateUI();
 	}
 
@@ -343,6 +369,18 @@ public partial class Caravan : MonoBehaviour
 	#endregion
 
 	#region Properties
+	public PropInstance FindProperty(string name) => FindProperty(String.ParseEnum<Prop>(name, Prop.None));
+
+	// Impacts name the caravan properties, consumptions shortened to "Cons".
+	static Prop ToProp(ImpactProperty impact)
+	{
+		string name = impact.ToString();
+		return String.ParseEnum<Prop>(name.EndsWith("Cons") ? name + "umption" : name, Prop.None);
+	}
+
+	public int GetProperty(ImpactProperty impact) => GetProperty(ToProp(impact));
+	public void SetProperty(ImpactProperty impact, int value) => SetProperty(ToProp(impact), value);
+
 	public PropInstance FindProperty(Prop prop)
 	{
 		PropInstance instance;
@@ -591,17 +629,18 @@ public partial class Caravan : MonoBehaviour
 	#endregion
 
 	#region Characters
-	public void RemoveCharacter(Character character)
+	// False when the character was not in the caravan.
+	public bool RemoveCharacter(Character character)
 	{
-		if (!character) return;
+		if (!character) return false;
 		heroselects.RemoveAll(g => g.character == character);
-		characters.RemoveAll(g => g.character == character);
-		enemies.RemoveAll(g => g.character == character);
+		if (characters.RemoveAll(g => g.character == character) + enemies.RemoveAll(g => g.character == character) == 0) return false;
 		role.RemoveCharacter(character);
 		character.SetGameCharacter(null);
 		CollectStatusesWithEffects();
 		InvalidateUI();
 		Property.ClampAll();
+		return true;
 	}
 
 	public void RemoveAllCharacter()
@@ -658,10 +697,11 @@ public partial class Caravan : MonoBehaviour
 
 	public BeastType GetBeastType() => beastType;
 
-	public void SetBeastType(BeastType type)
+	public void SetBeastType(BeastType type, bool autoUnmount = true, bool log = true)
 	{
+		if (log && type != beastType) Console.Debug("Beast type " + beastType + " -> " + type);
 		beastType = type;
-		cargo.UpdateSize(true);
+		cargo.UpdateSize(autoUnmount);
 		InvalidateMovementRange();
 		Property.InvalidateCache();
 	}
@@ -846,28 +886,38 @@ public partial class Caravan : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A new day's points. allowOverflow puts a full day on top of what is left; otherwise the
-	/// points are filled to the maximum, and preferPortion keeps an overflow gained before.
+	/// Settles the day's points against the current maxima, after they may have changed: the
+	/// points left stay as they are, or with preferPortion keep their share of the maximum; without
+	/// allowOverflow no more than the maximum is left.
 	/// </summary>
-	public void RefreshMovementPoints(bool preferPortion = true, bool allowOverflow = false)
+	public void RefreshMovementPoints(bool preferPortion = false, bool allowOverflow = false)
 	{
-		if (allowOverflow)
-		{
-			SetProperty(Prop.Move, GetMove());
-			SetProperty(Prop.March, GetMarch());
-		}
-		else
-		{
-			SetProperty(Prop.Move, preferPortion ? Mathf.Max(0, CountOf(Prop.Move)) : 0);
-			SetProperty(Prop.March, preferPortion ? Mathf.Max(0, CountOf(Prop.March)) : 0);
-		}
+		SettlePoints(Prop.Move, GetMaxMove(), ref settledMaxMove, preferPortion, allowOverflow);
+		SettlePoints(Prop.March, GetMaxMarch(), ref settledMaxMarch, preferPortion, allowOverflow);
 		InvalidateMovementRange();
 	}
 
+	void SettlePoints(Prop prop, int max, ref int settledMax, bool preferPortion, bool allowOverflow)
+	{
+		int spent = CountOf(prop);
+		if (preferPortion && settledMax > 0 && settledMax != max)
+			spent = Mathf.RoundToInt((settledMax + spent) * max / (float)settledMax) - max;
+		if (!allowOverflow) spent = Mathf.Min(spent, 0);
+		SetProperty(prop, spent);
+		settledMax = max;
+	}
+
+	// A new day fills the points to the maxima.
 	void UpdateMaxMovements(bool refill)
 	{
 		Property.InvalidateCache();
-		if (refill) RefreshMovementPoints(false, false);
+		if (refill)
+		{
+			SetProperty(Prop.Move, 0);
+			SetProperty(Prop.March, 0);
+		}
+		settledMaxMove = GetMaxMove();
+		settledMaxMarch = GetMaxMarch();
 		InvalidateMovementRange();
 	}
 
@@ -926,9 +976,9 @@ public partial class Caravan : MonoBehaviour
 	{
 		int at = savedMovePath.IndexOf(curNode);
 		if (at < 0 || at == savedMovePath.Count - 1) return;
-		Node last = savedMovePath[savedMovePath.Count - 1];
+		List<Node> rest = savedMovePath.GetRange(at, savedMovePath.Count - at);
 		savedMovePath.Clear();
-		last.Click();
+		rest[rest.Count - 1].Click(rest, false);
 		StartMoving();
 	}
 
@@ -966,6 +1016,8 @@ public partial class Caravan : MonoBehaviour
 	// With no node the target is where the caravan stands, whose options then show.
 	void SetTargetNode(Node node, bool updateRange = false)
 	{
+		// A trip ended before its target drops the target's arrival action.
+		if (!node && targetNode && targetNode != curNode) targetNode.ScheduledAction = null;
 		targetNode = node ? node : curNode;
 		if (updateRange) UpdateMovementRange();
 	}
@@ -982,11 +1034,18 @@ public partial class Caravan : MonoBehaviour
 		InvalidateUI();
 	}
 
+	// The road just taken is no longer part of the planned path.
 	void SetCurNode(Node node)
 	{
 		bool firstVisit = !node.visited;
-		if (curNode && curNode != node) curNode.MarkAsPath(false);
+		if (curNode && curNode != node)
+		{
+			curNode.MarkAsPath(false);
+			Line line = Node.FindLineByNodes(curNode, node);
+			if (line) line.MarkAsPath(false);
+		}
 		PlaceAtNode(node);
+		if (game.saveGame.IsLoading()) return;
 		if (firstVisit && node.IsPOI()) visitedPOICount++;
 		AddLocationToHistory(node);
 		if (node == targetNode || !moving) PullExploreEvent();
@@ -1059,13 +1118,15 @@ public partial class Caravan : MonoBehaviour
 	Vector3 GetPathBoundaryCenterPosition()
 	{
 		if (moving || movePath.Count == 0) return comitatusPosition;
-		Vector3 min = curNode.transform.position, max = min;
+		Vector3 p0 = curNode.transform.position;
+		float minX = p0.x, maxX = p0.x, minY = p0.y, maxY = p0.y;
 		foreach (Node node in movePath)
 		{
-			min = Vector3.Min(min, node.transform.position);
-			max = Vector3.Max(max, node.transform.position);
+			Vector3 p = node.transform.position;
+			minX = Mathf.Min(minX, p.x); maxX = Mathf.Max(maxX, p.x);
+			minY = Mathf.Min(minY, p.y); maxY = Mathf.Max(maxY, p.y);
 		}
-		return (min + max) / 2f;
+		return new Vector3((minX + maxX) / 2f, (minY + maxY) / 2f, p0.z);
 	}
 
 	// Region music plays again once the loop delay after the last play is over.

@@ -595,7 +595,7 @@ public partial class Caravan : MonoBehaviour
         OpenCaravanUI(openSettlement, menuType, fromConsole, true, -1);
         // The throw-out screen can only start once the caravan UI exists, because OpenThrowOut
         // opens the cargo menu and calls cargoUI.StartThrowOut.
-        if (cargo.throwOutMode) OpenThrowOut();
+        if (cargo.needThrowOut) { OpenThrowOut(); cargo.ClearThrowOut(); }
         // The tutorial autosave is written on every delayed open until Tutorial.status.save119 is
         // set; this method never sets that flag.
         if (!Tutorial.status.save119) game.saveGame.Save(Tutorial.autosaveTutorialCaravanUI);

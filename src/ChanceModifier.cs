@@ -37,7 +37,7 @@ public class ChanceModifier
     public BackgroundType backgroundType;
     public AmbitionType ambitionType;
     public CallingType callingType;
-    public Prop prop = null;
+    public Prop prop = Prop.None;
 
     public ChanceModifier(ChanceMod chancemod, bool multiply, Perk perk)
     {

@@ -55,6 +55,8 @@ public class Character : AirTableItem<Character>
 
 	[System.NonSerialized] public List<Skill> skills = new List<Skill>();
 	[System.NonSerialized] public LocalCharacter local;
+	// Picked in the combat deploy sheet.
+	[System.NonSerialized] public bool selected;
 
 	GameCharacter gchar;
 	List<Container> _ccLoot;
@@ -65,6 +67,8 @@ public class Character : AirTableItem<Character>
 
 	// Containers load after characters, so they are looked up on first use.
 	public List<Container> ccLoot => _ccLoot ??= Container.FindAllByUID(ccLootIds);
+
+	public void Select(bool select) => selected = select;
 
 	public override void RunAfterSync(string jsonData)
 	{

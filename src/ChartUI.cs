@@ -780,7 +780,7 @@ public class ChartUI : MonoBehaviour {
 
 	void BuildChartRegions(){
 		foreach(Region region in Region.GetPool()){
-			if(region.poiLevel != POILevel.Default) {
+			if(region.poiLevel != POILevel.None) {
 				ChartRegion chartRegion = new ChartRegion();
 
 				GameObject go = Instantiate(regionTextPrefab) as GameObject;

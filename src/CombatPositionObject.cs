@@ -957,7 +957,7 @@ public class CombatPositionObject : MonoBehaviour
         }
     }
 
-    public void SetHealthBarToValue(int value)
+    public void SetHealthBarToValue(float value)
     {
         CombatCharacter cchar = heroCombat.GetCharacterAtPosition(myCpos);
         if (cchar != null)

@@ -13,7 +13,7 @@ public partial class CombatUI : MonoBehaviour {
 	//===========================================================================
 	private void UpdateStatSide(UIClosedSide uiSide, CombatCharacter cchar, CombatCharacter ochar, Character depchar = null) {
 		//-----------------------------------------
-		bool skipTurnVisible = heroCombat.IsEnabledSkipTurn() && ((IsPlayerControlSide(uiSide, cchar)) || (Game.IsTest() && heroCombat.autofight.fight == false)) && (cchar == heroCombat.stepChar) && !heroCombat.IsEvading;
+		bool skipTurnVisible = heroCombat.IsEnabledSkipTurn() && ((IsPlayerControlSide(uiSide, cchar)) || (Game.IsTest() && heroCombat.autofight.fight == FightMode.BothPlayer)) && (cchar == heroCombat.stepChar) && !heroCombat.IsEvading;
 		//-----------------------------------------
 		if (uiSide.newFrame != null && uiSide.newEnemyFrame != null) {
 			if (cchar == null || heroCombat.IsPlayerCharacter(cchar)) {

@@ -313,7 +313,7 @@ public partial class CombatUI : MonoBehaviour
         //       Also does not count injury lasting for more than combat
         firstCharId = 0;
         this.deployCharacters.Clear();
-        foreach (GameCharacter gCharacter in game.caravan.GetCharacters(nonFighting:true, mercs:true))
+        foreach (GameCharacter gCharacter in game.caravan.GetCharacters(true, true))
             this.deployCharacters.Add(gCharacter.character);
         // Sort weights: 1000 when there is no GameCharacter, +1 severely wounded, +2 mortally
         // wounded, +4 non-fighting hireling. Lower weights come first. A mortally wounded hireling

@@ -4123,9 +4123,9 @@ public class CrewCombat
 		}
 		else
 		{
-			if (enemyProp.RemoveCargo(goods, -_qty, virtualsearch: true))
+			if (enemyProp.RemoveCargo(goods, -_qty, simulate: true))
 			{
-				enemyProp.RemoveCargo(goods, -_qty, virtualsearch: false);
+				enemyProp.RemoveCargo(goods, -_qty, simulate: false);
 				resQty = -_qty;
 				resTorg = -cost;
 				game.caravan.cargo.ForceAdd(goods, -_qty);

@@ -290,14 +290,14 @@ public class EnemyProp {
 	/// <summary>
 	/// Returns false without adding when goods tests false.
 	/// </summary>
-	public bool AddCargo(Goods goods, int qty) {
+	public bool AddCargo(Goods goods, int qty = 1) {
 		if (!goods)
 			return false;
 		GoodsQty.Add(ref goodsList, goods, qty, 0);
 		return true;
 	}
 
-	public bool AddItem(Item item, int qty) {
+	public bool AddItem(Item item, int qty = 1) {
 		if (!item)
 			return false;
 		ItemQty.Add(ref itemList, item, qty, 0);

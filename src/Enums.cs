@@ -652,7 +652,9 @@ public enum POILevel
 	Level1 = 1,
 	Level2 = 2,
 	Level3 = 3,
-	Level4 = 4
+	Level4 = 4,
+	None = 5,
+	Unknown = 6
 }
 
 /// <summary>
@@ -686,7 +688,8 @@ public enum PassengerUse
 	AddReady = 3,
 	AddAssignedRemovePrepReady = 4,
 	AddAssignedRemoveReady = 5,
-	AddPrepReadyRemoveReady = 6
+	AddPrepReadyRemoveReady = 6,
+	NoPass = 7
 }
 
 /// <summary>

@@ -56,6 +56,12 @@ public class Equipment : AirTableItem<Equipment>
 
 	public Sprite GetIcon() => sprite;
 
+	public bool HasMatchingCategory(List<EquipmentCategory> filter)
+	{
+		foreach (EquipmentCategory category in categories) if (filter.Contains(category)) return true;
+		return false;
+	}
+
 	// Granted perks count on the leader as effect levels: 1 each, 2 for the level-2 list
 	public void AddGrantedPerks()
 	{

@@ -16,6 +16,7 @@ public class Faction : AirTableItem<Faction>
 	public string name;
 	public string title;
 	public string description;
+	public string unitType;                 // the kind of troops met in its crew combats
 	public string assetref;
 	public string icon;
 	public string flag;
@@ -68,6 +69,7 @@ public class Faction : AirTableItem<Faction>
 	public string GetName(bool internalName) => internalName ? name : GetTitle();
 	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;
 	public string GetDescription() => description;
+	public string GetUnitType() => unitType;
 	public int GetOrder() => order;
 	public override bool IsAvailable() => available;
 

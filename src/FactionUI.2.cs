@@ -141,7 +141,7 @@ public class PerkPerkEntryUI
 		{
 			button.RefreshTooltipText();
 			if(!finished)
-				if(string.IsNullOrEmpty(tooltip) && button.GetStatus() == PerkButtonStatus.Inactive)
+				if(string.IsNullOrEmpty(tooltip) && button.GetStatus() == PerkButtonStatus.InactiveEmpty)
 				{
 					// not initialized
 					tooltip = button.TooltipDescription;

@@ -16,7 +16,7 @@ using System.Reflection;
 using Vagrus;
 using Vagrus.Data;
 
-public class Game : MonoBehaviour
+public partial class Game : MonoBehaviour
 {
     // Important global production stuff do not touch
     public static string version = "0725F";

@@ -359,7 +359,7 @@ public class CompanionCircle : MonoBehaviour
         State = state;
     }
 
-    public void AddTooltip (Tooltip tooltip, string page, string link, string text, GameObject parent, bool fix)
+    public void AddTooltip (Tooltip tooltip, string page, string link, string text, GameObject parent, bool fix = false)
     {
         tooltip.AddLink(page, link, text, parent, TooltipRect, fix);
         tooltip.AddLink(page, link + "statButton", Tooltip.GetDescription("CharacterInfoButton"), parent, statsButton.gameObject, fix);

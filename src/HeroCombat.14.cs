@@ -69,7 +69,7 @@ public partial class HeroCombat : MonoBehaviour
                         {
                             foreach (Skill skill in simAttacker.gchar.GetSkillsForCChar(cc.prowess))
                             {
-                                CombatPosition[] availablePositionsForSkill = heroCombat.GetAvailablePositionsForSkill(simAttacker, skill);
+                                var availablePositionsForSkill = heroCombat.GetAvailablePositionsForSkill(simAttacker, skill);
                                 foreach (var t in availablePositionsForSkill)
                                 {
                                     if (t == heroCombat.GetCharacterPosition(cc))
@@ -90,7 +90,7 @@ public partial class HeroCombat : MonoBehaviour
                                 {
                                     foreach (Skill skill in simAttacker.gchar.GetSkillsForCChar(cc.prowess))
                                     {
-                                        CombatPosition[] availablePositionsForSkill = heroCombat.GetAvailablePositionsForSkill(simAttacker, skill);
+                                        var availablePositionsForSkill = heroCombat.GetAvailablePositionsForSkill(simAttacker, skill);
                                         foreach (var t in availablePositionsForSkill)
                                         {
                                             if (t == heroCombat.GetCharacterPosition(cc))

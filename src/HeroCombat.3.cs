@@ -1087,7 +1087,7 @@ public partial class HeroCombat : MonoBehaviour
         cchar.AddPower(powerGain);
         this.maxEmpowerUsage--;
         this.ResourcefulnessCombatLog("Empower", cchar, CombatTweak.EmpowerResourceFulnessCost);
-        this.AddTextDecale(cchar, DecaleType.Digit, (float)powerGain, DigitColor.PowerPlus, 0f, false);
+        this.AddTextDecale(cchar, DecaleType.Digit, powerGain, DigitColor.PowerPlus, 0f, false);
     }
 
     private void UseInspire(CombatCharacter cchar)

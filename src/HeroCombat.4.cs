@@ -508,10 +508,10 @@ public partial class HeroCombat : MonoBehaviour
 
 			CheckEndOfCombat();
 
-			combatUI.UpdateInitiative();
+			if (!simulate) combatUI.UpdateInitiative();
 
 			iniCharacters.RemoveAt(0);
-			combatUI.RemoveCharacterInitiativeIcons(stepChar);
+			if (!simulate) combatUI.RemoveCharacterInitiativeIcons(stepChar);
 
 			// A locked turn that turns out inactive ends the lock. The loop stops instead of
 			// searching on.

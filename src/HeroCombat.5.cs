@@ -599,7 +599,7 @@ public partial class HeroCombat : MonoBehaviour {
 	public void PrepareBeginCombat() {
         this.status = CombatStatus.PrepareBeginCombat;
         game.ShowCombatLoadingScreen();
-        if (Game.IsNeedLoadSounds()) StartCoroutine(LoadSounds(LoadSoundsFinished));
+        if (Game.IsNeedLoadSounds()) StartCoroutine(InitAudioSources(LoadSoundsFinished));
         else LoadSoundsFinished();
     }
 

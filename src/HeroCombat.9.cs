@@ -280,7 +280,7 @@ public partial class HeroCombat : MonoBehaviour {
       this.SetSelectChar((CombatCharacter) null, true);
     }
     if (!this.simulate) {
-      this.UpdateAvailablePositionsForSkill(skill, (CombatCharacter) null);
+      this.UpdateAvailablePositionsForSkill(skill, null);
       // Tries the last hostile target, then the last friendly one, and only then auto-targets, so
       // reselecting a skill keeps the previous aim where still valid.
       if (this.lastClickedPositionHostile != null && this.lastClickedPositionHostile.availByType)

@@ -91,7 +91,7 @@ public class MarketProduct
 		switch (category)
 		{
 			case MarketCategory.Cargo:
-			case MarketCategory.Faction: return Game.game.caravan.cargo.IsAvailableSlotsForGoods(goods);
+			case MarketCategory.Faction: return Game.game.caravan.cargo.IsAvailableSlotsForGoods(goods, 1);
 			case MarketCategory.Equipment: return true;
 		}
 		return true;

@@ -757,7 +757,7 @@ public partial class Node : MonoBehaviour
 
             PassengerUse passUse = mTask.GetPassengerUse();
 
-            if (passUse != PassengerUse.Unknown)
+            if (passUse != PassengerUse.NoPass)
             {
                 recommendedPassTarget = mTask.GeneratePassengersTarget(passenger, taskLevel);
 

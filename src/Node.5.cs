@@ -199,7 +199,7 @@ public partial class Node : MonoBehaviour
                                 }
                                 break;
                             case TaskType.Exploration:
-                                if (GenerateExplorationTask(ref potentialExplorationTasks, faction, minLevel, maxLevel, ref explorationTaskChance, ref totalChance))
+                                if (GenerateExplorationTask(ref potentialExplorationTasks, faction, minLevel, maxLevel, ref explorationTaskChance, ref totalChance, 0))
                                 {
                                     explorationTaskChance -= taskChanceForTask;
                                     totalChance -= taskChanceForTask;
@@ -784,7 +784,7 @@ public partial class Node : MonoBehaviour
         SpriteRenderer spriteRendererShadow = shadowNode ? shadowNode.GetComponent<SpriteRenderer>() : null;
 
         game.caravan.UpdateRouteColor(
-            spriteRenderer, spriteRendererShadow, activePath, partOfPath, movDistanceOnPath, insidePlanningRange, insideMarchMovementRange, insideMovementRange, seen, this);
+            spriteRenderer, spriteRendererShadow, activePath, partOfPath, movDistanceOnPath, insidePlanningRange, insideMarchMovementRange, insideMovementRange, seen, this, null);
     }
 
     void Update()

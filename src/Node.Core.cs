@@ -64,8 +64,7 @@ public partial class Node : MonoBehaviour
     #endregion
 
     #region State
-    public bool visited;
-    bool seen, marked;
+    public bool visited, seen, marked;
     public bool activePath;
     bool partOfPath;
     int movDistanceOnPath;
@@ -73,17 +72,18 @@ public partial class Node : MonoBehaviour
     int unrest;
     SettlementType settlementOverride;
     POIType poiOverride;
-    int contrabandOverride, slaveryOverride, mansiolevelOverride;
+    public int contrabandOverride, slaveryOverride, mansiolevelOverride;
     List<MarketProduct> products = new List<MarketProduct>();
     List<LastMarket> lastMarketList = new List<LastMarket>();
     List<TaskInstance> taskInstances = new List<TaskInstance>();
     List<Passenger> passengers = new List<Passenger>();
-    List<Rumor> rumors = new List<Rumor>();
-    List<ConditionEntry> conditionHistory = new List<ConditionEntry>();
-    List<BeastType> mansioBeasts = new List<BeastType>();
-    List<TaskGenerateDay> taskGenerateDays = new List<TaskGenerateDay>();
-    List<OfferGenerateDay> offerGenerateDays = new List<OfferGenerateDay>();
-    int marketGenerateDay, rumorGenerateDay, passengerGenerateDay, mansioGenerateDay, chanceGenerateDay, conditionGenerateDay;
+    public List<Rumor> rumors = new List<Rumor>();
+    public List<ConditionEntry> conditionHistory = new List<ConditionEntry>();
+    public List<BeastType> mansioBeasts = new List<BeastType>();
+    public List<TaskGenerateDay> taskGenerateDays = new List<TaskGenerateDay>();
+    public List<OfferGenerateDay> offerGenerateDays = new List<OfferGenerateDay>();
+    int marketGenerateDay, rumorGenerateDay, passengerGenerateDay, mansioGenerateDay, chanceGenerateDay;
+    public int conditionGenerateDay;
     int lastKnownMarketPriceDay;
     HFNodeChance huntingChance, foragingChance;
     #endregion
@@ -302,8 +302,9 @@ public partial class Node : MonoBehaviour
         node.seen = save.seen;
         node.marked = save.marked;
         node.unrest = save.unrest;
-        node.settlementOverride = save.settlementOverride;
-        node.poiOverride = save.poiOverride;
+        // The types as saved, reset markers included, differ from the record's only by an override.
+        node.settlementOverride = save.settlementType != node.settlement ? save.settlementType : SettlementType.None;
+        node.poiOverride = save.poiType != node.poi ? save.poiType : POIType.None;
         node.contrabandOverride = save.contrabandOverride;
         node.slaveryOverride = save.slaveryOverride;
         node.mansiolevelOverride = save.mansiolevelOverride;
@@ -439,7 +440,7 @@ public partial class Node : MonoBehaviour
     {
         List<Node> nodes = new List<Node>();
         Dictionary<Node, Node> back;
-        foreach (KeyValuePair<Node, int> pair in GetCosts(this, maxRange >= int.MaxValue ? int.MaxValue : Mathf.FloorToInt(maxRange), false, out back))
+        foreach (KeyValuePair<Node, int> pair in GetCosts(this, maxRange >= int.MaxValue ? int.MaxValue : (int)maxRange, false, out back))
         {
             Node node = pair.Key;
             if (pair.Value < minRange || node == this && !withThis) continue;
@@ -465,7 +466,7 @@ public partial class Node : MonoBehaviour
     public float GetAngle(Node from, Vector3 axis)
     {
         Vector3 d = transform.position - from.transform.position;
-        float angle = (Mathf.Atan2(d.y, d.x) - Mathf.Atan2(axis.y, axis.x)) * Mathf.Rad2Deg;
+        float angle = (float)((Math.Atan2(d.y, d.x) - Math.Atan2(axis.y, axis.x)) * 180.0 / Math.PI);
         return angle < 0 ? angle + 360f : angle;
     }
     public List<Region> GetRegions() => regions;

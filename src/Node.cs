@@ -184,7 +184,7 @@ public partial class Node : MonoBehaviour
     /// </summary>
     public POILevel GetPOILevel(bool returnDefault = false)
     {
-        if(poiLevel != POILevel.Default)
+        if(poiLevel != POILevel.Unknown)
         return poiLevel;
 
         switch(GetSettlementType())

@@ -194,6 +194,11 @@ public class Passenger : AirTableItem<Passenger>
 	public int GetDistance() => distance;
 	public int GetPayment() => payment;
 	public int GetTip() => tip;
+	public int GetTipMinRate() { GetTipRates(out int min, out _); return min; }
+	public int GetTipMaxRate() { GetTipRates(out _, out int max); return max; }
+
+	// The tip's percent range for this fare; the rolled tip itself is the one of Randomize.
+	void GetTipRates(out int min, out int max) => PassengerTweak.GetTip(payment, defaultConsumption, distance, out min, out max);
 	public int GetPickDayStamp() => pickDayStamp;
 	public int GetExpireDayStamp() => expireDayStamp;
 	public int GetNextAvailDayStamp() => nextAvailDayStamp;

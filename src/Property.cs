@@ -78,6 +78,9 @@ public class Property : AirTableItem<Property>
 	}
 
 	public override string GetName() => name;
+
+	// Maxima load before the properties they bound, so a loaded value is not clamped to a stale max.
+	public int GetLoadOrder() => isMax ? 0 : 1;
 	public override string GetTitle() => GetTitle(false);
 	public string GetTitle(bool plural) => plural && titlePlural.Length > 0 ? titlePlural : (title.Length > 0 ? title : name);
 	public string GetDescription() => description;

@@ -175,8 +175,6 @@ public class Skill : AirTableItem<Skill>
 	public static Skill GetMoveForward() => FindByName("Move Forward");
 	public static Skill GetMoveBackward() => FindByName("Move Backward");
 
-	public static Skill FindSpecialByIndex(Game.SpecialSkillIndex index) => FindByName(index.ToString());
-
 	public static bool IsSameSkill(Skill a, Skill b) => a && b && a.GetAssetID() == b.GetAssetID();
 
 	public static void SortSkillsByAnimID(ref List<Skill> skills) => skills.Sort((a, b) => a.anim.CompareTo(b.anim));

@@ -531,7 +531,7 @@ public static class String {
 
     }
 
-    public static string Sign(int val, bool noZeroSign = true) {
+    public static string Sign(this int val, bool noZeroSign = true) {
         // Zero prints unsigned by default. Passing noZeroSign=false gives "+0".
         if (val == 0 && noZeroSign) return "0";
         return val < 0 ? val.ToString() : "+" + val.ToString();

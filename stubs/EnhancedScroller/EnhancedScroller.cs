@@ -3,11 +3,12 @@
 // cell views only for the cells in view, recycling the others.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace EnhancedUI.EnhancedScroller
 {
-    public class EnhancedScroller : MonoBehaviour
+    public class EnhancedScroller : MonoBehaviour, IBeginDragHandler, IEndDragHandler
     {
         public IEnhancedScrollerDelegate Delegate { get; set; }
 
@@ -19,7 +20,7 @@ namespace EnhancedUI.EnhancedScroller
         // How far the content can scroll: its size beyond the view.
         public float ScrollSize => Mathf.Max(0f, _contentSize - ViewSize);
 
-        private float ViewSize => ScrollRect.viewRect.rect.height;
+        private float ViewSize => (ScrollRect.viewport != null ? ScrollRect.viewport : (RectTransform)ScrollRect.transform).rect.height;
 
         private readonly List<float> _offsets = new List<float>();
         private readonly List<float> _sizes = new List<float>();
@@ -34,9 +35,9 @@ namespace EnhancedUI.EnhancedScroller
             _scrollRect.onValueChanged.AddListener(OnScrolled);
         }
 
-        public void OnBeginDrag(UnityEngine.EventSystems.PointerEventData data) => IsDragging = true;
+        public void OnBeginDrag(PointerEventData data) => IsDragging = true;
 
-        public void OnEndDrag(UnityEngine.EventSystems.PointerEventData data) => IsDragging = false;
+        public void OnEndDrag(PointerEventData data) => IsDragging = false;
 
         /// <summary>
         /// Asks the delegate again for the cells and their sizes and rebuilds the view at

@@ -73,7 +73,19 @@ namespace UnityEngine
 		public static GUISkin skin { get; set; } = new GUISkin();
 
 		// Controls are numbered in the order OnGUI makes them, the same in every pass of a frame.
-		internal static void BeginPass() => lastId = 0;
+		internal static void BeginPass()
+		{
+			lastId = 0;
+			if (Event.current?.type == EventType.Repaint) { drawn.Clear(); drawnButtons.Clear(); }
+		}
+
+		// What the repaint pass drew, one line a control, for the host's screen print.
+		internal static readonly List<string> drawn = new List<string>();
+		internal static readonly Dictionary<string, Rect> drawnButtons = new Dictionary<string, Rect>();
+		static void Draw(string kind, string text)
+		{
+			if (Event.current?.type == EventType.Repaint && !string.IsNullOrEmpty(text)) drawn.Add(kind + text);
+		}
 		internal static void Reset()
 		{
 			enabled = true;
@@ -106,17 +118,25 @@ namespace UnityEngine
 
 		public static void SetNextControlName(string name) => nextName = name;
 		public static string GetNameOfFocusedControl() => names.TryGetValue(focus, out string n) ? n : "";
+		public static void FocusControl(string name)
+		{
+			focus = 0;
+			foreach (KeyValuePair<int, string> kv in names)
+				if (kv.Value == name) focus = kv.Key;
+		}
 
-		public static void Label(Rect position, string text) { }
-		public static void Label(Rect position, string text, GUIStyle style) { }
-		public static void Box(Rect position, string text) { }
-		public static void Box(Rect position, string text, GUIStyle style) { }
+		public static void Label(Rect position, string text) => Draw("", text);
+		public static void Label(Rect position, string text, GUIStyle style) => Draw("", text);
+		public static void Box(Rect position, string text) => Draw("", text);
+		public static void Box(Rect position, string text, GUIStyle style) => Draw("", text);
 
 		public static bool Button(Rect position, string text) => Button(position, text, skin.button);
 		public static bool Button(Rect position, Texture image) => Button(position, "", skin.button);
 		public static bool Button(Rect position, string text, GUIStyle style)
 		{
 			NextControl();
+			Draw("[Button] ", text);
+			if (Event.current?.type == EventType.Repaint && !string.IsNullOrEmpty(text)) drawnButtons[text] = position;
 			if (!Hit(position, EventType.MouseUp)) return false;
 			Event.current.Use();
 			return true;
@@ -130,6 +150,7 @@ namespace UnityEngine
 		{
 			int id = NextControl();
 			text ??= "";
+			Draw("[TextField] ", "\"" + text + "\"");
 			Event e = Event.current;
 			if (Hit(r, EventType.MouseDown))
 			{
@@ -170,6 +191,6 @@ namespace UnityEngine
 		public static void EndArea() { }
 		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
 		public static void EndScrollView() { }
-		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
+		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Label(default, text, style);
 	}
 }

@@ -68,7 +68,7 @@ namespace UnityEngine
 			readonly Type type;
 			public Defaults(IValueProvider inner, Type type) { this.inner = inner; this.type = type; }
 			public void SetValue(object target, object value) => inner.SetValue(target, value);
-			public object GetValue(object target) => inner.GetValue(target) ?? (type == typeof(string) ? "" : type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type, true));
+			public object GetValue(object target) => inner.GetValue(target) ?? (type == typeof(string) ? "" : type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Prefabs.New(type));
 		}
 	}
 }

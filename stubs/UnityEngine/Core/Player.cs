@@ -54,6 +54,7 @@ namespace UnityEngine
 				foreach (MonoBehaviour mb in list) if (Begin(mb)) Call(mb, Msg.FixedUpdate);
 			}
 			foreach (MonoBehaviour mb in list) if (Begin(mb)) Call(mb, Msg.Update);
+			Video.VideoPlayer.Advance();
 			RunInvokes();
 			foreach (Coroutine co in coroutines.ToArray())
 				if (!co.done && Ready(co)) Advance(co);
@@ -367,6 +368,8 @@ namespace UnityEngine
 		static void RunGUI(List<Event> events)
 		{
 			List<MonoBehaviour> gui = behaviours.FindAll(mb => mb.running && Message(mb, Msg.OnGUI) != null);
+			GUI.drawn.Clear();
+			GUI.drawnButtons.Clear();
 			if (gui.Count == 0) return;
 			events.Add(new Event { type = EventType.Repaint });
 			foreach (Event e in events)

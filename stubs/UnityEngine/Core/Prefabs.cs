@@ -62,7 +62,16 @@ namespace UnityEngine
 			{
 				if (owner is null) return null;
 				if (t == typeof(GameObject)) return owner.Find(name).gameObject;
-				if (typeof(Component).IsAssignableFrom(t)) return filling.Contains(t) ? null : owner.Find(name).GetComponent(t);
+				if (typeof(Component).IsAssignableFrom(t) && filling.Contains(t)) return null;
+				if (typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly != engine)
+				{
+					// The game's own script: a prefab part that is there but runs nothing until the code activates it.
+					bool made = !owner.kids.Exists(k => k.name == name);
+					GameObject part = owner.Find(name).gameObject;
+					if (made) part.SetActive(false);
+					return part.GetComponent(t);
+				}
+				if (typeof(Component).IsAssignableFrom(t)) return owner.Find(name).GetComponent(t);
 				return Resources.Blank(t, name);
 			}
 			object o = New(t);
@@ -125,7 +134,7 @@ namespace UnityEngine
 				bool all = t.Assembly == engine;
 				foreach (FieldInfo f in t.GetFields(Declared))
 				{
-					if (!all && !Serialized(f)) continue;
+					if (f.IsNotSerialized || (!all && !Serialized(f))) continue;
 					object v = Copy(f.GetValue(from), map, depth);
 					if (v != skip) f.SetValue(to, v);
 				}

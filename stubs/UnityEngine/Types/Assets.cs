@@ -41,7 +41,10 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		readonly Dictionary<string, object> properties = new Dictionary<string, object> { { "_Color", Color.white } };
+		readonly Dictionary<string, object> properties;
+
+		public Material() { properties = new Dictionary<string, object> { { "_Color", Color.white } }; }
+		public Material(Material source) { properties = new Dictionary<string, object>(source.properties); name = source.name; }
 
 		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 		public bool HasProperty(string name) => properties.ContainsKey(name);

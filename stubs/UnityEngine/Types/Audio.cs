@@ -56,8 +56,6 @@ namespace UnityEngine
 			startTime = Time.time;
 		}
 		public void Stop() { running = paused = false; startPos = 0f; }
-
-		void OnEnable() { if (playOnAwake && clipValue != null) Play(); }
 	}
 }
 
@@ -89,12 +87,12 @@ namespace UnityEngine.Audio
 
 	public class AudioMixerGroup : Object
 	{
-		public AudioMixer audioMixer { get; internal set; }
+		internal AudioMixer audioMixer;
 	}
 
 	public class AudioMixerSnapshot : Object
 	{
-		public AudioMixer audioMixer { get; internal set; }
-		public void TransitionTo(float timeToReach) => audioMixer.currentSnapshot = this;
+		internal AudioMixer audioMixer;
+		public void TransitionTo(float timeToReach) { if (audioMixer != null) audioMixer.currentSnapshot = this; }
 	}
 }

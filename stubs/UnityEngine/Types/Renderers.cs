@@ -4,8 +4,19 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		Material mat;
+		int matOwner;
 		public bool enabled { get; set; } = true;
-		public Material material { get => mat ??= new Material(); set => mat = value; }
+
+		// As in the engine, reading the material gives this renderer its own copy of the one it shares (a clone's too).
+		public Material material
+		{
+			get
+			{
+				if (mat == null || matOwner != GetInstanceID()) { mat = mat == null ? new Material() : new Material(mat) { name = mat.name + " (Instance)" }; matOwner = GetInstanceID(); }
+				return mat;
+			}
+			set { mat = value; matOwner = GetInstanceID(); }
+		}
 		public string sortingLayerName { get; set; } = "Default";
 		public int sortingOrder { get; set; }
 	}

@@ -30,25 +30,34 @@ namespace UnityEngine.Video
 		public void EnableAudioTrack(ushort trackIndex, bool enabled) => audioTracksEnabled[trackIndex] = enabled;
 		public void SetTargetAudioSource(ushort trackIndex, AudioSource source) => targetAudioSources[trackIndex] = source;
 
-		public void Prepare() { if (!prepared) preparing = true; }
-		public void Play() { Prepare(); playing = true; }
+		public void Prepare() { if (!prepared) { preparing = true; Tick(); } }
+		public void Play() { Prepare(); playing = true; Tick(); }
 		public void Stop() { preparing = prepared = playing = false; time = 0; }
 
-		void Update()
+		// The players being prepared or played; the player loop moves them on each frame, after the scripts' Update.
+		static readonly List<VideoPlayer> busy = new List<VideoPlayer>();
+		void Tick() { if (!busy.Contains(this)) busy.Add(this); }
+
+		internal static void Advance()
 		{
-			if (preparing)
+			busy.RemoveAll(v => !v || !(v.preparing || v.playing));
+			foreach (VideoPlayer v in busy.ToArray())
 			{
-				preparing = false;
-				prepared = true;
-				prepareCompleted?.Invoke(this);
-				return;
+				if (!v.enabled || !v.gameObject.activeInHierarchy) continue;
+				if (v.preparing)
+				{
+					v.preparing = false;
+					v.prepared = true;
+					v.prepareCompleted?.Invoke(v);
+					continue;
+				}
+				if (!v.playing) continue;
+				v.time += Time.deltaTime;
+				if (v.time < Length) continue;
+				if (v.isLooping) v.time %= Length;
+				else v.playing = false;
+				v.loopPointReached?.Invoke(v);
 			}
-			if (!playing) return;
-			time += Time.deltaTime;
-			if (time < Length) return;
-			if (isLooping) time %= Length;
-			else playing = false;
-			loopPointReached?.Invoke(this);
 		}
 	}
 }

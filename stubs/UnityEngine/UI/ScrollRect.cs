@@ -129,16 +129,13 @@ namespace UnityEngine.UI
 
 	public class GridLayoutGroup : LayoutGroup
 	{
-		public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
-
-		Constraint m_Constraint;
 		public int constraintCount { get; set; } = 2;
 		public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
 		public Vector2 spacing { get; set; }
 
 		void LateUpdate() => Arrange();
 
-		// Cells fill rows from the upper left corner.
+		// Cells fill rows of constraintCount columns (the fixed column count constraint) from the upper left corner.
 		internal void Arrange()
 		{
 			var rt = transform as RectTransform;
@@ -146,10 +143,7 @@ namespace UnityEngine.UI
 			var children = new System.Collections.Generic.List<RectTransform>();
 			for (int i = 0; i < rt.childCount; i++)
 				if (rt.GetChild(i) is RectTransform c && c.gameObject.activeSelf) children.Add(c);
-			int columns = m_Constraint == Constraint.FixedColumnCount ? constraintCount
-				: m_Constraint == Constraint.FixedRowCount ? Mathf.CeilToInt(children.Count / (float)Mathf.Max(1, constraintCount))
-				: (int)Mathf.Floor((rt.rect.width - padding.left - padding.right + spacing.x) / (cellSize.x + spacing.x));
-			columns = Mathf.Max(1, columns);
+			int columns = Mathf.Max(1, constraintCount);
 			for (int i = 0; i < children.Count; i++)
 			{
 				RectTransform c = children[i];

@@ -167,21 +167,22 @@ namespace UnityEngine.UI
 	{
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
 
-		float m_MinValue, m_MaxValue = 1f;
-		bool m_WholeNumbers;
 		protected float m_Value;
 		[NonSerialized] SliderEvent m_OnValueChanged;
 		public SliderEvent onValueChanged { get => m_OnValueChanged ??= new SliderEvent(); set => m_OnValueChanged = value; }
 
-		public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value); }
-		public float normalizedValue => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.Clamp01((value - m_MinValue) / (m_MaxValue - m_MinValue));
+		public float minValue { get; set; }
+		public float maxValue { get; set; } = 1f;
+		public bool wholeNumbers { get; set; }
+		public virtual float value { get => wholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value); }
+		public float normalizedValue => Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.Clamp01((value - minValue) / (maxValue - minValue));
 
 		public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
 		protected virtual void Set(float input, bool sendCallback = true)
 		{
-			float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
-			if (m_WholeNumbers) v = Mathf.Round(v);
+			float v = Mathf.Clamp(input, Mathf.Min(minValue, maxValue), Mathf.Max(minValue, maxValue));
+			if (wholeNumbers) v = Mathf.Round(v);
 			if (m_Value == v) return;
 			m_Value = v;
 			if (sendCallback) onValueChanged.Invoke(v);

@@ -62,8 +62,12 @@ namespace UnityEngine.UI
 
 		static IEnumerable<Transform> Roots()
 		{
-			return Canvas.Fit().Select(c => { Transform t = c.transform; while (t.parent != null) t = t.parent; return t; }).Distinct();
+			return Canvas.Fit().Select(c => { Transform t = c.transform; while (t.parent != null) t = t.parent; return t; }).Concat(PlaceholderRoots()).Distinct();
 		}
+
+		// A blank prefab has no Canvas of its own: a placeholder root with none in it draws as one.
+		static List<Transform> PlaceholderRoots() => Object.FindObjectsOfType<Transform>()
+			.Where(t => t.parent == null && t.gameObject.lenient && t.gameObject.activeSelf && t.GetComponentsInChildren<Canvas>(true).Length == 0).ToList();
 
 		// Hidden: under a disabled canvas or a canvas group faded out.
 		static bool Hidden(Transform t)
@@ -110,6 +114,13 @@ namespace UnityEngine.UI
 		public static bool Click(string path)
 		{
 			GameObject go = Find(path);
+			if (go == null && GUI.drawnButtons.TryGetValue(path, out Rect r))
+			{
+				// An immediate-mode button, by its label: the mouse goes there and clicks.
+				Input.SetMousePosition(new Vector3(r.x + r.width / 2, Screen.height - r.y - r.height / 2, 0));
+				Player.ClickMouse(0);
+				return true;
+			}
 			if (go == null || !go.activeInHierarchy) return false;
 			EventSystem es = EventSystem.current;
 			var e = new PointerEventData(es) { position = ScreenPoint(go) };
@@ -146,6 +157,12 @@ namespace UnityEngine.UI
 				.ToList();
 			var sb = new StringBuilder();
 			var consumed = new HashSet<Transform>();
+			foreach (Transform root in PlaceholderRoots())
+			{
+				var part = new StringBuilder();
+				for (int i = 0; i < root.childCount; i++) PrintNode(root.GetChild(i), 1, "", part, consumed, canvases);
+				if (part.Length > 0) sb.Append(root.name).Append('\n').Append(part);
+			}
 			foreach (Canvas c in canvases.OrderBy(c => c.sortingOrder))
 			{
 				bool hidden = false;
@@ -154,6 +171,9 @@ namespace UnityEngine.UI
 				sb.Append(PathOf(c.transform)).Append(" (canvas ").Append(c.sortingOrder).Append(")\n");
 				for (int i = 0; i < c.transform.childCount; i++) PrintNode(c.transform.GetChild(i), 1, "", sb, consumed, canvases);
 			}
+			// The immediate-mode GUI (console, report form) is drawn over the canvases.
+			if (GUI.drawn.Count > 0) sb.Append("(immediate GUI)\n");
+			foreach (string line in GUI.drawn) sb.Append("  ").Append(line.Replace("\n", "\n  ")).Append('\n');
 			return sb.ToString();
 		}
 

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BaseUIExTab : MonoBehaviour
+{
+	public static Game game;
+}

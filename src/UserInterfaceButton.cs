@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class UserInterfaceButton : MonoBehaviour
+{
+	public static Game game;
+}

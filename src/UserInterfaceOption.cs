@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class UserInterfaceOption : MonoBehaviour
+{
+	public static Game game;
+}

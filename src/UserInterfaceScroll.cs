@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class UserInterfaceScroll : MonoBehaviour
+{
+	public static Game game;
+}

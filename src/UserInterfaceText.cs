@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class UserInterfaceText : MonoBehaviour
+{
+	public static Game game;
+}

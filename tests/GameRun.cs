@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the game the way the start does (its scene registration, its first scene) in a fresh
+/// data folder, and drives the player loop.
+/// </summary>
+public static class GameRun
+{
+	static bool registered;
+
+	public static string DataPath { get; private set; }
+
+	public static void Start()
+	{
+		DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(DataPath);
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+		if (!registered) Scenes.Register();
+		registered = true;
+		Player.Reset();
+		Player.LoadFirstScene(Scenes.First);
+	}
+
+	/// <summary>
+	/// Runs frames until the condition holds, at most maxFrames; true if it held.
+	/// </summary>
+	public static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
+	{
+		for (int i = 0; i < maxFrames; i++)
+		{
+			if (condition()) return true;
+			Player.Step();
+		}
+		return condition();
+	}
+
+	/// <summary>
+	/// From the start to the open main menu: holds a key through the disclaimer and skips the
+	/// videos and quotes with Escape, as a player does.
+	/// </summary>
+	public static void ToMainMenu()
+	{
+		Start();
+		Assert.True(RunUntil(() => Game.phase == GamePhase.Disclaimer), "no disclaimer, phase " + Game.phase);
+		Player.HoldKey(KeyCode.Space, true);
+		Assert.True(RunUntil(() => Game.phase != GamePhase.Disclaimer, 300), "disclaimer stays");
+		Player.HoldKey(KeyCode.Space, false);
+		Assert.True(RunUntil(() =>
+		{
+			if (Time.frameCount % 20 == 0) Player.PressKey(KeyCode.Escape);
+			return Game.phase == GamePhase.MainMenu;
+		}), "no main menu, phase " + Game.phase);
+		Player.Run(5);
+	}
+}
