@@ -57,4 +57,16 @@ public static class GameRun
 		}), "no main menu, phase " + Game.phase);
 		Player.Run(5);
 	}
+
+	/// <summary>
+	/// A new game in progress, started as the console's "newgame" starts it, on the map with the
+	/// caravan at its starting node.
+	/// </summary>
+	public static void NewGame()
+	{
+		ToMainMenu();
+		Game.game.NewGame();
+		Assert.True(RunUntil(() => Game.phase == GamePhase.Playing && Game.game.caravan.curNode != null), "no game, phase " + Game.phase);
+		Player.Run(5);
+	}
 }

@@ -1,3 +1,4 @@
+using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
@@ -10,5 +11,17 @@ public class StartTests
 		Assert.True(Game.game.caravan.IsOpenUI(MenuType.MainMenu));
 		string screen = UIHost.Print();
 		Assert.Contains("新 游 戏", screen);
+	}
+
+	[Fact]
+	public void ConsoleStartsANewGame()
+	{
+		GameRun.ToMainMenu();
+		Player.PressKey(Game.game.hotKeys.DevConsole);
+		Player.Run(3);
+		Player.TypeText("newgame");
+		Player.Run(10);
+		Player.PressKey(KeyCode.Return);
+		Assert.True(GameRun.RunUntil(() => Game.phase == GamePhase.Playing && Game.game.caravan.curNode != null));
 	}
 }
