@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using TMPro;
 using System.Collections.Generic;
 using Vagrus.Data;
-using Vagrus;
 
 public class BookUI : MonoBehaviour
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Vagrus;
-using Vagrus.Data;
 
 public class Camp
 {

@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 /// <summary>
 /// Per-crew-type camp ledger: head count, today's upkeep, accumulated upkeep and consumption, all

@@ -1,10 +1,8 @@
 using UnityEngine;
-using Vagrus;
 using Vagrus.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 

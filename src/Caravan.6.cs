@@ -1,9 +1,7 @@
 using System;
 using UnityEngine;
-using UnityEngine.UI;
 using System.Linq;
 using System.Collections.Generic;
-using Vagrus.Data;
 
 ///////////////////////////////////////////////////////////////////////////////
 

@@ -1,4 +1,3 @@
-using UnityEngine;
 
 /// <summary>
 /// Normal is 0, so an unset CharKillType reads as Normal.

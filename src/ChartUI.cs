@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Vagrus;
 using Vagrus.Data;
 
 public class ChartUI : MonoBehaviour {

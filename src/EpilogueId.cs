@@ -1,4 +1,3 @@
-using UnityEngine;
 
 /// <summary>
 /// Values are implicit and positional, so inserting a member shifts every later one, including

@@ -1,4 +1,3 @@
-using UnityEngine;
 
 // Save / Load state of EquipmentAction
 [System.Serializable]

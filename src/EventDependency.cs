@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 /// <summary>
 /// equal is a separate flag from logic_not. The constructor takes gameEvent before the logic flags.

@@ -1,4 +1,3 @@
-using UnityEngine;
 
 // Save / load state of FactionAction
 [System.Serializable]

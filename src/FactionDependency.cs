@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 /// <summary>
 /// Besides value, prefix and factionpresence shape the test. The constructor takes them after the

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using TMPro;
 using System.Collections.Generic;
-using UnityEngine.UI;
 using System.Linq;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine.UI;
-using UnityEngine.EventSystems;
 
 public class FactionUI : BaseUI
 { 

@@ -5,7 +5,6 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using UnityEngine.Events;
 using UnityEngine.Video;
 using UnityEngine.EventSystems;
 using TMPro;
@@ -13,7 +12,6 @@ using System;
 using System.Globalization;
 using System.Reflection;
 
-using Vagrus;
 using Vagrus.Data;
 
 public partial class Game : MonoBehaviour

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Vagrus.Data;
 
 /// <summary>
 /// The conditions of events and choices. Every kind of dependency is tested by a Met function;

@@ -2,7 +2,6 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Vagrus;
 using Vagrus.Data;
 using Vagrus.UI;
 

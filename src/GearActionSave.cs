@@ -1,4 +1,3 @@
-using UnityEngine;
 
 // Save / load state for GearAction
 [System.Serializable]

@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 /// <summary>
 /// Matches tasks by level, status and mercenary task type instead of by one task.

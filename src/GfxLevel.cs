@@ -1,4 +1,3 @@
-using UnityEngine;
 
 /// <summary>
 /// Shared detail levels read statically, so changing one affects every reader.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Vagrus.Data;
 
 [System.Serializable]
 public class GoodsAction

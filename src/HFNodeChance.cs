@@ -1,4 +1,3 @@
-using UnityEngine;
 
 // Low fantasy chance to success (or fail the check)
 [System.Serializable]

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Vagrus;
 
 public class HFResult
 {

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using System;
 
 public partial class HeroCombat : MonoBehaviour

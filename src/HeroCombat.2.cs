@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 public partial class HeroCombat : MonoBehaviour {
 	private void UpdateAllCharacterPassiveAnim()

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using UnityEngine.UI;
 using System.IO;
 using UnityEngine;
 using System.Linq;
-using TMPro;
 
 public partial class HeroCombat : MonoBehaviour {
 

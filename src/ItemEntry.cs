@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using UnityEngine.UI;
 
 /// <summary>
 /// One item row in an appeasement offer. The left side shows the items kept (myItems minus offer)

@@ -1,4 +1,3 @@
-using UnityEngine;
 
 // Save market last trade status
 [System.Serializable]

@@ -1,4 +1,3 @@
-using UnityEngine;
 
 // Save / Load state of LeaderAction
 [System.Serializable]

@@ -7,7 +7,6 @@ using UnityEngine;
 using Debug = UnityEngine.Debug;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Vagrus;
 using Vagrus.Data;
 using draveVel;
 using System.Globalization;

@@ -1,4 +1,3 @@
-using UnityEngine;
 
 // Market trade history fro the last day
 [System.Serializable]

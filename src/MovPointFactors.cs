@@ -1,4 +1,3 @@
-using UnityEngine;
 
 /// <summary>
 /// Serializable so Unity can store and edit these values in the inspector.

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public partial class Node : MonoBehaviour

@@ -1,4 +1,3 @@
-using UnityEngine;
 
 // Controls generate last offers
 public class OfferGenerateDay

@@ -1,4 +1,3 @@
-using UnityEngine;
 
 /// <summary>
 /// Restores by item UID; a UID that can't be found leaves item null, which Format reports.

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Xml.Serialization;
 using UnityEngine;
-using Vagrus;
 
 public class PassengerTweak
 {

@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 /// <summary>
 /// Save form of a PerkAction; the perk is stored by ID.

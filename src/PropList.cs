@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine;
 
 /// <summary>
 /// Fixed groupings of Prop values for iterating tallies; the lists are shared mutable statics, so a

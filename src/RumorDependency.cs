@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 /// <summary>
 /// Condition on a rumor. The constructor takes the rumor before the logic flags.

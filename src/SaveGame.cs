@@ -4,7 +4,6 @@ using System.IO;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Vagrus;
 using Vagrus.Data;
 
 public class SaveGame {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Scrolls a masked Content child either by pixels (height mode) or by whole rows, and keeps a

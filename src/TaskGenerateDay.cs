@@ -1,4 +1,3 @@
-using UnityEngine;
 
 // Contorls when thefaction was genrated tasks of particular type last time
 public class TaskGenerateDay

@@ -1,4 +1,3 @@
-using UnityEngine;
 
 /// <summary>
 /// A cached text stored under its id.

@@ -1,4 +1,3 @@
-using Vagrus;
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using EnhancedUI.EnhancedScroller;
 using System;
 using System.Collections.Generic;
 using TMPro;

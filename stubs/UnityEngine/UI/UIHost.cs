@@ -94,6 +94,11 @@ namespace UnityEngine.UI
 					if (score > best) { best = score; found = t.gameObject; }
 				}
 			}
+			// Else a visible button or toggle by the label the screen prints for it.
+			if (found == null)
+				foreach (Transform root in Roots())
+					foreach (Selectable s in root.GetComponentsInChildren<Selectable>())
+						if ((s is Button || s is Toggle) && s.gameObject.activeInHierarchy && Label(s.transform) == path.Trim('"')) return s.gameObject;
 			return found;
 		}
 
@@ -105,7 +110,7 @@ namespace UnityEngine.UI
 
 		static Vector2 ScreenPoint(GameObject go)
 		{
-			if (!(go.transform is RectTransform rt)) return go.transform.position;
+			if (!(go.transform is RectTransform rt)) return Camera.main != null ? Camera.main.WorldToScreenPoint(go.transform.position) : go.transform.position;
 			var c = new Vector3[4];
 			rt.GetWorldCorners(c);
 			return (c[0] + c[2]) / 2f;
@@ -144,7 +149,9 @@ namespace UnityEngine.UI
 			Execute<IPointerClickHandler>(click, h => h.OnPointerClick(e));
 
 			GameObject target = click ?? press;
-			if (target == null) return false;
+			// An object of the world (a map node) takes no pointer events: the mouse button goes to the game.
+			if (target == null && !UnderCanvas(go.transform)) Player.ClickMouse(0);
+			if (target == null) return !UnderCanvas(go.transform);
 			Selectable s = Get<Selectable>(target);
 			return s == null || (s.IsActive() && s.IsInteractable());
 		}
@@ -214,6 +221,13 @@ namespace UnityEngine.UI
 			string text = consumed.Contains(t) ? null : TextOf(t.gameObject);
 			if (text != null) sb.Append(" \"").Append(text).Append('"');
 			return sb.Length > 0 ? sb.ToString() : null;
+		}
+
+		static string Label(Transform t)
+		{
+			var sb = new StringBuilder();
+			Fold(t, sb, new HashSet<Transform>());
+			return sb.ToString().Trim().Trim('"');
 		}
 
 		static void Fold(Transform t, StringBuilder sb, HashSet<Transform> consumed)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Vagrus.Data;
 
 namespace Vagrus.UI.Chart
 {
