@@ -245,6 +245,8 @@ public class ButtonUI : MonoBehaviour
 		if (!enableclick || !visible)
 			return;
 
+		// The screens redraw their button states after a click, as after a key.
+		game.caravan.InvalidateUI();
 		if (toggleMode)
 			Select(toggleGroup != null || !selected);
 

@@ -406,6 +406,7 @@ public partial class GameEvent : AirTableItem<GameEvent>
 		CountEvent(this, daystamp);
 		game.caravan.staySettlementFromEvent = false;
 
+		EventUI.game = game;
 		EventUI.IsTask = IsTask();
 		GameObject go = new GameObject("Event " + GetName());
 		eventUI = go.AddComponent<EventUI>();
@@ -597,7 +598,7 @@ public partial class GameEvent : AirTableItem<GameEvent>
 	/// <summary>
 	/// value, or a value drawn from value to value2 when a range is given.
 	/// </summary>
-	static int Roll(int value, int value2) => value2 > value ? Game.GetRandomIncludeMax(value, value2) : value;
+	static int Roll(int value, int value2) => value2 != 0 && value2 > value ? Game.GetRandomIncludeMax(value, value2) : value;
 
 	/// <summary>
 	/// Closes the event. With callback set it then leaves the settlement or camps as its outcome
@@ -613,6 +614,8 @@ public partial class GameEvent : AirTableItem<GameEvent>
 		{
 			eventUI.CloseHeroSelectUI(false);
 			eventUI.Kill();
+			eventUI.enabled = false;
+			UnityEngine.Object.Destroy(eventUI.gameObject);
 		}
 		eventUI = null;
 		if (!withCallback) return;

@@ -479,11 +479,12 @@ public partial class HeroCombat : MonoBehaviour
 
 	/// <summary>
 	/// Points the simulated choice at the positions of the real combat; its recursive skill is
-	/// rebuilt on them, not yet used.
+	/// rebuilt on them, not yet used. The choice succeeds when its target is found there.
 	/// </summary>
 	void ConvertPositionsFromSimulatedSpace(SimResult result)
 	{
 		if (result.selectedTarget != null) result.selectedTarget = GetRealPosition(result.selectedTarget);
+		result.success = result.selectedTarget != null;
 		if (result.extraMovePos != null) result.extraMovePos = GetRealPosition(result.extraMovePos);
 		RecursiveSkill recursive = result.recursiveSkill;
 		if (recursive == null) return;

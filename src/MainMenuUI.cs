@@ -1535,7 +1535,7 @@ public class MainMenuUI : MonoBehaviour
 				Keybinding.Clear = false;
 			}
 		}
-		else
+		else if (Keybinding.Clear)
 		{
 			Keybinding.BindKey(type, new KeyCode[2], index % 2 == 0);
 			refreshButtonCallback.Invoke(false);
@@ -2055,7 +2055,8 @@ public class MainMenuUI : MonoBehaviour
 	}
 	void ButtonOpenSaveFolder()
 	{
-		Process.Start(SaveGame.GetSaveDir().TrimEnd(new char[] { '\\', '/' }));
+		// The folder opens through the shell, as Process.Start(path) did on Unity's runtime.
+		Process.Start(new ProcessStartInfo(SaveGame.GetSaveDir().TrimEnd(new char[] { '\\', '/' })) { UseShellExecute = true });
 	}
 	/// <summary>
 	/// The old boxes are destroyed before the reload, because OpenLoadMenu replaces the slot list

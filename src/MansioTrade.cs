@@ -26,6 +26,8 @@ public class MansioTrade
 			Button button = holder.transform.Find(i == 0 ? "Button" : "Button" + (i + 1)).GetComponent<Button>();
 			int idx = i;
 			Action click = clicks[i];
+			// FindComponents runs on every Init: the button is wired anew, not once more.
+			button.onClick.RemoveAllListeners();
 			button.onClick.AddListener(() => { if (enabled[idx]) click(); });
 			buttons.Add(button);
 			enabled.Add(true);

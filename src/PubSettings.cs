@@ -16,16 +16,17 @@ public class PubSettings
 	public float sfxVolume = GeneralSettings.DefaultSfxVolume;
 	public float ambientVolume = GeneralSettings.DefaultAmbientVolume;
 	public float narrationVolume = GeneralSettings.DefaultNarrationVolume;
-	public float musicLoopDelay = GeneralSettings.DefaultMusicLoopDelay;
+	// Slider options hold the slider's position (0..1): a default value is placed on its range.
+	public float musicLoopDelay = (float)(GeneralSettings.DefaultMusicLoopDelay - GeneralSettings.MinimumMusicLoopDelay) / (GeneralSettings.MaximumMusicLoopDelay - GeneralSettings.MinimumMusicLoopDelay);
 
 	public float tooltipDelay = GeneralSettings.DefaultTooltipDelay;
 	public bool tooltipShow = true;
-	public float easeSpeed = GeneralSettings.EaseDefaultSpeed;
+	public float easeSpeed = (GeneralSettings.EaseDefaultSpeed - GeneralSettings.EaseMinSpeed) / (GeneralSettings.EaseMaxSpeed - GeneralSettings.EaseMinSpeed);
 	public bool easeScroll = true;
-	public float scrollSpeed = 50f;
-	public float cameraSpeed = 50f;
-	public float gfxLevel = GeneralSettings.DefaultGfxLevel;
-	public float fontScale = GeneralSettings.DefaultFontSize;
+	public float scrollSpeed = 0.5f;
+	public float cameraSpeed = 0.5f;
+	public float gfxLevel = (float)(GeneralSettings.DefaultGfxLevel - GeneralSettings.MinimumGfxLevel) / (GeneralSettings.MaximumGfxLevel - GeneralSettings.MinimumGfxLevel);
+	public float fontScale = (float)(GeneralSettings.DefaultFontSize - GeneralSettings.MinFontSize) / (GeneralSettings.MaxFontSize - GeneralSettings.MinFontSize);
 	public bool customCursor = true;
 	public bool nodeTracking = true;
 	public bool instantMarch;

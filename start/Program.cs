@@ -8,7 +8,8 @@ using UnityEngine.UI;
 ///   key KEYCODE     press a key (e.g. key Escape, key F3)
 ///   hold KEYCODE N  hold a key down for N frames
 ///   type TEXT       type text, then Enter
-///   click PATH      click a UI object by its path or name
+///   click PATH      click a UI object by its path, name or label
+///   scroll N        turn the mouse wheel N steps (negative: towards you)
 ///   wait N          run N frames (30 frames are one second)
 ///   screen          print the screen
 ///   quit            quit the game
@@ -59,6 +60,10 @@ public static class Program
 					if (!UIHost.Click(arg)) System.Console.WriteLine("nothing to click at: " + arg);
 					Player.Run(1);
 					break;
+				case "scroll":
+					Player.ScrollMouse(float.TryParse(arg, out float steps) ? steps : 1f);
+					Player.Run(2);
+					break;
 				case "wait":
 					Player.Run(int.TryParse(arg, out int frames) ? frames : 30);
 					break;
@@ -70,7 +75,7 @@ public static class Program
 					Player.Run(1);
 					break;
 				default:
-					System.Console.WriteLine("commands: key KEYCODE | hold KEYCODE N | type TEXT | click PATH | wait N | screen | quit");
+					System.Console.WriteLine("commands: key KEYCODE | hold KEYCODE N | type TEXT | click PATH | scroll N | wait N | screen | quit");
 					break;
 			}
 		}

@@ -25,7 +25,18 @@ public static class Scenes
 			AddTo<EventSystem>(new GameObject("EventSystem"));
 			AddTo<GameManager>(new GameObject("GameManager"));
 		});
-		Player.RegisterScene("HeroCombat", () => AddTo<CombatBoard>(Placeholder("CombatBoard")));
+		Player.RegisterScene("HeroCombat", () =>
+		{
+			AddTo<CombatBoard>(Placeholder("CombatBoard"));
+			// What the board's field prefab holds: a glow layout for each of the six slots of a side.
+			GameObject field = Resources.Load<GameObject>("Combat/Board/Prefab/Field");
+			CombatPositionObject cpos = field.GetComponent<CombatPositionObject>();
+			JsonUtility.FromJsonOverwrite("{\"glowPositions\":[{},{},{},{},{},{}],\"glowPositions_DOUBLE\":[{},{},{},{},{},{}]}", cpos);
+			// and the renderers of its health and power bar, in the order the field lists them.
+			foreach (string bar in new[] { "new_Bar_Base", "new_HealthBar_EMPTY", "new_HealthBar", "new_HealthBar_Mask", "new_HealthBar_Fantom", "new_HealthBar_Mask_Fantom", "new_PowerBar_EMPTY", "new_PowerBar", "new_PowerBar_Mask" })
+				cpos.new_Health_Power_Bar_SortingLayerElements.Add(field.transform.Find(bar).GetComponent<SpriteRenderer>());
+			CombatBoard.OverridePrefabs(field, null);
+		});
 	}
 
 	private static GameObject Placeholder(string name)

@@ -1,15 +1,11 @@
-using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
 public class CombatTests
 {
-	private readonly ITestOutputHelper log;
-	public CombatTests(ITestOutputHelper log) { this.log = log; }
-
-	private static void Command(string row)
+	// Types a row into the developer console; commands that leave it open are closed with the key again.
+	private static void Command(string row, bool close = false)
 	{
 		Player.PressKey(Game.game.hotKeys.DevConsole);
 		Player.Run(3);
@@ -17,16 +13,122 @@ public class CombatTests
 		Player.Run(row.Length + 2);
 		Player.PressKey(KeyCode.Return);
 		Player.Run(3);
+		if (!close) return;
+		Player.PressKey(Game.game.hotKeys.DevConsole);
+		Player.Run(3);
+	}
+
+	private static bool Enabled(string path) => UIHost.Find(path).GetComponent<Button>().interactable;
+
+	[Fact]
+	public void HeroCombatIsDeployedFoughtWonAndLeftForTheMap()
+	{
+		GameRun.NewGame();
+		Command("combat Bandits Party", true);
+		Assert.True(GameRun.RunUntil(() => Game.game.herocombat != null && Game.game.herocombat.status == CombatStatus.PlayerDeployment, 600), "no deployment");
+		Assert.Contains("Left/Deployable \"2 / 6\"", UIHost.Print());
+		Player.Run(30);
+		Assert.True(UIHost.Click("DeployBeginFight(Clone)/Holder/Button"));
+		string log = "";
+		bool enemyActed = false;
+		// The player picks the first skill, a target (Tab) and uses it (Space); the AI plays the bandits.
+		bool over = GameRun.RunUntil(() =>
+		{
+			HeroCombat hc = Game.game.herocombat;
+			if (hc == null) return Game.phase == GamePhase.Playing;
+			if (hc.stepChar != null && !hc.IsNeedPlayerInput() && hc.selectSkill != null) enemyActed = true;
+			if (hc.IsNeedPlayerInput() && hc.status == CombatStatus.TurnStart)
+			{
+				if (Time.frameCount % 20 == 0) Player.PressKey(hc.selectSkill == null ? KeyCode.Alpha1 : KeyCode.Tab);
+				if (Time.frameCount % 20 == 10) Player.PressKey(KeyCode.Space);
+			}
+			Transform t = UIHost.Find("StatHolder(Clone)/Center/MaskOpen/Content/Log")?.transform;
+			if (t) log = t.GetComponent<TMPro.TMP_Text>().text;
+			return false;
+		}, 4000);
+		Assert.True(over, "combat not over, status " + Game.game.herocombat?.status);
+		Assert.True(enemyActed, "the AI never chose a skill");
+		Assert.Contains("Victory", log);
+		Assert.False(Game.game.IsActiveHeroCombat());
+		Assert.Null(Object.FindObjectOfType<CombatBoard>());
 	}
 
 	[Fact]
-	public void Scratch()
+	public void CombatCommandRejectsAnUnknownTemplate()
 	{
 		GameRun.NewGame();
-		Command("combat Bandits Party");
-		bool ok = GameRun.RunUntil(() => Game.game.IsActiveHeroCombat(), 300);
-		log.WriteLine("active " + ok);
-		Player.Run(300);
-		log.WriteLine(UIHost.Print());
+		Command("combat Nobody Party", true);
+		Player.Run(30);
+		Assert.False(Game.game.IsActiveHeroCombat());
+		Assert.Equal(GamePhase.Playing, Game.phase);
+	}
+
+	[Fact]
+	public void CrewCombatIsOpenedFoughtThroughItsRoundsAndEnded()
+	{
+		GameRun.NewGame();
+		Command("crewcombat Bandits", true);
+		Player.Run(30);
+		Assert.True(Game.game.crewCombat.IsRunning());
+		Assert.Equal(CrewCombatStatus.Open, Game.game.crewCombat.GetStatus());
+		string screen = UIHost.Print();
+		Assert.Contains("Choices/Flee/Button [Button] \"Flee\"", screen);
+		Assert.True(UIHost.Click("Holder/Open/Choices/Fight/Button"));
+		Player.Run(10);
+		Assert.Equal(CrewCombatStatus.OpenGoal, Game.game.crewCombat.GetStatus());
+		Assert.True(UIHost.Click("Holder/Open/Goals/GoalEntry(Clone)/Holder/Button"));
+		Player.Run(30);
+		Assert.Equal(CrewCombatStatus.Fight, Game.game.crewCombat.GetStatus());
+		Assert.Contains("Fight/Round \"Round 1/3\"", UIHost.Print());
+		// Each round, the aftermath and the end are taken with the execute button, once the animations have played.
+		bool aftermath = false;
+		Assert.True(GameRun.RunUntil(() =>
+		{
+			if (Time.frameCount % 30 == 0) UIHost.Click("Holder/Fight/ButtonExecute");
+			aftermath |= Game.game.crewCombat.IsAftermath();
+			return !Game.game.crewCombat.IsRunning() && !UIHost.Print().Contains("CrewCombatUI(Clone)");
+		}, 3000), "crew combat not over, status " + Game.game.crewCombat.GetStatus() + "\n" + UIHost.Print());
+		Assert.True(aftermath);
+	}
+
+	[Fact]
+	public void GameOverWithoutSavesOffersOnlyTheMainMenu()
+	{
+		GameRun.NewGame();
+		Command("gameover");
+		Player.Run(30);
+		Assert.True(Enabled("GameOverUI(Clone)/Holder/Back/ButtonMainMenu"));
+		Assert.False(Enabled("GameOverUI(Clone)/Holder/Back/ButtonLoadDaily"));
+		Assert.False(Enabled("GameOverUI(Clone)/Holder/Back/ButtonLoadLeftSettlement"));
+		Assert.True(UIHost.Click("GameOverUI(Clone)/Holder/Back/ButtonMainMenu"));
+		Assert.True(GameRun.RunUntil(() => Game.game.caravan.IsOpenUI(MenuType.MainMenu), 600), "no main menu");
+	}
+
+	[Fact]
+	public void WinningShowsTheEpilogueSlides()
+	{
+		GameRun.NewGame();
+		Command("wingame");
+		// The slideshow starts after a two-second delay.
+		Player.Run(90);
+		Assert.False(Enabled("WinGameUI(Clone)/Holder/Back/SlideShow/ButtonLeft"));
+		Assert.True(UIHost.Click("WinGameUI(Clone)/Holder/Back/SlideShow/ButtonRight"));
+		Player.Run(5);
+		Assert.True(Enabled("WinGameUI(Clone)/Holder/Back/SlideShow/ButtonLeft"));
+	}
+
+	[Fact]
+	public void PassingTheLastDayOpensTheTimeLimit()
+	{
+		GameRun.NewGame();
+		Command("day 7201", true);
+		Command("campdays 1", true);
+		Assert.True(GameRun.RunUntil(() => UIHost.Print().Contains("TimeLimitUI(Clone)"), 600), "no time limit screen");
+		Assert.True(UIHost.Click("TimeLimitUI(Clone)/Holder/Back/ButtonContinue"));
+		Player.Run(10);
+		Assert.True(Game.reachMaxDaysPass);
+		Assert.Equal(AmbitionType.Freeplay, Game.game.leader.GetAmbitionType());
+		Assert.DoesNotContain("TimeLimitUI(Clone)", UIHost.Print());
+		Game.SetNoAchievementMode(false);
 	}
 }

@@ -23,6 +23,8 @@ public static class GameRun
 		if (!registered) Scenes.Register();
 		registered = true;
 		Player.Reset();
+		// The console's open state is static, as in the game; a new start begins with it closed.
+		Console.open = false;
 		Player.LoadFirstScene(Scenes.First);
 	}
 

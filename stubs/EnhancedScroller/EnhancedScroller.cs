@@ -13,7 +13,8 @@ namespace EnhancedUI.EnhancedScroller
         public IEnhancedScrollerDelegate Delegate { get; set; }
 
         private ScrollRect _scrollRect;
-        public ScrollRect ScrollRect => _scrollRect;
+        // A scroller part that has not woken yet (an inactive prefab part) finds its ScrollRect on first use.
+        public ScrollRect ScrollRect { get { if (_scrollRect == null) Awake(); return _scrollRect; } }
 
         public bool IsDragging { get; private set; }
 
@@ -31,6 +32,7 @@ namespace EnhancedUI.EnhancedScroller
 
         void Awake()
         {
+            if (_scrollRect != null) return;
             _scrollRect = GetComponent<ScrollRect>();
             _scrollRect.onValueChanged.AddListener(OnScrolled);
         }

@@ -14,6 +14,8 @@ namespace UnityEngine
 		internal readonly bool lenient;
 		// The scene of a root object; null for the objects of a prefab asset, which never run.
 		internal SceneData sc;
+		// The values a prefab stores for its root's components (shipped as <path>.prefab.json: type name -> fields).
+		internal string stored;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, SceneManager.Target, false, false) { }
@@ -55,6 +57,10 @@ namespace UnityEngine
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			Attach(c);
 			if (lenient) Prefabs.Fill(c);
+			if (stored != null) Prefabs.Restore(c, stored);
+			else if (lenient) Prefabs.RestorePart(c);
+			// A part of a live prefab instance, switched on under a parent the code has switched off, woke when its instance was made.
+			if (lenient && self && live && !activeInHierarchy && c is MonoBehaviour mb) Player.Wake(mb);
 			Player.Refresh(c);
 			return c;
 		}

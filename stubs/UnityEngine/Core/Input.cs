@@ -65,6 +65,7 @@ namespace UnityEngine
 			public readonly List<Event> events = new List<Event>();
 			public string text = "";
 			public Vector3? mouse;
+			public Vector2 scroll;
 		}
 		static readonly List<Frame> queue = new List<Frame>();
 		static int slot;
@@ -110,16 +111,21 @@ namespace UnityEngine
 			At(slot).mouse = pos;
 		}
 
+		// One turn of the mouse wheel, for the next frame (positive: up, away from the user).
+		internal static void Scroll(float dy) => At(slot++).scroll = new Vector2(0f, dy);
+
 		internal static List<Event> NextFrame()
 		{
 			down.Clear();
 			up.Clear();
 			inputString = "";
+			mouseScrollDelta = Vector2.zero;
 			if (queue.Count == 0) return new List<Event>();
 			Frame f = queue[0];
 			queue.RemoveAt(0);
 			if (slot > 0) slot--;
 			if (f.mouse.HasValue) mousePosition = f.mouse.Value;
+			mouseScrollDelta = f.scroll;
 			foreach ((KeyCode k, bool press) in f.keys)
 			{
 				if (press) { if (held.Add(k)) down.Add(k); }

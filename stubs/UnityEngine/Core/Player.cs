@@ -55,6 +55,7 @@ namespace UnityEngine
 			}
 			foreach (MonoBehaviour mb in list) if (Begin(mb)) Call(mb, Msg.Update);
 			Video.VideoPlayer.Advance();
+			Animator.Advance();
 			RunInvokes();
 			foreach (Coroutine co in coroutines.ToArray())
 				if (!co.done && Ready(co)) Advance(co);
@@ -86,6 +87,7 @@ namespace UnityEngine
 			Time.Reset();
 			Input.Reset();
 			GUI.Clear();
+			Random.InitState(0);
 		}
 
 		public static void PressKey(KeyCode key) => Input.Press(key, Input.Char(key));
@@ -96,6 +98,7 @@ namespace UnityEngine
 		public static void HoldKey(KeyCode key, bool down) => Input.Hold(key, down);
 		public static void SetMouse(Vector3 pos) => Input.SetMouse(pos);
 		public static void ClickMouse(int button) => Input.Press(KeyCode.Mouse0 + button, '\0');
+		public static void ScrollMouse(float dy) => Input.Scroll(dy);
 
 		// Messages, found by name once per type, private ones and those of base classes too.
 		internal enum Msg { Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit }
@@ -163,6 +166,13 @@ namespace UnityEngine
 		}
 
 		// Awake when the object first becomes active in a scene; OnEnable and OnDisable as it and the behaviour go on and off.
+		internal static void Wake(MonoBehaviour mb)
+		{
+			if (suspend > 0 || mb.awoken) return;
+			mb.awoken = true;
+			Call(mb, Msg.Awake);
+		}
+
 		internal static void Refresh(Component c)
 		{
 			if (suspend > 0 || c is not MonoBehaviour mb) return;

@@ -56,7 +56,7 @@ namespace UnityEngine
 		{
 			if (t == typeof(string)) return "";
 			if (!Serializable(t, true) || t.IsValueType) return null;
-			if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+			if (t.IsArray) return Parts(t.GetElementType(), name, owner, depth);
 			if (t.IsGenericType) return Activator.CreateInstance(t);
 			if (typeof(Object).IsAssignableFrom(t))
 			{
@@ -78,6 +78,70 @@ namespace UnityEngine
 			if (t.Assembly != engine && depth < 10)
 				for (Type b = t; b != typeof(object); b = b.BaseType) FillFields(o, b, null, depth + 1);
 			return o;
+		}
+
+		// A placeholder's list of its own parts (children, their components) holds a few blank parts, as a prefab's would; other arrays are empty.
+		const int BlankParts = 8;
+		static Array Parts(Type e, string name, Transform owner, int depth)
+		{
+			bool parts = owner is not null && (e == typeof(GameObject) || typeof(Component).IsAssignableFrom(e));
+			Array a = Array.CreateInstance(e, parts ? BlankParts : 0);
+			for (int i = 0; i < a.Length; i++) a.SetValue(Blank(e, name + " " + i, owner, depth), i);
+			return a;
+		}
+
+		// The prefab's stored values of the component, over the blank ones; their parts' sizes ("size": path: [w, h]).
+		internal static void Restore(Component c, string stored)
+		{
+			var values = Newtonsoft.Json.Linq.JObject.Parse(stored);
+			foreach (var size in (values["size"] as Newtonsoft.Json.Linq.JObject)?.Properties() ?? new List<Newtonsoft.Json.Linq.JProperty>())
+				if (c.transform.Find(size.Name) is RectTransform rt) rt.sizeDelta = new Vector2((float)size.Value[0], (float)size.Value[1]);
+			var token = values[c.GetType().Name];
+			if (token == null) return;
+			JsonUtility.FromJsonOverwrite(token.ToString(), c);
+		}
+
+		// The prefab's parts stored inactive ("inactive": paths) and those anchored at a point of their parent ("anchor": path: [x, y]), as loaded.
+		internal static void Arrange(GameObject prefab)
+		{
+			var values = Newtonsoft.Json.Linq.JObject.Parse(prefab.stored);
+			foreach (var path in values["inactive"] ?? new Newtonsoft.Json.Linq.JArray()) prefab.transform.Find((string)path).gameObject.SetActive(false);
+			foreach (var anchor in (values["anchor"] as Newtonsoft.Json.Linq.JObject)?.Properties() ?? new List<Newtonsoft.Json.Linq.JProperty>())
+				if (prefab.transform.Find(anchor.Name) is RectTransform rt)
+				{
+					rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2((float)anchor.Value[0], (float)anchor.Value[1]);
+					rt.anchoredPosition = Vector2.zero;
+				}
+		}
+
+		// A part of a prefab: the values its root stores for the part's path ("a/b": type name -> fields), and a button's persistent click listener ("onClick": "Script.Method", a script of the part or its parents).
+		internal static void RestorePart(Component c)
+		{
+			string path = c.gameObject.name;
+			for (Transform t = c.transform.parent; t is not null; path = t.go.name + "/" + path, t = t.parent)
+				if (t.go.stored != null)
+				{
+					var part = Newtonsoft.Json.Linq.JObject.Parse(t.go.stored)[path];
+					var token = part?[c.GetType().Name];
+					if (token != null) JsonUtility.FromJsonOverwrite(token.ToString(), c);
+					if (c is UI.Button b && part?["onClick"] != null)
+					{
+						string[] call = ((string)part["onClick"]).Split('.');
+						b.onClick.AddListener(() => Persistent(b.transform, call[0], call[1]));
+					}
+					return;
+				}
+		}
+
+		static void Persistent(Transform from, string script, string method)
+		{
+			for (Transform t = from; t is not null; t = t.parent)
+				foreach (Component k in t.go.comps)
+					if (k is MonoBehaviour mb && k.GetType().Name == script)
+					{
+						Player.FindMethod(k.GetType(), method)?.Invoke(mb, null);
+						return;
+					}
 		}
 
 		// Instantiate: a GameObject or component is copied with its whole object, children and components; references into the copied hierarchy point at the copies.
@@ -111,6 +175,7 @@ namespace UnityEngine
 		{
 			GameObject g = new GameObject(src.name, scene, src.transform is RectTransform, src.lenient) { tag = src.tag, layer = src.layer, hideFlags = src.hideFlags };
 			g.self = src.self;
+			g.stored = src.stored;
 			map[src] = g;
 			map[src.transform] = g.transform;
 			g.transform.CopyFrom(src.transform);

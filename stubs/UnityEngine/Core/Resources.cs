@@ -39,7 +39,13 @@ namespace UnityEngine
 			string file = type == typeof(TextAsset) ? Shipped(path) : null;
 			string name = Path.GetFileName(path);
 			if (file != null) o = new TextAsset(File.ReadAllBytes(file)) { name = name };
-			else if (type == typeof(GameObject)) o = new GameObject(name, null, true, true);
+			else if (type == typeof(GameObject))
+			{
+				string stored = Shipped(path + ".prefab");
+				GameObject prefab = new GameObject(name, null, true, true) { stored = stored != null ? File.ReadAllText(stored) : null };
+				if (stored != null) Prefabs.Arrange(prefab);
+				o = prefab;
+			}
 			else o = Blank(type, name);
 			return loaded[key] = o;
 		}

@@ -95,7 +95,7 @@ namespace UnityEngine
 				Transform next = t.kids.Find(k => k.go.name == part);
 				if (next is null)
 				{
-					if (!make || !t.go.lenient || SeriesIndex(part) > LongestSeries) return null;
+					if (!make || !t.go.lenient || EndsSeries(t, part)) return null;
 					next = new GameObject(part, null, true, true).transform;
 					next.SetParent(t, false);
 				}
@@ -104,13 +104,13 @@ namespace UnityEngine
 			return t;
 		}
 
-		// A placeholder has every child asked for, except that numbered series (Row1, Row2, ...) end at 8, so loops that look for the end of one stop.
-		const int LongestSeries = 8;
-		static int SeriesIndex(string name)
+		// A placeholder has every child asked for, except that numbered series counted up one by one (Row1, Row2, ...) end at 24 (the longest fixed series the code asks for: the 24 group slots 1..24 of the crew combat board), so loops that look for the end of one stop; lone numbered names (Btn50, Btn100) are made.
+		const int LongestSeries = 24;
+		static bool EndsSeries(Transform t, string name)
 		{
 			int i = name.Length;
 			while (i > 0 && char.IsDigit(name[i - 1])) i--;
-			return i < name.Length && int.TryParse(name.Substring(i), out int n) ? n : 0;
+			return i < name.Length && int.TryParse(name.Substring(i), out int n) && n > LongestSeries && t.kids.Exists(k => k.go.name == name.Substring(0, i) + (n - 1));
 		}
 
 		internal virtual void CopyFrom(Transform t)

@@ -1,6 +1,8 @@
-// Stand-in for the Unity engine: Animator. No controller data is here: it holds its parameters, and a played state plays a blank clip named after it.
+// Stand-in for the Unity engine: Animator. It holds its parameters, and a played state plays a blank clip named after it. The prefabs' controllers are not here: those the code waits on ship as Resources/Animators/<name>.json ({"parameter", "states": [{"value", "name", "length", "event"}]}); setting the parameter to a state's value plays it, and at its end its animation event is sent to the scripts of the animator's object and its parents (a placeholder holds the animator on a child of the prefab's root).
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
@@ -14,7 +16,43 @@ namespace UnityEngine
 
 		public void SetTrigger(string name) => parameters[name] = true;
 		public void SetBool(string name, bool value) => parameters[name] = value;
-		public void SetInteger(string name, int value) => parameters[name] = value;
+		public void SetInteger(string name, int value)
+		{
+			parameters[name] = value;
+			JToken s = Controllers().FirstOrDefault(c => (string)c["parameter"] == name)?["states"]?.FirstOrDefault(x => (int)x["value"] == value);
+			if (s == null) return;
+			Play((string)s["name"], 0);
+			clip.length = (float?)s["length"] ?? 1f;
+			pendingEvent = (string)s["event"];
+			elapsed = 0f;
+			if (!playing.Contains(this)) playing.Add(this);
+		}
+
+		static JObject[] controllers;
+		static JObject[] Controllers() => controllers ??= Resources.LoadAll("Animators", typeof(TextAsset)).Select(t => JObject.Parse(((TextAsset)t).text)).ToArray();
+
+		// The animators playing a state with an event at its end; the player loop moves them on game time each frame, after the scripts' Update.
+		static readonly List<Animator> playing = new List<Animator>();
+		string pendingEvent;
+		float elapsed;
+
+		internal static void Advance()
+		{
+			playing.RemoveAll(a => !a || a.pendingEvent == null);
+			foreach (Animator a in playing.ToArray())
+			{
+				if (!a.enabled || !a.gameObject.activeInHierarchy) continue;
+				a.elapsed += Time.deltaTime * a.speed;
+				if (a.elapsed < a.clip.length) continue;
+				string e = a.pendingEvent;
+				a.pendingEvent = null;
+				for (Transform t = a.transform; t != null; t = t.parent)
+					foreach (MonoBehaviour mb in t.GetComponents<MonoBehaviour>())
+						if (Player.FindMethod(mb.GetType(), e) is System.Reflection.MethodInfo m)
+							try { m.Invoke(mb, null); }
+							catch (System.Reflection.TargetInvocationException x) { Debug.LogException(x.InnerException); }
+			}
+		}
 		public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is true;
 
 		public void Play(string stateName, int layer) => Play(stateName, layer, 0f);
@@ -22,6 +60,7 @@ namespace UnityEngine
 		{
 			state = stateName;
 			clip = new AnimationClip { name = stateName };
+			pendingEvent = null;
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(state, clip != null ? clip.length : 0f);

@@ -20,7 +20,7 @@ namespace TMPro
 		[NonSerialized] OnChangeEvent m_OnValueChanged;
 		[NonSerialized] SubmitEvent m_OnSubmit;
 		[NonSerialized] SelectionEvent m_OnSelect, m_OnDeselect;
-		[NonSerialized] bool allowInput;
+		[NonSerialized] bool allowInput, allSelected;
 
 		public OnChangeEvent onValueChanged { get => m_OnValueChanged ??= new OnChangeEvent(); set => m_OnValueChanged = value; }
 		public SubmitEvent onSubmit { get => m_OnSubmit ??= new SubmitEvent(); set => m_OnSubmit = value; }
@@ -53,6 +53,8 @@ namespace TMPro
 		{
 			if (!IsActive() || !IsInteractable()) return;
 			if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != gameObject) EventSystem.current.SetSelectedGameObject(gameObject);
+			// On focus the whole text is selected (onFocusSelectAll), so typing replaces it.
+			if (!allowInput) allSelected = m_Text.Length > 0;
 			allowInput = true;
 		}
 
@@ -80,6 +82,8 @@ namespace TMPro
 			bool submit = Input.GetKeyDown(KeyCode.Return);
 			foreach (char c in Input.inputString)
 			{
+				if (allSelected && (c == '\b' || !char.IsControl(c))) SetText("");
+				allSelected &= c == '\n' || c == '\r';
 				if (c == '\b') { if (m_Text.Length > 0) SetText(m_Text.Substring(0, m_Text.Length - 1)); }
 				else if (c == '\n' || c == '\r') submit = true;
 				else if (!char.IsControl(c)) SetText(m_Text + c);

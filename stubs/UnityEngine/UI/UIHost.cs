@@ -40,7 +40,10 @@ namespace UnityEngine.UI
 		{
 			if (go == null) return false;
 			var handlers = go.comps.Where(c => c is T && Receives(c)).ToList();
-			foreach (Component c in handlers) send(c as T);
+			// As ExecuteEvents does, a handler's exception is logged and the others still run.
+			foreach (Component c in handlers)
+				try { send(c as T); }
+				catch (Exception e) { Debug.LogException(e); }
 			return handlers.Count > 0;
 		}
 
@@ -65,9 +68,9 @@ namespace UnityEngine.UI
 			return Canvas.Fit().Select(c => { Transform t = c.transform; while (t.parent != null) t = t.parent; return t; }).Concat(PlaceholderRoots()).Distinct();
 		}
 
-		// A blank prefab has no Canvas of its own: a placeholder root with none in it draws as one.
+		// A blank prefab has no Canvas of its own: a placeholder root without one draws as one (its canvases draw apart).
 		static List<Transform> PlaceholderRoots() => Object.FindObjectsOfType<Transform>()
-			.Where(t => t.parent == null && t.gameObject.lenient && t.gameObject.activeSelf && t.GetComponentsInChildren<Canvas>(true).Length == 0).ToList();
+			.Where(t => t.parent == null && t.gameObject.lenient && t.gameObject.activeSelf && Get<Canvas>(t.gameObject) == null).ToList();
 
 		// Hidden: under a disabled canvas or a canvas group faded out.
 		static bool Hidden(Transform t)
@@ -126,6 +129,8 @@ namespace UnityEngine.UI
 				Player.ClickMouse(0);
 				return true;
 			}
+			if (go == null && ClickLink(path)) return true;
+			go ??= Labelled(path);
 			if (go == null || !go.activeInHierarchy) return false;
 			EventSystem es = EventSystem.current;
 			var e = new PointerEventData(es) { position = ScreenPoint(go) };
@@ -141,8 +146,11 @@ namespace UnityEngine.UI
 			GameObject selectable = Handler<ISelectHandler>(go);
 			if (es != null && selectable != es.currentSelectedGameObject) es.SetSelectedGameObject(null, e);
 			GameObject press = Handler<IPointerDownHandler>(go);
-			Execute<IPointerDownHandler>(press, h => h.OnPointerDown(e));
 			GameObject click = Handler<IPointerClickHandler>(go);
+			// Whether the click lands is read before it runs: a click may hide what was clicked.
+			Selectable s = (click ?? press) != null ? Get<Selectable>(click ?? press) : null;
+			bool lands = s == null || (s.IsActive() && s.IsInteractable());
+			Execute<IPointerDownHandler>(press, h => h.OnPointerDown(e));
 			press ??= click;
 			Execute<IPointerUpHandler>(press, h => h.OnPointerUp(e));
 			if (click != null && !go.activeInHierarchy) click = null;
@@ -152,8 +160,38 @@ namespace UnityEngine.UI
 			// An object of the world (a map node) takes no pointer events: the mouse button goes to the game.
 			if (target == null && !UnderCanvas(go.transform)) Player.ClickMouse(0);
 			if (target == null) return !UnderCanvas(go.transform);
-			Selectable s = Get<Selectable>(target);
-			return s == null || (s.IsActive() && s.IsInteractable());
+			return lands;
+		}
+
+		// A shown text that reads words: the control it labels, on it or over it in its holder.
+		static GameObject Labelled(string words)
+		{
+			foreach (TMP_Text text in Object.FindObjectsOfType<TMP_Text>().Where(t => t.gameObject.activeInHierarchy && TextOf(t.gameObject) == words))
+				for (Transform t = text.transform; t != null; t = t.parent)
+				{
+					Selectable s = t.GetComponentsInChildren<Selectable>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
+					if (s != null) return s.gameObject;
+				}
+			return null;
+		}
+
+		// A link in a shown text, by its words or its id: the mouse goes onto its first letter and clicks.
+		static bool ClickLink(string words)
+		{
+			foreach (TMP_Text text in Object.FindObjectsOfType<TMP_Text>().Where(t => t.gameObject.activeInHierarchy && t.enabled))
+			{
+				TMP_TextInfo info = text.textInfo;
+				foreach (TMP_LinkInfo link in info.linkInfo.Take(info.linkCount))
+				{
+					var chars = info.characterInfo.Skip(link.linkTextfirstCharacterIndex).Take(link.linkTextLength).Where(c => c.character != '\u25A1').ToList();
+					if (link.GetLinkID() != words && Plain(new string(chars.Select(c => c.character).ToArray())) != words) continue;
+					TMP_CharacterInfo first = chars.FirstOrDefault(c => c.isVisible);
+					Input.SetMousePosition(text.transform.TransformPoint((first.bottomLeft + first.topRight) / 2f));
+					Player.ClickMouse(0);
+					return true;
+				}
+			}
+			return false;
 		}
 
 		public static string Print()

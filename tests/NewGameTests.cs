@@ -1,0 +1,176 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class NewGameTests
+{
+	static Game game => Game.game;
+
+	static void Click(string what, int frames = 5)
+	{
+		Assert.True(UIHost.Click(what), "cannot click " + what);
+		Player.Run(frames);
+	}
+
+	// The main menu, with the developer console closed (Console.open is static and outlives a run).
+	static void ToMainMenu()
+	{
+		GameRun.ToMainMenu();
+		if (Console.open) Player.PressKey(game.hotKeys.DevConsole);
+		Player.Run(3);
+	}
+
+	// From the main menu through the new-game menu and its quote to the campfire.
+	static void ToCampFire(string mode)
+	{
+		ToMainMenu();
+		Click("新 游 戏");
+		Click(mode);
+		Assert.True(GameRun.RunUntil(() =>
+		{
+			if (Time.frameCount % 20 == 0) Player.PressKey(KeyCode.Escape);
+			return Game.phase == GamePhase.CampFire;
+		}), "no campfire, phase " + Game.phase);
+		// The text box fades in before it takes clicks.
+		Player.Run(150);
+	}
+
+	// Spends the insight on the perk step: stats first, then the perk levels still open.
+	static void SpendInsight()
+	{
+		for (int i = 0; i < 20 && !UIHost.Click("ButtonConfirm"); i++)
+		{
+			PerkButtonUI open = Object.FindObjectsOfType<PerkButtonUI>().FirstOrDefault(b => b.GetStatus() == PerkButtonStatus.ActiveEmpty);
+			if (!UIHost.Click("ButtonResourcefulnessPlus") && !UIHost.Click("ButtonAuthorityPlus") && open != null)
+				open.transform.Find("Holder/Button").GetComponent<Button>().onClick.Invoke();
+			Player.Run(3);
+		}
+	}
+
+	[Fact]
+	public void CreatesALeaderAtTheCampfireAndSetsOut()
+	{
+		ToCampFire("Wasteland Mode");
+		Assert.False(Game.IsEasyMode());
+		Click("Create a new vagrus.");
+		Click("Decide who you are.");
+		Assert.True(game.caravan.IsOpenVagrusCreationUI());
+
+		Click("Dwarf");
+		Click("ButtonConfirm");
+		Click("Laborer");
+		Click("ButtonConfirm");
+		Click("ButtonConfirm");
+		Click("ButtonConfirm");
+		Assert.Contains("InsightValue", UIHost.Print());
+		SpendInsight();
+		Player.Run(3);
+		Assert.False(UIHost.Click("ButtonConfirm"), "a leader without a name is confirmed");
+		Click("TextInputName/Holder/InputField");
+		Player.TypeText("Ulla Kessan");
+		Player.Run(15);
+		Click("ButtonConfirm");
+
+		Assert.False(game.caravan.IsOpenVagrusCreationUI());
+		Assert.Equal(RaceType.Dwarf, game.leader.GetRaceType());
+		Assert.Equal(BackgroundType.Laborer, game.leader.GetBackgroundType());
+		Assert.Equal("Ulla Kessan", game.leader.GetName());
+		Assert.Contains("Set out.", UIHost.Print());
+		Click("Set out.");
+		Assert.True(GameRun.RunUntil(() =>
+		{
+			if (Time.frameCount % 20 == 0) Player.PressKey(KeyCode.Escape);
+			return Game.phase == GamePhase.Playing && game.caravan.curNode != null;
+		}), "no game, phase " + Game.phase);
+		Assert.True(Game.IsVanilla());
+		Assert.Equal("Ulla Kessan", game.leader.GetName());
+		Assert.Equal(RaceType.Dwarf, game.leader.GetRaceType());
+	}
+
+	static string Shown(string path) => UIHost.Find(path).GetComponent<TMP_Text>().text;
+
+	// The campfire script up to the leader's perk step, with the first race and background.
+	static void ToPerkStep()
+	{
+		ToCampFire("Wasteland Mode");
+		Click("Create a new vagrus.");
+		Click("Decide who you are.");
+		for (int i = 0; i < 4; i++) Click("ButtonConfirm");
+	}
+
+	[Fact]
+	public void NewGameMenuOffersBothModes()
+	{
+		ToCampFire("Dissonance Mode");
+		Assert.True(Game.IsEasyMode());
+		string screen = UIHost.Print();
+		Assert.Contains("Tell of the first journey.", screen);
+		Assert.Contains("Create a new vagrus.", screen);
+		Assert.False(game.caravan.IsOpenUI(MenuType.MainMenu));
+	}
+
+	[Fact]
+	public void TheFirstJourneyStartsThePrologue()
+	{
+		ToCampFire("Wasteland Mode");
+		Click("Tell of the first journey.");
+		Assert.Contains("Begin the tale.", UIHost.Print());
+		Click("Begin the tale.");
+		Assert.True(GameRun.RunUntil(() => Game.phase == GamePhase.Playing && game.caravan.curNode != null, 600), "no game, phase " + Game.phase);
+		Assert.True(Game.IsPrologue());
+		Assert.False(game.caravan.IsOpenCampFireUI());
+	}
+
+	[Fact]
+	public void PerkStepHoldsUntilTheInsightIsSpent()
+	{
+		ToPerkStep();
+		string insight = Shown("InsightValue"), rf = Shown("ResourcefulnessValue");
+		Assert.False(UIHost.Click("ButtonConfirm"));
+		Click("ButtonResourcefulnessPlus");
+		Assert.True(int.Parse(Shown("InsightValue")) < int.Parse(insight));
+		Assert.NotEqual(rf, Shown("ResourcefulnessValue"));
+		Click("ButtonRevert");
+		Assert.Equal(insight, Shown("InsightValue"));
+		Assert.Equal(rf, Shown("ResourcefulnessValue"));
+		Assert.False(UIHost.Click("ButtonResourcefulnessMinus"));
+		Click("ButtonBack");
+		Assert.Contains("Ambition", Shown("RightBlock/Title"));
+	}
+
+	[Fact]
+	public void VanillaStartTutorialMinimisesAndOpensAgain()
+	{
+		ToMainMenu();
+		Player.PressKey(game.hotKeys.DevConsole);
+		Player.Run(3);
+		foreach (string command in new[] { "tutorial", "newgame" })
+		{
+			Player.TypeText(command);
+			Player.Run(10);
+			Player.PressKey(KeyCode.Return);
+			Player.Run(3);
+		}
+		Assert.True(GameRun.RunUntil(() => Game.phase == GamePhase.Playing && game.caravan.curNode != null), "no game, phase " + Game.phase);
+		Player.PressKey(game.hotKeys.DevConsole);
+		Player.Run(5);
+		Assert.True(Game.IsVanillaTutorial());
+		Assert.False(Console.open);
+		Click("CaravanBack/DataHolder/BtnOpen", 30);
+		Assert.True(game.caravan.IsOpenTutorialUI());
+		Assert.Contains("The Wasteland forgives little", Shown("TutorialUI(Clone)/Holder/Description"));
+		Click("TutorialUI(Clone)/Holder/ButtonClose");
+		Assert.True(Tutorial.minimized);
+		Assert.Null(UIHost.Find("TutorialUI(Clone)/Holder/Description"));
+		Click("TutorialMini(Clone)/Holder/ButtonOpen");
+		Assert.False(Tutorial.minimized);
+		Assert.NotNull(UIHost.Find("TutorialUI(Clone)/Holder/Description"));
+
+		// Shown once: the caravan screen built again brings no new panel.
+		game.caravan.CloseTutorialUI();
+		game.WatchTutorial();
+		Assert.False(game.caravan.IsOpenTutorialUI());
+	}
+}

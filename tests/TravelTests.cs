@@ -1,0 +1,171 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The map and travel: clicking nodes, the radial menu's actions, the day's end, scouting,
+/// exploring, the chart and price history, the hotkeys.
+/// </summary>
+public class TravelTests
+{
+	static Caravan Caravan => Game.game.caravan;
+
+	// A node on the map is clicked as a player clicks it: the mouse goes there and presses.
+	static void ClickNode(string name)
+	{
+		Assert.True(UIHost.Click(name), "no node " + name);
+		Player.Run(3);
+	}
+
+	static void ClickRadial(string button)
+	{
+		Assert.True(UIHost.Click("RadialUI(Clone)/" + button), "no radial button " + button);
+		Player.Run(3);
+	}
+
+	static void Arrive(string name)
+	{
+		Assert.True(GameRun.RunUntil(() => !Caravan.IsMoving(), 900), "still moving");
+		Assert.Equal(name, Caravan.curNode.name);
+	}
+
+	[Fact]
+	public void ClickingANodePlansTheRouteAndMoveTravelsIt()
+	{
+		GameRun.NewGame();
+		ClickNode("Node VASADO");
+		Assert.Equal(new[] { "NodeSTARTING", "Node VASADO" }, Caravan.movePath.Select(n => n.name));
+		Assert.True(Node.IsMenuOpen());
+		Assert.Contains("moveText \"6\"", UIHost.Print());
+
+		ClickRadial("buttonLeft");
+		Assert.True(Caravan.moving);
+		Arrive("Node VASADO");
+		Assert.Equal(2, Caravan.GetMove());
+		Assert.Equal(6, Caravan.GetMarch());
+	}
+
+	[Fact]
+	public void AFarNodeIsReachedByMarch_AndANodeOnThePathCutsItBack()
+	{
+		GameRun.NewGame();
+		ClickNode("Node EMOGAL");
+		Assert.Equal(3, Caravan.movePath.Count);
+		Assert.Contains("moveText \"14\"", UIHost.Print());
+
+		ClickNode("Node VASADO");
+		Assert.Equal(new[] { "NodeSTARTING", "Node VASADO" }, Caravan.movePath.Select(n => n.name));
+
+		ClickNode("Node EMOGAL");
+		ClickRadial("buttonLeft");
+		Arrive("Node EMOGAL");
+		Assert.Equal(0, Caravan.GetMove());
+		Assert.Equal(0, Caravan.GetMarch());
+		Assert.True(Node.FindByName("Node VASADO").IsVisited());
+	}
+
+	[Fact]
+	public void WheelZoomsTheMapWithinItsLimits()
+	{
+		GameRun.NewGame();
+		MainCamera camera = Game.game.map.mainCamera;
+		Assert.Equal(camera.minZoom, camera.GetZoom());
+		Player.SetMouse(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+		Player.ScrollMouse(1f);
+		Player.Run(30);
+		Assert.Equal(camera.minZoom, camera.GetZoom());
+		Player.ScrollMouse(-1f);
+		Player.Run(30);
+		Assert.Equal(camera.minZoom + camera.zoomStep, camera.GetZoom());
+	}
+
+	[Fact]
+	public void QuickCampFromTheRadialEndsTheDay()
+	{
+		GameRun.NewGame();
+		int day = Game.game.calendar.GetDayStamp();
+		ClickNode("Node VASADO");
+		ClickRadial("buttonLeft");
+		Arrive("Node VASADO");
+		Player.Run(10);
+
+		ClickNode("Node VASADO");
+		ClickRadial("buttonLeftBot");
+		Assert.True(GameRun.RunUntil(() => Game.game.calendar.GetDayStamp() == day + 1, 600), "no new day");
+		Player.Run(60);
+		Assert.Equal(Caravan.GetMaxMove(), Caravan.GetMove());
+		Assert.NotEmpty(Directory.GetFiles(GameRun.DataPath, "*New Day*", SearchOption.AllDirectories));
+	}
+
+	[Fact]
+	public void ScoutsAreSentFromTheScoutKey()
+	{
+		GameRun.NewGame();
+		Player.PressKey(KeyCode.S);
+		Player.Run(5);
+		Assert.True(Caravan.IsOpenUI(MenuType.Scout));
+		Assert.True(UIHost.Click("ButtonPlus"));
+		Player.Run(3);
+		Assert.True(UIHost.Click("Send Scouts"));
+		Player.Run(3);
+
+		ScoutNode sent = Game.game.scouting.GetScoutNodes().Single(s => s.success || s.fail || s.critSuccess || s.critFail);
+		Assert.Contains(sent.node.name, new[] { "Node VASADO", "Node OBUTOR" });
+		Assert.Contains("\"Move On\"", UIHost.Print());
+	}
+
+	[Fact]
+	public void ExploringStartsTheExploreEventOnce()
+	{
+		GameRun.NewGame();
+		Assert.True(Caravan.CanExplore(Caravan.curNode, false));
+		ClickNode("NodeSTARTING");
+		ClickRadial("buttonRight");
+		Assert.True(GameRun.RunUntil(() => Game.game.IsActiveEvent(), 100), "no event");
+		Assert.Equal(Caravan.GetMaxMove() - CaravanTweak.ExploreMovementPoints, Caravan.GetMove());
+		Assert.Contains("cairn of old stones", UIHost.Print());
+
+		Assert.Null(Caravan.PullExploreEvent());
+		Assert.False(Caravan.CanExplore(Caravan.curNode, false));
+	}
+
+	[Fact]
+	public void ChartAndPriceHistoryOpenFromTheMapButtons()
+	{
+		GameRun.NewGame();
+		Assert.True(UIHost.Click("Map/MapChart(Clone)/Button"));
+		Player.Run(5);
+		Assert.True(Caravan.IsOpenUI(MenuType.Chart));
+		Assert.Contains("POIHolder/Node OBUTOR/Holder/TextHolder/Text \"Node OBUTOR\"", UIHost.Print());
+		Player.PressKey(KeyCode.Escape);
+		Player.Run(5);
+		Assert.False(Caravan.IsOpenUI(MenuType.Chart));
+
+		Assert.True(UIHost.Click("Map/PriceHistory(Clone)/Button"));
+		Player.Run(5);
+		string screen = UIHost.Print();
+		Assert.Contains("PriceHistoryBox(Clone)", screen);
+		Assert.Contains("PriceHistoryRow(Clone)/Holder/Name \"Grain\"", screen);
+	}
+
+	[Fact]
+	public void HotkeysOpenThePanelsAndHelpShowsTheKeys()
+	{
+		GameRun.NewGame();
+		Player.PressKey(KeyCode.A);
+		Player.Run(5);
+		Assert.True(Caravan.IsOpenUI(MenuType.Chart));
+		Player.PressKey(KeyCode.A);
+		Player.Run(5);
+		Assert.False(Caravan.IsOpenUI(MenuType.Chart));
+
+		Player.PressKey(KeyCode.F11);
+		Player.Run(10);
+		Assert.True(Caravan.IsOpenUI(MenuType.MainMenu));
+		string screen = UIHost.Print();
+		Assert.Contains("KeybindBox(Clone)/Title \"Price History\"", screen);
+		Assert.Contains("KeybindBox(Clone)/KeyBindButtonPrimary [Toggle off] \"P\"", screen);
+	}
+}
