@@ -37,24 +37,9 @@ public class Item : AirTableItem<Item>
 
 	public static int GetMedkits() => Game.game.caravan.itemHolder.GetCount(GetMedkit());
 
-	/// <summary>
-	/// Local is the current market's price; a market that does not trade the item gives the base
-	/// price.
-	/// </summary>
-	public int GetPrice(PriceMode mode = PriceMode.Base)
-	{
-		if (mode == PriceMode.Local && Game.game.caravan.curNode)
-		{
-			int local = Game.game.caravan.curNode.GetProductPrice(GetID());
-			if (local > 0) return local;
-		}
-		return price;
-	}
+	public int GetPrice(PriceMode mode = PriceMode.Base) => TradePrice(price, mode);
 
-	public int GetMarketPrice(MarketBlock marketBlock)
-	{
-		return Mathf.RoundToInt(GetPrice(PriceMode.Local) * Mathf.Abs(marketBlock.qty) * marketBlock.priceRate / 100f);
-	}
+	public int GetMarketPrice(MarketBlock marketBlock) => TradeMarketPrice(price, marketBlock);
 
 	public string GetTooltip()
 	{

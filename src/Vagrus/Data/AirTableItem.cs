@@ -115,5 +115,24 @@ namespace Vagrus.Data
         public static implicit operator bool(AirTableItem<T> item) => item != null;
         public static bool operator !(AirTableItem<T> item) => item == null;
         public override string ToString() => typeof(T) + " {" + this.ID + "}";
+
+        /// <summary>
+        /// A traded record's price: Local is the current market's price; a market that does not
+        /// trade it gives the base price.
+        /// </summary>
+        protected int TradePrice(int basePrice, PriceMode mode)
+        {
+            if (mode == PriceMode.Local && Game.game.caravan.curNode)
+            {
+                int local = Game.game.caravan.curNode.GetProductPrice(GetID());
+                if (local > 0) return local;
+            }
+            return basePrice;
+        }
+
+        protected int TradeMarketPrice(int basePrice, MarketBlock marketBlock)
+        {
+            return UnityEngine.Mathf.RoundToInt(TradePrice(basePrice, PriceMode.Local) * UnityEngine.Mathf.Abs(marketBlock.qty) * marketBlock.priceRate / 100f);
+        }
     }
 }
