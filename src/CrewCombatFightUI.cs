@@ -337,6 +337,7 @@ public class CrewCombatFightUI
         {
             crewCombat.Heal();
             crewCombat.SetStatus(CrewCombatStatus.End);
+            JoinDealCrew();
         }
         else if (crewCombat.IsVictory()) crewCombat.Success();
         else crewCombat.Fail();
@@ -480,6 +481,16 @@ public class CrewCombatFightUI
             if (crew.type == type) text += String.Sign(crew.qty) + " " + game.caravan.FindProperty(crew.prop).GetName() + "\n";
         dealText.text = text;
         game.caravan.InvalidateUI();
+    }
+
+    /// <summary>
+    /// The crew of the chosen deal joins the caravan; the combat applies the rest of the deal.
+    /// </summary>
+    void JoinDealCrew()
+    {
+        if (!crewCombat.IsDealActive(false)) return;
+        foreach (DealCrew crew in crewCombat.dealCrewList)
+            if (crew.type == crewCombat.selectedDealType && Crew.FindByProperty(crew.prop)) game.caravan.AddCrew(crew.prop, crew.qty);
     }
 
     //# Offer ###################################################################################

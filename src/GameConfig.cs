@@ -11,10 +11,10 @@ public class GameConfig : MonoBehaviour
 	public int testChanceHigh = 70;
 	public int testChanceVeryHigh = 90;
 
-	public int testModChanceVVL = -30;
-	public int testModChanceVL = -20;
-	public int testModChanceL = -10;
-	public int testModChanceM = 0;
-	public int testModChanceH = 10;
-	public int testModChanceVH = 20;
+	public int testModChanceVVL = 2;
+	public int testModChanceVL = 5;
+	public int testModChanceL = 10;
+	public int testModChanceM = 15;
+	public int testModChanceH = 20;
+	public int testModChanceVH = 30;
 }

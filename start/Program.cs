@@ -8,7 +8,7 @@ using UnityEngine.UI;
 ///   key KEYCODE     press a key (e.g. key Escape, key F3)
 ///   hold KEYCODE N  hold a key down for N frames
 ///   type TEXT       type text, then Enter
-///   click PATH      click a UI object by its path, name or label
+///   click PATH      click a UI object by its path, name or label (PATH#N: the N-th object at the path)
 ///   scroll N        turn the mouse wheel N steps (negative: towards you)
 ///   wait N          run N frames (30 frames are one second)
 ///   screen          print the screen

@@ -83,6 +83,8 @@ namespace UnityEngine.UI
 		public static GameObject Find(string path)
 		{
 			path = path.Trim().Trim('/');
+			Match nth = Regex.Match(path, @"^(.+)#(\d{1,9})$");
+			if (nth.Success) return Nth(nth.Groups[1].Value.Trim().Trim('/'), int.Parse(nth.Groups[2].Value));
 			GameObject found = null;
 			int best = 0;
 			foreach (Transform root in Roots())
@@ -103,6 +105,23 @@ namespace UnityEngine.UI
 					foreach (Selectable s in root.GetComponentsInChildren<Selectable>())
 						if ((s is Button || s is Toggle) && s.gameObject.activeInHierarchy && Label(s.transform) == path.Trim('"')) return s.gameObject;
 			return found;
+		}
+
+		// "PATH#N": the N-th active object at the path, in the order the screen prints them.
+		static GameObject Nth(string path, int n)
+		{
+			var matches = Roots().SelectMany(root => { var all = new List<Transform>(); Collect(root, all); return all; })
+				.Where(t => t.gameObject.activeInHierarchy && (PathOf(t) == path || PathOf(t).EndsWith("/" + path)))
+				.OrderBy(PrintOrder).ToList();
+			return n >= 1 && n <= matches.Count ? matches[n - 1].gameObject : null;
+		}
+
+		// The sorting order of the canvas that prints the object; placeholder roots print first.
+		static int PrintOrder(Transform t)
+		{
+			for (; t != null; t = t.parent)
+				if (Get<Canvas>(t.gameObject) is Canvas c && (c.overrideSorting || !UnderCanvas(t))) return c.sortingOrder;
+			return int.MinValue;
 		}
 
 		static void Collect(Transform t, List<Transform> all)
