@@ -103,28 +103,10 @@ public class BranchTests
 		Assert.True(caravan.GetProperty(Prop.Obedience) < obedience);
 	}
 
-	// A new game at the town, entered with the Enter key; the gate event's toll is paid and the event ended.
-	static Caravan EnterTown(int seed = 1)
-	{
-		GameRun.NewGame();
-		Game.TestRandomize(seed);
-		Caravan caravan = Game.game.caravan;
-		Assert.True(caravan.TeleportToNode(Node.FindByUID("node-1")));
-		Player.Run(3);
-		Player.PressKey(HotKey.EnterSettlement);
-		Player.Run(5);
-		Assert.True(UIHost.Click("/ Pay the toll."));
-		Player.Run(5);
-		Assert.True(UIHost.Click("End"));
-		Player.Run(5);
-		Assert.True(caravan.InSettlement());
-		return caravan;
-	}
-
 	[Fact]
 	public void FactionDebtIsPaidFromTheTaskList()
 	{
-		Caravan caravan = EnterTown(4);
+		Caravan caravan = GameRun.EnterTown(4);
 		Faction faction = Faction.FindByName("Merchants");
 		Command("adddebt Merchants,100");
 		Player.PressKey(HotKey.FactionUI);
@@ -143,7 +125,7 @@ public class BranchTests
 	[Fact]
 	public void FactionRewardIsClaimedOnce()
 	{
-		Caravan caravan = EnterTown(4);
+		Caravan caravan = GameRun.EnterTown(4);
 		Goods salt = Goods.FindByUID("goods-salt");
 		Command("addreputation Merchants,50");
 		Player.PressKey(HotKey.FactionUI);

@@ -71,4 +71,25 @@ public static class GameRun
 		Assert.True(RunUntil(() => Game.phase == GamePhase.Playing && Game.game.caravan.curNode != null), "no game, phase " + Game.phase);
 		Player.Run(5);
 	}
+
+	/// <summary>
+	/// A new game at the town, entered with the Enter key; the gate event's toll is paid and the
+	/// event ended.
+	/// </summary>
+	public static Caravan EnterTown(int seed = 1)
+	{
+		NewGame();
+		Game.TestRandomize(seed);
+		Caravan caravan = Game.game.caravan;
+		Assert.True(caravan.TeleportToNode(Node.FindByUID("node-1")));
+		Player.Run(3);
+		Player.PressKey(HotKey.EnterSettlement);
+		Player.Run(5);
+		Assert.True(UnityEngine.UI.UIHost.Click("/ Pay the toll."));
+		Player.Run(5);
+		Assert.True(UnityEngine.UI.UIHost.Click("End"));
+		Player.Run(5);
+		Assert.True(caravan.InSettlement());
+		return caravan;
+	}
 }

@@ -6,24 +6,6 @@ using Xunit;
 
 public class SettlementTests
 {
-	// A new game at the town, entered with the Enter key; the gate event's toll is paid and the event ended.
-	static Caravan EnterTown(int seed = 1)
-	{
-		GameRun.NewGame();
-		Game.TestRandomize(seed);
-		Caravan caravan = Game.game.caravan;
-		Assert.True(caravan.TeleportToNode(Node.FindByUID("node-1")));
-		Player.Run(3);
-		Player.PressKey(HotKey.EnterSettlement);
-		Player.Run(5);
-		Assert.True(UIHost.Click("/ Pay the toll."));
-		Player.Run(5);
-		Assert.True(UIHost.Click("End"));
-		Player.Run(5);
-		Assert.True(caravan.InSettlement());
-		return caravan;
-	}
-
 	[Fact]
 	public void EnterPaysTheTollAndLeaveSaves()
 	{
@@ -62,7 +44,7 @@ public class SettlementTests
 	[Fact]
 	public void MarketBuysAndSellsGoods()
 	{
-		Caravan caravan = EnterTown();
+		Caravan caravan = GameRun.EnterTown();
 		Assert.True(UIHost.Click("rightTabButtons 1"));
 		Player.Run(5);
 		int stock = SupplyStock();
@@ -104,7 +86,7 @@ public class SettlementTests
 	[Fact]
 	public void MansioHiresCrewSellsRumorsAndTradesNews()
 	{
-		Caravan caravan = EnterTown();
+		Caravan caravan = GameRun.EnterTown();
 		Player.PressKey(HotKey.MansioUI);
 		Player.Run(5);
 		int money = caravan.GetMoney(), workers = caravan.GetProperty(Prop.Worker, true);
@@ -131,7 +113,7 @@ public class SettlementTests
 	[Fact]
 	public void FactionTaskIsTakenAndGivenUp()
 	{
-		Caravan caravan = EnterTown(4);
+		Caravan caravan = GameRun.EnterTown(4);
 		Player.PressKey(HotKey.FactionUI);
 		Player.Run(5);
 		int money = caravan.GetMoney(), used = caravan.cargo.GetUsedQty();
@@ -154,7 +136,7 @@ public class SettlementTests
 	[Fact]
 	public void StoryIsToldOnce()
 	{
-		Caravan caravan = EnterTown();
+		Caravan caravan = GameRun.EnterTown();
 		Player.PressKey(HotKey.StoryUI);
 		Player.Run(5);
 		int money = caravan.GetMoney();
