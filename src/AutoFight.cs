@@ -1,3 +1,4 @@
+using UnityEngine;
 
 /// <summary>
 /// A struct, so it is copied on assignment; edits to a copy never reach the original.

@@ -1,9 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Vagrus.Data;
 using System;
 using static BaseUI;
+using Vagrus.UI;
 
 public class BaseUIEx : MonoBehaviour
 {

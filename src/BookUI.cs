@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using TMPro;
 using System.Collections.Generic;
 using Vagrus.Data;
+using Vagrus;
 
 public class BookUI : MonoBehaviour
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Vagrus;
+using Vagrus.Data;
 
 public class Camp
 {

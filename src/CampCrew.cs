@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 /// <summary>
 /// Per-crew-type camp ledger: head count, today's upkeep, accumulated upkeep and consumption, all

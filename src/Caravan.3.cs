@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.Events;
 using Vagrus;
 using Vagrus.Data;
+using Steamworks;
+using static UnityEngine.Mathf;
+using static GameEvent;
 
 public partial class Caravan : MonoBehaviour
 {

@@ -1,8 +1,11 @@
 using UnityEngine;
+using Galaxy.Api;
+using Vagrus;
 using Vagrus.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 
@@ -900,6 +903,7 @@ public partial class Caravan : MonoBehaviour
         stopFlagMovingTime = Time.time + 0.25f;
         // to show last node option buttons
         SetTargetNode(null);
+        PullExploreEvent();
 
         // At the end of the path, we get event for entering into the settlement and opening chart
         // That´s why we need to check node before executing click

@@ -1,7 +1,9 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 using System.Linq;
 using System.Collections.Generic;
+using Vagrus.Data;
 
 ///////////////////////////////////////////////////////////////////////////////
 

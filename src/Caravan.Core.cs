@@ -348,6 +348,7 @@ public partial class Caravan : MonoBehaviour
 		{
 			OpenCalendarUI();
 			OpenMiniCaravanUI();
+			OpenGameLogUI();
 		}
 		if (curNode)
 		{
@@ -1005,6 +1006,8 @@ public partial class Caravan : MonoBehaviour
 			movePath.RemoveAt(i);
 		}
 		Node.CloseRadialUI();
+		// Scouting's picture of the first node on the way goes with the move.
+		game.scouting.MoveToNode(movePath[1]);
 		SetTargetNode(movePath[movePath.Count - 1]);
 		firstMove = true;
 		timeToNextNode = 0f;
@@ -1037,8 +1040,8 @@ public partial class Caravan : MonoBehaviour
 	// The road just taken is no longer part of the planned path.
 	void SetCurNode(Node node)
 	{
-		bool firstVisit = !node.visited;
-		if (curNode && curNode != node)
+		bool firstVisit = !node.visited, arrived = curNode && curNode != node;
+		if (arrived)
 		{
 			curNode.MarkAsPath(false);
 			Line line = Node.FindLineByNodes(curNode, node);
@@ -1046,9 +1049,13 @@ public partial class Caravan : MonoBehaviour
 		}
 		PlaceAtNode(node);
 		if (game.saveGame.IsLoading()) return;
+		// The scouting picture is of the new node's neighbours.
+		if (arrived) game.scouting.RefreshNeighbour(node);
 		if (firstVisit && node.IsPOI()) visitedPOICount++;
 		AddLocationToHistory(node);
-		if (node == targetNode || !moving) PullExploreEvent();
+		// A trip reads the explore event where it stops (StopMoving), after the arrival's roll has
+		// taken scouting's picture of the node.
+		if (!moving) PullExploreEvent();
 	}
 
 	void PlaceAtNode(Node node)
@@ -1478,7 +1485,10 @@ public partial class Caravan : MonoBehaviour
 				if (level <= 0) continue;
 				foreach (Effect effect in perk.effects)
 					if (effect.property && effect.property.prop == prop)
-						(sources ??= new List<EffectSource>()).Add(new EffectSource(effect, perk.GetName(), level));
+					{
+						if (sources == null) sources = new List<EffectSource>();
+						sources.Add(new EffectSource(effect, perk.GetName(), level));
+					}
 			}
 			return sources;
 		}

@@ -1,3 +1,4 @@
+using UnityEngine;
 
 /// <summary>
 /// Normal is 0, so an unset CharKillType reads as Normal.

@@ -59,14 +59,14 @@ public class Character : AirTableItem<Character>
 	[System.NonSerialized] public bool selected;
 
 	GameCharacter gchar;
-	List<Container> _ccLoot;
+	List<Container> ccLootCache;
 	GameObject prefab;
 	GameObject idleGO;
 	Sprite icon, iconGray, portrait;
 	readonly Dictionary<SfxCategory, SfxPool> sfxPools = new Dictionary<SfxCategory, SfxPool>();
 
 	// Containers load after characters, so they are looked up on first use.
-	public List<Container> ccLoot => _ccLoot ??= Container.FindAllByUID(ccLootIds);
+	public List<Container> ccLoot { get { if (ccLootCache == null) ccLootCache = Container.FindAllByUID(ccLootIds); return ccLootCache; } }
 
 	public void Select(bool select) => selected = select;
 

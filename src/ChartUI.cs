@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Vagrus;
 using Vagrus.Data;
 
 public class ChartUI : MonoBehaviour {

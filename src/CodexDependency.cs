@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 /// <summary>
 /// Condition on a codex entry. The constructor takes the entry before the logic flags.

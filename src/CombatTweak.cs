@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 
-/// <summary>
-/// Hero combat tuning: leader actions, defenses, vitality thresholds, pacing and music.
-/// </summary>
 public class CombatTweak
 {
-    // Leader actions: resourcefulness cost of one use, and uses per round
     public static int BoostResourceFulnessCost = 1;
     public static int AidResourceFulnessCost = 1;
     public static int EmpowerResourceFulnessCost = 1;
@@ -25,9 +21,7 @@ public class CombatTweak
     public static int Crushing = -5;
     public static int Shattering = -10;
 
-    /// <summary>
-    /// Percent taken off evade by an Accurate skill, and off block by an Overwhelming one.
-    /// </summary>
+    // Percent taken off evade by an Accurate skill, and off block by an Overwhelming one
     public static int AccuratePercent = -25;
     public static int OverwhelmingPercent = -25;
 
@@ -41,57 +35,39 @@ public class CombatTweak
     public static int ElectricResistBonus = 25;
     public static int MindResistBonus = 25;
 
-    /// <summary>
-    /// The resists that an immunity to non-magical attacks makes sure.
-    /// </summary>
     public static List<EffectResistType> NonMagicalImmunityResists = new List<EffectResistType> { EffectResistType.Physical, EffectResistType.Bleed, EffectResistType.Impediment };
 
     public static float CriticalDamageRate = 1.5f;
 
-    // Shares of the maximum vitality
     public static float HurtMaxVitalityRate = 0.75f;
     public static float WoundedMaxVitalityRate = 0.5f;
     public static float SeverelyWoundedMaxVitalityRate = 0.25f;
     public static float DownedVitalityRate = 0.5f;
     public static float WakeVitalityRate = 0.25f;
 
-    /// <summary>
-    /// Percent chance that the survival perk brings a character back, with this share of its
-    /// maximum vitality.
-    /// </summary>
+    // Chance in percent that the survival perk revives a character, with this share of its max vitality
     public static int DiehardChance = 50;
     public static float DiehardVitRate = 0.25f;
 
-    // Random initiative added each round
     public static int IniMinRandom = 0;
     public static int IniMaxRandom = 3;
 
     public static bool EndCombatWhenAllDowned = true;
-    /// <summary>
-    /// Seconds before a side that cannot act fails.
-    /// </summary>
+    // Seconds before a side that cannot act fails
     public static float AutofailDelay = 2f;
 
-    // AI target choice
     public static bool PrioritizeKillingDowned = false;
     public static bool PrioritizeDowningOpponent = true;
 
-    // Input
     public static bool ToggleSkillSelection = true;
     public static bool ConfirmMoveSkill = true;
 
-    /// <summary>
-    /// Rows kept in the combat log; 0 keeps all.
-    /// </summary>
+    // Rows kept in the combat log; 0 keeps all
     public static int MaxLogRows = 200;
 
-    /// <summary>
-    /// Seconds before the loading screen shows, and how long it stays at least.
-    /// </summary>
     public static float LoadingScreenDelay = 0.5f;
     public static float LoadingScreenDuration = 2f;
 
-    // Seconds from the hit to its sound
     public static float CriticalSoundDelay = 0.1f;
     public static float BloodSoundDelay = 0.15f;
     public static float GroanSoundDelay = 0.3f;

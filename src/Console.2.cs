@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Vagrus.Data;
 using System;
+using Steamworks;
 
 public partial class Console : MonoBehaviour
 {

@@ -62,7 +62,7 @@ public partial class Console : MonoBehaviour
 	{
 		if (!open)
 		{
-			inputFocus = false;
+			SetInputFocus(false);
 			return;
 		}
 		fontSize = Mathf.Max(12, Screen.height / 60);
@@ -76,7 +76,7 @@ public partial class Console : MonoBehaviour
 		GUI.Box(new Rect(0f, 0f, Screen.width, height), "");
 		if (debug)
 		{
-			inputFocus = false;
+			SetInputFocus(false);
 			DrawRows(debugRows, ref debugScroll, new Rect(pad, pad, Screen.width - 2f * pad, height - 2f * pad), style);
 			justOpen = false;
 			return;
@@ -107,6 +107,11 @@ public partial class Console : MonoBehaviour
 					e.Use();
 					nextCommand = true;
 					break;
+				case KeyCode.Escape:
+					e.Use();
+					open = false;
+					InvalidateUI();
+					break;
 			}
 		}
 		if (prevCommand || nextCommand)
@@ -125,7 +130,14 @@ public partial class Console : MonoBehaviour
 			justOpen = false;
 			ScrollToBottomConsole();
 		}
-		inputFocus = GUI.GetNameOfFocusedControl() == InputName;
+		SetInputFocus(GUI.GetNameOfFocusedControl() == InputName);
+	}
+
+	// The game's keys are off while the field has focus, as in the note editors.
+	private void SetInputFocus(bool focus)
+	{
+		if (focus != IsActive()) Keybinding.EnableKeys(!focus);
+		inputFocus = focus;
 	}
 
 	private void DrawRows(List<string> rows, ref Vector2 scroll, Rect area, GUIStyle style)

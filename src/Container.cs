@@ -16,11 +16,11 @@ public class Container : AirTableItem<Container>
 	public static int tempUID;
 	static List<Container> temporaryPool = new List<Container>();
 
-	Goods _goods;
-	Item _item;
+	Goods goodsCache;
+	Item itemCache;
 
-	public Goods goods => _goods ??= Goods.FindByUID(goodsId);
-	public Item item => _item ??= Item.FindByUID(itemId);
+	public Goods goods { get { if (goodsCache == null) goodsCache = Goods.FindByUID(goodsId); return goodsCache; } }
+	public Item item { get { if (itemCache == null) itemCache = Item.FindByUID(itemId); return itemCache; } }
 
 	public bool IsGoods() => goods != null;
 	public bool IsItem() => item != null;

@@ -26,9 +26,9 @@ public class Crew : AirTableItem<Crew>
 
 	Sprite sprite;
 	Sprite spriteGray;
-	Property _property;
+	Property propertyCache;
 
-	public Property property => _property ??= Property.FindByProp(prop);
+	public Property property { get { if (propertyCache == null) propertyCache = Property.FindByProp(prop); return propertyCache; } }
 
 	public override string GetName() => name;
 	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;

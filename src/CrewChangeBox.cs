@@ -1,5 +1,7 @@
+using TMPro;
 using UnityEngine;
 using System.Collections.Generic;
+using UnityEngine.UI;
 
 /// <summary>
 /// Holder for crew-change rows and their scroller; the lists start empty.

@@ -25,12 +25,12 @@ public class CrewCombatAction : AirTableItem<CrewCombatAction>
 	public List<string> costIds = new List<string>();
 	public List<string> dependencyIds = new List<string>();
 
-	List<Effect> _effects, _cost;
-	List<Dependency> _dependencies;
+	List<Effect> effectsCache, costCache;
+	List<Dependency> dependenciesCache;
 
-	public List<Effect> effects => _effects ??= Effect.FindAllByUID(effectIds);
-	public List<Effect> cost => _cost ??= Effect.FindAllByUID(costIds);
-	List<Dependency> dependencies => _dependencies ??= Dependency.FindAllByUID(dependencyIds);
+	public List<Effect> effects { get { if (effectsCache == null) effectsCache = Effect.FindAllByUID(effectIds); return effectsCache; } }
+	public List<Effect> cost { get { if (costCache == null) costCache = Effect.FindAllByUID(costIds); return costCache; } }
+	List<Dependency> dependencies { get { if (dependenciesCache == null) dependenciesCache = Dependency.FindAllByUID(dependencyIds); return dependenciesCache; } }
 
 	public override string GetName() => name;
 	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;

@@ -15,9 +15,9 @@ public class CrewCombatAttribute : AirTableItem<CrewCombatAttribute>
 	public List<string> effectIds = new List<string>();
 
 	CrewSide side;
-	List<Effect> _effects;
+	List<Effect> effectsCache;
 
-	public List<Effect> effects => _effects ??= Effect.FindAllByUID(effectIds);
+	public List<Effect> effects { get { if (effectsCache == null) effectsCache = Effect.FindAllByUID(effectIds); return effectsCache; } }
 
 	public override string GetName() => name;
 	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;

@@ -45,29 +45,29 @@ public class CrewCombatTemp : AirTableItem<CrewCombatTemp>
 	public List<string> appeaseItemAcceptIds = new List<string>();
 	public float mountChancePerUnit, beastChancePerUnit, slaveChancePerUnit, itemChancePerUnit, itemChancePerElite;
 
-	Faction _faction;
-	List<Faction> _factionFlags;
-	List<Character> _leaders, _elites, _enemies;
-	List<CrewCombatAttribute> _playerAttributes, _enemyAttributes, _optionalEnemyAttributes;
-	List<Effect> _effects, _effectGroups;
-	List<Goods> _goodsPool;
-	List<Item> _itemPool, _itemPoolElite, _appeaseItemWant, _appeaseItemAccept;
+	Faction factionCache;
+	List<Faction> factionFlagsCache;
+	List<Character> leadersCache, elitesCache, enemiesCache;
+	List<CrewCombatAttribute> playerAttributesCache, enemyAttributesCache, optionalEnemyAttributesCache;
+	List<Effect> effectsCache, effectGroupsCache;
+	List<Goods> goodsPoolCache;
+	List<Item> itemPoolCache, itemPoolEliteCache, appeaseItemWantCache, appeaseItemAcceptCache;
 
-	public Faction faction => _faction ??= Faction.FindByUID(factionId);
-	public List<Faction> factionFlags => _factionFlags ??= Faction.FindAllByUID(factionFlagIds);
-	public List<Character> leaders => _leaders ??= Character.FindAllByUID(leaderIds);
-	public List<Character> elites => _elites ??= Character.FindAllByUID(eliteIds);
-	public List<Character> enemies => _enemies ??= Character.FindAllByUID(enemyIds);
-	public List<CrewCombatAttribute> playerAttributes => _playerAttributes ??= CrewCombatAttribute.FindAllByUID(playerAttributeIds);
-	public List<CrewCombatAttribute> enemyAttributes => _enemyAttributes ??= CrewCombatAttribute.FindAllByUID(enemyAttributeIds);
-	public List<CrewCombatAttribute> optionalEnemyAttributes => _optionalEnemyAttributes ??= CrewCombatAttribute.FindAllByUID(optionalEnemyAttributeIds);
-	public List<Effect> effects => _effects ??= Effect.FindAllByUID(effectIds);
-	public List<Effect> effectGroups => _effectGroups ??= Effect.FindAllByUID(effectGroupIds);
-	public List<Goods> goodsPool => _goodsPool ??= Goods.FindAllByUID(goodsPoolIds);
-	public List<Item> itemPool => _itemPool ??= Item.FindAllByUID(itemPoolIds);
-	public List<Item> itemPoolElite => _itemPoolElite ??= Item.FindAllByUID(itemPoolEliteIds);
-	public List<Item> appeaseItemWant => _appeaseItemWant ??= Item.FindAllByUID(appeaseItemWantIds);
-	public List<Item> appeaseItemAccept => _appeaseItemAccept ??= Item.FindAllByUID(appeaseItemAcceptIds);
+	public Faction faction { get { if (factionCache == null) factionCache = Faction.FindByUID(factionId); return factionCache; } }
+	public List<Faction> factionFlags { get { if (factionFlagsCache == null) factionFlagsCache = Faction.FindAllByUID(factionFlagIds); return factionFlagsCache; } }
+	public List<Character> leaders { get { if (leadersCache == null) leadersCache = Character.FindAllByUID(leaderIds); return leadersCache; } }
+	public List<Character> elites { get { if (elitesCache == null) elitesCache = Character.FindAllByUID(eliteIds); return elitesCache; } }
+	public List<Character> enemies { get { if (enemiesCache == null) enemiesCache = Character.FindAllByUID(enemyIds); return enemiesCache; } }
+	public List<CrewCombatAttribute> playerAttributes { get { if (playerAttributesCache == null) playerAttributesCache = CrewCombatAttribute.FindAllByUID(playerAttributeIds); return playerAttributesCache; } }
+	public List<CrewCombatAttribute> enemyAttributes { get { if (enemyAttributesCache == null) enemyAttributesCache = CrewCombatAttribute.FindAllByUID(enemyAttributeIds); return enemyAttributesCache; } }
+	public List<CrewCombatAttribute> optionalEnemyAttributes { get { if (optionalEnemyAttributesCache == null) optionalEnemyAttributesCache = CrewCombatAttribute.FindAllByUID(optionalEnemyAttributeIds); return optionalEnemyAttributesCache; } }
+	public List<Effect> effects { get { if (effectsCache == null) effectsCache = Effect.FindAllByUID(effectIds); return effectsCache; } }
+	public List<Effect> effectGroups { get { if (effectGroupsCache == null) effectGroupsCache = Effect.FindAllByUID(effectGroupIds); return effectGroupsCache; } }
+	public List<Goods> goodsPool { get { if (goodsPoolCache == null) goodsPoolCache = Goods.FindAllByUID(goodsPoolIds); return goodsPoolCache; } }
+	public List<Item> itemPool { get { if (itemPoolCache == null) itemPoolCache = Item.FindAllByUID(itemPoolIds); return itemPoolCache; } }
+	public List<Item> itemPoolElite { get { if (itemPoolEliteCache == null) itemPoolEliteCache = Item.FindAllByUID(itemPoolEliteIds); return itemPoolEliteCache; } }
+	public List<Item> appeaseItemWant { get { if (appeaseItemWantCache == null) appeaseItemWantCache = Item.FindAllByUID(appeaseItemWantIds); return appeaseItemWantCache; } }
+	public List<Item> appeaseItemAccept { get { if (appeaseItemAcceptCache == null) appeaseItemAcceptCache = Item.FindAllByUID(appeaseItemAcceptIds); return appeaseItemAcceptCache; } }
 
 	public override string GetName() => name;
 	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;

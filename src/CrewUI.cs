@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityEngine.Rendering;
 using System.Text.RegularExpressions;
 
 public class CrewUI : BaseUI 

@@ -54,20 +54,24 @@ public static class Crypto
 
 	public static byte[] Zip(string text)
 	{
-		using MemoryStream output = new MemoryStream();
-		using (GZipStream zip = new GZipStream(output, CompressionLevel.Optimal))
+		using (MemoryStream output = new MemoryStream())
 		{
-			byte[] raw = Encoding.UTF8.GetBytes(text);
-			zip.Write(raw, 0, raw.Length);
+			using (GZipStream zip = new GZipStream(output, CompressionLevel.Optimal))
+			{
+				byte[] raw = Encoding.UTF8.GetBytes(text);
+				zip.Write(raw, 0, raw.Length);
+			}
+			return output.ToArray();
 		}
-		return output.ToArray();
 	}
 
 	public static string Unzip(byte[] data)
 	{
-		using GZipStream zip = new GZipStream(new MemoryStream(data), CompressionMode.Decompress);
-		using StreamReader reader = new StreamReader(zip, Encoding.UTF8);
-		return reader.ReadToEnd();
+		using (GZipStream zip = new GZipStream(new MemoryStream(data), CompressionMode.Decompress))
+		using (StreamReader reader = new StreamReader(zip, Encoding.UTF8))
+		{
+			return reader.ReadToEnd();
+		}
 	}
 
 	public static byte[] CopyBytes(byte[] data, int offset) => CopyBytes(data, offset, data.Length - offset);
@@ -81,9 +85,11 @@ public static class Crypto
 
 	public static byte[] MergeBytes(byte[][] blocks)
 	{
-		using MemoryStream output = new MemoryStream();
-		foreach (byte[] block in blocks) output.Write(block, 0, block.Length);
-		return output.ToArray();
+		using (MemoryStream output = new MemoryStream())
+		{
+			foreach (byte[] block in blocks) output.Write(block, 0, block.Length);
+			return output.ToArray();
+		}
 	}
 
 	/// <summary>

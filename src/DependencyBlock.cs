@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// Conditions under which an event or choice may appear, grouped by kind, with trigger-count and

@@ -12,12 +12,12 @@ public class Effect : AirTableItem<Effect>
 	public string dependencyId = "";
 	[System.NonSerialized] public ModValue mod;
 
-	Property _property;
-	Dependency _dependency;
+	Property propertyCache;
+	Dependency dependencyCache;
 
 	// Properties and dependencies load after effects, so they are looked up on first use.
-	public Property property => _property ? _property : (_property = Property.FindByUID(propertyId));
-	Dependency dependency => _dependency ? _dependency : (_dependency = Dependency.FindByUID(dependencyId));
+	public Property property => propertyCache ? propertyCache : (propertyCache = Property.FindByUID(propertyId));
+	Dependency dependency => dependencyCache ? dependencyCache : (dependencyCache = Dependency.FindByUID(dependencyId));
 
 	public override void LoadFromJSON(string jsonData)
 	{

@@ -21,10 +21,10 @@ public class EffectProp : AirTableItem<EffectProp>
 	public string effectId = "";
 	[System.NonSerialized] public ModValue mod;
 
-	Effect _effect;
+	Effect effectCache;
 
 	// Effects load after effect props, so the effect is looked up on first use.
-	public Effect effect => _effect ? _effect : (_effect = Effect.FindByUID(effectId));
+	public Effect effect => effectCache ? effectCache : (effectCache = Effect.FindByUID(effectId));
 
 	public override void LoadFromJSON(string jsonData)
 	{

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using Vagrus.Data;
 
 using UnityEngine;
+using UnityEngine.UI;
 using TMPro;
 using EnhancedUI.EnhancedScroller;
 

@@ -1,3 +1,4 @@
+using UnityEngine;
 
 /// <summary>
 /// Values are implicit and positional, so inserting a member shifts every later one, including

@@ -22,16 +22,16 @@ public class Equipment : AirTableItem<Equipment>
 	public List<string> perkGrantedLevel2Ids = new List<string>();
 
 	List<TradeHistory> tradeHistory = new List<TradeHistory>();
-	List<Effect> _effects;
-	List<Dependency> _dependencies;
-	List<Perk> _perkRequirements, _perkGranted, _perkGrantedLevel2;
+	List<Effect> effectsCache;
+	List<Dependency> dependenciesCache;
+	List<Perk> perkRequirementsCache, perkGrantedCache, perkGrantedLevel2Cache;
 	Sprite sprite;
 
-	public List<Effect> effects => _effects ??= Effect.FindAllByUID(effectIds);
-	public List<Dependency> dependencies => _dependencies ??= Dependency.FindAllByUID(dependencyIds);
-	public List<Perk> perkRequirements => _perkRequirements ??= Perk.FindAllByUID(perkRequirementIds);
-	public List<Perk> perkGranted => _perkGranted ??= Perk.FindAllByUID(perkGrantedIds);
-	public List<Perk> perkGrantedLevel2 => _perkGrantedLevel2 ??= Perk.FindAllByUID(perkGrantedLevel2Ids);
+	public List<Effect> effects { get { if (effectsCache == null) effectsCache = Effect.FindAllByUID(effectIds); return effectsCache; } }
+	public List<Dependency> dependencies { get { if (dependenciesCache == null) dependenciesCache = Dependency.FindAllByUID(dependencyIds); return dependenciesCache; } }
+	public List<Perk> perkRequirements { get { if (perkRequirementsCache == null) perkRequirementsCache = Perk.FindAllByUID(perkRequirementIds); return perkRequirementsCache; } }
+	public List<Perk> perkGranted { get { if (perkGrantedCache == null) perkGrantedCache = Perk.FindAllByUID(perkGrantedIds); return perkGrantedCache; } }
+	public List<Perk> perkGrantedLevel2 { get { if (perkGrantedLevel2Cache == null) perkGrantedLevel2Cache = Perk.FindAllByUID(perkGrantedLevel2Ids); return perkGrantedLevel2Cache; } }
 
 	public override string GetName() => name;
 	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;
@@ -43,9 +43,9 @@ public class Equipment : AirTableItem<Equipment>
 	{
 		foreach (Equipment equipment in pool.Values)
 		{
-			equipment._effects = null;
-			equipment._dependencies = null;
-			equipment._perkRequirements = equipment._perkGranted = equipment._perkGrantedLevel2 = null;
+			equipment.effectsCache = null;
+			equipment.dependenciesCache = null;
+			equipment.perkRequirementsCache = equipment.perkGrantedCache = equipment.perkGrantedLevel2Cache = null;
 		}
 	}
 

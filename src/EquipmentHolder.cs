@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// Owns the caravan's equipment: slots list every owned copy (one per copy), mounts list the

@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 /// <summary>
 /// equal is a separate flag from logic_not. The constructor takes gameEvent before the logic flags.

@@ -54,7 +54,7 @@ public class EventStep : AirTableItem<EventStep>
 	{
 		Caravan caravan = game.caravan;
 		int count = 0;
-		if (modifier.perk) count = (onlyLeader ? game.leader.HasPerk(modifier.perk) : game.leader.HasPerkSummary(modifier.perk)) ? 1 : 0;
+		if (modifier.perk) count = (onlyLeader ? game.leader.HasPerk(modifier.perk) : game.leader.HasPerkSummary(modifier.perk, 1, caravan.HasHeroSelect())) ? 1 : 0;
 		else if (modifier.goods) count = caravan.cargo.CountGoodsQty(modifier.goods);
 		else if (modifier.gear) count = caravan.gearHolder.GetCount(modifier.gear);
 		else if (modifier.item) count = caravan.itemHolder.GetCount(modifier.item);

@@ -10,9 +10,9 @@ public class ExplorationTask : AirTableItem<ExplorationTask>
 	public ExplorationTaskType type;
 	public string factionId;
 
-	Faction _faction;
+	Faction factionCache;
 
-	public Faction faction => _faction ??= Faction.FindByUID(factionId);
+	public Faction faction { get { if (factionCache == null) factionCache = Faction.FindByUID(factionId); return factionCache; } }
 
 	public override string GetName() => name;
 	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;

@@ -45,11 +45,11 @@ public class Faction : AirTableItem<Faction>
 	int reputation;
 	int debt;
 	bool met;
-	Faction _factionRep;
-	List<Faction> _allies, _associates, _opponents, _adversaries;
+	Faction factionRepCache;
+	List<Faction> alliesCache, associatesCache, opponentsCache, adversariesCache;
 	Sprite spriteIcon, spriteIconGray, spriteFlag;
 
-	public Faction factionRep => _factionRep ??= FindByUID(factionRepId);
+	public Faction factionRep { get { if (factionRepCache == null) factionRepCache = FindByUID(factionRepId); return factionRepCache; } }
 
 	public override void LoadFromJSON(string jsonData)
 	{
@@ -139,10 +139,10 @@ public class Faction : AirTableItem<Faction>
 		return tier >= 4 ? 2 : tier >= 2 ? 1 : 0;
 	}
 
-	public List<Faction> GetAllies() => _allies ??= FindAllByUID(allyIds);
-	public List<Faction> GetAssociates() => _associates ??= FindAllByUID(associateIds);
-	public List<Faction> GetOpponents() => _opponents ??= FindAllByUID(opponentIds);
-	public List<Faction> GetAdversaries() => _adversaries ??= FindAllByUID(adversaryIds);
+	public List<Faction> GetAllies() { if (alliesCache == null) alliesCache = FindAllByUID(allyIds); return alliesCache; }
+	public List<Faction> GetAssociates() { if (associatesCache == null) associatesCache = FindAllByUID(associateIds); return associatesCache; }
+	public List<Faction> GetOpponents() { if (opponentsCache == null) opponentsCache = FindAllByUID(opponentIds); return opponentsCache; }
+	public List<Faction> GetAdversaries() { if (adversariesCache == null) adversariesCache = FindAllByUID(adversaryIds); return adversariesCache; }
 
 	public List<FactionReward> GetRewards(int tier)
 	{

@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 /// <summary>
 /// Besides value, prefix and factionpresence shape the test. The constructor takes them after the

@@ -5,12 +5,14 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
+using UnityEngine.Events;
 using UnityEngine.Video;
 using UnityEngine.EventSystems;
 using TMPro;
 using System;
 using System.Globalization;
 using System.Reflection;
+using Vagrus;
 
 using Vagrus.Data;
 
@@ -2303,6 +2305,8 @@ public partial class Game : MonoBehaviour
 
             caravan.LoadInitialGame();
             scouting.Reset(true);
+            // A new game starts with no event history, as a loaded game starts with its own
+            GameEvent.LoadHistory(null, null, null, null, null, null, null);
             LeaderUI.activeTab = LeaderTab.Perks;
         }
         else if (caravan.curNode && caravan.curNode.IsSettlement() && caravan.mansioUI) caravan.mansioUI.FillMansioProducts(true);

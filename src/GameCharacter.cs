@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using TMPro;
 using Vagrus;
+using Vagrus.Data;
 using System.Linq;
 
 public class GameCharacter : ICharacterDisplay

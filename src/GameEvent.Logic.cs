@@ -215,7 +215,7 @@ public partial class GameEvent
 		return journal.GetObjective() == e.objective ? FailReason.Success : FailReason.JournalObjective;
 	}
 
-	static bool Met(PerkDependency e) => game.leader.HasPerkSummary(e.perk, AtLeast(e.value));
+	static bool Met(PerkDependency e) => game.leader.HasPerkSummary(e.perk, AtLeast(e.value), game.caravan.HasHeroSelect());
 
 	/// <summary>
 	/// The companion is with the caravan, and deployable, in the health and with the stat asked

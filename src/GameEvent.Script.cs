@@ -15,7 +15,8 @@ using Vagrus.Data;
 /// "testmod mod kind id", "combat template [background]", "combat deploy min max",
 /// "crewcombat template [ambush] [match]", "heroselect min max", "hidden", "custom params...",
 /// and outcomes "next|success|fail|end|auto what ...", e.g. "success step step-id",
-/// "fail prop supply -2", "next var met_trader = 1", "end leave".
+/// "fail prop supply -2", "next var met_trader = 1", "next goods goods-salt 2", "end leave";
+/// "afterdays N" on an outcome line delays it N days.
 /// </summary>
 public partial class GameEvent
 {
@@ -183,6 +184,9 @@ public partial class GameEvent
 		action.exists = true;
 		string id = Word(t, 1);
 		bool remove = System.Array.IndexOf(t, "remove") > 1;
+		string Option(string word) => System.Array.IndexOf(t, word) > 0 ? Word(t, System.Array.IndexOf(t, word) + 1) : "";
+		int Value(string word) => int.TryParse(Option(word).TrimStart('+'), out int n) ? n : 0;
+		int afterdays = Value("afterdays");
 		switch (Word(t, 0))
 		{
 			case "step": if (Find(id, out EventStep step)) action.steps.Add(step); break;
@@ -197,11 +201,11 @@ public partial class GameEvent
 			case "var":
 				SetRelation relation = SetRelation.Equal;
 				switch (Word(t, 2)) { case "+=": relation = SetRelation.PlusEqual; break; case "-=": relation = SetRelation.MinusEqual; break; case "*=": relation = SetRelation.MultiplyEqual; break; case "/=": relation = SetRelation.DivEqual; break; }
-				action.vars.Add(new VariableAction { prop = id, value = Word(t, 3), relation = relation });
+				action.vars.Add(new VariableAction { prop = id, value = Word(t, 3), relation = relation, afterdays = afterdays });
 				break;
 			case "journal":
 				if (!Find(id, out Journal journal)) break;
-				JournalAction journalAction = new JournalAction(journal, 0, remove, Word(t, 2) == "hide", false);
+				JournalAction journalAction = new JournalAction(journal, afterdays, remove, Word(t, 2) == "hide", false);
 				if (journal.IsQuality())
 				{
 					journalAction.type = Word(t, 2).StartsWith("+") || Word(t, 2).StartsWith("-") ? ValueType.AddValue : ValueType.SetValue;
@@ -214,13 +218,48 @@ public partial class GameEvent
 				if (!Find(id, out Property property)) break;
 				Character character = null;
 				if (Word(t, 3) == "character" && !Find(Word(t, 4), out character)) break;
-				action.properties.Add(new PropertyAction(property, character, Number(t, 2), 0, ValueType.AddValue, 0, 0, 0, remove, false, false, null));
+				action.properties.Add(new PropertyAction(property, character, Number(t, 2), 0, ValueType.AddValue, 0, 0, afterdays, remove, false, false, null));
 				break;
-			case "perk": if (Find(id, out Perk perk)) action.perks.Add(new PerkAction(perk, 0, remove, false, false)); break;
-			case "faction": if (Find(id, out Faction faction)) action.factions.Add(new FactionAction(faction, Number(t, 2), 0, 0, false, false, false)); break;
-			case "rumor": if (Find(id, out Rumor rumor)) action.rumors.Add(new RumorAction(rumor, 0, remove, false, false)); break;
-			case "passenger": if (Find(id, out Passenger passenger)) action.passengers.Add(new PassengerAction(passenger, 0, remove, false, false)); break;
+			case "perk": if (Find(id, out Perk perk)) action.perks.Add(new PerkAction(perk, afterdays, remove, false, false)); break;
+			case "faction": if (Find(id, out Faction faction)) action.factions.Add(new FactionAction(faction, Number(t, 2), 0, afterdays, false, false, false)); break;
+			case "rumor": if (Find(id, out Rumor rumor)) action.rumors.Add(new RumorAction(rumor, afterdays, remove, false, false)); break;
+			case "passenger": if (Find(id, out Passenger passenger)) action.passengers.Add(new PassengerAction(passenger, afterdays, remove, false, false)); break;
 			case "achievement": if (Find(id, out Achievement achievement)) action.achievements.Add(new AchievementAction(achievement)); break;
+			case "goods":
+				if (!Find(id, out Goods goods)) break;
+				GoodsAction goodsAction = new GoodsAction { goods = goods, value = Number(t, 2), type = ValueType.AddValue, afterdays = afterdays, remove = remove };
+				goodsAction.SetGoodsQtyList(new List<GoodsQty> { new GoodsQty(goods, goodsAction.value) });
+				action.goods.Add(goodsAction);
+				break;
+			case "gear": if (Find(id, out Gear gear)) action.gears.Add(new GearAction { gear = gear, value = Number(t, 2), type = ValueType.AddValue, afterdays = afterdays, remove = remove }); break;
+			case "item": if (Find(id, out Item item)) action.items.Add(new ItemAction { item = item, value = Number(t, 2), type = ValueType.AddValue, afterdays = afterdays, remove = remove }); break;
+			case "equipment": if (Find(id, out Equipment equipment)) action.equipments.Add(new EquipmentAction { equipment = equipment, value = Number(t, 2), type = ValueType.AddValue, afterdays = afterdays, remove = remove }); break;
+			case "character":
+				if (!Find(id, out Character companion)) break;
+				CharacterAction characterAction = new CharacterAction { character = companion, stat = String.ParseEnum(Option("stat"), CharacterStat.Unknown), health = String.ParseEnum(Option("health"), Health.Unknown), afterdays = afterdays, remove = remove, reset = Word(t, 2) == "reset" };
+				if (characterAction.health != Health.Unknown) characterAction.stat = CharacterStat.Health;
+				else if (characterAction.stat != CharacterStat.Unknown) { characterAction.type = ValueType.AddValue; characterAction.value = Value(Option("stat")); }
+				characterAction.SetCharacter(companion);
+				action.characters.Add(characterAction);
+				break;
+			case "node":
+				action.nodes.Add(new NodeAction(id, afterdays, Value("news"), 0, String.ParseEnum(Option("settlement"), SettlementType.None), String.ParseEnum(Option("poi"), POIType.None),
+					String.ParseEnum(Option("condition"), NodeCondition.None), String.ParseEnum(Option("beast"), BeastType.Unknown), remove ? 3 : 1, Value("expire"), Value("protect"),
+					Value("contraband"), Value("slavery"), Value("mansiolevel"), Value("unrest"), Word(t, 2) == "jumpto", false, remove, false, false));
+				break;
+			case "task":
+				TaskAction taskAction = new TaskAction(0, 0, afterdays, remove, false, false);
+				taskAction.tradeTask = TradeTask.FindByUID(id);
+				taskAction.mercenaryTask = MercenaryTask.FindByUID(id);
+				taskAction.explorationTask = ExplorationTask.FindByUID(id);
+				taskAction.status = String.ParseEnum(Word(t, 2), TaskStatus.None);
+				if (!taskAction.tradeTask && !taskAction.mercenaryTask && !taskAction.explorationTask) Warn("no task " + id);
+				else action.tasks.Add(taskAction);
+				break;
+			case "leader":
+				action.leaders.Add(new LeaderAction { callingType = String.ParseEnum(Option("calling"), CallingType.Unknown), raceType = String.ParseEnum(Option("race"), RaceType.Unknown),
+					backgroundType = String.ParseEnum(Option("background"), BackgroundType.Unknown), ambitionType = String.ParseEnum(Option("ambition"), AmbitionType.Unknown), afterdays = afterdays });
+				break;
 			default: Warn("unknown outcome '" + string.Join(" ", t) + "' in " + ID); break;
 		}
 	}

@@ -528,6 +528,7 @@ public partial class GameEvent : AirTableItem<GameEvent>
 		combatStep = null;
 		crewCombatRunning = false;
 		if (step == null || ended) return;
+		if (!eventUI.IsVisible()) eventUI.Show(true, true);
 		bool success = game.combatResult == CombatResult.Success;
 		AddLog("<b>" + (success ? "Victory" : "Defeat") + "</b>\n");
 		RunOutcome(success ? step.successAction : step.failAction);
@@ -561,29 +562,30 @@ public partial class GameEvent : AirTableItem<GameEvent>
 	{
 		if (!action.exists) return;
 		inEndAction = true;
-		foreach (JournalAction a in action.journals) { a.rvalue = Roll(a.value, a.value2); game.RunAction(a); }
-		foreach (PerkAction a in action.perks) game.RunAction(a);
-		foreach (GoodsAction a in action.goods) game.RunAction(a);
-		foreach (GearAction a in action.gears) game.RunAction(a);
-		foreach (ItemAction a in action.items) game.RunAction(a);
-		foreach (FactionAction a in action.factions) game.RunAction(a);
-		foreach (EquipmentAction a in action.equipments) game.RunAction(a);
-		foreach (CharacterAction a in action.characters) game.RunAction(a);
-		foreach (PassengerAction a in action.passengers) game.RunAction(a);
-		foreach (NodeAction a in action.nodes) game.RunAction(a);
-		foreach (RegionAction a in action.regions) game.RunAction(a);
-		foreach (LineAction a in action.lines) game.RunAction(a);
-		foreach (RumorAction a in action.rumors) game.RunAction(a);
+		// Each outcome goes through the schedule: it runs at once, or after its afterdays.
+		foreach (JournalAction a in action.journals) { a.rvalue = Roll(a.value, a.value2); game.ScheduleAction(a, a.afterdays, false); }
+		foreach (PerkAction a in action.perks) game.ScheduleAction(a, a.afterdays, false);
+		foreach (GoodsAction a in action.goods) game.ScheduleAction(a, a.afterdays, false);
+		foreach (GearAction a in action.gears) { a.rvalue = Roll(a.value, a.value2); game.ScheduleAction(a, a.afterdays, false); }
+		foreach (ItemAction a in action.items) { a.rvalue = Roll(a.value, a.value2); game.ScheduleAction(a, a.afterdays, false); }
+		foreach (FactionAction a in action.factions) { a.rvalue = Roll(a.value, a.value2); game.ScheduleAction(a, a.afterdays, false); }
+		foreach (EquipmentAction a in action.equipments) game.ScheduleAction(a, a.afterdays, false);
+		foreach (CharacterAction a in action.characters) game.ScheduleAction(a, a.afterdays, false);
+		foreach (PassengerAction a in action.passengers) game.ScheduleAction(a, a.afterdays, false);
+		foreach (NodeAction a in action.nodes) { a.rnode = Node.FindByUID(a.node); a.rfreshvalue = Roll(a.freshvalue, a.freshvalue2); game.ScheduleAction(a, a.afterdays, false); }
+		foreach (RegionAction a in action.regions) game.ScheduleAction(a, a.afterdays, false);
+		foreach (LineAction a in action.lines) game.ScheduleAction(a);
+		foreach (RumorAction a in action.rumors) game.ScheduleAction(a, a.afterdays, false);
 		foreach (PropertyAction a in action.properties)
 		{
 			a.rvalue = Roll(a.value, a.value2);
 			a.rcharacter = a.character;
-			game.RunAction(a);
+			game.ScheduleAction(a, a.afterdays, false);
 		}
-		foreach (TaskAction a in action.tasks) { a.rvalue = Roll(a.value, a.value2); game.RunAction(a); }
-		foreach (LeaderAction a in action.leaders) game.RunAction(a);
-		foreach (VariableAction a in action.vars) game.RunAction(a);
-		foreach (AchievementAction a in action.achievements) game.RunAction(a);
+		foreach (TaskAction a in action.tasks) { a.rvalue = Roll(a.value, a.value2); game.ScheduleAction(a, a.afterdays, false); }
+		foreach (LeaderAction a in action.leaders) game.ScheduleAction(a, a.afterdays, false);
+		foreach (VariableAction a in action.vars) game.ScheduleAction(a, a.afterdays, false);
+		foreach (AchievementAction a in action.achievements) game.ScheduleAction(a, false);
 		if (action.removecontraband) game.caravan.cargo.RemoveContraband();
 		if (action.choiceAttribute != ChoiceAttribute.None) game.caravan.RunMoralityAction(action.choiceAttribute);
 		if (action.taskstatus != TaskStatus.None && GetEventTaskInstance() != null) GetEventTaskInstance().SetStatus(action.taskstatus, true);
@@ -607,6 +609,13 @@ public partial class GameEvent : AirTableItem<GameEvent>
 	public void End(bool withCallback = true)
 	{
 		if (ended) return;
+		// The hero combat of a choice closes every window as it loads: the event is only hidden, and
+		// comes back when the fight is over (CombatEnded).
+		if (!withCallback && combatStep != null && Game.phase == GamePhase.LoadingCombat)
+		{
+			eventUI.Show(false, true);
+			return;
+		}
 		ended = true;
 		stack.Remove(this);
 		curStep = null;
@@ -618,6 +627,8 @@ public partial class GameEvent : AirTableItem<GameEvent>
 			UnityEngine.Object.Destroy(eventUI.gameObject);
 		}
 		eventUI = null;
+		// A settlement's story that is told once leaves its list as it ends.
+		if (occurrences.Contains(EventOccurrence.City)) game.caravan.UpdateAvailableCityEvents();
 		if (!withCallback) return;
 		if (leave) game.caravan.LeaveSettlement(true);
 		if (campDays > 0) game.camp.CampDays(campDays);

@@ -2,6 +2,7 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Vagrus;
 using Vagrus.Data;
 using Vagrus.UI;
 

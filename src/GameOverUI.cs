@@ -1,5 +1,7 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using TMPro;
 using Vagrus;
 
 /// <summary>
@@ -56,11 +58,11 @@ public class GameOverUI : MonoBehaviour
         buttonContinue.SetClickMethod(ClickLoadDaily);
         // Each load button is enabled only when its save exists, checked once at creation, not on
         // every frame.
-        buttonContinue.Enable(game.saveGame.HasAutoSave());
+        buttonContinue.Enable(game.saveGame.HasDailySave());
 
         buttonContinue = back.transform.Find("ButtonLoadLeftSettlement").GetComponent<ButtonUI>();
         buttonContinue.SetClickMethod(ClickLoadLeftSettlement);
-        buttonContinue.Enable(game.saveGame.HasDailySave());
+        buttonContinue.Enable(game.saveGame.HasAutoSave());
 
         buttonContinue = back.transform.Find("ButtonLoad").GetComponent<ButtonUI>();
         buttonContinue.SetClickMethod(ClickLoad);

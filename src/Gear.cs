@@ -24,14 +24,14 @@ public class Gear : AirTableItem<Gear>
 
 	public List<ImpactBlock> effectsOld = new List<ImpactBlock>();
 
-	List<Effect> _effects;
-	List<Perk> _perkRequirements, _perkGranted, _perkGrantedLevel2;
+	List<Effect> effectsCache;
+	List<Perk> perkRequirementsCache, perkGrantedCache, perkGrantedLevel2Cache;
 	Sprite sprite;
 
-	public List<Effect> effects => _effects ??= Effect.FindAllByUID(effectIds);
-	public List<Perk> perkRequirements => _perkRequirements ??= Perk.FindAllByUID(perkRequirementIds);
-	public List<Perk> perkGranted => _perkGranted ??= Perk.FindAllByUID(perkGrantedIds);
-	public List<Perk> perkGrantedLevel2 => _perkGrantedLevel2 ??= Perk.FindAllByUID(perkGrantedLevel2Ids);
+	public List<Effect> effects { get { if (effectsCache == null) effectsCache = Effect.FindAllByUID(effectIds); return effectsCache; } }
+	public List<Perk> perkRequirements { get { if (perkRequirementsCache == null) perkRequirementsCache = Perk.FindAllByUID(perkRequirementIds); return perkRequirementsCache; } }
+	public List<Perk> perkGranted { get { if (perkGrantedCache == null) perkGrantedCache = Perk.FindAllByUID(perkGrantedIds); return perkGrantedCache; } }
+	public List<Perk> perkGrantedLevel2 { get { if (perkGrantedLevel2Cache == null) perkGrantedLevel2Cache = Perk.FindAllByUID(perkGrantedLevel2Ids); return perkGrantedLevel2Cache; } }
 
 	public override string GetName() => name;
 	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;
@@ -51,8 +51,8 @@ public class Gear : AirTableItem<Gear>
 	{
 		foreach (Gear gear in pool.Values)
 		{
-			gear._effects = null;
-			gear._perkRequirements = gear._perkGranted = gear._perkGrantedLevel2 = null;
+			gear.effectsCache = null;
+			gear.perkRequirementsCache = gear.perkGrantedCache = gear.perkGrantedLevel2Cache = null;
 		}
 	}
 

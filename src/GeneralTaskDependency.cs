@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 /// <summary>
 /// Matches tasks by level, status and mercenary task type instead of by one task.

@@ -1,3 +1,4 @@
+using UnityEngine;
 
 /// <summary>
 /// Shared detail levels read statically, so changing one affects every reader.

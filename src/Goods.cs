@@ -31,10 +31,10 @@ public class Goods : AirTableItem<Goods>
 	public List<int> interests = new List<int>();
 
 	List<TradeHistory> tradeHistory = new List<TradeHistory>();
-	List<Goods> _goodsCollection;
+	List<Goods> goodsCollectionCache;
 	Sprite sprite;
 
-	public List<Goods> goodsCollection => _goodsCollection ??= FindAllByUID(goodsCollectionIds);
+	public List<Goods> goodsCollection { get { if (goodsCollectionCache == null) goodsCollectionCache = FindAllByUID(goodsCollectionIds); return goodsCollectionCache; } }
 
 	public override string GetName() => name;
 	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;
@@ -194,7 +194,7 @@ public class Goods : AirTableItem<Goods>
 	/// </summary>
 	public static void PostInit()
 	{
-		foreach (Goods goods in pool.Values) goods._goodsCollection = null;
+		foreach (Goods goods in pool.Values) goods.goodsCollectionCache = null;
 	}
 
 	public static void LoadIcons()

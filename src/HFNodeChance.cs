@@ -1,3 +1,4 @@
+using UnityEngine;
 
 // Low fantasy chance to success (or fail the check)
 [System.Serializable]

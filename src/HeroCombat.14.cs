@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using System;
 
 public partial class HeroCombat : MonoBehaviour

@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public partial class HeroCombat : MonoBehaviour {
 	private void UpdateAllCharacterPassiveAnim()

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 using System;
+using UnityEngine.SceneManagement;
 using TMPro;
 
 /// <summary>

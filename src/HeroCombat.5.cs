@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using UnityEngine.UI;
 using System.IO;
 using UnityEngine;
 using System.Linq;
+using TMPro;
 
 public partial class HeroCombat : MonoBehaviour {
 

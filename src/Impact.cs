@@ -10,12 +10,12 @@ public class Impact : AirTableItem<Impact>
 	public string[] baseModifierIds = new string[0];
 	public string dependencyId = "";
 
-	Effect[] _baseModifiers;
-	Dependency _dependency;
+	Effect[] baseModifiersCache;
+	Dependency dependencyCache;
 
 	// Effects and dependencies load after impacts, so they are looked up on first use.
-	public Effect[] baseModifiers => _baseModifiers ??= Effect.FindAllByUID(baseModifierIds).ToArray();
-	Dependency dependency => _dependency ? _dependency : (_dependency = Dependency.FindByUID(dependencyId));
+	public Effect[] baseModifiers { get { if (baseModifiersCache == null) baseModifiersCache = Effect.FindAllByUID(baseModifierIds).ToArray(); return baseModifiersCache; } }
+	Dependency dependency => dependencyCache ? dependencyCache : (dependencyCache = Dependency.FindByUID(dependencyId));
 
 	public override string GetName() => name;
 

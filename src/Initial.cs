@@ -21,6 +21,7 @@ public class Initial : AirTableItem<Initial>
 	public int beasts, fighters, mounts, outriders, scouts, slaves, workers;
 	public int money;
 	public int morale, nutrition, obedience, supply, vigor;
+	public BeastType beastType;    // the kind of beasts and mounts it starts the caravan with; Unknown: none
 	// Perks and reputations as two lists of the same length each
 	public List<string> leaderPerkIds = new List<string>();
 	public List<int> leaderPerkLevels = new List<int>();

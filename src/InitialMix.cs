@@ -11,7 +11,7 @@ public class InitialMix
 	public int beasts, fighters, mounts, outriders, scouts, slaves, workers;
 	public int money;
 	public int morale, nutrition, obedience, supply, vigor;
-	// Unknown leaves the caravan's beast type as it is; initials carry none of their own.
+	// Unknown leaves the caravan's beast type as it is; the last initial that carries one sets it.
 	public BeastType beastType;
 
 	public List<PerkLevel> leaderperks = new List<PerkLevel>();
@@ -55,6 +55,7 @@ public class InitialMix
 		obedience += initial.obedience;
 		supply += initial.supply;
 		vigor += initial.vigor;
+		if (initial.beastType != BeastType.Unknown) beastType = initial.beastType;
 		foreach (PerkLevel perkLevel in initial.leaderperks) PerkLevel.Add(ref leaderperks, perkLevel.perk, perkLevel.level);
 		foreach (FactionReputation fr in initial.factions) FactionReputation.AddReputation(ref factions, fr.faction, fr.reputation);
 		gears.AddRange(initial.gears);

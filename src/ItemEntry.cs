@@ -1,5 +1,6 @@
 using UnityEngine;
 using TMPro;
+using UnityEngine.UI;
 
 /// <summary>
 /// One item row in an appeasement offer. The left side shows the items kept (myItems minus offer)

@@ -1,3 +1,4 @@
+using UnityEngine;
 
 // Save market last trade status
 [System.Serializable]

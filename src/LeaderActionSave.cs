@@ -1,3 +1,4 @@
+using UnityEngine;
 
 // Save / Load state of LeaderAction
 [System.Serializable]

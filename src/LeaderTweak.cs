@@ -1,15 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Leader tuning: insight prices of the leader's stats and of prowess, proficiency prices of
-/// perks, and the resourcefulness actions (enhance, encourage, traverse, deputy change).
-/// </summary>
 public class LeaderTweak
 {
-    /// <summary>
-    /// Proficiency granted by each insight spent on prowess.
-    /// </summary>
+    // Proficiency granted by each insight spent on prowess
     public static int InsightToProficiency = 2;
     public static int CostOfCombatAbility = 2;
 
@@ -31,25 +25,13 @@ public class LeaderTweak
 
     public static int RoleChangeRFCost = 1;
 
-    /// <summary>
-    /// The perks that the Leader1 step of the prologue tutorial lets the player raise.
-    /// </summary>
     public static List<string> tutorialPerksEnabled = new List<string> { "perk-command", "perk-endurance" };
 
-    /// <summary>
-    /// Insight to raise the maximum resourcefulness by one from max.
-    /// </summary>
+    // Insight to raise the maximum resourcefulness or the authority by one, and prowess by levels
     public static int GetResourcefulnessCost(int max) => Mathf.Max(1, max - 1);
 
-    /// <summary>
-    /// Insight to raise the authority by one from authority.
-    /// </summary>
     public static int GetAuthorityCost(int authority) => Mathf.Max(1, authority + 1);
 
-    /// <summary>
-    /// Insight to raise prowess from one level to another: each level costs its number, so 1 to 3
-    /// costs 2 + 3.
-    /// </summary>
     public static int GetProwessCost(int from, int to)
     {
         int cost = 0;
@@ -57,11 +39,7 @@ public class LeaderTweak
         return cost;
     }
 
-    /// <summary>
-    /// Proficiency to raise a perk from one level to another, less the discount. A level costs
-    /// the perk's cost of that level (its number when the perk gives none); with combat traits,
-    /// each combat trait or ability level already owned adds one to every level.
-    /// </summary>
+    // Proficiency for perk levels: each costs the perk's cost (else its number) plus combatSkillsTraits
     public static int GetPerkCost(Perk perk, int from, int to, int discount, int combatSkillsTraits)
     {
         int cost = 0;

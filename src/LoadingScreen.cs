@@ -7,6 +7,7 @@ using UnityEngine;
 using Debug = UnityEngine.Debug;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Vagrus;
 using Vagrus.Data;
 using draveVel;
 using System.Globalization;

@@ -1,3 +1,4 @@
+using UnityEngine;
 
 // Market trade history fro the last day
 [System.Serializable]

@@ -30,10 +30,10 @@ public class MercenaryTask : AirTableItem<MercenaryTask>
 	public int csDefPerLevel = 25;
 	public int reinforcementBase;
 
-	Dependency _dependency;
-	List<Passenger> _passengers;
+	Dependency dependencyCache;
+	List<Passenger> passengersCache;
 
-	Dependency dependency => _dependency ??= Dependency.FindByUID(dependencyId);
+	Dependency dependency { get { if (dependencyCache == null) dependencyCache = Dependency.FindByUID(dependencyId); return dependencyCache; } }
 
 	public override string GetName() => name;
 	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;
@@ -44,7 +44,7 @@ public class MercenaryTask : AirTableItem<MercenaryTask>
 	public bool IsNoInterimTargets() => noInterimTargets;
 	public List<string> GetTargetRegions() => targetRegionIds;
 	public List<string> GetExcludedCenterNodes() => excludedCenterNodeIds;
-	public List<Passenger> GetPassengers() => _passengers ??= Passenger.FindAllByUID(passengerIds);
+	public List<Passenger> GetPassengers() { if (passengersCache == null) passengersCache = Passenger.FindAllByUID(passengerIds); return passengersCache; }
 	public PassengerUse GetPassengerUse() => GetPassengers().Count == 0 ? PassengerUse.NoPass : passengerUse;
 
 	public void GetTargetRange(out float rangeMin, out float rangeMax, int taskLevel)

@@ -1,3 +1,4 @@
+using UnityEngine;
 
 /// <summary>
 /// Serializable so Unity can store and edit these values in the inspector.

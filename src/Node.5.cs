@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using TMPro;
 using Vagrus.UI;
 
 public partial class Node : MonoBehaviour

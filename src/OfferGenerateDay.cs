@@ -1,3 +1,4 @@
+using UnityEngine;
 
 // Controls generate last offers
 public class OfferGenerateDay

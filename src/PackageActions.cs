@@ -1,3 +1,4 @@
+using UnityEngine;
 
 /// <summary>
 /// Restores by item UID; a UID that can't be found leaves item null, which Format reports.

@@ -43,12 +43,12 @@ public class Passenger : AirTableItem<Passenger>
 	int expireDayStamp;
 	int nextAvailDayStamp;
 	JournalMarker marker;
-	Faction _faction;
-	Dependency _dependency;
+	Faction factionCache;
+	Dependency dependencyCache;
 	static Sprite icon, iconGray;
 
-	public Faction faction => _faction ??= Faction.FindByUID(factionId);
-	Dependency dependency => _dependency ??= Dependency.FindByUID(dependencyId);
+	public Faction faction { get { if (factionCache == null) factionCache = Faction.FindByUID(factionId); return factionCache; } }
+	Dependency dependency { get { if (dependencyCache == null) dependencyCache = Dependency.FindByUID(dependencyId); return dependencyCache; } }
 	static int Today => Game.game.calendar.GetDayStamp();
 	Node destNode => Node.FindByUID(destNodeUid);
 
@@ -116,13 +116,14 @@ public class Passenger : AirTableItem<Passenger>
 	}
 
 	/// <summary>
-	/// Rolls the group for a mercenary task, which brings its own destination and pay; a group
-	/// already travelling or resting cannot be used.
+	/// Rolls the group's size for a mercenary task, which brings its own destination and pay; a
+	/// group already travelling or resting cannot be used. Initialize, which the caller runs next,
+	/// keeps the size and sets the fighters from it.
 	/// </summary>
 	public bool RandomizeForTask(TaskInstance task)
 	{
 		if (task == null || !IsAvailable(false)) return false;
-		RollGroup();
+		passengerCount = Mathf.Max(1, passengers.GetRandomInt());
 		return true;
 	}
 

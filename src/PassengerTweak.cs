@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Xml.Serialization;
 using UnityEngine;
+using Vagrus;
 
 public class PassengerTweak
 {

@@ -38,16 +38,16 @@ public class Perk : AirTableItem<Perk>
 	public List<RaceType> maxLevelRaces = new List<RaceType>();
 	public List<int> raceMaxLevels = new List<int>();
 
-	List<Effect> _effects;
-	List<EffectProp> _effectProps;
-	List<PerkLevelDependency> _dependencies;
-	List<CharacterPerkLevel> _characterMaximum, _characterInitial;
+	List<Effect> effectsCache;
+	List<EffectProp> effectPropsCache;
+	List<PerkLevelDependency> dependenciesCache;
+	List<CharacterPerkLevel> characterMaximumCache, characterInitialCache;
 
-	public List<Effect> effects => _effects ??= Effect.FindAllByUID(effectIds);
-	public List<EffectProp> effectProps => _effectProps ??= EffectProp.FindAllByUID(effectPropIds);
-	public List<PerkLevelDependency> dependencies => _dependencies ??= BuildDependencies();
-	public List<CharacterPerkLevel> characterMaximum => _characterMaximum ??= BuildCharacterLevels(maxCharacterIds, maxCharacterLevels);
-	List<CharacterPerkLevel> characterInitial => _characterInitial ??= BuildCharacterLevels(initialCharacterIds, initialCharacterLevels);
+	public List<Effect> effects { get { if (effectsCache == null) effectsCache = Effect.FindAllByUID(effectIds); return effectsCache; } }
+	public List<EffectProp> effectProps { get { if (effectPropsCache == null) effectPropsCache = EffectProp.FindAllByUID(effectPropIds); return effectPropsCache; } }
+	public List<PerkLevelDependency> dependencies { get { if (dependenciesCache == null) dependenciesCache = BuildDependencies(); return dependenciesCache; } }
+	public List<CharacterPerkLevel> characterMaximum { get { if (characterMaximumCache == null) characterMaximumCache = BuildCharacterLevels(maxCharacterIds, maxCharacterLevels); return characterMaximumCache; } }
+	List<CharacterPerkLevel> characterInitial { get { if (characterInitialCache == null) characterInitialCache = BuildCharacterLevels(initialCharacterIds, initialCharacterLevels); return characterInitialCache; } }
 
 	List<PerkLevelDependency> BuildDependencies()
 	{

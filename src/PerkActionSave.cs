@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 /// <summary>
 /// Save form of a PerkAction; the perk is stored by ID.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Vagrus.Data;
 
 
 using UnityEngine;

@@ -1,3 +1,4 @@
+using UnityEngine;
 
 [System.Serializable]
 public class PerkLevel

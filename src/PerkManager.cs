@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Vagrus.Data;
 
 /// <summary>
 /// Holds one character's perk entries and a per-property index of the effects they grant. Every

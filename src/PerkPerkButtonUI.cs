@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityEngine.Events;
 
 /// <summary>
 /// One button per perk level. Its state is recomputed every frame from the entry's current and

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// One scrolling column of perk rows for a list of perk entries, with all rows laid out in the

@@ -1,7 +1,10 @@
 using UnityEngine;
+using UnityEngine.UI;
 using TMPro;
 using System.Collections.Generic;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using Steamworks;
 
 // PriceHistoryBox
 public class PriceHistoryBox

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// Fixed groupings of Prop values for iterating tallies; the lists are shared mutable statics, so a

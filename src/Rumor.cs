@@ -19,9 +19,9 @@ public class Rumor : AirTableItem<Rumor>
 	int daystamp;
 	bool read;
 	bool archived;
-	Dependency _dependency;
+	Dependency dependencyCache;
 
-	Dependency dependency => _dependency ??= Dependency.FindByUID(dependencyId);
+	Dependency dependency { get { if (dependencyCache == null) dependencyCache = Dependency.FindByUID(dependencyId); return dependencyCache; } }
 
 	public override string GetName() => name;
 	public override string GetTitle() => string.IsNullOrEmpty(title) ? name : title;

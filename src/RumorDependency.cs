@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 /// <summary>
 /// Condition on a rumor. The constructor takes the rumor before the logic flags.

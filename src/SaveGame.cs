@@ -4,6 +4,7 @@ using System.IO;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using Vagrus;
 using Vagrus.Data;
 
 public class SaveGame {

@@ -1,3 +1,4 @@
+using UnityEngine;
 
 /// <summary>
 /// A delayed event effect due on daystamp. At most one action field is set, chosen by the saved

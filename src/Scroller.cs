@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Scrolls a masked Content child either by pixels (height mode) or by whole rows, and keeps a

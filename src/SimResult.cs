@@ -1,3 +1,4 @@
+using UnityEngine;
 
 /// <summary>
 /// Outcome of a decision phase: chosen skill, target and optional extra move or swap; chainPhase

@@ -56,17 +56,17 @@ public class Skill : AirTableItem<Skill>
 	[System.NonSerialized] public List<Skill> randomSkills = new List<Skill>();
 	[System.NonSerialized] public Sprite icon;
 
-	List<EffectProp> _effects;
-	List<EffectProp> _reflexEffects;
-	List<Character> _spawn;
-	Dependency _dependency;
+	List<EffectProp> effectsCache;
+	List<EffectProp> reflexEffectsCache;
+	List<Character> spawnCache;
+	Dependency dependencyCache;
 	readonly Dictionary<SfxCategory, SfxPool> sfxPools = new Dictionary<SfxCategory, SfxPool>();
 
 	// Effect props, characters and dependencies load after skills, so they are looked up on first use.
-	public List<EffectProp> effects => _effects ??= EffectProp.FindAllByUID(effectIds);
-	public List<EffectProp> reflexEffects => _reflexEffects ??= EffectProp.FindAllByUID(reflexEffectIds);
-	public List<Character> spawn => _spawn ??= Character.FindAllByUID(spawnIds);
-	public Dependency dependency => _dependency ? _dependency : (_dependency = Dependency.FindByUID(dependencyId));
+	public List<EffectProp> effects { get { if (effectsCache == null) effectsCache = EffectProp.FindAllByUID(effectIds); return effectsCache; } }
+	public List<EffectProp> reflexEffects { get { if (reflexEffectsCache == null) reflexEffectsCache = EffectProp.FindAllByUID(reflexEffectIds); return reflexEffectsCache; } }
+	public List<Character> spawn { get { if (spawnCache == null) spawnCache = Character.FindAllByUID(spawnIds); return spawnCache; } }
+	public Dependency dependency => dependencyCache ? dependencyCache : (dependencyCache = Dependency.FindByUID(dependencyId));
 
 	public override void RunAfterSync(string jsonData)
 	{

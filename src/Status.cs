@@ -13,14 +13,14 @@ public class Status : AirTableItem<Status>
 	public string[] effectIds = new string[0];
 	public string[] beginCampModifierIds = new string[0];
 
-	Property _property;
-	List<Effect> _effects;
-	Effect[] _beginCampModifiers;
+	Property propertyCache;
+	List<Effect> effectsCache;
+	Effect[] beginCampModifiersCache;
 
 	// Properties and effects load after statuses, so they are looked up on first use.
-	public Property property => _property ? _property : (_property = Property.FindByUID(propertyId));
-	public List<Effect> effects => _effects ??= Effect.FindAllByUID(effectIds);
-	public Effect[] beginCampModifiers => _beginCampModifiers ??= Effect.FindAllByUID(beginCampModifierIds).ToArray();
+	public Property property => propertyCache ? propertyCache : (propertyCache = Property.FindByUID(propertyId));
+	public List<Effect> effects { get { if (effectsCache == null) effectsCache = Effect.FindAllByUID(effectIds); return effectsCache; } }
+	public Effect[] beginCampModifiers { get { if (beginCampModifiersCache == null) beginCampModifiersCache = Effect.FindAllByUID(beginCampModifierIds).ToArray(); return beginCampModifiersCache; } }
 
 	public override string GetName() => name;
 

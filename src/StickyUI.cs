@@ -1,7 +1,9 @@
 using System;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
+using Vagrus.Data;
 
 public class StickyUI : MonoBehaviour
 {

@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 /// <summary>
 /// The constructor sets no task or status. Those are filled in afterwards, and more than one task

@@ -1,3 +1,4 @@
+using UnityEngine;
 
 // Contorls when thefaction was genrated tasks of particular type last time
 public class TaskGenerateDay

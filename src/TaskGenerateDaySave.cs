@@ -1,3 +1,4 @@
+using UnityEngine;
 
 // Save / load state of TaskGenerateDay
 [System.Serializable]

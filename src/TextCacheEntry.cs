@@ -1,3 +1,4 @@
+using UnityEngine;
 
 /// <summary>
 /// A cached text stored under its id.

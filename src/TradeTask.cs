@@ -17,11 +17,11 @@ public class TradeTask : AirTableItem<TradeTask>
 	public List<string> sourceNodeIds = new List<string>();   // empty: the faction's settlements
 	public List<string> destNodeIds = new List<string>();     // empty: the faction's settlements
 
-	Faction _faction;
-	Dependency _dependency;
+	Faction factionCache;
+	Dependency dependencyCache;
 
-	public Faction faction => _faction ??= Faction.FindByUID(factionId);
-	Dependency dependency => _dependency ??= Dependency.FindByUID(dependencyId);
+	public Faction faction { get { if (factionCache == null) factionCache = Faction.FindByUID(factionId); return factionCache; } }
+	Dependency dependency { get { if (dependencyCache == null) dependencyCache = Dependency.FindByUID(dependencyId); return dependencyCache; } }
 
 	// Nodes are scene objects made again with the map, so they are looked up on each use
 	public List<Node> destNodes => FindNodes(destNodeIds);

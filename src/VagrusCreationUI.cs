@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using Vagrus;
 
 public class VagrusCreationUI : MonoBehaviour
 {
@@ -984,6 +985,13 @@ public class VagrusCreationUI : MonoBehaviour
     private void CreateVagrus()
     {
         game.leader.SetName(textInputName.GetText().Trim());
+        // The perk step's spending is committed as the leader screen commits it.
+        game.caravan.SetProperty(Prop.MaxResourcefulness, virtualVagrus.maxresourcefulness, false);
+        game.caravan.SetProperty(Prop.Resourcefulness, virtualVagrus.resourcefulness, false);
+        game.caravan.SetProperty(Prop.Authority, virtualVagrus.authority, false);
+        game.caravan.SetProperty(Prop.Insight, virtualVagrus.insight, false);
+        game.leader.perks.RemoveAll();
+        foreach (PerkLevel pl in virtualVagrus.perkLevels) game.leader.perks.AddBase(pl.perk, pl.level);
         Kill();
     }
     

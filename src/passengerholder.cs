@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Vagrus;
 
 /// <summary>
 /// Holds the passenger groups travelling with the caravan. Each passenger appears in at most one

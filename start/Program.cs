@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,6 +11,7 @@ using UnityEngine.UI;
 ///   hold KEYCODE N  hold a key down for N frames
 ///   type TEXT       type text, then Enter
 ///   click PATH      click a UI object by its path, name or label (PATH#N: the N-th object at the path)
+///   drag FROM TO    press the left button on FROM, move the pointer onto TO holding it, let go there (as click takes them; in quotes if with spaces)
 ///   scroll N        turn the mouse wheel N steps (negative: towards you)
 ///   wait N          run N frames (30 frames are one second)
 ///   screen          print the screen
@@ -60,6 +63,12 @@ public static class Program
 					if (!UIHost.Click(arg)) System.Console.WriteLine("nothing to click at: " + arg);
 					Player.Run(1);
 					break;
+				case "drag":
+					// A FROM or TO with spaces is written in quotes.
+					string[] ends = Regex.Matches(arg, "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToArray();
+					if (ends.Length != 2 || !UIHost.Drag(ends[0], ends[1])) System.Console.WriteLine("nothing to drag at: " + arg);
+					Player.Run(1);
+					break;
 				case "scroll":
 					Player.ScrollMouse(float.TryParse(arg, out float steps) ? steps : 1f);
 					Player.Run(2);
@@ -75,7 +84,7 @@ public static class Program
 					Player.Run(1);
 					break;
 				default:
-					System.Console.WriteLine("commands: key KEYCODE | hold KEYCODE N | type TEXT | click PATH | scroll N | wait N | screen | quit");
+					System.Console.WriteLine("commands: key KEYCODE | hold KEYCODE N | type TEXT | click PATH | drag FROM TO | scroll N | wait N | screen | quit");
 					break;
 			}
 		}

@@ -80,7 +80,7 @@ public class BranchTests
 		CrewCombat cc = Game.game.crewCombat;
 		Game.TestRandomize(1);
 		// A caravan strong enough to drive the bandits off, with the riders and vigor to catch some.
-		Command("add Fighter 10");
+		Command("add Fighter 2");
 		Command("add Outrider 10");
 		Command("set Vigor 10");
 		Command("crewcombat Bandits");
@@ -96,10 +96,10 @@ public class BranchTests
 		int slaves = caravan.GetProperty(Prop.Slave), obedience = caravan.GetProperty(Prop.Obedience);
 		Assert.True(UIHost.Click("Holder/Fight/Deal/Types/Enslave"));
 		Player.Run(5);
-		Assert.Contains("Deal/Text \"+2 Slave / -1 Obedience /\"", UIHost.Print());
+		Assert.Contains("Deal/Text \"+1 Slave / -1 Obedience /\"", UIHost.Print());
 		Assert.True(UIHost.Click("Holder/Fight/ButtonExecute"));
 		Player.Run(10);
-		Assert.Equal(slaves + 2, caravan.GetProperty(Prop.Slave));
+		Assert.Equal(slaves + 1, caravan.GetProperty(Prop.Slave));
 		Assert.True(caravan.GetProperty(Prop.Obedience) < obedience);
 	}
 

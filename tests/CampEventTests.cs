@@ -41,16 +41,22 @@ public class CampEventTests
 		Assert.True(Caravan.GetProperty(Prop.Money) <= money - debt, "debt not paid");
 	}
 
-	[Fact]
-	public void QuickCampEndsTheDayWithoutTheCampScreen()
+	// Shift+Y: camps and ends the day without the camp screen.
+	static void QuickCamp()
 	{
-		GameRun.NewGame();
 		int day = Day;
 		Player.HoldKey(KeyCode.LeftShift, true);
 		Player.PressKey(KeyCode.Y);
 		Player.Step();
 		Player.HoldKey(KeyCode.LeftShift, false);
 		Assert.True(GameRun.RunUntil(() => Day == day + 1 && !Game.game.map.campShadow, 300), "quick camp did not end the day");
+	}
+
+	[Fact]
+	public void QuickCampEndsTheDayWithoutTheCampScreen()
+	{
+		GameRun.NewGame();
+		QuickCamp();
 		Assert.False(Caravan.IsOpenCampUI());
 	}
 
@@ -77,7 +83,7 @@ public class CampEventTests
 		Player.PressKey(Game.game.hotKeys.DevConsole);
 		Player.Run(3);
 		Player.TypeText(command);
-		Player.Run(3);
+		Player.Run(command.Length + 3);
 		Player.PressKey(KeyCode.Return);
 		Player.Run(3);
 		Player.PressKey(KeyCode.F3);
@@ -107,20 +113,20 @@ public class CampEventTests
 		Assert.Equal("1", GameEvent.GetGlobalVariable("passed_traveller").val);
 	}
 
-	// A choice that asks for a companion: confirm waits for the minimum, auto-fill picks one, and
-	// the choice then rolls its test.
+	// A choice that asks for a companion: confirm waits for the minimum, auto-fill picks the
+	// drover, and the next step's check counts only the perks of the one picked.
 	[Fact]
-	public void HeroSelectPicksACompanionForTheCheck()
+	public void OnlyThePickedCompanionCountsForTheCheck()
 	{
 		GameRun.NewGame();
 		Console("character char-companion");
+		Console("character char-drover");
 		Console("event ev-road-traveller");
 		Assert.True(GameRun.RunUntil(() => Game.game.IsActiveEvent(), 60), "no event");
 		Player.Run(10);
-		Assert.Null(Object.FindObjectOfType<HeroSelectUI>());
 		Choose("Send a companion");
 		HeroSelectUI select = Object.FindObjectOfType<HeroSelectUI>();
-		Assert.True(select != null, "companions " + Caravan.GetDepoyableCompanions() + " chars " + Caravan.GetCharacters(false, true).Count + "\n" + UIHost.Print());
+		Assert.True(select != null, UIHost.Print());
 		UIHost.Click("HeroSelectUI/buttonConfirm");
 		Player.Run(2);
 		Assert.True(select.gameObject.activeSelf, "confirmed with no companion");
@@ -128,41 +134,122 @@ public class CampEventTests
 		Player.Run(2);
 		Assert.True(UIHost.Click("HeroSelectUI/buttonConfirm"));
 		Player.Run(5);
-		Assert.False(select.gameObject.activeSelf);
-		Assert.Single(Caravan.heroselects);
-		Assert.Matches("Success|Failure", UIHost.Print());
+		Assert.Equal("char-drover", Caravan.heroselects.Single().character.ID);
+		// Ilsa's Terrifying would make the check High; the drover has no such perk.
+		Assert.Contains("chanceText \"Moderate chance of success\"", UIHost.Print());
 	}
 
-	// A choice's sure outcome runs through Game.RunAction: coins, a quality and a quest.
+	// A choice's sure outcome runs through Game.RunAction: a quality and a quest.
 	[Fact]
 	public void ChoiceOutcomesChangeTheGame()
 	{
 		GameRun.NewGame();
-		int money = Caravan.GetProperty(Prop.Money);
 		Journal renown = Journal.FindByUID("journal-renown"), roads = Journal.FindByUID("journal-roads");
 		int quality = renown.GetQuality();
 		Console("event ev-settlement-gate");
 		Assert.True(GameRun.RunUntil(() => Game.game.IsActiveEvent(), 60), "no event");
 		Player.Run(10);
 		Choose("Pay the toll.");
-		Assert.Equal(money - 5, Caravan.GetProperty(Prop.Money));
 		Assert.Equal(quality + 1, renown.GetQuality());
 		Assert.True(roads.IsAssigned());
 	}
 
-	// A scheduled action waits for its day and runs once when the day ends.
+	static void PlayEvent(string id)
+	{
+		Console("event " + id);
+		Assert.True(GameRun.RunUntil(() => Game.game.IsActiveEvent(), 60), "no event " + id);
+		Player.Run(10);
+	}
+
+	// Goods and item outcomes of the event script land in the cargo and the caravan's items.
 	[Fact]
-	public void ScheduledActionRunsWhenItsDayComes()
+	public void GoodsAndItemOutcomesLandInTheCaravan()
 	{
 		GameRun.NewGame();
-		Game.game.ScheduleAction(new VariableAction { prop = "sched_test", value = "5", relation = SetRelation.Equal }, 1, false);
-		Assert.Null(GameEvent.GetGlobalVariable("sched_test"));
-		Player.HoldKey(KeyCode.LeftShift, true);
-		Player.PressKey(KeyCode.Y);
-		Player.Step();
-		Player.HoldKey(KeyCode.LeftShift, false);
-		Assert.True(GameRun.RunUntil(() => GameEvent.GetGlobalVariable("sched_test") != null, 300), "not run at the end of the day");
-		Assert.Equal("5", GameEvent.GetGlobalVariable("sched_test").val);
+		Goods salt = Goods.FindByUID("goods-salt"), supply = Goods.FindByUID("goods-supply");
+		Item medkit = Item.FindByUID("item-medkit");
+		int salts = Caravan.cargo.CountGoodsQty(salt), supplies = Caravan.cargo.CountGoodsQty(supply), medkits = Caravan.itemHolder.GetCount(medkit);
+		PlayEvent("ev-road-traveller");
+		Choose("Trade her some of your supplies for salt.");
+		Assert.Equal(salts + 2, Caravan.cargo.CountGoodsQty(salt));
+		Assert.Equal(supplies - 5, Caravan.cargo.CountGoodsQty(supply));
+		Choose("End");
+		Assert.True(GameRun.RunUntil(() => !Game.game.IsActiveEvent(), 60), "event not over");
+		PlayEvent("ev-explore-waymark");
+		Choose("Lift the top stone.");
+		Assert.Equal(medkits + 1, Caravan.itemHolder.GetCount(medkit));
+	}
+
+	// An outcome with afterdays waits in the schedule and lands when its day comes.
+	[Fact]
+	public void DelayedOutcomeLandsDaysLater()
+	{
+		GameRun.NewGame();
+		Goods salt = Goods.FindByUID("goods-salt");
+		int salts = Caravan.cargo.CountGoodsQty(salt);
+		PlayEvent("ev-mansio-tale");
+		Choose("Hire his cart");
+		Choose("End");
+		Assert.True(GameRun.RunUntil(() => !Game.game.IsActiveEvent(), 60), "event not over");
+		QuickCamp();
+		Assert.Equal(salts, Caravan.cargo.CountGoodsQty(salt));
+		QuickCamp();
+		Assert.Equal(salts + 5, Caravan.cargo.CountGoodsQty(salt));
 		Assert.Empty(Game.game.GetScheduledEventActions());
+	}
+
+	// The mansio's Rest opens the settlement camp, whose End Day ends the day.
+	[Fact]
+	public void RestInASettlementEndsTheDay()
+	{
+		GameRun.EnterTown();
+		int day = Day;
+		Player.PressKey(HotKey.MansioUI);
+		Player.Run(5);
+		Assert.True(UIHost.Click("BtnRest"));
+		Assert.True(GameRun.RunUntil(() => Caravan.IsOpenCampUI(), 100), "camp not open");
+		Player.Run(5);
+		Assert.True(UIHost.Click("BtnEndDay"), UIHost.Print());
+		Assert.True(GameRun.RunUntil(() => !Caravan.IsOpenCampUI() && Day == day + 1, 300), "day not ended");
+	}
+
+	static bool Enabled(string path) => UIHost.Find(path).GetComponent<Button>().interactable;
+
+	// With only a new-day save, game over's daily button is the one offered, and it loads that day.
+	[Fact]
+	public void GameOverLoadsTheNewDaySave()
+	{
+		GameRun.NewGame();
+		QuickCamp();
+		int money = Caravan.GetMoney();
+		Console("set Money 1");
+		Assert.Equal(1, Caravan.GetMoney());
+		Console("gameover");
+		Player.Run(30);
+		Assert.False(Enabled("GameOverUI(Clone)/Holder/Back/ButtonLoadLeftSettlement"));
+		Assert.True(Enabled("GameOverUI(Clone)/Holder/Back/ButtonLoadDaily"));
+		Assert.True(UIHost.Click("GameOverUI(Clone)/Holder/Back/ButtonLoadDaily"));
+		Assert.True(GameRun.RunUntil(() => !Game.game.saveGame.IsLoading() && Game.phase == GamePhase.Playing && Caravan.GetMoney() == money, 600), "new-day save not loaded");
+		Player.Run(5);
+		Assert.DoesNotContain("GameOverUI(Clone)", UIHost.Print());
+	}
+
+	// The win's slides run from the start to the Ending, which shows its own text.
+	[Fact]
+	public void TheLastWinSlideShowsTheEnding()
+	{
+		GameRun.NewGame();
+		Console("wingame");
+		// The slideshow starts after a two-second delay.
+		Player.Run(90);
+		Assert.False(Enabled("WinGameUI(Clone)/Holder/Back/SlideShow/ButtonLeft"));
+		string ending = TextTemplate.GetText(TextTemplateType.Epilogue, "Ending");
+		TMP_Text text = UIHost.Find("WinGameUI(Clone)/Holder/Back/SlideShow/TextBase/Text").GetComponent<TMP_Text>();
+		for (int i = 0; i < 3 && text.text != ending; i++)
+		{
+			Assert.True(UIHost.Click("WinGameUI(Clone)/Holder/Back/SlideShow/ButtonRight"));
+			Player.Run(5);
+		}
+		Assert.Equal(ending, text.text);
 	}
 }

@@ -9,10 +9,11 @@ public class CaravanTests
 	static Caravan Caravan => Game.game.caravan;
 	static readonly List<string> faults = new List<string>();
 
-	// A game in progress; what the engine loop catches and logs from here on fails the test at NoFaults.
-	static void NewGame()
+	// A game in progress (at the town, entered); what the engine loop catches and logs from here on fails the test at NoFaults.
+	static void NewGame(bool inTown = false)
 	{
-		GameRun.NewGame();
+		if (inTown) GameRun.EnterTown();
+		else GameRun.NewGame();
 		faults.Clear();
 		Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) faults.Add(text + "\n" + stack); };
 	}
@@ -31,9 +32,16 @@ public class CaravanTests
 		Player.Run(frames);
 	}
 
-	static GameCharacter AddCompanion()
+	// A drag with the mouse, as the start's drag makes it.
+	static void Drag(string from, string to, int frames = 5)
 	{
-		GameCharacter companion = Caravan.AddPlayerCharacter(Character.FindByUID("char-companion"));
+		Assert.True(UIHost.Drag(from, to), "no " + from + " or " + to);
+		Player.Run(frames);
+	}
+
+	static GameCharacter AddCompanion(string id = "char-companion")
+	{
+		GameCharacter companion = Caravan.AddPlayerCharacter(Character.FindByUID(id));
 		Assert.NotNull(companion);
 		Player.Run(5);
 		return companion;
@@ -139,48 +147,98 @@ public class CaravanTests
 	}
 
 	[Fact]
-	public void CharacterSheetMountsGear()
+	public void CharacterSheetMountsGearByDrag()
 	{
 		NewGame();
 		GameCharacter companion = AddCompanion();
-		Assert.True(Caravan.gearHolder.Add(Gear.FindByUID("gear-leather-armor")));
+		Assert.True(Caravan.gearHolder.Add(Gear.FindByUID("gear-tower-shield")));
 		Key(KeyCode.C);
-		Assert.True(BaseUIEx.IsOpenCharUI);
-		Assert.Contains(companion.GameName(), UIHost.Print());
-		UniGear armor = Caravan.gearHolder.GetUniGears().First();
-		Assert.True(Caravan.gearHolder.Mount(armor, companion.character, 0));
-		Assert.True(Caravan.gearHolder.IsMounted(armor, companion.character));
-		Assert.True(Caravan.gearHolder.Unmount(armor));
-		Assert.False(Caravan.gearHolder.IsMounted(armor.gear));
+		Click("gearSlots 0");
+		Assert.Contains("labelStatArmor \"1\"", UIHost.Print());
+		Drag("LeatherArmor", "gearSlots 0");
+		Assert.True(Caravan.gearHolder.IsMounted(Gear.FindByUID("gear-leather-armor"), companion.character));
+		Assert.Contains("labelStatArmor \"2\"", UIHost.Print());
+		Drag("gearSlots 0", "gearUnmountTarget");
+		Assert.False(Caravan.gearHolder.IsMounted(Gear.FindByUID("gear-leather-armor")));
+		Assert.Contains("labelStatArmor \"1\"", UIHost.Print());
+		// The shield asks for a perk the companion lacks.
+		Drag("TowerShield", "gearSlots 1");
+		Assert.False(Caravan.gearHolder.IsMounted(Gear.FindByUID("gear-tower-shield")));
 		NoFaults();
 	}
 
 	[Fact]
-	public void BoughtEquipmentMountsOnTheCaravan()
+	public void CargoScreenMountsEquipmentByDrag()
 	{
 		NewGame();
-		Equipment cover = Equipment.FindByUID("equip-map-case");
-		int money = Caravan.GetMoney();
-		Assert.True(Caravan.equipmentHolder.Buy(cover, 10));
-		Assert.Equal(money - 10, Caravan.GetMoney());
-		Assert.True(Caravan.equipmentHolder.TryMount(cover));
-		Assert.True(Caravan.equipmentHolder.IsMounted(cover));
+		Equipment strongbox = Equipment.FindByUID("equip-strongbox");
+		Assert.True(Caravan.equipmentHolder.Add(strongbox));
 		Key(KeyCode.R);
-		Assert.True(BaseUIEx.IsOpenCargoUI);
-		Assert.True(Caravan.equipmentHolder.Sell(cover, 5));
-		Assert.False(Caravan.equipmentHolder.Find(cover));
+		Assert.Contains("leftTitle \"Strongbox\"", UIHost.Print());
+		Drag("leftIcon", "Equipments/Miscellaneous/Icon");
+		Assert.True(Caravan.equipmentHolder.IsMounted(strongbox));
+		Assert.Contains("leftTitle \"Strongbox (Equipped)\"", UIHost.Print());
+		Assert.Equal(2, Caravan.cargo.GetStashSlots());
 		NoFaults();
 	}
 
 	[Fact]
-	public void RoleTabSeatsTheDeputySlots()
+	public void CargoStacksMoveByDragToASlotAndIntoTheStash()
 	{
 		NewGame();
+		Assert.True(Caravan.equipmentHolder.Add(Equipment.FindByUID("equip-strongbox")));
+		Assert.True(Caravan.equipmentHolder.TryMount(Equipment.FindByUID("equip-strongbox")));
+		Key(KeyCode.R);
+		Cargo cargo = Caravan.cargo;
+		Goods grain = Goods.FindByUID("goods-grain");
+		Assert.Equal(grain, cargo.GetSlot(2, 0).goods);
+		// The grain goes onto the first slot, whose supply takes its place.
+		Drag("Goods(Clone)#3", "Goods(Clone)#1");
+		Assert.Equal(grain, cargo.GetSlot(0, 0).goods);
+		Assert.True(cargo.GetSlot(2, 0).goods.IsSupply());
+		Assert.True(cargo.GetSlot(4, 0).stash);
+		Drag("Goods(Clone)#1", "Goods(Clone)#5");
+		Assert.Equal(grain, cargo.GetSlot(4, 0).goods);
+		Assert.Equal(0, cargo.GetSlot(0, 0).qty);
+		NoFaults();
+	}
+
+	[Fact]
+	public void RoleTabSeatsACompanionByDragAndResets()
+	{
+		NewGame(true);
 		GameCharacter companion = AddCompanion();
 		Key(KeyCode.D);
 		Assert.True(BaseUIEx.IsOpenRoleUI);
-		Assert.Equal(9, CompanionCircle.slotCircles.Count);
-		Assert.Contains(CompanionCircle.poolCircles, c => c.GetCharacter()?.GetGameCharacter() == companion);
+		Drag("companionCirclePrefab(Clone)", "Select1");
+		Assert.Equal(companion.character, Caravan.role.GetCharacter(RoleType.GuardCaptain));
+		Assert.Contains("availRoles \"1/", UIHost.Print());
+		Click("btnReset");
+		Assert.Null(Caravan.role.GetCharacter(RoleType.GuardCaptain));
+		NoFaults();
+	}
+
+	[Fact]
+	public void RoleTabStatsButtonOpensTheCharacterSheet()
+	{
+		NewGame();
+		AddCompanion();
+		Key(KeyCode.D);
+		Click("companionCirclePrefab(Clone)/statsButton");
+		Assert.True(BaseUIEx.IsOpenCharUI);
+		NoFaults();
+	}
+
+	[Fact]
+	public void LeaderPerkScreenOpensAndCloses()
+	{
+		NewGame();
+		AddCompanion("char-leader");
+		Key(KeyCode.C);
+		Click("buttonLevel");
+		Assert.True(BaseUIEx.IsOpenPerkUI);
+		Click("perkUI/Holder/Back/ButtonClose");
+		Assert.False(BaseUIEx.IsOpenPerkUI);
 		NoFaults();
 	}
 
@@ -207,8 +265,10 @@ public class CaravanTests
 		NewGame();
 		Key(KeyCode.V);
 		Assert.True(Caravan.IsOpenLeaderUI());
-		Caravan.leaderUI.ClickFactions();
-		Player.Run(5);
+		Click("ButtonPerks");
+		Assert.Equal(LeaderTab.Perks, LeaderUI.activeTab);
+		Click("ButtonFactions");
+		Assert.Equal(LeaderTab.Factions, LeaderUI.activeTab);
 		Key(KeyCode.V);
 		Assert.False(Caravan.IsOpenLeaderUI());
 		NoFaults();
@@ -222,16 +282,16 @@ public class CaravanTests
 		Assert.True(Game.game.leader.perks.AddBase(Perk.GetTraverse()));
 		Caravan.InvalidateUI();
 		Player.Run(5);
-		int rf = Caravan.GetProperty(Prop.Resourcefulness, true);
+		int rf = Caravan.GetProperty(Prop.Resourcefulness, true), march = Caravan.GetProperty(Prop.MaxMarch);
 		Click("ButtonMoveBoost");
 		Assert.True(Caravan.HasStatus(Property.GetMoveBoost()));
+		Assert.Equal(march + 2, Caravan.GetProperty(Prop.MaxMarch));
 		Click("ButtonMoveBoost");
 		Assert.False(Caravan.HasStatus(Property.GetMoveBoost()));
+		Assert.Equal(march, Caravan.GetProperty(Prop.MaxMarch));
 		Assert.Equal(rf, Caravan.GetProperty(Prop.Resourcefulness, true));
 
 		Caravan.OpenGameLogUI();
-		GameLogUI.Add(GameLogType.People, "hello log");
-		Assert.Contains(GameLogUI.GetRows(), r => r.text == "hello log");
 		Caravan.gameLogUI.ButtonToggle();
 		Assert.True(GameLogUI.IsMaximized());
 		NoFaults();

@@ -21,15 +21,42 @@ public class CombatTests
 	private static bool Enabled(string path) => UIHost.Find(path).GetComponent<Button>().interactable;
 
 	[Fact]
-	public void HeroCombatIsDeployedFoughtWonAndLeftForTheMap()
+	public void ClickingAFieldSelectsAndStrikesTheBanditOnIt()
 	{
 		GameRun.NewGame();
 		Command("combat Bandits Party", true);
 		Assert.True(GameRun.RunUntil(() => Game.game.herocombat != null && Game.game.herocombat.status == CombatStatus.PlayerDeployment, 600), "no deployment");
-		Assert.Contains("Left/Deployable \"2 / 6\"", UIHost.Print());
 		Player.Run(30);
 		Assert.True(UIHost.Click("DeployBeginFight(Clone)/Holder/Button"));
-		string log = "";
+		HeroCombat hc = Game.game.herocombat;
+		Assert.True(GameRun.RunUntil(() => hc.IsNeedPlayerInput() && hc.status == CombatStatus.TurnStart, 600), "no turn");
+		Player.PressKey(KeyCode.Alpha1);
+		Player.Run(5);
+		// The first click on the bandit's field picks him, the second strikes (a hit or a miss).
+		CombatPosition target = hc.allPos.Find(p => p.availByType && hc.GetCharacterAtPosition(p) != null);
+		string field = "CombatBoard/Field(Clone)#" + (Object.FindObjectOfType<CombatBoard>().boardFields.IndexOf(target.field) + 1);
+		Assert.True(UIHost.Click(field));
+		Player.Run(1);
+		Assert.Equal(CombatStatus.TurnStart, hc.status);
+		Assert.True(UIHost.Click(field));
+		Assert.True(GameRun.RunUntil(() => UIHost.Print().Contains(" with Strike"), 300), UIHost.Print());
+	}
+
+	[Fact]
+	public void AnEventFightIsDeployedByDragWonAndItsVictoryStepPays()
+	{
+		GameRun.NewGame();
+		Command("character char-companion", true);
+		Command("event ev-bandits", true);
+		Player.Run(30);
+		int money = Game.game.caravan.GetProperty(Prop.Money);
+		Assert.True(UIHost.Click("Fight them."));
+		Assert.True(GameRun.RunUntil(() => Game.game.herocombat != null && Game.game.herocombat.status == CombatStatus.PlayerDeployment, 600), "no deployment");
+		Player.Run(30);
+		Assert.False(Game.game.herocombat.IsBeginCombatEnabled());
+		Assert.True(UIHost.Drag("DeploySelectHolder(Clone)/Left/CharacterIconHolder/1", "CombatBoard/Field(Clone)#1"));
+		Assert.Equal(1, Game.game.herocombat.CountPlayerCharacters());
+		Assert.True(UIHost.Click("DeployBeginFight(Clone)/Holder/Button"));
 		bool enemyActed = false;
 		// The player picks the first skill, a target (Tab) and uses it (Space); the AI plays the bandits.
 		bool over = GameRun.RunUntil(() =>
@@ -42,15 +69,18 @@ public class CombatTests
 				if (Time.frameCount % 20 == 0) Player.PressKey(hc.selectSkill == null ? KeyCode.Alpha1 : KeyCode.Tab);
 				if (Time.frameCount % 20 == 10) Player.PressKey(KeyCode.Space);
 			}
-			Transform t = UIHost.Find("StatHolder(Clone)/Center/MaskOpen/Content/Log")?.transform;
-			if (t) log = t.GetComponent<TMPro.TMP_Text>().text;
 			return false;
 		}, 4000);
 		Assert.True(over, "combat not over, status " + Game.game.herocombat?.status);
 		Assert.True(enemyActed, "the AI never chose a skill");
-		Assert.Contains("Victory", log);
-		Assert.False(Game.game.IsActiveHeroCombat());
 		Assert.Null(Object.FindObjectOfType<CombatBoard>());
+		// The event comes back with its Victory step, whose action has paid the coins.
+		Player.Run(10);
+		Assert.Contains("Victory / The bandits flee.", UIHost.Print());
+		Assert.Equal(money + 15, Game.game.caravan.GetProperty(Prop.Money));
+		Assert.True(UIHost.Click("End"));
+		Player.Run(5);
+		Assert.False(Game.game.IsActiveEvent());
 	}
 
 	[Fact]
@@ -102,19 +132,6 @@ public class CombatTests
 		Assert.False(Enabled("GameOverUI(Clone)/Holder/Back/ButtonLoadLeftSettlement"));
 		Assert.True(UIHost.Click("GameOverUI(Clone)/Holder/Back/ButtonMainMenu"));
 		Assert.True(GameRun.RunUntil(() => Game.game.caravan.IsOpenUI(MenuType.MainMenu), 600), "no main menu");
-	}
-
-	[Fact]
-	public void WinningShowsTheEpilogueSlides()
-	{
-		GameRun.NewGame();
-		Command("wingame");
-		// The slideshow starts after a two-second delay.
-		Player.Run(90);
-		Assert.False(Enabled("WinGameUI(Clone)/Holder/Back/SlideShow/ButtonLeft"));
-		Assert.True(UIHost.Click("WinGameUI(Clone)/Holder/Back/SlideShow/ButtonRight"));
-		Player.Run(5);
-		Assert.True(Enabled("WinGameUI(Clone)/Holder/Back/SlideShow/ButtonLeft"));
 	}
 
 	[Fact]

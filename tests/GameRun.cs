@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -23,8 +26,10 @@ public static class GameRun
 		if (!registered) Scenes.Register();
 		registered = true;
 		Player.Reset();
-		// The console's open state is static, as in the game; a new start begins with it closed.
+		// The console's open state and the keys it turns off are static, as in the game; a new
+		// start begins with the console closed and the keys on.
 		Console.open = false;
+		Keybinding.EnableKeys(true);
 		Player.LoadFirstScene(Scenes.First);
 	}
 
@@ -43,9 +48,10 @@ public static class GameRun
 
 	/// <summary>
 	/// From the start to the open main menu: holds a key through the disclaimer and skips the
-	/// videos and quotes with Escape, as a player does.
+	/// videos and quotes with Escape, as a player does. Unless the test is about tutorials, the
+	/// player then turns the Options' "Open World Tutorials" off (a saved option).
 	/// </summary>
-	public static void ToMainMenu()
+	public static void ToMainMenu(bool tutorials = false)
 	{
 		Start();
 		Assert.True(RunUntil(() => Game.phase == GamePhase.Disclaimer), "no disclaimer, phase " + Game.phase);
@@ -57,6 +63,14 @@ public static class GameRun
 			if (Time.frameCount % 20 == 0) Player.PressKey(KeyCode.Escape);
 			return Game.phase == GamePhase.MainMenu;
 		}), "no main menu, phase " + Game.phase);
+		if (!tutorials)
+		{
+			Assert.True(UIHost.Click("设 置"));
+			TMP_Text label = UnityEngine.Object.FindObjectsOfType<TMP_Text>().First(t => t.text == "Open World Tutorials" && t.gameObject.activeInHierarchy);
+			label.transform.parent.Find("CheckMarkButton").GetComponent<Button>().onClick.Invoke();
+			Assert.False(Game.game.settings.pubSettings.enableOpenWorldTutorials);
+			Assert.True(UIHost.Click("BtnBack"));
+		}
 		Player.Run(5);
 	}
 
@@ -85,9 +99,9 @@ public static class GameRun
 		Player.Run(3);
 		Player.PressKey(HotKey.EnterSettlement);
 		Player.Run(5);
-		Assert.True(UnityEngine.UI.UIHost.Click("/ Pay the toll."));
+		Assert.True(UIHost.Click("/ Pay the toll."));
 		Player.Run(5);
-		Assert.True(UnityEngine.UI.UIHost.Click("End"));
+		Assert.True(UIHost.Click("End"));
 		Player.Run(5);
 		Assert.True(caravan.InSettlement());
 		return caravan;

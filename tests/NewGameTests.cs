@@ -22,17 +22,25 @@ public class NewGameTests
 		Player.Run(3);
 	}
 
+	// A key skips the quote on the way until the condition holds. Not Escape: on the frame the
+	// game starts it also opens the menu.
+	static void SkipUntil(System.Func<bool> condition)
+	{
+		Assert.True(GameRun.RunUntil(() =>
+		{
+			bool quote = Game.phase == GamePhase.NewGameQuote || Game.phase == GamePhase.VanillaQuote;
+			if (quote && Time.frameCount % 20 == 0) Player.PressKey(KeyCode.Space);
+			return condition();
+		}), "not reached, phase " + Game.phase);
+	}
+
 	// From the main menu through the new-game menu and its quote to the campfire.
 	static void ToCampFire(string mode)
 	{
 		ToMainMenu();
 		Click("新 游 戏");
 		Click(mode);
-		Assert.True(GameRun.RunUntil(() =>
-		{
-			if (Time.frameCount % 20 == 0) Player.PressKey(KeyCode.Escape);
-			return Game.phase == GamePhase.CampFire;
-		}), "no campfire, phase " + Game.phase);
+		SkipUntil(() => Game.phase == GamePhase.CampFire);
 		// The text box fades in before it takes clicks.
 		Player.Run(150);
 	}
@@ -54,7 +62,7 @@ public class NewGameTests
 	{
 		ToCampFire("Wasteland Mode");
 		Assert.False(Game.IsEasyMode());
-		Click("Create a new vagrus.");
+		Click("Create a new leader.");
 		Click("Decide who you are.");
 		Assert.True(game.caravan.IsOpenVagrusCreationUI());
 
@@ -67,6 +75,8 @@ public class NewGameTests
 		Assert.Contains("InsightValue", UIHost.Print());
 		SpendInsight();
 		Player.Run(3);
+		string rf = Shown("ResourcefulnessValue"), insight = Shown("InsightValue");
+		int levels = game.caravan.virtualVagrus.perkLevels.Sum(p => p.level);
 		Assert.False(UIHost.Click("ButtonConfirm"), "a leader without a name is confirmed");
 		Click("TextInputName/Holder/InputField");
 		Player.TypeText("Ulla Kessan");
@@ -79,14 +89,17 @@ public class NewGameTests
 		Assert.Equal("Ulla Kessan", game.leader.GetName());
 		Assert.Contains("Set out.", UIHost.Print());
 		Click("Set out.");
-		Assert.True(GameRun.RunUntil(() =>
-		{
-			if (Time.frameCount % 20 == 0) Player.PressKey(KeyCode.Escape);
-			return Game.phase == GamePhase.Playing && game.caravan.curNode != null;
-		}), "no game, phase " + Game.phase);
+		SkipUntil(() => Game.phase == GamePhase.Playing && game.caravan.curNode != null);
 		Assert.True(Game.IsVanilla());
 		Assert.Equal("Ulla Kessan", game.leader.GetName());
 		Assert.Equal(RaceType.Dwarf, game.leader.GetRaceType());
+
+		// The leader panel shows what the perk step bought.
+		Player.PressKey(HotKey.LeaderUI);
+		Player.Run(5);
+		Assert.Equal(rf, Shown("LeaderUI(Clone)/Holder/Back/Header/ResourcefulnessValue"));
+		Assert.Equal(insight, Shown("LeaderUI(Clone)/Holder/Back/Header/InsightValue"));
+		Assert.Equal(levels, Perk.GetPool().Sum(p => game.leader.GetPerkLevel(p, false, true)));
 	}
 
 	static string Shown(string path) => UIHost.Find(path).GetComponent<TMP_Text>().text;
@@ -95,7 +108,7 @@ public class NewGameTests
 	static void ToPerkStep()
 	{
 		ToCampFire("Wasteland Mode");
-		Click("Create a new vagrus.");
+		Click("Create a new leader.");
 		Click("Decide who you are.");
 		for (int i = 0; i < 4; i++) Click("ButtonConfirm");
 	}
@@ -107,12 +120,23 @@ public class NewGameTests
 		Assert.True(Game.IsEasyMode());
 		string screen = UIHost.Print();
 		Assert.Contains("Tell of the first journey.", screen);
-		Assert.Contains("Create a new vagrus.", screen);
+		Assert.Contains("Create a new leader.", screen);
 		Assert.False(game.caravan.IsOpenUI(MenuType.MainMenu));
 	}
 
+	// Holds a key through the tutorial panel that waits for it, once it has faded in.
+	static void HoldThroughTutorial()
+	{
+		Assert.True(GameRun.RunUntil(() => game.caravan.IsOpenTutorialUI(), 300), "no tutorial");
+		Player.Run(40);
+		Player.HoldKey(KeyCode.Space, true);
+		Player.Run(60);
+		Player.HoldKey(KeyCode.Space, false);
+		Player.Run(5);
+	}
+
 	[Fact]
-	public void TheFirstJourneyStartsThePrologue()
+	public void TheFirstJourneyStartsThePrologue_AndSavesCheckpoint1AtTheScrapheap()
 	{
 		ToCampFire("Wasteland Mode");
 		Click("Tell of the first journey.");
@@ -121,6 +145,20 @@ public class NewGameTests
 		Assert.True(GameRun.RunUntil(() => Game.phase == GamePhase.Playing && game.caravan.curNode != null, 600), "no game, phase " + Game.phase);
 		Assert.True(Game.IsPrologue());
 		Assert.False(game.caravan.IsOpenCampFireUI());
+
+		// The start and welcome panels, then the road to the scrapheap, where the caravan is let in.
+		HoldThroughTutorial();
+		HoldThroughTutorial();
+		Click("Node VOOR");
+		Click("RadialUI(Clone)/buttonLeft");
+		Assert.True(GameRun.RunUntil(() => game.caravan.curNode.GetUID() == "nod5n8z3KmLqu035000y" && game.IsActiveEvent(), 600), "not let in at the scrapheap");
+		Player.Run(10);
+		Click("/ Pay the toll.");
+		Click("End");
+		Assert.True(game.caravan.InSettlement());
+		Player.PressKey(HotKey.LeaveSettlement);
+		Player.Run(10);
+		Assert.True(System.IO.File.Exists(System.IO.Path.Combine(GameRun.DataPath, "Data", "Vanilla", "SaveGame", SaveGame.GetCheckpointFile(1))));
 	}
 
 	[Fact]
@@ -143,16 +181,13 @@ public class NewGameTests
 	[Fact]
 	public void VanillaStartTutorialMinimisesAndOpensAgain()
 	{
-		ToMainMenu();
+		GameRun.ToMainMenu(true);
 		Player.PressKey(game.hotKeys.DevConsole);
 		Player.Run(3);
-		foreach (string command in new[] { "tutorial", "newgame" })
-		{
-			Player.TypeText(command);
-			Player.Run(10);
-			Player.PressKey(KeyCode.Return);
-			Player.Run(3);
-		}
+		Player.TypeText("newgame");
+		Player.Run(10);
+		Player.PressKey(KeyCode.Return);
+		Player.Run(3);
 		Assert.True(GameRun.RunUntil(() => Game.phase == GamePhase.Playing && game.caravan.curNode != null), "no game, phase " + Game.phase);
 		Player.PressKey(game.hotKeys.DevConsole);
 		Player.Run(5);
@@ -172,5 +207,20 @@ public class NewGameTests
 		game.caravan.CloseTutorialUI();
 		game.WatchTutorial();
 		Assert.False(game.caravan.IsOpenTutorialUI());
+	}
+
+	[Fact]
+	public void TheMansioSellsANewCaravansBeastWithoutAChange()
+	{
+		Caravan caravan = GameRun.EnterTown();
+		Assert.Equal(BeastType.Mammal, caravan.GetBeastType());
+		Player.PressKey(HotKey.MansioUI);
+		Player.Run(5);
+		Click("BtnBeasts");
+		int money = caravan.GetMoney(), beasts = caravan.GetProperty(Prop.Beast, true);
+		Assert.Contains("Beasts/Change/ChangeButtonBox/Button [Button (disabled)]", UIHost.Print());
+		Click("Beasts/Beasts/SellButtonBox/Button");
+		Assert.Equal(beasts - 1, caravan.GetProperty(Prop.Beast, true));
+		Assert.True(caravan.GetMoney() > money);
 	}
 }

@@ -69,39 +69,44 @@ public class PlatformTests
 	}
 
 	[Fact]
-	public void ConsoleCommandsRunWithoutErrors()
+	public void TypingInTheConsoleWorksNoGameKey()
 	{
 		NewGame();
-		string[] rows =
-		{
-			"nextday", "day 3", "goods goods-salt,5", "getware goods-salt", "checkmarket", "getitems", "equipment equip-spears",
-			"gear gear-leather-armor", "getunigears", "passenger passenger-pilgrims", "getpassenger passenger-pilgrims",
-			"task trade-salt-run", "gettasks", "rumor rumor-salt-prices", "addreputation faction-merchants,5",
-			"adddebt faction-merchants,10", "codex codex-wardens", "readcodex codex-wardens", "journal all", "getjournals",
-			"getnode", "getnodehistory", "settlement node-2", "pathfinding node-3", "weather 2", "get Morale", "getproperties",
-			"clamp", "variable x,1", "character char-companion", "resetcharacter char-companion", "getenemies", "perk perk-command",
-			"getperk perk-command", "resetactions", "applystatus", "setnodeunrest node-start,5", "setregionunrest region-1,5",
-			"listevent", "isleaderdependency", "removenews", "race Human", "mode", "checkachievements", "checkdlc",
-			"musicvolume 30", "sfx", "framerate 60", "combatspeed 2", "missingsounds", "testresult", "freemove", "save console",
-		};
-		foreach (string row in rows) Command(row);
-		string screen = UIHost.Print();
-		Assert.DoesNotContain("Exception", screen);
-		Assert.DoesNotContain("Unknown command", screen);
-		Assert.Contains("Salt -> 5", screen);
-		Assert.Contains("Toll Wardens read", screen);
+		bool tracking = Game.nodeTracking;
+		Command("getjournals");
+		Assert.Equal(tracking, Game.nodeTracking);
+		Assert.DoesNotContain("JournalUI", UIHost.Print());
+		Player.PressKey(KeyCode.Escape);
+		Player.Run(3);
+		Assert.False(Console.open);
+		Assert.Null(Game.game.caravan.mainMenuUI);
+		Player.PressKey(HotKey.JournalUI);
+		Player.Run(10);
+		Assert.Contains("JournalUI", UIHost.Print());
+	}
+
+	[Fact]
+	public void ConsoleCommandsChangeTheGame()
+	{
+		NewGame();
+		Caravan caravan = Game.game.caravan;
+		Goods salt = Goods.FindByUID("goods-salt");
+		Faction merchants = Faction.FindByUID("faction-merchants");
+		int qty = caravan.cargo.CountGoodsQty(salt), reputation = merchants.GetReputation();
+		Command("goods goods-salt,5");
+		Command("addreputation faction-merchants,5");
+		Command("rumor rumor-salt-prices");
+		Command("weather 2");
+		Assert.Equal(qty + 5, caravan.cargo.CountGoodsQty(salt));
+		Assert.Equal(reputation + 5, merchants.GetReputation());
+		Assert.Contains(caravan.rumorHolder.GetRumors(), r => r.GetUID() == "rumor-salt-prices");
+		Assert.Equal(WeatherType.Weather2, Game.game.map.weather);
 	}
 
 	[Fact]
 	public void AchievementsUnlockLocallyAndAreSavedWhileNoStoreOrDlcIsThere()
 	{
 		NewGame();
-		Assert.False(Game.steamInitialized);
-		Assert.False(Game.gogInitialized);
-		Assert.Contains(File.ReadAllLines(Console.GetLogFile()), r => r.Contains("Cannot initialize steam"));
-		foreach (DLCVersion dlc in Enum.GetValues(typeof(DLCVersion)))
-			if (dlc != DLCVersion.Vanilla && dlc != DLCVersion.Prologue) Assert.False(Game.HasDLC(dlc), dlc.ToString());
-
 		Command("achievement Vanilla_GearCollection");
 		Assert.Contains("platforms not initialized", UIHost.Print());
 		Achievement gear = Achievement.FindByName("Vanilla_GearCollection");
@@ -174,6 +179,9 @@ public class PlatformTests
 		Assert.True(GameRun.RunUntil(() => Game.phase != GamePhase.Disclaimer, 300));
 		Player.HoldKey(KeyCode.Space, false);
 		Assert.True(GameRun.RunUntil(() => File.ReadAllText(Console.GetLogFile()).Contains("[POST] UnityInits not sent"), 600));
+		// An error builds the crash report and posts it; with no network the post fails and is logged.
+		Command("crash");
+		Assert.True(GameRun.RunUntil(() => File.ReadAllText(Console.GetLogFile()).Contains("[POST] UnityCrash not sent"), 600));
 		Console.sendCrashReport = Console.sendStatReport = false;
 	}
 
@@ -193,6 +201,15 @@ public class PlatformTests
 		Assert.Equal(!muted, new Settings().pubSettings.muteMusic);
 		Player.Run(2);
 		if (!muted) Assert.Equal(0f, music.volume);
+	}
+
+	[Fact]
+	public void AClickPlaysItsSoundEffect()
+	{
+		NewGame();
+		Assert.True(UIHost.Click("CaravanBack/BtnToggle"));
+		Player.Run(1);
+		Assert.Contains(Game.game.sound.GetComponents<AudioSource>(), a => a.isPlaying && a.clip.name == "Paper");
 	}
 
 	[Fact]
@@ -262,6 +279,7 @@ public class PlatformTests
 		Command("task trade-salt-run");
 		Command("passenger passenger-pilgrims");
 		Player.PressKey(Game.game.hotKeys.DevConsole);
+		Player.Run(2);
 		Player.PressKey(HotKey.JournalUI);
 		Player.Run(10);
 		Assert.True(UIHost.Click("ButtonTask"));

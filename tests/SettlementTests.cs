@@ -105,15 +105,17 @@ public class SettlementTests
 		Player.Run(5);
 		Assert.Equal(money - 23, caravan.GetMoney());
 
-		caravan.mansioUI.ButtonExchangeNews();
+		Assert.Contains("Exchange/ExchangeText \"Trade news / Receive: 1 local news\"", UIHost.Print());
+		Assert.True(UIHost.Click("Exchange/BtnExchangeNews"));
 		Player.Run(5);
 		Assert.Equal(1, caravan.newsExchanged);
+		Assert.Contains("Exchange/ExchangeText \"Trade news / Receive: Nothing\"", UIHost.Print());
 	}
 
 	[Fact]
 	public void FactionTaskIsTakenAndGivenUp()
 	{
-		Caravan caravan = GameRun.EnterTown(4);
+		Caravan caravan = GameRun.EnterTown();
 		Player.PressKey(HotKey.FactionUI);
 		Player.Run(5);
 		int money = caravan.GetMoney(), used = caravan.cargo.GetUsedQty();
@@ -148,10 +150,13 @@ public class SettlementTests
 		Assert.True(UIHost.Click("End"));
 		Player.Run(5);
 		Assert.True(caravan.InSettlement());
-		Player.PressKey(HotKey.MarketUI);
-		Player.Run(3);
-		Player.PressKey(HotKey.StoryUI);
-		Player.Run(3);
+		Assert.Contains("storyUI", UIHost.Print());
 		Assert.DoesNotContain("A Tale at the Mansio", UIHost.Print());
+		// The tale leaves the leader a status, listed in the leader panel's statuses tab.
+		Player.PressKey(HotKey.LeaderUI);
+		Player.Run(5);
+		Assert.True(UIHost.Click("ButtonStatusEffects"));
+		Player.Run(5);
+		Assert.Contains("StatusRow(Clone)/Holder/Status \"Road Lore\"", UIHost.Print());
 	}
 }

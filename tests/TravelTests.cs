@@ -6,7 +6,7 @@ using Xunit;
 
 /// <summary>
 /// The map and travel: clicking nodes, the radial menu's actions, the day's end, scouting,
-/// exploring, the chart and price history, the hotkeys.
+/// exploring, the chart and price history, the hotkeys and the game log.
 /// </summary>
 public class TravelTests
 {
@@ -100,9 +100,10 @@ public class TravelTests
 	}
 
 	[Fact]
-	public void ScoutsAreSentFromTheScoutKey()
+	public void ScoutsAreSentFromTheScoutKey_AndTheScoutedEventHappensOnArriving()
 	{
 		GameRun.NewGame();
+		Game.TestRandomize(1);
 		Player.PressKey(KeyCode.S);
 		Player.Run(5);
 		Assert.True(Caravan.IsOpenUI(MenuType.Scout));
@@ -112,23 +113,63 @@ public class TravelTests
 		Player.Run(3);
 
 		ScoutNode sent = Game.game.scouting.GetScoutNodes().Single(s => s.success || s.fail || s.critSuccess || s.critFail);
-		Assert.Contains(sent.node.name, new[] { "Node VASADO", "Node OBUTOR" });
+		Assert.Equal("Node VASADO", sent.node.name);
+		Assert.True(sent.success);
 		Assert.Contains("\"Move On\"", UIHost.Print());
+		Assert.True(UIHost.Click("Move On"));
+		Player.Run(3);
+
+		ClickNode("Node VASADO");
+		ClickRadial("buttonLeft");
+		Assert.True(GameRun.RunUntil(() => Game.game.IsActiveEvent(), 900), "no event");
+		Player.Run(10);
+		Assert.Equal("Node VASADO", Caravan.curNode.name);
+		Assert.Contains(sent.gameEvent.steps[0].description, UIHost.Print());
+		Assert.True(UIHost.Click("Leave the cairn be."));
+		Player.Run(5);
+		Assert.True(UIHost.Click("End"));
+		Player.Run(5);
+
+		// At the new node the scouts are sent afresh to its neighbours.
+		Player.PressKey(KeyCode.S);
+		Player.Run(5);
+		string screen = UIHost.Print();
+		Assert.Contains("\"Send Scouts\"", screen);
+		Assert.Contains("Node EMOGAL", screen);
 	}
 
-	[Fact]
-	public void ExploringStartsTheExploreEventOnce()
+	static void Explore()
 	{
-		GameRun.NewGame();
 		Assert.True(Caravan.CanExplore(Caravan.curNode, false));
 		ClickNode("NodeSTARTING");
 		ClickRadial("buttonRight");
 		Assert.True(GameRun.RunUntil(() => Game.game.IsActiveEvent(), 100), "no event");
-		Assert.Equal(Caravan.GetMaxMove() - CaravanTweak.ExploreMovementPoints, Caravan.GetMove());
 		Assert.Contains("cairn of old stones", UIHost.Print());
+	}
 
+	[Fact]
+	public void ExploringStartsTheExploreEventOnceAGame()
+	{
+		GameRun.NewGame();
+		Explore();
+		Assert.Equal(Caravan.GetMaxMove() - CaravanTweak.ExploreMovementPoints, Caravan.GetMove());
 		Assert.Null(Caravan.PullExploreEvent());
 		Assert.False(Caravan.CanExplore(Caravan.curNode, false));
+		Assert.True(UIHost.Click("Leave the cairn be."));
+		Player.Run(5);
+		Assert.True(UIHost.Click("End"));
+		Player.Run(5);
+
+		// A second new game, from the console, offers it again.
+		Player.PressKey(Game.game.hotKeys.DevConsole);
+		Player.Run(3);
+		Player.TypeText("newgame");
+		Player.Run(10);
+		Player.PressKey(KeyCode.Return);
+		Assert.True(GameRun.RunUntil(() => Game.phase == GamePhase.Playing && Caravan.curNode != null), "no game, phase " + Game.phase);
+		Player.PressKey(Game.game.hotKeys.DevConsole);
+		Player.Run(5);
+		Explore();
 	}
 
 	[Fact]
@@ -160,6 +201,13 @@ public class TravelTests
 		Player.PressKey(KeyCode.A);
 		Player.Run(5);
 		Assert.False(Caravan.IsOpenUI(MenuType.Chart));
+		Assert.False(GameLogUI.IsMaximized());
+		Player.PressKey(KeyCode.Q);
+		Player.Run(5);
+		Assert.True(GameLogUI.IsMaximized());
+		Player.PressKey(KeyCode.Q);
+		Player.Run(5);
+		Assert.False(GameLogUI.IsMaximized());
 
 		Player.PressKey(KeyCode.F11);
 		Player.Run(10);
@@ -167,5 +215,24 @@ public class TravelTests
 		string screen = UIHost.Print();
 		Assert.Contains("KeybindBox(Clone)/Title \"Price History\"", screen);
 		Assert.Contains("KeybindBox(Clone)/KeyBindButtonPrimary [Toggle off] \"P\"", screen);
+	}
+
+	[Fact]
+	public void AGuardCampOffersAMercenaryContract()
+	{
+		GameRun.NewGame();
+		Game.TestRandomize(1);
+		ClickNode("Node OBUTOR");
+		ClickRadial("buttonLeft");
+		Arrive("Node OBUTOR");
+		Player.PressKey(HotKey.EnterSettlement);
+		Player.Run(5);
+		Assert.True(UIHost.Click("/ Pay the toll."));
+		Player.Run(5);
+		Assert.True(UIHost.Click("End"));
+		Player.Run(5);
+		Player.PressKey(HotKey.FactionUI);
+		Player.Run(5);
+		Assert.Contains("TaskRow(Clone)/Holder/Description \"Bandit Hunt /", UIHost.Print());
 	}
 }

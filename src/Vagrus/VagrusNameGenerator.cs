@@ -1,3 +1,4 @@
+using Vagrus;
 using System;
 using System.Collections.Generic;
 

@@ -10,31 +10,39 @@ namespace EnhancedUI.EnhancedScroller
 {
     public class EnhancedScroller : MonoBehaviour, IBeginDragHandler, IEndDragHandler
     {
-        public IEnhancedScrollerDelegate Delegate { get; set; }
+        private IEnhancedScrollerDelegate scrollerDelegate;
+        private bool reloadData;
+        // A new delegate reloads the cells at the next Update, as the asset's scroller does.
+        public IEnhancedScrollerDelegate Delegate { get { return scrollerDelegate; } set { scrollerDelegate = value; reloadData = true; } }
 
-        private ScrollRect _scrollRect;
+        private ScrollRect scrollRect;
         // A scroller part that has not woken yet (an inactive prefab part) finds its ScrollRect on first use.
-        public ScrollRect ScrollRect { get { if (_scrollRect == null) Awake(); return _scrollRect; } }
+        public ScrollRect ScrollRect { get { if (scrollRect == null) Awake(); return scrollRect; } }
 
         public bool IsDragging { get; private set; }
 
         // How far the content can scroll: its size beyond the view.
-        public float ScrollSize => Mathf.Max(0f, _contentSize - ViewSize);
+        public float ScrollSize => Mathf.Max(0f, contentSize - ViewSize);
 
         private float ViewSize => (ScrollRect.viewport != null ? ScrollRect.viewport : (RectTransform)ScrollRect.transform).rect.height;
 
-        private readonly List<float> _offsets = new List<float>();
-        private readonly List<float> _sizes = new List<float>();
-        private float _contentSize;
-        private float _scrollPosition;
-        private readonly List<EnhancedScrollerCellView> _activeCellViews = new List<EnhancedScrollerCellView>();
-        private readonly List<EnhancedScrollerCellView> _recycledCellViews = new List<EnhancedScrollerCellView>();
+        private readonly List<float> offsets = new List<float>();
+        private readonly List<float> sizes = new List<float>();
+        private float contentSize;
+        private float scrollPosition;
+        private readonly List<EnhancedScrollerCellView> activeCellViews = new List<EnhancedScrollerCellView>();
+        private readonly List<EnhancedScrollerCellView> recycledCellViews = new List<EnhancedScrollerCellView>();
 
         void Awake()
         {
-            if (_scrollRect != null) return;
-            _scrollRect = GetComponent<ScrollRect>();
-            _scrollRect.onValueChanged.AddListener(OnScrolled);
+            if (scrollRect != null) return;
+            scrollRect = GetComponent<ScrollRect>();
+            scrollRect.onValueChanged.AddListener(OnScrolled);
+        }
+
+        void Update()
+        {
+            if (reloadData) ReloadData();
         }
 
         public void OnBeginDrag(PointerEventData data) => IsDragging = true;
@@ -47,31 +55,32 @@ namespace EnhancedUI.EnhancedScroller
         /// </summary>
         public void ReloadData(float scrollPositionFactor = 0)
         {
-            foreach (var cellView in _activeCellViews) Recycle(cellView);
-            _activeCellViews.Clear();
-            _offsets.Clear();
-            _sizes.Clear();
-            _contentSize = 0;
+            reloadData = false;
+            foreach (var cellView in activeCellViews) Recycle(cellView);
+            activeCellViews.Clear();
+            offsets.Clear();
+            sizes.Clear();
+            contentSize = 0;
 
             int count = Delegate != null ? Delegate.GetNumberOfCells(this) : 0;
             for (int i = 0; i < count; i++)
             {
                 float size = Delegate.GetCellViewSize(this, i);
-                _offsets.Add(_contentSize);
-                _sizes.Add(size);
-                _contentSize += size;
+                offsets.Add(contentSize);
+                sizes.Add(size);
+                contentSize += size;
             }
 
             RectTransform content = ScrollRect.content;
-            content.sizeDelta = new Vector2(content.sizeDelta.x, _contentSize);
+            content.sizeDelta = new Vector2(content.sizeDelta.x, contentSize);
 
             SetScrollPositionImmediately(scrollPositionFactor * ScrollSize);
         }
 
         public void SetScrollPositionImmediately(float scrollPosition)
         {
-            _scrollPosition = Mathf.Clamp(scrollPosition, 0f, ScrollSize);
-            ScrollRect.verticalNormalizedPosition = ScrollSize > 0 ? 1f - _scrollPosition / ScrollSize : 1f;
+            this.scrollPosition = Mathf.Clamp(scrollPosition, 0f, ScrollSize);
+            ScrollRect.verticalNormalizedPosition = ScrollSize > 0 ? 1f - this.scrollPosition / ScrollSize : 1f;
             RefreshVisibleCells();
         }
 
@@ -80,10 +89,10 @@ namespace EnhancedUI.EnhancedScroller
         /// </summary>
         public EnhancedScrollerCellView GetCellView(EnhancedScrollerCellView cellPrefab)
         {
-            EnhancedScrollerCellView cellView = _recycledCellViews.Find(c => c.cellIdentifier == cellPrefab.cellIdentifier);
+            EnhancedScrollerCellView cellView = recycledCellViews.Find(c => c.cellIdentifier == cellPrefab.cellIdentifier);
             if (cellView != null)
             {
-                _recycledCellViews.Remove(cellView);
+                recycledCellViews.Remove(cellView);
             }
             else
             {
@@ -96,12 +105,12 @@ namespace EnhancedUI.EnhancedScroller
 
         public EnhancedScrollerCellView GetCellViewAtDataIndex(int dataIndex)
         {
-            return _activeCellViews.Find(c => c.dataIndex == dataIndex);
+            return activeCellViews.Find(c => c.dataIndex == dataIndex);
         }
 
         private void OnScrolled(Vector2 normalizedPosition)
         {
-            _scrollPosition = (1f - normalizedPosition.y) * ScrollSize;
+            scrollPosition = (1f - normalizedPosition.y) * ScrollSize;
             RefreshVisibleCells();
         }
 
@@ -109,19 +118,19 @@ namespace EnhancedUI.EnhancedScroller
         {
             // A view that has no size yet (no layout has run) shows every cell.
             float viewSize = ViewSize;
-            float top = _scrollPosition, bottom = viewSize > 0 ? _scrollPosition + viewSize : float.MaxValue;
+            float top = scrollPosition, bottom = viewSize > 0 ? scrollPosition + viewSize : float.MaxValue;
 
-            for (int i = _activeCellViews.Count - 1; i >= 0; i--)
+            for (int i = activeCellViews.Count - 1; i >= 0; i--)
             {
-                EnhancedScrollerCellView cellView = _activeCellViews[i];
-                if (cellView.dataIndex >= _offsets.Count || !InView(cellView.dataIndex, top, bottom))
+                EnhancedScrollerCellView cellView = activeCellViews[i];
+                if (cellView.dataIndex >= offsets.Count || !InView(cellView.dataIndex, top, bottom))
                 {
                     Recycle(cellView);
-                    _activeCellViews.RemoveAt(i);
+                    activeCellViews.RemoveAt(i);
                 }
             }
 
-            for (int i = 0; i < _offsets.Count; i++)
+            for (int i = 0; i < offsets.Count; i++)
             {
                 if (!InView(i, top, bottom) || GetCellViewAtDataIndex(i) != null) continue;
 
@@ -132,27 +141,27 @@ namespace EnhancedUI.EnhancedScroller
                 RectTransform rt = cellView.transform as RectTransform;
                 if (rt != null)
                 {
-                    rt.anchoredPosition = new Vector2(rt.anchoredPosition.x, -_offsets[i]);
-                    rt.sizeDelta = new Vector2(rt.sizeDelta.x, _sizes[i]);
+                    rt.anchoredPosition = new Vector2(rt.anchoredPosition.x, -offsets[i]);
+                    rt.sizeDelta = new Vector2(rt.sizeDelta.x, sizes[i]);
                 }
-                _activeCellViews.Add(cellView);
+                activeCellViews.Add(cellView);
             }
 
             // Sibling order follows the data order.
-            _activeCellViews.Sort((a, b) => a.dataIndex.CompareTo(b.dataIndex));
-            for (int i = 0; i < _activeCellViews.Count; i++) _activeCellViews[i].transform.SetSiblingIndex(i);
+            activeCellViews.Sort((a, b) => a.dataIndex.CompareTo(b.dataIndex));
+            for (int i = 0; i < activeCellViews.Count; i++) activeCellViews[i].transform.SetSiblingIndex(i);
         }
 
         private bool InView(int dataIndex, float top, float bottom)
         {
-            return _offsets[dataIndex] + _sizes[dataIndex] > top && _offsets[dataIndex] < bottom;
+            return offsets[dataIndex] + sizes[dataIndex] > top && offsets[dataIndex] < bottom;
         }
 
         private void Recycle(EnhancedScrollerCellView cellView)
         {
             cellView.active = false;
             cellView.gameObject.SetActive(false);
-            _recycledCellViews.Add(cellView);
+            recycledCellViews.Add(cellView);
         }
     }
 }

@@ -1,3 +1,4 @@
+using EnhancedUI.EnhancedScroller;
 using System;
 using System.Collections.Generic;
 using TMPro;

@@ -1,5 +1,7 @@
 using UnityEngine;
+using UnityEngine.UI;
 using TMPro;
+using Vagrus;
 using Vagrus.UI.Components;
 
 namespace Vagrus.UI

@@ -6,11 +6,11 @@ namespace EnhancedScrollerDemos.MultipleCellTypesDemo
 {
     public class CellView : EnhancedScrollerCellView
     {
-        protected Data _data;
+        protected Data data;
 
         public virtual void SetData(Data data)
         {
-            _data = data;
+            this.data = data;
         }
     }
 }

@@ -16,6 +16,8 @@ namespace UnityEngine
 		internal SceneData sc;
 		// The values a prefab stores for its root's components (shipped as <path>.prefab.json: type name -> fields).
 		internal string stored;
+		// The object this one was copied from by Instantiate.
+		internal GameObject origin;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, SceneManager.Target, false, false) { }
@@ -65,8 +67,12 @@ namespace UnityEngine
 			return c;
 		}
 
-		// What a placeholder gives when asked for a component it lacks.
-		Component Lenient(Type type) => lenient && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract ? AddComponent(type) : null;
+		// What a placeholder gives when asked for a component it lacks; of an abstract type, the kind its prefab values name.
+		Component Lenient(Type type)
+		{
+			if (lenient && type.IsAbstract) type = Prefabs.Stored(this, type);
+			return lenient && type != null && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract ? AddComponent(type) : null;
+		}
 
 		Component Own(Type type)
 		{

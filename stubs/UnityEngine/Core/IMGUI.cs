@@ -149,7 +149,7 @@ namespace UnityEngine
 		static string Edit(Rect r, string text, int maxLength, bool multiline)
 		{
 			int id = NextControl();
-			text ??= "";
+			if (text == null) text = "";
 			Draw("[TextField] ", "\"" + text + "\"");
 			Event e = Event.current;
 			if (Hit(r, EventType.MouseDown))

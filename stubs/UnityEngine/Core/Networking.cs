@@ -57,7 +57,7 @@ namespace UnityEngine.Networking
 
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
-			task ??= Send();
+			if (task == null) task = Send();
 			return new UnityWebRequestAsyncOperation { request = this };
 		}
 
@@ -65,11 +65,13 @@ namespace UnityEngine.Networking
 		{
 			try
 			{
-				using HttpResponseMessage response = await http.SendAsync(message);
-				responseCode = (long)response.StatusCode;
-				downloadHandler.data = await response.Content.ReadAsByteArrayAsync();
-				result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
-				if (result != Result.Success) error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
+				using (HttpResponseMessage response = await http.SendAsync(message))
+				{
+					responseCode = (long)response.StatusCode;
+					downloadHandler.data = await response.Content.ReadAsByteArrayAsync();
+					result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
+					if (result != Result.Success) error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
+				}
 			}
 			catch (Exception e)
 			{

@@ -66,7 +66,7 @@ namespace UnityEngine
 				if (typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly != engine)
 				{
 					// The game's own script: a prefab part that is there but runs nothing until the code activates it.
-					bool made = !owner.kids.Exists(k => k.name == name);
+					bool made = owner.Find(name, false) is null;
 					GameObject part = owner.Find(name).gameObject;
 					if (made) part.SetActive(false);
 					return part.GetComponent(t);
@@ -99,38 +99,79 @@ namespace UnityEngine
 			var token = values[c.GetType().Name];
 			if (token == null) return;
 			JsonUtility.FromJsonOverwrite(token.ToString(), c);
+			References(c, token, c.transform);
 		}
 
-		// The prefab's parts stored inactive ("inactive": paths) and those anchored at a point of their parent ("anchor": path: [x, y]), as loaded.
+		// A reference to a part of the prefab is stored as the part's path from the prefab's root (to a script still being filled: the one on that part).
+		static void References(Component c, Newtonsoft.Json.Linq.JToken token, Transform root)
+		{
+			foreach (var field in ((Newtonsoft.Json.Linq.JObject)token).Properties())
+				for (Type t = c.GetType(); t.Assembly != engine; t = t.BaseType)
+					if (field.Value.Type == Newtonsoft.Json.Linq.JTokenType.String && t.GetField(field.Name, Declared) is FieldInfo f && typeof(Object).IsAssignableFrom(f.FieldType))
+						f.SetValue(c, Blank(f.FieldType, (string)field.Value, root, 0) ?? root.Find((string)field.Value).GetComponent(f.FieldType));
+		}
+
+		// The prefab's parts stored inactive ("inactive": paths), on a layer ("layer": path: layer name) and those anchored at a point of their parent ("anchor": path: [x, y]), as loaded.
 		internal static void Arrange(GameObject prefab)
 		{
 			var values = Newtonsoft.Json.Linq.JObject.Parse(prefab.stored);
 			foreach (var path in values["inactive"] ?? new Newtonsoft.Json.Linq.JArray()) prefab.transform.Find((string)path).gameObject.SetActive(false);
+			foreach (var layer in (values["layer"] as Newtonsoft.Json.Linq.JObject)?.Properties() ?? new List<Newtonsoft.Json.Linq.JProperty>())
+				prefab.transform.Find(layer.Name).gameObject.layer = LayerMask.NameToLayer((string)layer.Value);
 			foreach (var anchor in (values["anchor"] as Newtonsoft.Json.Linq.JObject)?.Properties() ?? new List<Newtonsoft.Json.Linq.JProperty>())
 				if (prefab.transform.Find(anchor.Name) is RectTransform rt)
 				{
 					rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2((float)anchor.Value[0], (float)anchor.Value[1]);
 					rt.anchoredPosition = Vector2.zero;
 				}
+			// A part's engine components that its values name ("a/b": {"Image": {}}, an image that takes the pointer) are there as loaded; the game's scripts come as the code asks for them.
+			foreach (var part in values.Properties())
+				if (part.Value is Newtonsoft.Json.Linq.JObject kinds && Kind(engine, part.Name, typeof(Component)) == null)
+					foreach (var kind in kinds.Properties())
+						if (Kind(engine, kind.Name, typeof(Component)) is Type t && prefab.transform.Find(part.Name).GetComponent(t) == null) prefab.transform.Find(part.Name).gameObject.AddComponent(t);
 		}
 
-		// A part of a prefab: the values its root stores for the part's path ("a/b": type name -> fields), and a button's persistent click listener ("onClick": "Script.Method", a script of the part or its parents).
+		static Type Kind(Assembly assembly, string name, Type of) => Array.Find(assembly.GetTypes(), t => t.Name == name && !t.IsAbstract && of.IsAssignableFrom(t));
+
+		// The kind of an abstract component that a placeholder part holds: the one its prefab values name (a cell view of the concrete type its list casts it to).
+		internal static Type Stored(GameObject part, Type type)
+		{
+			if (StoredPart(part, out _) is Newtonsoft.Json.Linq.JObject kinds)
+				foreach (var kind in kinds.Properties())
+					if (Kind(type.Assembly, kind.Name, type) is Type k) return k;
+			return null;
+		}
+
+		// The values the prefab root above a part stores for the part's path; a copy of a part (a list's row) has those of the part it was copied from.
+		static Newtonsoft.Json.Linq.JToken StoredPart(GameObject part, out Transform root)
+		{
+			string path = part.name;
+			for (root = part.transform.parent; root is not null; path = root.go.name + "/" + path, root = root.parent)
+			{
+				if (root.go.stored != null) return Newtonsoft.Json.Linq.JObject.Parse(root.go.stored)[path];
+				if (root.go.origin is not null && root.go.origin.transform.parent is not null) root = root.go.origin.transform;
+			}
+			return null;
+		}
+
+		// A part of a prefab: the values its root stores for the part's path ("a/b": type name -> fields, references as paths), and a button's persistent click listener ("onClick": "Script.Method", a script of the part or its parents).
 		internal static void RestorePart(Component c)
 		{
-			string path = c.gameObject.name;
-			for (Transform t = c.transform.parent; t is not null; path = t.go.name + "/" + path, t = t.parent)
-				if (t.go.stored != null)
-				{
-					var part = Newtonsoft.Json.Linq.JObject.Parse(t.go.stored)[path];
-					var token = part?[c.GetType().Name];
-					if (token != null) JsonUtility.FromJsonOverwrite(token.ToString(), c);
-					if (c is UI.Button b && part?["onClick"] != null)
-					{
-						string[] call = ((string)part["onClick"]).Split('.');
-						b.onClick.AddListener(() => Persistent(b.transform, call[0], call[1]));
-					}
-					return;
-				}
+			var part = StoredPart(c.gameObject, out Transform root);
+			var token = part?[c.GetType().Name];
+			if (token != null)
+			{
+				JsonUtility.FromJsonOverwrite(token.ToString(), c);
+				References(c, token, root);
+			}
+			if (c is UI.Button b) Listen(b, part);
+		}
+
+		static void Listen(UI.Button b, Newtonsoft.Json.Linq.JToken part)
+		{
+			if (part?["onClick"] == null) return;
+			string[] call = ((string)part["onClick"]).Split('.');
+			b.onClick.AddListener(() => Persistent(b.transform, call[0], call[1]));
 		}
 
 		static void Persistent(Transform from, string script, string method)
@@ -160,6 +201,9 @@ namespace UnityEngine
 				foreach (KeyValuePair<Object, Object> pair in map)
 					if (pair.Key is Component c && c is not Transform) CopyFields(c, (Component)pair.Value, map);
 				if (parent is not null) root.transform.SetParent(parent, worldStays);
+				// A copy keeps the persistent click listeners of a part's button (the code's own listeners stay behind).
+				foreach (Object o in map.Values)
+					if (o is UI.Button b && b.gameObject.lenient) Listen(b, StoredPart(b.gameObject, out _));
 				if (position.HasValue)
 				{
 					root.transform.position = position.Value;
@@ -176,6 +220,7 @@ namespace UnityEngine
 			GameObject g = new GameObject(src.name, scene, src.transform is RectTransform, src.lenient) { tag = src.tag, layer = src.layer, hideFlags = src.hideFlags };
 			g.self = src.self;
 			g.stored = src.stored;
+			g.origin = src;
 			map[src] = g;
 			map[src.transform] = g.transform;
 			g.transform.CopyFrom(src.transform);

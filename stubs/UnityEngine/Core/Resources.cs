@@ -57,6 +57,8 @@ namespace UnityEngine
 			if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) && Directory.Exists(dir))
 				foreach (string f in Directory.GetFiles(dir))
 					if (Array.IndexOf(textKinds, Path.GetExtension(f)) >= 0) found.Add(Load(Path.Combine(path, Path.GetFileNameWithoutExtension(f)), typeof(TextAsset)));
+			// A folder of art that is not here gives one blank asset of the type, as Load does.
+			if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) && !Directory.Exists(dir)) found.Add(Load(path, systemTypeInstance));
 			return found.ToArray();
 		}
 

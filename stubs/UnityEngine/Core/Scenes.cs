@@ -124,7 +124,7 @@ namespace UnityEngine.SceneManagement
 		{
 			SceneData from = root.go.sc;
 			if (from == null) return;
-			keep ??= new SceneData("DontDestroyOnLoad", -1);
+			if (keep == null) keep = new SceneData("DontDestroyOnLoad", -1);
 			from.roots.Remove(root);
 			root.go.sc = keep;
 			if (!keep.roots.Contains(root)) keep.roots.Add(root);

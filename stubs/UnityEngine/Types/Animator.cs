@@ -29,7 +29,7 @@ namespace UnityEngine
 		}
 
 		static JObject[] controllers;
-		static JObject[] Controllers() => controllers ??= Resources.LoadAll("Animators", typeof(TextAsset)).Select(t => JObject.Parse(((TextAsset)t).text)).ToArray();
+		static JObject[] Controllers() { if (controllers == null) controllers = Resources.LoadAll("Animators", typeof(TextAsset)).Select(t => JObject.Parse(((TextAsset)t).text)).ToArray(); return controllers; }
 
 		// The animators playing a state with an event at its end; the player loop moves them on game time each frame, after the scripts' Update.
 		static readonly List<Animator> playing = new List<Animator>();

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: 2D colliders and raycasts. A collider is a box of one unit (times its scale) around its object.
+// Stand-in for the Unity engine: 2D colliders and raycasts. A collider is a box of one unit (times its world scale) around its object.
 using System;
 
 namespace UnityEngine
@@ -7,7 +7,7 @@ namespace UnityEngine
 	{
 		internal bool Hit(Vector2 origin, Vector2 direction, float distance, out float at)
 		{
-			Vector3 c = transform.position, s = transform.localScale;
+			Vector3 c = transform.position, s = transform.lossyScale;
 			float[] o = { origin.x, origin.y }, d = { direction.x, direction.y };
 			float[] lo = { c.x - Math.Abs(s.x) / 2f, c.y - Math.Abs(s.y) / 2f }, hi = { c.x + Math.Abs(s.x) / 2f, c.y + Math.Abs(s.y) / 2f };
 			float t0 = 0f, t1 = distance;

@@ -25,8 +25,8 @@ namespace UnityEngine.UI
 		void Parts()
 		{
 			bool made = transform.Find("Viewport/Content", false) == null;
-			m_Viewport ??= UIHost.Part<RectTransform>(this, "Viewport");
-			m_Content ??= UIHost.Part<RectTransform>(this, "Viewport/Content");
+			if (m_Viewport == null) m_Viewport = UIHost.Part<RectTransform>(this, "Viewport");
+			if (m_Content == null) m_Content = UIHost.Part<RectTransform>(this, "Viewport/Content");
 			if (!made || m_Content == null || m_Viewport == null) return;
 			m_Viewport.anchorMin = Vector2.zero;
 			m_Viewport.anchorMax = Vector2.one;
@@ -38,7 +38,7 @@ namespace UnityEngine.UI
 			m_Content.anchoredPosition = Vector2.zero;
 		}
 		protected RectTransform viewRect => viewport != null ? viewport : (RectTransform)transform;
-		public ScrollRectEvent onValueChanged { get => m_OnValueChanged ??= new ScrollRectEvent(); set => m_OnValueChanged = value; }
+		public ScrollRectEvent onValueChanged { get { if (m_OnValueChanged == null) m_OnValueChanged = new ScrollRectEvent(); return m_OnValueChanged; } set => m_OnValueChanged = value; }
 
 		// 0 is the bottom (left) end of the content in view, 1 the top (right) end.
 		public float verticalNormalizedPosition { get => GetNormalized(1); set => SetNormalized(value, 1); }

@@ -37,7 +37,7 @@ namespace UnityEngine.UI
 			}
 		}
 		// As Awake would find it: the Image (or other graphic) on the same object.
-		public Graphic targetGraphic { get => m_TargetGraphic ??= (Graphic)GetComponent<Image>() ?? GetComponent<Graphic>(); set => m_TargetGraphic = value; }
+		public Graphic targetGraphic { get { if (m_TargetGraphic == null) m_TargetGraphic = (Graphic)GetComponent<Image>() ?? GetComponent<Graphic>(); return m_TargetGraphic; } set => m_TargetGraphic = value; }
 		public SpriteState spriteState { get => m_SpriteState; set { m_SpriteState = value; Transition(); } }
 
 		public virtual bool IsInteractable() => m_Interactable;
@@ -51,14 +51,15 @@ namespace UnityEngine.UI
 		// The sprite swap: the target Image shows the state's sprite, or its own in the normal state.
 		protected virtual void DoStateTransition(SelectionState state, bool instant)
 		{
-			Swap(state switch
+			Sprite sprite = null;
+			switch (state)
 			{
-				SelectionState.Highlighted => m_SpriteState.highlightedSprite,
-				SelectionState.Pressed => m_SpriteState.pressedSprite,
-				SelectionState.Selected => m_SpriteState.selectedSprite,
-				SelectionState.Disabled => m_SpriteState.disabledSprite,
-				_ => null,
-			});
+				case SelectionState.Highlighted: sprite = m_SpriteState.highlightedSprite; break;
+				case SelectionState.Pressed: sprite = m_SpriteState.pressedSprite; break;
+				case SelectionState.Selected: sprite = m_SpriteState.selectedSprite; break;
+				case SelectionState.Disabled: sprite = m_SpriteState.disabledSprite; break;
+			}
+			Swap(sprite);
 		}
 		void Swap(Sprite sprite) { if (targetGraphic is Image image) image.overrideSprite = sprite; }
 
@@ -80,7 +81,7 @@ namespace UnityEngine.UI
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
 
 		[NonSerialized] ButtonClickedEvent m_OnClick;
-		public ButtonClickedEvent onClick { get => m_OnClick ??= new ButtonClickedEvent(); set => m_OnClick = value; }
+		public ButtonClickedEvent onClick { get { if (m_OnClick == null) m_OnClick = new ButtonClickedEvent(); return m_OnClick; } set => m_OnClick = value; }
 
 		void Press()
 		{
@@ -98,7 +99,7 @@ namespace UnityEngine.UI
 		bool m_IsOn;
 		ToggleGroup m_Group;
 		[NonSerialized] ToggleEvent m_OnValueChanged;
-		public ToggleEvent onValueChanged { get => m_OnValueChanged ??= new ToggleEvent(); set => m_OnValueChanged = value; }
+		public ToggleEvent onValueChanged { get { if (m_OnValueChanged == null) m_OnValueChanged = new ToggleEvent(); return m_OnValueChanged; } set => m_OnValueChanged = value; }
 
 		public bool isOn { get => m_IsOn; set => Set(value, true); }
 		public void SetIsOnWithoutNotify(bool value) => Set(value, false);
@@ -169,7 +170,7 @@ namespace UnityEngine.UI
 
 		protected float m_Value;
 		[NonSerialized] SliderEvent m_OnValueChanged;
-		public SliderEvent onValueChanged { get => m_OnValueChanged ??= new SliderEvent(); set => m_OnValueChanged = value; }
+		public SliderEvent onValueChanged { get { if (m_OnValueChanged == null) m_OnValueChanged = new SliderEvent(); return m_OnValueChanged; } set => m_OnValueChanged = value; }
 
 		public float minValue { get; set; }
 		public float maxValue { get; set; } = 1f;
@@ -198,7 +199,7 @@ namespace UnityEngine.UI
 
 		float m_Value;
 		[NonSerialized] ScrollEvent m_OnValueChanged;
-		public ScrollEvent onValueChanged { get => m_OnValueChanged ??= new ScrollEvent(); set => m_OnValueChanged = value; }
+		public ScrollEvent onValueChanged { get { if (m_OnValueChanged == null) m_OnValueChanged = new ScrollEvent(); return m_OnValueChanged; } set => m_OnValueChanged = value; }
 
 		public float value
 		{

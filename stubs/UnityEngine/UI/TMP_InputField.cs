@@ -22,21 +22,21 @@ namespace TMPro
 		[NonSerialized] SelectionEvent m_OnSelect, m_OnDeselect;
 		[NonSerialized] bool allowInput, allSelected;
 
-		public OnChangeEvent onValueChanged { get => m_OnValueChanged ??= new OnChangeEvent(); set => m_OnValueChanged = value; }
-		public SubmitEvent onSubmit { get => m_OnSubmit ??= new SubmitEvent(); set => m_OnSubmit = value; }
-		public SelectionEvent onSelect { get => m_OnSelect ??= new SelectionEvent(); set => m_OnSelect = value; }
-		public SelectionEvent onDeselect { get => m_OnDeselect ??= new SelectionEvent(); set => m_OnDeselect = value; }
+		public OnChangeEvent onValueChanged { get { if (m_OnValueChanged == null) m_OnValueChanged = new OnChangeEvent(); return m_OnValueChanged; } set => m_OnValueChanged = value; }
+		public SubmitEvent onSubmit { get { if (m_OnSubmit == null) m_OnSubmit = new SubmitEvent(); return m_OnSubmit; } set => m_OnSubmit = value; }
+		public SelectionEvent onSelect { get { if (m_OnSelect == null) m_OnSelect = new SelectionEvent(); return m_OnSelect; } set => m_OnSelect = value; }
+		public SelectionEvent onDeselect { get { if (m_OnDeselect == null) m_OnDeselect = new SelectionEvent(); return m_OnDeselect; } set => m_OnDeselect = value; }
 
 		// As in the default input field: Text Area/Text and Text Area/Placeholder.
-		public TMP_Text textComponent { get => m_TextComponent ??= UIHost.Part<TextMeshProUGUI>(this, "Text Area/Text"); set { m_TextComponent = value; UpdateLabel(); } }
-		public Graphic placeholder { get => m_Placeholder ??= UIHost.Part<TextMeshProUGUI>(this, "Text Area/Placeholder"); set { m_Placeholder = value; UpdateLabel(); } }
+		public TMP_Text textComponent { get { if (m_TextComponent == null) m_TextComponent = UIHost.Part<TextMeshProUGUI>(this, "Text Area/Text"); return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
+		public Graphic placeholder { get { if (m_Placeholder == null) m_Placeholder = UIHost.Part<TextMeshProUGUI>(this, "Text Area/Placeholder"); return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
 		public bool isFocused => allowInput;
 
 		public string text { get => m_Text; set => SetText(value); }
 
 		void SetText(string value)
 		{
-			value ??= "";
+			if (value == null) value = "";
 			if (m_Text == value) return;
 			m_Text = value;
 			onValueChanged.Invoke(m_Text);
@@ -113,9 +113,9 @@ namespace TMPro
 		[NonSerialized] DropdownEvent m_OnValueChanged;
 		[NonSerialized] GameObject list;
 
-		public DropdownEvent onValueChanged { get => m_OnValueChanged ??= new DropdownEvent(); set => m_OnValueChanged = value; }
+		public DropdownEvent onValueChanged { get { if (m_OnValueChanged == null) m_OnValueChanged = new DropdownEvent(); return m_OnValueChanged; } set => m_OnValueChanged = value; }
 		// As in the default dropdown: the caption is the Label child.
-		public TMP_Text captionText { get => m_CaptionText ??= UIHost.Part<TextMeshProUGUI>(this, "Label"); set { m_CaptionText = value; RefreshShownValue(); } }
+		public TMP_Text captionText { get { if (m_CaptionText == null) m_CaptionText = UIHost.Part<TextMeshProUGUI>(this, "Label"); return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
 		public bool IsExpanded => list != null;
 
 		public int value { get => m_Value; set => Set(value); }

@@ -132,7 +132,8 @@ namespace UnityEngine.UI
 
 		static Vector2 ScreenPoint(GameObject go)
 		{
-			if (!(go.transform is RectTransform rt)) return Camera.main != null ? Camera.main.WorldToScreenPoint(go.transform.position) : go.transform.position;
+			// An object of the world (a map node, a board field: under no canvas, with a 2D collider in it) is seen through the camera.
+			if (!(go.transform is RectTransform rt) || !UnderCanvas(go.transform) && go.GetComponentsInChildren<Collider2D>().Length > 0) return Camera.main != null ? Camera.main.WorldToScreenPoint(go.transform.position) : go.transform.position;
 			var c = new Vector3[4];
 			rt.GetWorldCorners(c);
 			return (c[0] + c[2]) / 2f;
@@ -149,18 +150,12 @@ namespace UnityEngine.UI
 				return true;
 			}
 			if (go == null && ClickLink(path)) return true;
-			go ??= Labelled(path);
+			if (go == null) go = Labelled(path);
 			if (go == null || !go.activeInHierarchy) return false;
 			EventSystem es = EventSystem.current;
 			var e = new PointerEventData(es) { position = ScreenPoint(go) };
 			Input.SetMouse(e.position);
-
-			// The pointer moves onto the object: exits from what it leaves, enters into what it reaches.
-			var chain = new List<GameObject>();
-			for (Transform t = go.transform; t != null; t = t.parent) chain.Add(t.gameObject);
-			foreach (GameObject old in hovered.Where(h => h != null && !chain.Contains(h)).ToList()) Execute<IPointerExitHandler>(old, h => h.OnPointerExit(e));
-			foreach (GameObject now in chain.Where(c => !hovered.Contains(c)).ToList()) Execute<IPointerEnterHandler>(now, h => h.OnPointerEnter(e));
-			hovered = chain;
+			Hover(go, e);
 
 			GameObject selectable = Handler<ISelectHandler>(go);
 			if (es != null && selectable != es.currentSelectedGameObject) es.SetSelectedGameObject(null, e);
@@ -170,16 +165,66 @@ namespace UnityEngine.UI
 			Selectable s = (click ?? press) != null ? Get<Selectable>(click ?? press) : null;
 			bool lands = s == null || (s.IsActive() && s.IsInteractable());
 			Execute<IPointerDownHandler>(press, h => h.OnPointerDown(e));
-			press ??= click;
+			if (press == null) press = click;
 			Execute<IPointerUpHandler>(press, h => h.OnPointerUp(e));
 			if (click != null && !go.activeInHierarchy) click = null;
 			Execute<IPointerClickHandler>(click, h => h.OnPointerClick(e));
 
 			GameObject target = click ?? press;
-			// An object of the world (a map node) takes no pointer events: the mouse button goes to the game.
-			if (target == null && !UnderCanvas(go.transform)) Player.ClickMouse(0);
+			// An object of the world (a map node) takes no pointer events: the mouse button goes to the game, once the pointer has
+			// rested on it a frame, as a hand's does (the game looks each frame at what lies under the pointer).
+			if (target == null && !UnderCanvas(go.transform))
+			{
+				Player.Run(1);
+				Player.ClickMouse(0);
+			}
 			if (target == null) return !UnderCanvas(go.transform);
 			return lands;
+		}
+
+		// The pointer moves onto the object: exits from what it leaves, enters into what it reaches.
+		static void Hover(GameObject go, PointerEventData e)
+		{
+			var chain = new List<GameObject>();
+			for (Transform t = go.transform; t != null; t = t.parent) chain.Add(t.gameObject);
+			foreach (GameObject old in hovered.Where(h => h != null && !chain.Contains(h)).ToList()) Execute<IPointerExitHandler>(old, h => h.OnPointerExit(e));
+			foreach (GameObject now in chain.Where(c => !hovered.Contains(c)).ToList()) Execute<IPointerEnterHandler>(now, h => h.OnPointerEnter(e));
+			hovered = chain;
+		}
+
+		// A drag with the left button: pressed on one object (a UI object or one of the world), held while the
+		// pointer moves onto the other over a few frames, and let go there. The frames run as it goes.
+		public static bool Drag(string from, string to)
+		{
+			GameObject a = Find(from), b = Find(to);
+			if (a == null) a = Shown(from);
+			if (b == null) b = Shown(to);
+			if (a == null || b == null || !a.activeInHierarchy || !b.activeInHierarchy) return false;
+			Vector2 start = ScreenPoint(a), end = ScreenPoint(b);
+			var e = new PointerEventData(EventSystem.current) { position = start };
+			Input.SetMousePosition(start);
+			Hover(a, e);
+			GameObject press = Handler<IPointerDownHandler>(a), drag = Handler<IDragHandler>(a);
+			Execute<IPointerDownHandler>(press, h => h.OnPointerDown(e));
+			Input.Hold(KeyCode.Mouse0, true);
+			Player.Run(1);
+			const int steps = 6;
+			for (int i = 1; i <= steps; i++)
+			{
+				Vector2 at = Vector3.Lerp(start, end, (float)i / steps);
+				e.delta = at - e.position;
+				e.position = at;
+				Input.SetMouse(at);
+				if (i == 1) Execute<IBeginDragHandler>(drag, h => h.OnBeginDrag(e));
+				Execute<IDragHandler>(drag, h => h.OnDrag(e));
+				Player.Run(1);
+			}
+			Hover(b, e);
+			Input.Hold(KeyCode.Mouse0, false);
+			Execute<IPointerUpHandler>(press, h => h.OnPointerUp(e));
+			Execute<IEndDragHandler>(drag, h => h.OnEndDrag(e));
+			Player.Run(1);
+			return true;
 		}
 
 		// A shown text that reads words: the control it labels, on it or over it in its holder.
@@ -193,6 +238,9 @@ namespace UnityEngine.UI
 				}
 			return null;
 		}
+
+		// A shown text that reads words: the object that shows it.
+		static GameObject Shown(string words) => Object.FindObjectsOfType<TMP_Text>().Where(t => t.gameObject.activeInHierarchy && TextOf(t.gameObject) == words).Select(t => t.gameObject).FirstOrDefault();
 
 		// A link in a shown text, by its words or its id: the mouse goes onto its first letter and clicks.
 		static bool ClickLink(string words)
@@ -261,15 +309,15 @@ namespace UnityEngine.UI
 			var sb = new StringBuilder();
 			foreach (Selectable s in All<Selectable>(t.gameObject))
 			{
-				string what = s switch
+				string what = null;
+				switch (s)
 				{
-					Button _ => "Button",
-					Toggle toggle => "Toggle " + (toggle.isOn ? "on" : "off"),
-					Slider slider => "Slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture),
-					TMP_InputField field => "InputField \"" + field.text + "\"",
-					TMP_Dropdown dropdown => "Dropdown \"" + (dropdown.captionText != null ? Plain(dropdown.captionText.text) : "") + "\"",
-					_ => null,
-				};
+					case Button _: what = "Button"; break;
+					case Toggle toggle: what = "Toggle " + (toggle.isOn ? "on" : "off"); break;
+					case Slider slider: what = "Slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture); break;
+					case TMP_InputField field: what = "InputField \"" + field.text + "\""; break;
+					case TMP_Dropdown dropdown: what = "Dropdown \"" + (dropdown.captionText != null ? Plain(dropdown.captionText.text) : "") + "\""; break;
+				}
 				if (what == null) continue;
 				sb.Append(" [").Append(what).Append(s.enabled && s.IsInteractable() ? "]" : " (disabled)]");
 				// A button or toggle shows its label inline; a field or dropdown already shows its text.

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using Vagrus.Data;
 
 namespace Vagrus.UI.Chart
 {

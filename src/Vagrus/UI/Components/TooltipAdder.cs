@@ -1,6 +1,8 @@
+using Vagrus.Data;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Vagrus.UI.Components
 {
