@@ -87,15 +87,15 @@ public static class GameRun
 	}
 
 	/// <summary>
-	/// A new game at the town, entered with the Enter key; the gate event's toll is paid and the
-	/// event ended.
+	/// A new game at the town (by default VASADO), entered with the Enter key; the gate event's
+	/// toll is paid and the event ended.
 	/// </summary>
-	public static Caravan EnterTown(int seed = 1)
+	public static Caravan EnterTown(int seed = 1, string node = "node-1")
 	{
 		NewGame();
 		Game.TestRandomize(seed);
 		Caravan caravan = Game.game.caravan;
-		Assert.True(caravan.TeleportToNode(Node.FindByUID("node-1")));
+		Assert.True(caravan.TeleportToNode(Node.FindByUID(node)));
 		Player.Run(3);
 		Player.PressKey(HotKey.EnterSettlement);
 		Player.Run(5);

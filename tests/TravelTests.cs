@@ -220,17 +220,7 @@ public class TravelTests
 	[Fact]
 	public void AGuardCampOffersAMercenaryContract()
 	{
-		GameRun.NewGame();
-		Game.TestRandomize(1);
-		ClickNode("Node OBUTOR");
-		ClickRadial("buttonLeft");
-		Arrive("Node OBUTOR");
-		Player.PressKey(HotKey.EnterSettlement);
-		Player.Run(5);
-		Assert.True(UIHost.Click("/ Pay the toll."));
-		Player.Run(5);
-		Assert.True(UIHost.Click("End"));
-		Player.Run(5);
+		GameRun.EnterTown(1, "node-4");
 		Player.PressKey(HotKey.FactionUI);
 		Player.Run(5);
 		Assert.Contains("TaskRow(Clone)/Holder/Description \"Bandit Hunt /", UIHost.Print());
