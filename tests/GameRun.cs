@@ -92,6 +92,20 @@ public static class GameRun
 	/// </summary>
 	public static Caravan EnterTown(int seed = 1, string node = "node-1")
 	{
+		Caravan caravan = AtTheGate(seed, node);
+		Assert.True(UIHost.Click("/ Pay the toll."));
+		Player.Run(5);
+		Assert.True(UIHost.Click("End"));
+		Player.Run(5);
+		Assert.True(caravan.InSettlement());
+		return caravan;
+	}
+
+	/// <summary>
+	/// A new game at the town's gate: the Enter key pressed, the gate event open.
+	/// </summary>
+	public static Caravan AtTheGate(int seed = 1, string node = "node-1")
+	{
 		NewGame();
 		Game.TestRandomize(seed);
 		Caravan caravan = Game.game.caravan;
@@ -99,11 +113,6 @@ public static class GameRun
 		Player.Run(3);
 		Player.PressKey(HotKey.EnterSettlement);
 		Player.Run(5);
-		Assert.True(UIHost.Click("/ Pay the toll."));
-		Player.Run(5);
-		Assert.True(UIHost.Click("End"));
-		Player.Run(5);
-		Assert.True(caravan.InSettlement());
 		return caravan;
 	}
 }

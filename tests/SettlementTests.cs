@@ -69,12 +69,7 @@ public class SettlementTests
 	[Fact]
 	public void RefusingTheTollTurnsTheCaravanBack()
 	{
-		GameRun.NewGame();
-		Caravan caravan = Game.game.caravan;
-		Assert.True(caravan.TeleportToNode(Node.FindByUID("node-1")));
-		Player.Run(3);
-		Player.PressKey(HotKey.EnterSettlement);
-		Player.Run(5);
+		Caravan caravan = GameRun.AtTheGate();
 		Assert.True(UIHost.Click("Refuse and turn back."));
 		Player.Run(5);
 		Assert.True(UIHost.Click("End"));
