@@ -1142,7 +1142,7 @@ public partial class Caravan : MonoBehaviour
 	// An event held for the node the caravan reached starts once it is stopped and nothing covers it.
 	void AutoTriggerSelectEvent()
 	{
-		if (triggerSelectEvent == null || moving || game.IsActiveEvent() || IsOpenMainMenuUI() || IsOpenTutorialUI()) return;
+		if (triggerSelectEvent == null || moving || game.IsActiveEvent() || IsOpenMainMenuUI() || IsOpenTutorialUI() && !Tutorial.minimized) return;
 		GameEvent gameEvent = triggerSelectEvent;
 		triggerSelectEvent = null;
 		GameEvent.TriggerNewEvent(gameEvent, eventNode ? eventNode : curNode, EventCallBack);

@@ -12,8 +12,8 @@ using TMPro;
 using System;
 using System.Globalization;
 using System.Reflection;
-using Vagrus;
 
+using Vagrus;
 using Vagrus.Data;
 
 public partial class Game : MonoBehaviour
@@ -2302,11 +2302,14 @@ public partial class Game : MonoBehaviour
         {
             // Reset days pass reminder
             reachMaxDaysPass = false;
+            // A new game's log starts empty, as a loaded game's starts with its own rows
+            GameLogUI.Load(new List<GameLogRowSave>());
 
             caravan.LoadInitialGame();
             scouting.Reset(true);
-            // A new game starts with no event history, as a loaded game starts with its own
+            // A new game starts with no event history or variables, as a loaded game starts with its own
             GameEvent.LoadHistory(null, null, null, null, null, null, null);
+            GameEvent.LoadVars(null);
             LeaderUI.activeTab = LeaderTab.Perks;
         }
         else if (caravan.curNode && caravan.curNode.IsSettlement() && caravan.mansioUI) caravan.mansioUI.FillMansioProducts(true);

@@ -505,6 +505,7 @@ public partial class GameEvent : AirTableItem<GameEvent>
 		{
 			combatStep = new CombatStep(step, choiceIdx, null, null, null, null, choice.success, choice.fail);
 			crewCombatRunning = true;
+			if (IsTask()) choice.crewcombat.SetInitByTask(GetEventTaskInstance());
 			game.StartCrewCombat(choice.crewcombat, this);
 			return true;
 		}

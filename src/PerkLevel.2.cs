@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Vagrus.Data;
 
+using Vagrus.Data;
 
 using UnityEngine;
 

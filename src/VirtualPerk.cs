@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using Vagrus.Data;
 
+using Vagrus.Data;
 
 using UnityEngine;
 

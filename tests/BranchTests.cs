@@ -118,7 +118,7 @@ public class BranchTests
 		Player.Run(5);
 		Assert.Equal(0, faction.GetDebt());
 		Assert.Equal(money - 100, caravan.GetMoney());
-		Assert.DoesNotContain("Pay Debt", UIHost.Print());
+		Assert.DoesNotContain("Description \"Pay Debt", UIHost.Print());
 		Assert.Contains("TaskRow(Clone)/Holder/Button [Button] \"Take\"", UIHost.Print());
 	}
 

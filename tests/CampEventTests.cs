@@ -114,7 +114,8 @@ public class CampEventTests
 	}
 
 	// A choice that asks for a companion: confirm waits for the minimum, auto-fill picks the
-	// drover, and the next step's check counts only the perks of the one picked.
+	// drover, a drag of the second companion onto the slot picks Ilsa in his place, and the next
+	// step's check counts only the perks of the one picked.
 	[Fact]
 	public void OnlyThePickedCompanionCountsForTheCheck()
 	{
@@ -132,14 +133,18 @@ public class CampEventTests
 		Assert.True(select.gameObject.activeSelf, "confirmed with no companion");
 		Assert.True(UIHost.Click("HeroSelectUI/buttonAutoFill"));
 		Player.Run(2);
+		Assert.Equal("char-drover", Caravan.heroselects.Single().character.ID);
+		Assert.True(UIHost.Drag("companionCirclePrefab(Clone)#2", "Select1"));
+		Player.Run(2);
 		Assert.True(UIHost.Click("HeroSelectUI/buttonConfirm"));
 		Player.Run(5);
-		Assert.Equal("char-drover", Caravan.heroselects.Single().character.ID);
-		// Ilsa's Terrifying would make the check High; the drover has no such perk.
-		Assert.Contains("chanceText \"Moderate chance of success\"", UIHost.Print());
+		Assert.Equal("char-companion", Caravan.heroselects.Single().character.ID);
+		// Ilsa's Terrifying makes the check High; the drover, who has no such perk, would leave it
+		// Moderate.
+		Assert.Contains("chanceText \"High chance of success\"", UIHost.Print());
 	}
 
-	// A choice's sure outcome runs through Game.RunAction: a quality and a quest.
+	// A choice's sure outcome runs through Game.ScheduleAction: a quality and a quest.
 	[Fact]
 	public void ChoiceOutcomesChangeTheGame()
 	{

@@ -151,13 +151,17 @@ public class CaravanTests
 	{
 		NewGame();
 		GameCharacter companion = AddCompanion();
-		Assert.True(Caravan.gearHolder.Add(Gear.FindByUID("gear-tower-shield")));
+		Assert.True(Caravan.gearHolder.Add(Gear.FindByUID("gear-tower-shield")) && Caravan.gearHolder.Add(Gear.FindByUID("gear-war-horn")));
 		Key(KeyCode.C);
 		Click("gearSlots 0");
 		Assert.Contains("labelStatArmor \"1\"", UIHost.Print());
 		Drag("LeatherArmor", "gearSlots 0");
 		Assert.True(Caravan.gearHolder.IsMounted(Gear.FindByUID("gear-leather-armor"), companion.character));
 		Assert.Contains("labelStatArmor \"2\"", UIHost.Print());
+		// The second slot takes a second piece; the first keeps its own.
+		Drag("WarHorn", "gearSlots 1");
+		Assert.True(Caravan.gearHolder.IsMounted(Gear.FindByUID("gear-war-horn"), companion.character));
+		Assert.True(Caravan.gearHolder.IsMounted(Gear.FindByUID("gear-leather-armor"), companion.character));
 		Drag("gearSlots 0", "gearUnmountTarget");
 		Assert.False(Caravan.gearHolder.IsMounted(Gear.FindByUID("gear-leather-armor")));
 		Assert.Contains("labelStatArmor \"1\"", UIHost.Print());
@@ -171,7 +175,7 @@ public class CaravanTests
 	public void CargoScreenMountsEquipmentByDrag()
 	{
 		NewGame();
-		Equipment strongbox = Equipment.FindByUID("equip-strongbox");
+		Equipment strongbox = Equipment.FindByUID("equip-strongbox"), mapCase = Equipment.FindByUID("equip-map-case"), spears = Equipment.FindByUID("equip-spears");
 		Assert.True(Caravan.equipmentHolder.Add(strongbox));
 		Key(KeyCode.R);
 		Assert.Contains("leftTitle \"Strongbox\"", UIHost.Print());
@@ -179,6 +183,14 @@ public class CaravanTests
 		Assert.True(Caravan.equipmentHolder.IsMounted(strongbox));
 		Assert.Contains("leftTitle \"Strongbox (Equipped)\"", UIHost.Print());
 		Assert.Equal(2, Caravan.cargo.GetStashSlots());
+		// A row of two: the right piece goes to the box it is dropped on; the left one is refused by a box of another category.
+		Assert.True(Caravan.equipmentHolder.Add(mapCase) && Caravan.equipmentHolder.Add(spears));
+		Player.Run(5);
+		Assert.Contains("rightTitle \"Spears\"", UIHost.Print());
+		Drag("rightIcon", "Equipments/Arms/Icon");
+		Assert.Equal(spears, Caravan.equipmentHolder.GetMountEquipment(EquipmentCategory.Arms, 0));
+		Drag("leftIcon", "Equipments/Arms/Icon");
+		Assert.False(Caravan.equipmentHolder.IsMounted(mapCase));
 		NoFaults();
 	}
 
@@ -210,6 +222,9 @@ public class CaravanTests
 		GameCharacter companion = AddCompanion();
 		Key(KeyCode.D);
 		Assert.True(BaseUIEx.IsOpenRoleUI);
+		// Select6 is the Supercargo, a role he can't take: the drop there is refused.
+		Drag("companionCirclePrefab(Clone)", "Select6");
+		Assert.Equal(RoleType.Unknown, Caravan.role.GetRole(companion.character));
 		Drag("companionCirclePrefab(Clone)", "Select1");
 		Assert.Equal(companion.character, Caravan.role.GetCharacter(RoleType.GuardCaptain));
 		Assert.Contains("availRoles \"1/", UIHost.Print());
@@ -230,23 +245,10 @@ public class CaravanTests
 	}
 
 	[Fact]
-	public void LeaderPerkScreenOpensAndCloses()
-	{
-		NewGame();
-		AddCompanion("char-leader");
-		Key(KeyCode.C);
-		Click("buttonLevel");
-		Assert.True(BaseUIEx.IsOpenPerkUI);
-		Click("perkUI/Holder/Back/ButtonClose");
-		Assert.False(BaseUIEx.IsOpenPerkUI);
-		NoFaults();
-	}
-
-	[Fact]
 	public void PerkScreenConfirmsProwess()
 	{
 		NewGame();
-		GameCharacter companion = AddCompanion();
+		GameCharacter leader = AddCompanion("char-leader");
 		Key(KeyCode.C);
 		Click("buttonLevel");
 		Assert.True(BaseUIEx.IsOpenPerkUI);
@@ -254,8 +256,10 @@ public class CaravanTests
 		Player.Run(5);
 		Click("perkUI/Holder/Back/Prowess/Button2");
 		Click("perkUI/Holder/Back/ButtonConfirm");
-		Assert.Equal(2, companion.GetProperty(Prop.Prowess, true));
+		Assert.Equal(2, leader.GetProperty(Prop.Prowess, true));
 		Assert.Equal(8, Caravan.GetProperty(Prop.Insight, true));
+		Click("perkUI/Holder/Back/ButtonClose");
+		Assert.False(BaseUIEx.IsOpenPerkUI);
 		NoFaults();
 	}
 
@@ -275,7 +279,7 @@ public class CaravanTests
 	}
 
 	[Fact]
-	public void HudBoostsTheMarchAndTogglesTheLog()
+	public void HudBoostsTheMarch()
 	{
 		NewGame();
 		Assert.Contains("Day", Caravan.calendarUI ? UIHost.Print() : "");
@@ -290,10 +294,6 @@ public class CaravanTests
 		Assert.False(Caravan.HasStatus(Property.GetMoveBoost()));
 		Assert.Equal(march, Caravan.GetProperty(Prop.MaxMarch));
 		Assert.Equal(rf, Caravan.GetProperty(Prop.Resourcefulness, true));
-
-		Caravan.OpenGameLogUI();
-		Caravan.gameLogUI.ButtonToggle();
-		Assert.True(GameLogUI.IsMaximized());
 		NoFaults();
 	}
 }

@@ -47,18 +47,26 @@ public class CombatTests
 	{
 		GameRun.NewGame();
 		Command("character char-companion", true);
+		Command("character char-drover", true);
 		Command("event ev-bandits", true);
 		Player.Run(30);
-		int money = Game.game.caravan.GetProperty(Prop.Money);
+		int money = Game.game.caravan.GetProperty(Prop.Money), overflows = 0;
+		// A blank decal spawns no chain of blank child decals.
+		Application.LogCallback count = (text, stack, type) => { if (text == "Decale child overflow") overflows++; };
+		Application.logMessageReceived += count;
 		Assert.True(UIHost.Click("Fight them."));
 		Assert.True(GameRun.RunUntil(() => Game.game.herocombat != null && Game.game.herocombat.status == CombatStatus.PlayerDeployment, 600), "no deployment");
 		Player.Run(30);
 		Assert.False(Game.game.herocombat.IsBeginCombatEnabled());
 		Assert.True(UIHost.Drag("DeploySelectHolder(Clone)/Left/CharacterIconHolder/1", "CombatBoard/Field(Clone)#1"));
 		Assert.Equal(1, Game.game.herocombat.CountPlayerCharacters());
+		// The second icon is deployed by its own drag, beside the first.
+		Assert.True(UIHost.Drag("DeploySelectHolder(Clone)/Left/CharacterIconHolder/2", "CombatBoard/Field(Clone)#2"));
+		Assert.Equal(2, Game.game.herocombat.CountPlayerCharacters());
 		Assert.True(UIHost.Click("DeployBeginFight(Clone)/Holder/Button"));
 		bool enemyActed = false;
-		// The player picks the first skill, a target (Tab) and uses it (Space); the AI plays the bandits.
+		// The player picks the first skill he can use, a target (Tab) and uses it (Space); the AI
+		// plays the bandits.
 		bool over = GameRun.RunUntil(() =>
 		{
 			HeroCombat hc = Game.game.herocombat;
@@ -66,7 +74,9 @@ public class CombatTests
 			if (hc.stepChar != null && !hc.IsNeedPlayerInput() && hc.selectSkill != null) enemyActed = true;
 			if (hc.IsNeedPlayerInput() && hc.status == CombatStatus.TurnStart)
 			{
-				if (Time.frameCount % 20 == 0) Player.PressKey(hc.selectSkill == null ? KeyCode.Alpha1 : KeyCode.Tab);
+				int skill = 1;
+				while (Time.frameCount % 20 == 0 && skill < 5 && !Enabled("Closed/Left/Skills/Skill" + skill)) skill++;
+				if (Time.frameCount % 20 == 0) Player.PressKey(hc.selectSkill == null ? KeyCode.Alpha0 + skill : KeyCode.Tab);
 				if (Time.frameCount % 20 == 10) Player.PressKey(KeyCode.Space);
 			}
 			return false;
@@ -74,6 +84,8 @@ public class CombatTests
 		Assert.True(over, "combat not over, status " + Game.game.herocombat?.status);
 		Assert.True(enemyActed, "the AI never chose a skill");
 		Assert.Null(Object.FindObjectOfType<CombatBoard>());
+		Application.logMessageReceived -= count;
+		Assert.Equal(0, overflows);
 		// The event comes back with its Victory step, whose action has paid the coins.
 		Player.Run(10);
 		Assert.Contains("Victory / The bandits flee.", UIHost.Print());

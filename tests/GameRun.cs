@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -66,8 +64,8 @@ public static class GameRun
 		if (!tutorials)
 		{
 			Assert.True(UIHost.Click("设 置"));
-			TMP_Text label = UnityEngine.Object.FindObjectsOfType<TMP_Text>().First(t => t.text == "Open World Tutorials" && t.gameObject.activeInHierarchy);
-			label.transform.parent.Find("CheckMarkButton").GetComponent<Button>().onClick.Invoke();
+			// The seventh check box of the first tab, as the screen prints them, is "Open World Tutorials".
+			Assert.True(UIHost.Click("Checkbox(Clone)/Holder/CheckMarkButton#7"));
 			Assert.False(Game.game.settings.pubSettings.enableOpenWorldTutorials);
 			Assert.True(UIHost.Click("BtnBack"));
 		}

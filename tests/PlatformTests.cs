@@ -104,7 +104,7 @@ public class PlatformTests
 	}
 
 	[Fact]
-	public void AchievementsUnlockLocallyAndAreSavedWhileNoStoreOrDlcIsThere()
+	public void AnAchievementUnlockedWithoutAPlatformIsScheduledAndKeptInTheSave()
 	{
 		NewGame();
 		Command("achievement Vanilla_GearCollection");
@@ -284,7 +284,8 @@ public class PlatformTests
 		Player.Run(10);
 		Assert.True(UIHost.Click("ButtonTask"));
 		Player.Run(5);
-		Assert.True(UIHost.Click("ButtonPlus"));  // opens the Active tasks
+		// Opens the Active tasks, unless an earlier journal of this run left them open (the book keeps them).
+		if (!UIHost.Print().Contains("\"Salt Run\"")) Assert.True(UIHost.Click("ButtonPlus"));
 		Player.Run(5);
 		string screen = UIHost.Print();
 		Assert.Contains("\"Salt Run\"", screen);

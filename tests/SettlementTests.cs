@@ -110,7 +110,7 @@ public class SettlementTests
 	[Fact]
 	public void FactionTaskIsTakenAndGivenUp()
 	{
-		Caravan caravan = GameRun.EnterTown();
+		Caravan caravan = GameRun.EnterTown(2);
 		Player.PressKey(HotKey.FactionUI);
 		Player.Run(5);
 		int money = caravan.GetMoney(), used = caravan.cargo.GetUsedQty();

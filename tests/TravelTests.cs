@@ -160,9 +160,19 @@ public class TravelTests
 		Assert.True(UIHost.Click("End"));
 		Player.Run(5);
 
-		// A second new game, from the console, offers it again.
+		// A second new game, from the console, offers it again, and starts with no event variable
+		// and no log row of the first.
 		Player.PressKey(Game.game.hotKeys.DevConsole);
 		Player.Run(3);
+		foreach (string row in new[] { "variable helped_traveller 1", "addgamelog Journal Old rumor" })
+		{
+			Player.TypeText(row);
+			Player.Run(40);
+			Player.PressKey(KeyCode.Return);
+			Player.Run(3);
+		}
+		Assert.NotNull(GameEvent.GetGlobalVariable("helped_traveller"));
+		Assert.Contains(GameLogUI.GetRows(), r => r.text.Contains("Old rumor"));
 		Player.TypeText("newgame");
 		Player.Run(10);
 		Player.PressKey(KeyCode.Return);
@@ -170,6 +180,8 @@ public class TravelTests
 		Player.PressKey(Game.game.hotKeys.DevConsole);
 		Player.Run(5);
 		Explore();
+		Assert.Empty(GameEvent.globalVars);
+		Assert.DoesNotContain(GameLogUI.GetRows(), r => r.text.Contains("Old rumor"));
 	}
 
 	[Fact]
@@ -202,7 +214,26 @@ public class TravelTests
 		Player.Run(5);
 		Assert.False(Caravan.IsOpenUI(MenuType.Chart));
 		Assert.False(GameLogUI.IsMaximized());
+		// A row for the log, from the console; the log shows it under its day's date.
+		Player.PressKey(Game.game.hotKeys.DevConsole);
+		Player.Run(3);
+		Player.TypeText("addgamelog Journal New rumor");
+		Player.Run(40);
+		Player.PressKey(KeyCode.Return);
+		Player.Run(3);
+		Player.PressKey(Game.game.hotKeys.DevConsole);
+		Player.Run(3);
 		Player.PressKey(KeyCode.Q);
+		Player.Run(5);
+		Assert.True(GameLogUI.IsMaximized());
+		string log = UIHost.Print();
+		Assert.Contains("LogTextHolder/logText \"New rumor\"", log);
+		Assert.Contains("DateHeaderHolder/dateText", log);
+		// The panel's arrow closes and opens it, as Q does.
+		Assert.True(UIHost.Click("GameLog(Clone)/openArrowButton"));
+		Player.Run(5);
+		Assert.False(GameLogUI.IsMaximized());
+		Assert.True(UIHost.Click("GameLog(Clone)/openArrowButton"));
 		Player.Run(5);
 		Assert.True(GameLogUI.IsMaximized());
 		Player.PressKey(KeyCode.Q);
@@ -224,5 +255,55 @@ public class TravelTests
 		Player.PressKey(HotKey.FactionUI);
 		Player.Run(5);
 		Assert.Contains("TaskRow(Clone)/Holder/Description \"Bandit Hunt /", UIHost.Print());
+		Assert.True(UIHost.Click("Take"));
+		Player.Run(5);
+		TaskInstance task = Caravan.taskHolder.GetActiveTasks()[0];
+		// Fighters are hired for it at the mansio before the caravan leaves.
+		Player.PressKey(HotKey.MansioUI);
+		Player.Run(5);
+		for (int i = 0; i < 2; i++) Assert.True(UIHost.Click("Crew/Fighter/HireButtonBox/Button"));
+		Player.PressKey(KeyCode.Escape);
+		Player.PressKey(HotKey.LeaveSettlement);
+		Player.Run(5);
+
+		// Its target is reached from the fort beside it; there its task event is fought and won.
+		Assert.True(Caravan.TeleportToNode(Node.FindByUID("node-3")));
+		ClickNode("Central-Ajahuf Wastes");
+		ClickRadial("buttonLeft");
+		Assert.True(GameRun.RunUntil(() => Game.game.IsActiveEvent(), 900), "no task event");
+		Assert.True(UIHost.Click("Fight them off."));
+		Player.Run(30);
+		// The bandits are as strong as the contract said, not as the fight's template.
+		Assert.True(Caravan.GetProperty(Prop.CombatStrengthEnemy) + Caravan.GetProperty(Prop.DefenseEnemy) >= task.csDefRange.iMin * 0.92f);
+		Assert.True(UIHost.Click("Holder/Open/Choices/Fight/Button"));
+		Player.Run(10);
+		Assert.True(UIHost.Click("Holder/Open/Goals/GoalEntry(Clone)/Holder/Button"));
+		Assert.True(GameRun.RunUntil(() =>
+		{
+			if (Time.frameCount % 30 == 0) UIHost.Click("Holder/Fight/ButtonExecute");
+			return !Game.game.crewCombat.IsRunning() && !UIHost.Print().Contains("CrewCombatUI(Clone)");
+		}, 3000), "crew combat not over");
+		Player.Run(10);
+		Assert.Contains("The contract is done", UIHost.Print());
+		Assert.True(task.IsReady());
+		Assert.True(UIHost.Click("End"));
+		Player.Run(5);
+
+		// Back at the camp, the Active row turns it in: the pay and the reputation it showed.
+		Assert.True(Caravan.TeleportToNode(Node.FindByUID("node-4")));
+		Player.PressKey(HotKey.EnterSettlement);
+		Player.Run(5);
+		Player.PressKey(HotKey.FactionUI);
+		Player.Run(5);
+		Assert.True(UIHost.Click("factionUI/Holder/Back/Category/BtnActive"));
+		Player.Run(5);
+		int money = Caravan.GetMoney(), reputation = task.faction.GetReputation();
+		int pay = task.GetActualPayment(), gain = task.GetExpectedFactionReputation();
+		Assert.True(pay > 0 && gain > 0);
+		Assert.True(UIHost.Click("Turn In"));
+		Player.Run(5);
+		Assert.True(task.IsSuccess());
+		Assert.Equal(money + pay, Caravan.GetMoney());
+		Assert.Equal(reputation + gain, task.faction.GetReputation());
 	}
 }

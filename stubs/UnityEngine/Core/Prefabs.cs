@@ -46,10 +46,22 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in t.GetFields(Declared))
 			{
-				if (!Serialized(f) || f.GetValue(o) != null) continue;
+				if (!Serialized(f) || f.GetValue(o) != null || Copies(owner, f)) continue;
 				object v = Blank(f.FieldType, f.Name, owner, depth);
 				if (v != null) f.SetValue(o, v);
+				if (v is GameObject part) madeFor.AddOrUpdate(part, f);
 			}
+		}
+
+		// The blank part made for a script's GameObject field. A part (or a copy of it) that the code makes into that script again is a blank one of the same kind,
+		// and holds no further one in that field, as a component field of the script being filled stays empty.
+		static readonly ConditionalWeakTable<GameObject, FieldInfo> madeFor = new ConditionalWeakTable<GameObject, FieldInfo>();
+		static bool Copies(Transform owner, FieldInfo f)
+		{
+			if (owner is null || f.FieldType != typeof(GameObject)) return false;
+			for (GameObject g = owner.go; g is not null; g = g.origin)
+				if (madeFor.TryGetValue(g, out FieldInfo made) && made == f) return true;
+			return false;
 		}
 
 		static object Blank(Type t, string name, Transform owner, int depth)
@@ -102,13 +114,20 @@ namespace UnityEngine
 			References(c, token, c.transform);
 		}
 
-		// A reference to a part of the prefab is stored as the part's path from the prefab's root (to a script still being filled: the one on that part).
-		static void References(Component c, Newtonsoft.Json.Linq.JToken token, Transform root)
+		// A reference to a part of the prefab is stored as the part's path from the prefab's root (to a script still being filled: the one on that part), to an asset as its name; also in the entries of a list.
+		static void References(object c, Newtonsoft.Json.Linq.JToken token, Transform root)
 		{
 			foreach (var field in ((Newtonsoft.Json.Linq.JObject)token).Properties())
-				for (Type t = c.GetType(); t.Assembly != engine; t = t.BaseType)
+				for (Type t = c.GetType(); t != null && t.Assembly != engine; t = t.BaseType)
 					if (field.Value.Type == Newtonsoft.Json.Linq.JTokenType.String && t.GetField(field.Name, Declared) is FieldInfo f && typeof(Object).IsAssignableFrom(f.FieldType))
 						f.SetValue(c, Blank(f.FieldType, (string)field.Value, root, 0) ?? root.Find((string)field.Value).GetComponent(f.FieldType));
+					else if (field.Value is Newtonsoft.Json.Linq.JArray items && t.GetField(field.Name, Declared) is FieldInfo l && l.GetValue(c) is Array a)
+						for (int i = 0; i < a.Length && i < items.Count; i++)
+							if (items[i] is Newtonsoft.Json.Linq.JObject && a.GetValue(i) is object e && e is not Object)
+							{
+								References(e, items[i], root);
+								a.SetValue(e, i);
+							}
 		}
 
 		// The prefab's parts stored inactive ("inactive": paths), on a layer ("layer": path: layer name) and those anchored at a point of their parent ("anchor": path: [x, y]), as loaded.
@@ -142,14 +161,14 @@ namespace UnityEngine
 			return null;
 		}
 
-		// The values the prefab root above a part stores for the part's path; a copy of a part (a list's row) has those of the part it was copied from.
+		// The values the prefab root above a part stores for the part's path; a copy of a part (a list's row) has those of the part it was copied from; the root of a part of a whole copy is that copy's root.
 		static Newtonsoft.Json.Linq.JToken StoredPart(GameObject part, out Transform root)
 		{
 			string path = part.name;
 			for (root = part.transform.parent; root is not null; path = root.go.name + "/" + path, root = root.parent)
 			{
 				if (root.go.stored != null) return Newtonsoft.Json.Linq.JObject.Parse(root.go.stored)[path];
-				if (root.go.origin is not null && root.go.origin.transform.parent is not null) root = root.go.origin.transform;
+				if (root.go.origin is not null && root.go.origin.transform.parent is not null && (root.parent is null || root.parent.go.origin != root.go.origin.transform.parent.go)) root = root.go.origin.transform;
 			}
 			return null;
 		}
