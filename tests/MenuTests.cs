@@ -216,6 +216,11 @@ public class MenuTests
 		In<TMPro.TMP_Dropdown>("Display Mode").value = 1;
 		Assert.NotEqual(FullScreenMode.Windowed, Screen.fullScreenMode);
 		Click("ButtonOptionsAudio");
+		// The master volume's pin, dragged left past the bar's end onto the row's label.
+		Assert.True(UIHost.Drag("HSlider(Clone)/Holder/SliderBar/SliderPin#1", "Master Volume"));
+		Player.Run(5);
+		Assert.Equal(0f, game.sound.GetMasterVolume());
+		Assert.True(game.sound.IsMasterMuted());
 		Press(In<Button>("Music Volume", "CheckMarkButton"));
 		Click("ButtonOptionsCombat");
 		Press(In<Button>("Hide Base Frames", "CheckMarkButton"));
@@ -230,6 +235,8 @@ public class MenuTests
 		Assert.False(Game.vsyncEnabled);
 		Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
 		Assert.True(game.sound.IsMusicMuted());
+		Assert.Equal(0f, game.sound.GetMasterVolume());
+		Assert.True(game.sound.IsMasterMuted());
 		Assert.True(game.settings.pubSettings.hideBaseFrames);
 		Assert.True(game.settings.pubSettings.combatOneClick);
 		Assert.Equal(36, game.GetFontSize());

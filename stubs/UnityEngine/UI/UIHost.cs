@@ -171,14 +171,14 @@ namespace UnityEngine.UI
 			Execute<IPointerClickHandler>(click, h => h.OnPointerClick(e));
 
 			GameObject target = click ?? press;
-			// An object of the world (a map node) takes no pointer events: the mouse button goes to the game, once the pointer has
-			// rested on it a frame, as a hand's does (the game looks each frame at what lies under the pointer).
-			if (target == null && !UnderCanvas(go.transform))
+			// An object of the world (a map node) or a graphic that takes no pointer events (a slider's bar): the mouse button goes to
+			// the game, once the pointer has rested on it a frame, as a hand's does (the game looks each frame at what lies under the pointer).
+			if (target == null)
 			{
 				Player.Run(1);
 				Player.ClickMouse(0);
+				return !UnderCanvas(go.transform) || Get<Graphic>(go) is Graphic g && g.raycastTarget;
 			}
-			if (target == null) return !UnderCanvas(go.transform);
 			return lands;
 		}
 
