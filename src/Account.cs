@@ -111,10 +111,9 @@ public class PerkEntry
 	public string GetTooltip(Character character = null)
 	{
 		// The cache key is the perk ID plus the total level, so the character (and its dependency
-		// text) is not part of the key; the first tooltip built for a perk and level is reused for
-		// every caller.
+		// text) is not part of the key; only tooltips built without a character are cached.
 		string key = perk.GetID() + GetLevel().ToString();
-		string result = textCache.Get(key);
+		string result = character == null ? textCache.Get(key) : null;
 		if (result != null)
 		{
 			return result;
@@ -127,17 +126,17 @@ public class PerkEntry
 		if (character != null)
 			result += perk.FormatDependency(GetBaseLevel(), character);
 
-		textCache.Add(key, result);
+		if (character == null)
+			textCache.Add(key, result);
 
 		return result;
 	}
 
 	public string GetTooltip(Character character, VirtualPerk virtualPerk)
 	{
-		// Shares keys with the other overload, so a tooltip built with or without virtualPerk is
-		// returned to both.
-		string key = perk.GetID() + GetLevel().ToString();
-		string result = textCache.Get(key);
+		// Uses keys of its own, and caches only when neither character nor virtualPerk is given.
+		string key = "|virtual|" + perk.GetID() + GetLevel().ToString();
+		string result = (character == null && virtualPerk == null) ? textCache.Get(key) : null;
 		if (result != null)
 		{
 			return result;
@@ -149,7 +148,8 @@ public class PerkEntry
 			result += "\n\n" + perk.GetDescription();
 		result += perk.FormatDependency(GetBaseLevel(), character, virtualPerk);
 
-		textCache.Add(key, result);
+		if (character == null && virtualPerk == null)
+			textCache.Add(key, result);
 
 		return result;
 	}
