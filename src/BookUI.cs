@@ -696,7 +696,8 @@ public class BookUI : MonoBehaviour
                 // Entries are rebuilt before this lookup, so it finds the new row for the same
                 // note.
                 var e = FindBookEntry(note);
-                ClickEntry(e);
+                if (e != null)
+                    ClickEntry(e);
 
                 if (this.rightScroller != null)
                     this.rightScroller.Show(true);
@@ -711,7 +712,8 @@ public class BookUI : MonoBehaviour
                 CreateEntries();
 
                 var e = FindBookEntry(note);
-                ClickEntry(e);
+                if (e != null)
+                    ClickEntry(e);
 
                 if (this.rightScroller != null)
                     this.rightScroller.Show(true);
@@ -875,7 +877,7 @@ public class BookUI : MonoBehaviour
 
             case TaskCard.EnemyType:
 
-                if (!isNegativeReputation)
+                if (!isNegativeReputation && taskInstance.GetOpposingFaction() != null)
                 {
                     description += "<color=" + VisualTweak.Gold + ">Enemy Type</color>\n";
                     description += taskInstance.GetOpposingFaction().GetUnitType() + "\n";
@@ -2354,6 +2356,7 @@ public class BookUI : MonoBehaviour
         if ((bookEntry.codex.nodeuid != string.Empty || bookEntry.codex.regionuid != string.Empty))
         {
             this.btnOpenChart.gameObject.SetActive(true);
+            this.btnOpenChart.onClick.RemoveAllListeners();
             this.btnOpenChart.onClick.AddListener(delegate 
                                                 { 
                                                     if(bookEntry.codex.nodeuid != string.Empty)
