@@ -434,12 +434,12 @@ public class BugReport : MonoBehaviour
         List<string> crashLogs = Console.GetArchiveLogFiles("crash");
         List<string> archiveLogs = Console.GetArchiveLogFiles("debug");
 
-        // Ids come from the game clock plus a fixed suffix, so the save, debug log and archive log
-        // each get a distinct id, and the same id is used for the link text and the uploaded
-        // field. Two submits within the same Time.time value would produce the same ids.
-        savegameid = (currentSaveFile.Length > 0 && File.Exists(currentSaveFile)) ? Crypto.MD5(Time.time.ToString()+"savegame") : "";
-		debuglogid = (currentLog.Length > 0) ? Crypto.MD5(Time.time.ToString()+"debuglog") : "";
-		archivelogid = (archiveLogs.Count > 0) ? Crypto.MD5(Time.time.ToString()+"archivelog") : "";
+        // Ids come from a fresh random Guid plus a fixed suffix, so the save, debug log and archive
+        // log each get a distinct id, and the same id is used for the link text and the uploaded
+        // field.
+        savegameid = (currentSaveFile.Length > 0 && File.Exists(currentSaveFile)) ? Crypto.MD5(System.Guid.NewGuid().ToString()+"savegame") : "";
+		debuglogid = (currentLog.Length > 0) ? Crypto.MD5(System.Guid.NewGuid().ToString()+"debuglog") : "";
+		archivelogid = (archiveLogs.Count > 0) ? Crypto.MD5(System.Guid.NewGuid().ToString()+"archivelog") : "";
 		string postdatalinks = "https://reports.example/editor/unitycrash/";
 
 		postdata =
@@ -542,8 +542,8 @@ DebugLog: " + ((debuglogid.Length > 0) ? postdatalinks+"debuglog/"+debuglogid : 
 
 		string currentLog = File.Exists(Console.GetLogFile()) ? File.ReadAllText(Console.GetLogFile()) : "";
 
-		savegameid = (saveFile.Length > 0 && File.Exists(saveFile)) ? Crypto.MD5(Time.time.ToString()+"savegame") : "";
-		debuglogid = (currentLog.Length > 0) ? Crypto.MD5(Time.time.ToString()+"debuglog") : "";
+		savegameid = (saveFile.Length > 0 && File.Exists(saveFile)) ? Crypto.MD5(System.Guid.NewGuid().ToString()+"savegame") : "";
+		debuglogid = (currentLog.Length > 0) ? Crypto.MD5(System.Guid.NewGuid().ToString()+"debuglog") : "";
 		string postdatalinks = "https://reports.example/editor/unitycrash/";
 
 		postdata =
