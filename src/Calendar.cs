@@ -299,14 +299,14 @@ public class Calendar {
 
     public bool IsYear(int minyear, int maxyear = 0, int _daystamp = 0) {
 
-        int year = GetYear(0);
+        int year = GetYear(_daystamp);
         // With no maximum, this checks for an exact match. A range is inclusive and does not wrap,
         // so a minimum above the maximum is always false.
         if (maxyear == 0) return (year == minyear);
         return ((year >= minyear) && (year <= maxyear));
     }
     public bool IsMonth(int minmonth, int maxmonth = 0, int _daystamp = 0) {
-        int month = GetMonth(0);
+        int month = GetMonth(_daystamp);
         if (maxmonth == 0) return (month == minmonth);
         return ((month >= minmonth) && (month <= maxmonth));
     }
@@ -314,7 +314,7 @@ public class Calendar {
         return IsMonth((int)minmonth, (int)maxmonth, _daystamp);
     }
     public bool IsWeek(int minweek, int maxweek = 0, int _daystamp = 0) {
-        int week = GetWeek(0);
+        int week = GetWeek(_daystamp);
         if (maxweek == 0) return (week == minweek);
         return ((week >= minweek) && (week <= maxweek));
     }
@@ -324,7 +324,7 @@ public class Calendar {
     }
 
     public bool IsDayOfWeek(int mindow, int maxdow = 0, int _daystamp = 0) {
-        int dw = GetDayOfWeek(0);
+        int dw = GetDayOfWeek(_daystamp);
         if (maxdow == 0) return (dw == mindow);
         return ((dw >= mindow) && (dw <= maxdow));
     }
