@@ -1456,6 +1456,7 @@ public class Camp
                 deathLog = deathLog.Replace("%charpronoun%", gameCharacter.character.GetCharacterPronoun(true));
                 GameLogUI.Add(GameLogType.People, deathLog, "");
                 Camp.game.caravan.RemoveCharacter(gameCharacter.character);
+                i--;
             }
         }
         if (medkitsUsed > 0)
