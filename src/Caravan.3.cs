@@ -319,6 +319,13 @@ public partial class Caravan : MonoBehaviour
 				}
 				break;
 
+			case MenuType.Journal:
+				if (IsOpenJournalUI())
+				{
+					bookUI.SetVisible(show);
+				}
+				break;
+
 			case MenuType.Leader:
 				if (IsOpenLeaderUI())
 				{
