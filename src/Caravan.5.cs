@@ -622,8 +622,8 @@ public partial class Caravan : MonoBehaviour
 
 	/// <summary>
 	/// A single-digit bross with changers, or any amount without bross, goes through the
-	/// lyrg-changer form. That form returns an empty string whenever bross is above zero, so a
-	/// bross with changers uses the lyrg-bross form only when changer is zero.
+	/// lyrg-changer form, with the bross folded into lyrg. The other bross amounts use the
+	/// lyrg-bross form only when changer is zero.
 	/// </summary>
 	public string FormatMoneyTwoCoins(int _money = int.MaxValue, int digits = 2)
 	{
@@ -631,7 +631,11 @@ public partial class Caravan : MonoBehaviour
 		string bs = bross.ToString();
 		string _lyrg = "";
 		if (bross == 0) _lyrg += FormatMoneyNoBross(_money);
-		else if (changer > 0 && bross >= 0 && bs.Length <= 1) _lyrg += FormatMoneyNoBross(_money);
+		else if (changer > 0 && bross >= 0 && bs.Length <= 1)
+		{
+			MoneyToCurrency(out int changer2, out int lyrg2, _money);
+			_lyrg += singlecoin ? FormatMoneyNoBross(_money) : GetMoneySprite(TextSprite.Lyrg, lyrg2.ToString().PadRight(3)) + GetMoneySprite(TextSprite.Changer, changer2);
+		}
 		else if (changer == 0) _lyrg += FormatMoneyLyrgBross(_money);
 		else Debug.Log("To many digits");
 		return _lyrg.Trim();
