@@ -263,7 +263,7 @@ public partial class Caravan : MonoBehaviour
 
     /// <summary>
     /// Tries a crew change, and an optional switch of beast type, against the cargo. Then it rolls
-    /// back through the snapshot. Unlike the other checks, needThrowOut is not reset here.
+    /// back through the snapshot. As in the other checks, needThrowOut is reset before the restore.
     /// </summary>
     public bool IsCargoOverflowIfChangeCrewMember(Prop prop = Prop.None, BeastType beastType = BeastType.Unknown, int qty = 0) 
     {
@@ -280,6 +280,7 @@ public partial class Caravan : MonoBehaviour
         bool overflow = cargo.needThrowOut;
 
         // Release overflow and restore cargo sizes
+        cargo.needThrowOut = false;
         cargo.ClearThrowOut();
         
 		// Restore old caravan values        
@@ -347,7 +348,7 @@ public partial class Caravan : MonoBehaviour
                     count -= AddCrew(Prop.Fighter, -rest, simulate);
                 }
 
-                return qty - count;
+                return qty + count;
             }
             else return AddCrew(Prop.Fighter, qty, simulate, percent, minchange, maxchange, changelimit);
         }
@@ -377,7 +378,7 @@ public partial class Caravan : MonoBehaviour
             if (count > 0) count -= AddCrew(Prop.Scout, -count, simulate);
             if (count > 0) count -= AddCrew(Prop.Worker, -count, simulate);
 
-            return qty - count;
+            return qty + count;
         }
 
         // A beast loss that exceeds the beasts on hand is taken from mounts.
@@ -386,7 +387,7 @@ public partial class Caravan : MonoBehaviour
             count = -qty;
             count -= AddCrew(Prop.Beast, -count, simulate);
             if (count > 0) count -= AddCrew(Prop.Mount, -count, simulate);
-            return qty - count;
+            return qty + count;
         }
 
         return AddCrew(prop, qty, simulate, percent, minchange, maxchange, changelimit);
