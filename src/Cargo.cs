@@ -957,9 +957,9 @@ public class Cargo
             if (slot != null)
             {
                 addedQty = AddToSlot(goods, qty, slot);
-                // A partial fill in the chosen slot is followed by a full Add of qty elsewhere;
-                // the returned count is from that Add alone.
-                if (addedQty != qty) addedQty = Add(goods, qty); //if slot filled, add other slot
+                // A partial fill in the chosen slot is followed by an Add of the remainder
+                // elsewhere; the returned count covers both.
+                if (addedQty != qty) addedQty += Add(goods, qty - addedQty); //if slot filled, add other slot
             }
             else
             {
