@@ -873,14 +873,15 @@ public class CargoUI : BaseUI
 
                 if (!CargoTweak.DragFromEquipmentsUpdateCategory) return;
 
-                // This flag makes category filter changes skip rebuilding the list. In the code
-                // shown, it is never set back to false.
+                // This flag makes category filter changes skip rebuilding the list. It is
+                // cleared again at the next mouse-up.
                 waitEquipmentRebuild = true;
             }
             // goods drag in progress, should we drop this goods?
             else if (mButtonUp)
             {
                 equipmentScroller.scroller.ScrollRect.enabled = true;
+                waitEquipmentRebuild = false;
 
                 if (goodsDrag != null &&
                     goodsDrag.marketBox == null &&
