@@ -1450,7 +1450,7 @@ public class ChartUI : MonoBehaviour {
 
 		// When both estimates floor to zero days, the info line is left empty instead of reading
 		// "0".
-		if (dayWorst == 0 && dayBest == 0) return "";
+		if (dayWorst == 0 && dayBest == 0) { travelDistance = ""; return ""; }
 
 		string result = ChartTweak.POIDaysTravel;
 		// A single number is shown when best and worst agree; otherwise the text is "best-worst",
