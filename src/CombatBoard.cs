@@ -267,7 +267,11 @@ public class CombatBoard : MonoBehaviour {
             }
                     
             //draw the marker
-            if (hoverSelection[0].player) {
+            if (hoverSelection.Count == 0) {
+                areaMarkerFriendlyHover.Disable();
+                areaMarkerHostileHover.Disable();
+            }
+            else if (hoverSelection[0].player) {
                 areaMarkerHostileHover.Disable();
                 areaMarkerFriendlyHover.UpdateMarker(skill, hoverSelection, true, heroCombat.IsPrePostMoveActive, mt, null, heroCombat);
             }
