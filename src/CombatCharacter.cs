@@ -200,7 +200,7 @@ public class CombatCharacter : ICharacterDisplay {
 	string ICharacterDisplay.Loyalty => Character.FormatLoyaltyString(gchar);
 	int ICharacterDisplay.Level => gchar.GetProperty(Prop.Prowess, true);
 	bool ICharacterDisplay.IsObstacle => character.obstacle;
-	bool ICharacterDisplay.IsEnemy => player;
+	bool ICharacterDisplay.IsEnemy => !player;
 	
 	bool ICharacterDisplay.IsElite
 		=> ccUnit != null && ccUnit.IsElite() && !ccUnit.IsLeader();
@@ -1264,7 +1264,6 @@ public class CombatCharacter : ICharacterDisplay {
 	public void Wake() {
 		downFlag = false;
 		downed = false;
-		wasDowned = false;
 	}
 	
 	public bool IsStunned() {
