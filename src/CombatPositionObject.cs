@@ -1351,7 +1351,7 @@ public class CombatPositionObject : MonoBehaviour
             else if (nearestAspectRatio == 1)
             {
                 if (RendererParentPositions_16_10 != null && RendererParentPositions_16_10.Count > 0)  rendererParent_SINGLE.transform.localPosition = new Vector3(RendererParentPositions_16_10[localEnemyPos].x, rendererParent_SINGLE.transform.localPosition.y, rendererParent_SINGLE.transform.localPosition.z);
-                if (RendererParentPositions_DOUBLE_16_10 != null && RendererParentPositions_DOUBLE_16_10.Count > 0) rendererParent_DOUBLE.transform.localPosition = new Vector3(RendererParentPositions_DOUBLE_16_10[localEnemyPos].x * multiplier, rendererParent_DOUBLE.transform.localPosition.y, rendererParent_DOUBLE.transform.localPosition.z);
+                if (RendererParentPositions_DOUBLE_16_10 != null && RendererParentPositions_DOUBLE_16_10.Count > 0) rendererParent_DOUBLE.transform.localPosition = new Vector3(RendererParentPositions_DOUBLE_16_10[localEnemyPos].x, rendererParent_DOUBLE.transform.localPosition.y, rendererParent_DOUBLE.transform.localPosition.z);
                 if (HealthBarPositions_16_10 != null && HealthBarPositions_16_10.Count > 0) HealthBarHolder.transform.localPosition = new Vector3(HealthBarPositions_16_10[localEnemyPos].x * multiplier, HealthBarHolder.transform.localPosition.y, HealthBarHolder.transform.localPosition.z);
                 if (HealthBarPositions_DOUBLE_16_10 != null && HealthBarPositions_DOUBLE_16_10.Count > 0) DOUBLE_HealthBarHolder.transform.localPosition = new Vector3(HealthBarPositions_DOUBLE_16_10[0].x, DOUBLE_HealthBarHolder.transform.localPosition.y, DOUBLE_HealthBarHolder.transform.localPosition.z);
             }
@@ -1359,7 +1359,7 @@ public class CombatPositionObject : MonoBehaviour
             else if (nearestAspectRatio == 2)
             {
                 if (RendererParentPositions_4_3 != null && RendererParentPositions_4_3.Count > 0) rendererParent_SINGLE.transform.localPosition = new Vector3(RendererParentPositions_4_3[localEnemyPos].x, rendererParent_SINGLE.transform.localPosition.y, rendererParent_SINGLE.transform.localPosition.z);
-                if (RendererParentPositions_DOUBLE_4_3 != null && RendererParentPositions_DOUBLE_4_3.Count > 0) rendererParent_DOUBLE.transform.localPosition = new Vector3(RendererParentPositions_DOUBLE_4_3[localEnemyPos].x * multiplier, rendererParent_DOUBLE.transform.localPosition.y, rendererParent_DOUBLE.transform.localPosition.z);
+                if (RendererParentPositions_DOUBLE_4_3 != null && RendererParentPositions_DOUBLE_4_3.Count > 0) rendererParent_DOUBLE.transform.localPosition = new Vector3(RendererParentPositions_DOUBLE_4_3[localEnemyPos].x, rendererParent_DOUBLE.transform.localPosition.y, rendererParent_DOUBLE.transform.localPosition.z);
                 if (HealthBarPositions_4_3 != null && HealthBarPositions_4_3.Count > 0) HealthBarHolder.transform.localPosition = new Vector3(HealthBarPositions_4_3[localEnemyPos].x * multiplier, HealthBarHolder.transform.localPosition.y, HealthBarHolder.transform.localPosition.z);
                 if (HealthBarPositions_DOUBLE_4_3 != null && HealthBarPositions_DOUBLE_4_3.Count > 0) DOUBLE_HealthBarHolder.transform.localPosition = new Vector3(HealthBarPositions_DOUBLE_4_3[0].x, DOUBLE_HealthBarHolder.transform.localPosition.y, DOUBLE_HealthBarHolder.transform.localPosition.z);
             }
@@ -1367,7 +1367,7 @@ public class CombatPositionObject : MonoBehaviour
             else if (nearestAspectRatio == 3)
             {
                 if (RendererParentPositions_3_2 != null && RendererParentPositions_3_2.Count > 0) rendererParent_SINGLE.transform.localPosition = new Vector3(RendererParentPositions_3_2[localEnemyPos].x, rendererParent_SINGLE.transform.localPosition.y, rendererParent_SINGLE.transform.localPosition.z);
-                if (RendererParentPositions_DOUBLE_3_2 != null && RendererParentPositions_DOUBLE_3_2.Count > 0) rendererParent_DOUBLE.transform.localPosition = new Vector3(RendererParentPositions_DOUBLE_3_2[localEnemyPos].x * multiplier, rendererParent_DOUBLE.transform.localPosition.y, rendererParent_DOUBLE.transform.localPosition.z);
+                if (RendererParentPositions_DOUBLE_3_2 != null && RendererParentPositions_DOUBLE_3_2.Count > 0) rendererParent_DOUBLE.transform.localPosition = new Vector3(RendererParentPositions_DOUBLE_3_2[localEnemyPos].x, rendererParent_DOUBLE.transform.localPosition.y, rendererParent_DOUBLE.transform.localPosition.z);
                 if (HealthBarPositions_3_2 != null && HealthBarPositions_3_2.Count > 0) HealthBarHolder.transform.localPosition = new Vector3(HealthBarPositions_3_2[localEnemyPos].x * multiplier, HealthBarHolder.transform.localPosition.y, HealthBarHolder.transform.localPosition.z);
                 if (HealthBarPositions_DOUBLE_3_2 != null && HealthBarPositions_DOUBLE_3_2.Count > 0) DOUBLE_HealthBarHolder.transform.localPosition = new Vector3(HealthBarPositions_DOUBLE_3_2[0].x, DOUBLE_HealthBarHolder.transform.localPosition.y, DOUBLE_HealthBarHolder.transform.localPosition.z);
             }
