@@ -630,9 +630,8 @@ public partial class CombatUI : MonoBehaviour
             int target = i;
             if (target > 0) target--;
 
-            // Slot 0 uses the large scale. Every other slot scales by initiativeIconBound, which
-            // is a spacing value.
-            float scale = (i == 0)? initiative_BIG_IconScale:initiativeIconBound;
+            // Slot 0 uses the large scale. Every other slot uses the normal icon scale.
+            float scale = (i == 0)? initiative_BIG_IconScale:initiative_IconScale;
             // Slot 0 is large, and every later icon is placed after it at one big bound plus (i-1)
             // normal bounds.
             float offset = (i == 0) ? 0 : initiative_BIG_IconBound;
