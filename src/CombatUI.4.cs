@@ -409,9 +409,9 @@ public partial class CombatUI : MonoBehaviour
 			return false;
 		if (character.GetGameCharacter().IsDeployable() == false)
 			return false;
-		// Refused when the count reaches deployMax, so a maximum of 0 refuses every deployment
-		// here.
-		if (heroCombat.CountPlayerCharacters() >= heroCombat.deployMax)
+		// Refused when the count reaches deployMax; a maximum of 0 means the six-slot limit.
+		int deployMax = heroCombat.deployMax == 0 ? 6 : heroCombat.deployMax;
+		if (heroCombat.CountPlayerCharacters() >= deployMax)
 			return false;
 		return true;
 	}
