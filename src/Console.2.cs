@@ -420,10 +420,9 @@ public partial class Console : MonoBehaviour
 			}
 
 			case "getchoicecount": {
-				EventStep step = EventStep.FindByUID(param1);
-				// The step uid is taken from the first space-separated word and the choice index
-				// from the second comma entry. A call therefore looks like "uid,2", and the comma
-				// keeps it one word.
+				EventStep step = EventStep.FindByUID(collection1);
+				// The step uid is taken from the first comma entry and the choice index
+				// from the second comma entry. A call therefore looks like "uid,2".
 				int.TryParse(collection2, out num);
 				if (step)
 				{
@@ -1636,7 +1635,7 @@ public partial class Console : MonoBehaviour
 						node.GetWareAtDay(ware.GetID(), reportDate, out price1, out priceNormalized, out price3);
 						int buy = price1;
 						int qtyPerSlot = ware.qtyPerSlot;
-						csvString += ";;" + buy + ";" + price3 + ";" + qtyPerSlot;
+						csvString += ";;" + buy + ";;" + price3 + ";" + qtyPerSlot;
 					}
 					csvString += "\n";
 				};
