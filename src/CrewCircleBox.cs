@@ -60,6 +60,7 @@ public class CrewCircleBox {
 			if(category == CircleBoxCategory.Strength) SetPosition(origpos);
 			return;
 		}
+		if(inactive) inactive.SetActive(false);
 		this.icon.gameObject.SetActive(true);
 		this.value.gameObject.SetActive(true);
 
