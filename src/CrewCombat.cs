@@ -321,7 +321,7 @@ public class CrewCombat
 		if (status == CrewCombatStatus.Flee) RemoveFleeStatus();
 
 		// fast forward to end
-		if (_status == CrewCombatStatus.Heal && template.healRestriction == HealRestriction.NoHeal) SetStatus(CrewCombatStatus.End);
+		if (_status == CrewCombatStatus.Heal && template.healRestriction == HealRestriction.NoHeal) { SetStatus(CrewCombatStatus.End); return; }
 		else status = _status;
 
 		// enter new status
@@ -611,7 +611,7 @@ public class CrewCombat
 				conscripts = (int)(enemyCrewCount * procentualFighter);
 				// The scout range can invert when the remaining crew is small. GetFloatRandom is
 				// trusted to handle that order.
-				scouts = (int)Game.GetFloatRandom(conscripts / 2f, (enemyCrewCount - conscripts) * 0.8f);
+				scouts = Mathf.Min(enemyCrewCount - conscripts, (int)Game.GetFloatRandom(conscripts / 2f, (enemyCrewCount - conscripts) * 0.8f));
 				workers = enemyCrewCount - scouts - conscripts;
 				joy = enemyDOLvsPlayer > 0.5f ? -3 : enemyDOLvsPlayer > 0.15f ? -2 : -1;
 				break;
@@ -619,7 +619,7 @@ public class CrewCombat
 			case DealType.Join:
 				float procentualBonus = Game.GetFloatRandom(0.4f, 0.7f);
 				conscripts = (int)(Game.GetFloatRandom(enemyCrewCount * procentualBonus / 2f, enemyCrewCount * procentualBonus));
-				scouts = (int)(Game.GetFloatRandom(enemyCrewCount * procentualBonus / 4f, (enemyCrewCount - conscripts) * procentualBonus));
+				scouts = Mathf.Min((int)(enemyCrewCount * procentualBonus) - conscripts, (int)(Game.GetFloatRandom(enemyCrewCount * procentualBonus / 4f, (enemyCrewCount - conscripts) * procentualBonus)));
 				workers = (int)(enemyCrewCount * procentualBonus - conscripts - scouts);
 				joy = enemyDOLvsPlayer > 0.25f ? -2 : -1;
 				break;
@@ -4112,7 +4112,7 @@ public class CrewCombat
 		int resTorg = 0;
 		if (side == CrewSide.Player)
 		{
-			if (game.caravan.cargo.CountGoodsQty(goods) >= _qty)
+			if (game.caravan.cargo.CountGoodsQty(goods) >= -_qty)
 			{
 				game.caravan.cargo.Remove(goods, -_qty, false, true, true, true, false);
 				enemyProp.AddCargo(goods, _qty);
@@ -4545,8 +4545,8 @@ public class CrewCombat
 				CSvsDEF);
 
 			// demandEqualiser is demand per enemy crew (or per enemy slave for freedom seekers). A
-			// count of zero makes this float division give infinity or NaN.
-			demandEqualiser = goal == CrewCombatAttribute.FindByUID("recIylqNd2SVjjoJb") ? enemyDemand / GetCrewCount(CrewSide.Enemy) : goal == CrewCombatAttribute.FindByUID("recGVTHkSnwJnshSr") ? enemyDemand / GetCrewCount(CrewSide.Enemy, Prop.Slave) : 1f;
+			// count of zero is treated as one.
+			demandEqualiser = goal == CrewCombatAttribute.FindByUID("recIylqNd2SVjjoJb") ? enemyDemand / Mathf.Max(1, GetCrewCount(CrewSide.Enemy)) : goal == CrewCombatAttribute.FindByUID("recGVTHkSnwJnshSr") ? enemyDemand / Mathf.Max(1, GetCrewCount(CrewSide.Enemy, Prop.Slave)) : 1f;
 		}
 		else if (goal == CrewCombatAttribute.FindByUID("recIylqNd2SVjjoJb"))
 			enemyDemand = game.caravan.GetProperty(Prop.CrewCompanion) * baseDemand * templateMultiplier;
