@@ -303,6 +303,7 @@ public class CrewCombatUI : MonoBehaviour
         Tooltip.ActivatePage("crewcombat", false);
 
         BaseUI.DecreaseOrder(1);
+        DestroySounds();
         Destroy(instance);
         // Destroys only this component; the host GameObject stays.
         Destroy(this); //remove the component
