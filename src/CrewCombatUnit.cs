@@ -115,15 +115,14 @@ public class CrewCombatUnit
     }
 
     /// <summary>
-    /// Maps character health onto combat life. Hurt or Wounded scales maxlife by vitality rate but
-    /// never raises life, so with maxlife 6, rate 0.5 and life 2 the result stays 2.
+    /// Maps character health onto combat life. Hurt or Wounded scales maxlife by vitality rate, so
+    /// with maxlife 6 and rate 0.5 the result is 3.
     /// </summary>
     public void UpdateLifeFromVitality()
     {
         if (!IsCharacter())
             return;
 
-        int prev = life;
         switch (gchar.GetHealth())
         {
             case Health.SeverelyWounded:
@@ -133,7 +132,7 @@ public class CrewCombatUnit
                 break;
             case Health.Hurt:
             case Health.Wounded:
-                life = Mathf.Min(prev, Mathf.RoundToInt(gchar.GetVitalityRate() * maxlife));
+                life = Mathf.RoundToInt(gchar.GetVitalityRate() * maxlife);
                 break;
             case Health.Maximum:
             case Health.AnyHurt:
