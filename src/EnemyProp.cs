@@ -243,7 +243,8 @@ public class EnemyProp {
 		if (factor == 0)
 			return;
 		goodsLoot.Clear();
-		goodsLoot.AddRange(goodsList);
+		foreach (GoodsQty pair in goodsList)
+			GoodsQty.Add(ref goodsLoot, pair.goods, pair.GetQty(), 0);
 		foreach (GoodsQty pair in goodsLoot)
 			pair.floatqty *= factor;
 	}
@@ -251,7 +252,9 @@ public class EnemyProp {
 	public void UpdateItemLoot(float factor) {
 		if (factor == 0)
 			return;
-		itemLoot = itemList;
+		itemLoot = new List<ItemQty>();
+		foreach (ItemQty pair in itemList)
+			ItemQty.Add(ref itemLoot, pair.item, pair.qty, 0);
 		foreach (ItemQty pair in itemLoot)
 			pair.floatqty *= factor;
 	}
@@ -305,14 +308,24 @@ public class EnemyProp {
 	}
 
 	public bool RemoveCargo(Goods goods, int qty, bool simulate=false) {
-		if (simulate)
-			return GoodsQty.CountQty(ref goodsList) >= qty;
+		if (simulate) {
+			float have = 0;
+			foreach (GoodsQty pair in goodsList)
+				if (pair.goods == goods)
+					have += pair.GetQty();
+			return have >= qty;
+		}
 		return GoodsQty.Remove(ref goodsList, goods, qty, 0);
 	}
 
 	public bool RemoveItem(Item item, int qty, bool simulate=false) {
-		if (simulate)
-			return ItemQty.CountQty(ref itemList) >= qty;
+		if (simulate) {
+			float have = 0;
+			foreach (ItemQty pair in itemList)
+				if (pair.item == item)
+					have += pair.qty;
+			return have >= qty;
+		}
 		return ItemQty.Remove(ref itemList, item, qty, 0);
 	}
 }
