@@ -1014,13 +1014,17 @@ public class EquipmentHolder
 		game.caravan.InvalidateUI();
 		Property.ClampAll();
 		bool result = false;
+		// Remembered before the removal so a declined cargo warning from the unmount can refund
+		// the sale; only recorded when the removal will unmount the last copy.
+		if (IsMounted(product.equipment) && GetCount(product.equipment) <= qty)
+		{
+			currentSellingPrice = product.sellPrice;
+			currentSellingProduct = product;
+		}
 		for (int i = 0; i < qty; i++)
 		{
 			result |= Remove(product.equipment);
 		}
-		// Remembered so a declined cargo warning from the unmount can refund the sale.
-		currentSellingPrice = product.sellPrice;
-		currentSellingProduct = product;
 		game.caravan.AddMoney(product.sellPrice, true);
 		return result;
 	}
