@@ -1370,9 +1370,9 @@ public class EventUI : MonoBehaviour
             GameObject title = instance.transform.Find("Background/Title").gameObject;
             // TextMeshPro's <uppercase> tag applies only to the task title. The faction name below
             // it keeps its case.
-            title.GetComponent<TextMeshProUGUI>().text = "<uppercase>" + taskInstance.FormatTitle(false, false) + "</uppercase>\n" + taskInstance.GetFaction().GetName(false);
             Faction faction1 = taskInstance.GetFaction();
             Faction faction2 = taskInstance.GetOpposingFaction();
+            title.GetComponent<TextMeshProUGUI>().text = "<uppercase>" + taskInstance.FormatTitle(false, false) + "</uppercase>\n" + (faction1 ? faction1.GetName(false) : "");
             if (!faction1) { Debug.LogWarning("No Faction for task"); }
             else instance.transform.Find("Background/Faction1").GetComponent<Image>().sprite = faction1.GetIcon();
             // With no opposing faction the second icon is left unchanged.
