@@ -796,7 +796,7 @@ public class FactionUI : BaseUI
 
                 rowDaysAndGoods = "<i>" + dayIconTag + dateText + " </i>";
                 if (passengerCount > 0)
-                    if(rowDaysAndGoods.Length < 25)
+                    if(dateText.Length < 25)
                       rowDaysAndGoods = rowDaysAndGoods + "<i>" + passengerIconTag + passengerCount + "</i>";
             }
 
