@@ -99,11 +99,11 @@ public class FloatRange
     /// same value are equal.
     /// </summary>
     public static bool operator ==(FloatRange a, float b) { return a.v == b; }
-    public static bool operator ==(FloatRange a, FloatRange b) { return a.v == b.v; }
+    public static bool operator ==(FloatRange a, FloatRange b) { if (ReferenceEquals(a, b)) return true; if ((object)a == null || (object)b == null) return false; return a.v == b.v; }
 
     public static bool operator !=(FloatRange a, float b) { return !(a.v == b); }
 
-    public static bool operator !=(FloatRange a, FloatRange b) { return !(a.v == b.v); }
+    public static bool operator !=(FloatRange a, FloatRange b) { return !(a == b); }
 
     public static bool operator >(FloatRange a, float b) { return a.v > b; }
 
