@@ -72,9 +72,9 @@ public class ForagingTweak
                 critSuccessFactor *= 1f + (foragingBase / 2f);
 
             float maxPercent = Mathf.Min(MaxPercent, (2 * MaxPercent + foragingNodeChance.max) / 3);
-            // With MinPercent 0 this takes the smaller of 0 and the node min, so a positive node
-            // min has no effect.
-            float minPercent = Mathf.Min(MinPercent, foragingNodeChance.min);
+            // The floor is the larger of MinPercent and the node min, so a positive node
+            // min raises it.
+            float minPercent = Mathf.Max(MinPercent, foragingNodeChance.min);
 
             float successChance_ = foragingBase * foragingNodeChance.rnd * foragingFactor;
             float successPercent = Mathf.Min(Mathf.Max(new float[] { 0.01f, successChance_, minPercent }), maxPercent);
