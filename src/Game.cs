@@ -2712,7 +2712,7 @@ public partial class Game : MonoBehaviour
             if (fullpath) files.Add(fileName);
             else
             {
-                string[] split = fileName.Split('/');
+                string[] split = fileName.Split('/', '\\');
                 if (split.Length > 0) files.Add(split[split.Length - 1]);
             }
         }
@@ -3811,7 +3811,7 @@ public partial class Game : MonoBehaviour
     }
 
     // Run the achievement task
-    public bool RunAction(AchievementAction achievementAction, bool simulate = false) => Achievement.Unlock(achievementAction.achievement);
+    public bool RunAction(AchievementAction achievementAction, bool simulate = false) => simulate ? true : Achievement.Unlock(achievementAction.achievement);
 
     // Run the node task
     public bool RunAction(NodeAction nodeAction, bool simulate = false)
@@ -4252,8 +4252,8 @@ public partial class Game : MonoBehaviour
     // Run the variable task
     public bool RunAction(VariableAction variableAction, bool simulate = false)
     {
-        // The variable is set even when simulating.
-        GameEvent.SetGlobalVariable(variableAction.prop, variableAction.value, variableAction.relation);
+        // The variable is set only when not simulating.
+        if (!simulate) GameEvent.SetGlobalVariable(variableAction.prop, variableAction.value, variableAction.relation);
         return !simulate;
     }
 
