@@ -152,9 +152,9 @@ public class GameCharacter : ICharacterDisplay
     int ICharacterDisplay.Level => GetProperty(Prop.Prowess);
     bool ICharacterDisplay.IsObstacle => character.obstacle;
     /// <summary>
-    /// This returns the player flag as written.
+    /// This returns the player flag negated.
     /// </summary>
-    bool ICharacterDisplay.IsEnemy => player;
+    bool ICharacterDisplay.IsEnemy => !player;
     bool ICharacterDisplay.IsElite => false;
     bool ICharacterDisplay.IsLeader => false;
 
@@ -951,7 +951,7 @@ public class GameCharacter : ICharacterDisplay
                 // A maximum entry counts as taken only when the current entry also passes the
                 // availability and version test, or in trusted test builds. Otherwise it is listed
                 // as available even if held.
-                if (cur.perk == max.perk && (cur.perk.IsAvailable() && GeneralSettings.BuildVersion < cur.perk.version || Game.build.IsTrustedTest()))
+                if (cur.perk == max.perk && (cur.perk.IsAvailable() && GeneralSettings.BuildVersion >= cur.perk.version || Game.build.IsTrustedTest()))
                 {
                     found = true;
                 }
