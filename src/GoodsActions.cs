@@ -147,6 +147,7 @@ public class GoodsQty
             if (gq.goods == _goodsQty.goods)
             {
                 gq.qty += _goodsQty.qty;
+                gq.floatqty += _goodsQty.floatqty;
                 gq.val += _goodsQty.val;
                 // Returns false when the goods were merged into an existing row and true only when
                 // a new row was added.
