@@ -799,6 +799,9 @@ public class CompanionCircle : MonoBehaviour
                     {
                         if (circle.Included)
                             return;
+                        // Dropping a character onto the slot it already holds changes nothing.
+                        if (circle.character.airtableUID == selectedCompanion.character.airtableUID)
+                            return;
                         // The character being replaced goes back to the pool and is deselected
                         // before the new one takes its place.
                         SetCharacterDrageState(circle.character, CircleState.Draggable);
