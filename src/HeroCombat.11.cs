@@ -278,14 +278,14 @@ public partial class HeroCombat : MonoBehaviour
 		// if it has not been already added by previous target type(s)
 		bool targetAlreadyFound = false;
 		// The same effect is not stacked on a cell. If it is already present with fewer turns
-		// left, its duration is refreshed, and only when no refresh happens is a new instance
-		// added. An existing instance with equal or longer duration blocks the refresh, so a
-		// duplicate is still added; this can matter when changing duration rules.
+		// left, its duration is refreshed, and only when no instance is present is a new one
+		// added. An existing instance with equal or longer duration is kept as it is.
 		foreach (ActiveEffect ae2 in cpos.activeEffects)
 		{
-			if (effect.airtableUID == ae2.effect.airtableUID && ae2.remainTurns < effect.GetDuration(attackerGchar))
+			if (effect.airtableUID == ae2.effect.airtableUID)
 			{
-				ae2.remainTurns = effect.GetDuration(attackerGchar);
+				if (ae2.remainTurns < effect.GetDuration(attackerGchar))
+					ae2.remainTurns = effect.GetDuration(attackerGchar);
 				targetAlreadyFound = true;
 			}
 		}
