@@ -279,13 +279,13 @@ public partial class HeroCombat : MonoBehaviour
                 // turn.
                 combatCharacter.initiative_RandomComponent_AtTurn = 0;
                 combatCharacter.inirandom = combatCharacter.GetInitiative(true) + combatCharacter.initiative_RandomComponent_AtTurn;
-                int insertIndex = 0;
+                int insertIndex = this.iniCharacters.Count;
                 for (int i = 0; i < this.iniCharacters.Count; i++)
                 {
                     // Finds the first slot whose rolled initiative is at or below the summoned
                     // character's, skipping the character whose step is running, so the summon
-                    // acts before anyone slower. If no slot matches, insertIndex stays 0 and is
-                    // then raised to 1.
+                    // acts before anyone slower. If no slot matches, insertIndex stays at the end
+                    // of the list.
                     if (this.iniCharacters[i].inirandom <= combatCharacter.inirandom && this.iniCharacters[i] != this.stepChar)
                     {
                         insertIndex = i;
