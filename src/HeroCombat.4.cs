@@ -264,6 +264,7 @@ public partial class HeroCombat : MonoBehaviour
 			{
 				iniCharacters.RemoveAt(iIniChar);
 				foundChar = true;
+				iIniChar--;
 				continue;
 			}
 
@@ -286,11 +287,11 @@ public partial class HeroCombat : MonoBehaviour
 
 	void RecalculateIniOrderForCharacters()
 	{
-		// When the turn is locked, the first entry is left as it is.
-		for (int iIniChar = lockturn ? 1 : 0; iIniChar < characters.Count; iIniChar++)
+		// When the turn is locked, the step character is left as it is.
+		for (int iIniChar = 0; iIniChar < characters.Count; iIniChar++)
 		{
 			// For characters that are alive and have a change in initiative, update their inirandom because that is the one that is used to sort the ini order.
-			if (characters[iIniChar].IsActive() && characters[iIniChar].initiativeChangedLastTurn != 0)
+			if (characters[iIniChar].IsActive() && characters[iIniChar].initiativeChangedLastTurn != 0 && !(lockturn && characters[iIniChar] == stepChar))
 			{
 				characters[iIniChar].inirandom = characters[iIniChar].GetInitiative(true) + characters[iIniChar].initiative_RandomComponent_AtTurn;
 
@@ -401,6 +402,7 @@ public partial class HeroCombat : MonoBehaviour
 			}
 			else
 			{
+				bool removedFirst = false;
 				for (int i = 0; i < iniCharacters.Count; i++)
 				{
 					CombatCharacter iniChar = iniCharacters[i];
@@ -413,8 +415,12 @@ public partial class HeroCombat : MonoBehaviour
 
 					// Moving on to the second entry means the first one was passed over, so it is
 					// removed from the queue.
-					if (i == 1)
+					if (i == 1 && !removedFirst)
+					{
 						iniCharacters.RemoveAt(0);
+						removedFirst = true;
+						i--;
+					}
 
 
 					if (!simulate)
