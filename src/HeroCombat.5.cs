@@ -429,8 +429,11 @@ public partial class HeroCombat : MonoBehaviour {
 	bool LoadCombatTemplate(CombatTemplate enemyTpl, CombatTemplate playerTpl = null) {
 		bool isTemplateLoaded = false;
 		this.deployMin = playerTpl ? playerTpl.deployMin : (enemyTpl ? enemyTpl.deployMin : 0);
-		if (this.deployMax != 0) {
-			this.deployMax = playerTpl ? playerTpl.deployMax : (enemyTpl ? enemyTpl.deployMax : 0);
+		// Start has already set the default of 6, so the template's maximum applies unless a lower
+		// one was set by the caller (an event's deploy range).
+		int tplDeployMax = playerTpl ? playerTpl.deployMax : (enemyTpl ? enemyTpl.deployMax : 0);
+		if (tplDeployMax != 0 && (this.deployMax == 0 || tplDeployMax < this.deployMax)) {
+			this.deployMax = tplDeployMax;
 		}
 		// The deploy maximum falls back to 6 when it is still 0.
 		if (this.deployMax == 0) this.deployMax = 6;
@@ -707,6 +710,7 @@ public partial class HeroCombat : MonoBehaviour {
                         // This uses the slot the player chose, not the template's position. The
                         // template position only decides which pass the character is handled in.
                         int index = placedCharacters.IndexOf(cchar.character);
+                        if (index < 0) continue;
                         placedCharacters.RemoveAt(index);
                         CombatPosition cpos = placedCharacterPos[index];
                         placedCharacterPos.RemoveAt(index);
@@ -736,6 +740,7 @@ public partial class HeroCombat : MonoBehaviour {
             });
             foreach (CombatCharacter cchar in playerChars) {
                 int index = placedCharacters.IndexOf(cchar.character);
+                if (index < 0) continue;
                 placedCharacters.RemoveAt(index);
                 CombatPosition cpos = placedCharacterPos[index];
                 placedCharacterPos.RemoveAt(index);
@@ -766,6 +771,7 @@ public partial class HeroCombat : MonoBehaviour {
             GameObject delInitCont = null;
             if (_char.containerGO != null) delInitCont =_char.containerGO;
             KillCharacter(_char, CharKillType.Destroy, true);
+            characters.Remove(_char);
             if (delInitIdle != null) Destroy(delInitIdle);
             if (delInitCont != null) Destroy(delInitCont);
             DeployCharacter(character, pos, false, null);
