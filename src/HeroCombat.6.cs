@@ -476,7 +476,7 @@ public partial class HeroCombat : MonoBehaviour {
 	}
 	List<int> GetUsedPositions(bool player) {
 		List<int> posl = new List<int>();
-		foreach (CombatCharacter cchar in characters) if (cchar.player==player && cchar.character != null) posl.Add(cchar.position);
+		foreach (CombatCharacter cchar in characters) if (cchar.player==player && cchar.character != null) posl.AddRange(GetCharacterLayoutPositions(cchar));
 		return posl;
 	}
 	List<int> GetFreePositions(bool player) {
