@@ -171,9 +171,9 @@ public partial class HeroCombat : MonoBehaviour {
                 if (!enemyPos[1].availByType && enemyPos[3].availByType && !enemyPos[5].availByType)
                     avail[1] = false;
             }
-            // selPair stays -1, so b runs over (-1+1..3)%4 = 0, 1, 2; pair 3 is never tried from
+            // selPair stays -1, so b runs over (-1+1..4)%4 = 0, 1, 2, 3; every pair is tried from
             // this entry point.
-            for (int a = 1; a < 4; a++) {
+            for (int a = 1; a <= 4; a++) {
                 int b = (selPair + a) % 4;
                 if (avail[b]) {
                     CombatPosition pos = player ? playerPos[b] : enemyPos[b];
