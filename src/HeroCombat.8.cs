@@ -305,7 +305,7 @@ public partial class HeroCombat : MonoBehaviour
                 // check board constraints
                 if (pos > 6) return false;
                 // check positions emptiness
-                if (GetCharacterAtPosition(pos, character.IsPlayer()) != null) return false;
+                if (GetCharacterAtPosition(pos, target.player) != null) return false;
             }
         }
         return true;
@@ -961,9 +961,9 @@ public partial class HeroCombat : MonoBehaviour
             GetSimCharacter(sima.charMoveToTarget).MoveTo(simstat.targetPos);
         if (sima.swapWithTarget)
         {
-            CombatPosition formerPos = GetCharacterPosition(sima.firstChar);
+            CombatPosition formerPos = GetSimPosition(GetCharacterPosition(sima.firstChar));
             CombatCharacter targetChar = GetCharacterAtPosition(sima.targetPos);
-            GetSimCharacter(sima.firstChar).MoveTo(sima.targetPos);
+            GetSimCharacter(sima.firstChar).MoveTo(simstat.targetPos);
             GetSimCharacter(targetChar).MoveTo(formerPos);
         }
         else
