@@ -298,6 +298,7 @@ public partial class HeroCombat : MonoBehaviour {
             // A slot still taken by a character that could not be removed keeps that character.
             if (cchar != null) continue;
             Character character = Character.FindByUID(characterID);
+            if (character == null) continue;
             // A saved character is placed only if it can be deployed, is not already on the field
             // and is in the caravan's roster.
             if (character.GetGameCharacter() == null || !character.GetGameCharacter().IsDeployable()) continue;
