@@ -174,15 +174,14 @@ public partial class HeroCombat : MonoBehaviour
                         List<Skill> availCounterSkills = new List<Skill>();
                         foreach (Skill cskill in target.character.skills)
                         {
-                            // The break means only the first available non-move, non-mediate skill
-                            // is collected. The list therefore holds at most one entry, and the
-                            // counter only fires if that skill's anim matches the effect's linkTo.
+                            // Every available non-move, non-mediate skill is collected, and the
+                            // counter only fires if one of them has an anim that matches the
+                            // effect's linkTo.
                             if (IsSkillAvailable(target, cskill, true) && !cskill.IsMove() && !cskill.mediate)
                             {
                                 Skill curLevelSkill = target.gchar.GetSkillCurLevel(cskill, 1);
                                 if (!availCounterSkills.Contains(curLevelSkill))
                                     availCounterSkills.Add(curLevelSkill);
-                                break;
                             }
                         }
 
@@ -479,7 +478,7 @@ public partial class HeroCombat : MonoBehaviour
 
                             // Resist results from the partner are logged every time, without the
                             // loggedResists check used for the target.
-                            resisted = resist.success;
+                            resisted = resisted || resist.success;
 
                             bool impedimentCheck = resist.type == EffectResistType.Impediment
                                 && (skill.IsPush() && switchCharacter.IsBackRow() && target != null && !target.IsMobile()
@@ -846,9 +845,8 @@ public partial class HeroCombat : MonoBehaviour
                             pushAction.charlist.Add(charAction);
 
                             charAction = new CharacterPostAction(behindChar);
-                            // The partner moves into targetPos, which is only the target's field
-                            // if the LineFarthest redirect did not change the target.
-                            charAction.moveTo = targetPos;
+                            // The partner moves into the target's current field.
+                            charAction.moveTo = GetCharacterPosition(target);
                             pushAction.charlist.Add(charAction);
 
                             log = TextTemplate.GetText(TextTemplateType.CombatLog, "ForceSwitch", true);
