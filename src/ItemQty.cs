@@ -65,6 +65,7 @@ public class ItemQty
       if ((Object) list[index].item == (Object) _itemQty.item)
       {
         list[index].qty += _itemQty.qty;
+        list[index].floatqty += _itemQty.floatqty;
         list[index].val += _itemQty.val;
         // Returns true only when a new entry was added; a merge returns false.
         return false;
