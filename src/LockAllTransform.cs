@@ -31,10 +31,10 @@ public class LockAllTransform : MonoBehaviour
 	void CopyTransform()
 	{
 		if(Application.isPlaying) return;
-		// The world position is stored, but Update writes it back as localPosition; the two match
-		// only when the object has no transformed parent.
-		position = transform.position;
-		rotation = transform.rotation;
+		// The local position is stored, and Update writes it back as localPosition; the two match
+		// whatever the parent's transform.
+		position = transform.localPosition;
+		rotation = transform.localRotation;
 		scale = transform.localScale;
 	}
 
