@@ -35,8 +35,8 @@ public class LockTransform : MonoBehaviour
 	void CopyTransform()
 	{
 		if(Application.isPlaying) return;
-		position = transform.position;
-		rotation = transform.rotation;
+		position = transform.localPosition;
+		rotation = transform.localRotation;
 		scale = transform.localScale;
 	}
 
