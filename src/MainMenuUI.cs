@@ -1210,7 +1210,13 @@ public class MainMenuUI : MonoBehaviour
 		game?.caravan?.UpdateAvailableCityEvents();
 	}
 
-	int GetFullScreenModeIndex() { return game.settings.pubSettings.restartScreenMode; }
+	int GetFullScreenModeIndex()
+	{
+		FullScreenMode mode = game.settings.pubSettings.restartScreenMode != -1 ? (FullScreenMode)game.settings.pubSettings.restartScreenMode : Screen.fullScreenMode;
+		if (mode == FullScreenMode.Windowed) return 1;
+		if (mode == FullScreenMode.FullScreenWindow) return 2;
+		return 0;
+	}
 	void MuteMaster(bool mute)
 	{
 		game.sound.MuteMaster(mute);
