@@ -111,31 +111,37 @@ public class MansioUI : BaseUI
 		this.btnExchangeNews = gameObject.transform.Find("Exchange/BtnExchangeNews").GetComponent<Button>();
 		this.btnExchangeNewsTitle = this.btnExchangeNews.transform.GetComponentInChildren<TextMeshProUGUI>();
 		this.tooltip.AddLink("mansio", "ExchangeNewsButton", "", this.tooltip.gameObject, this.btnExchangeNews.gameObject, false);
-		this.btnSettle = gameObject.transform.Find("Settle/BtnSettle").gameObject.GetComponent<Button>();
-		this.btnSettle.onClick.AddListener(delegate()
+		if (this.btnSettle == null)
 		{
-			this.ButtonSettle();
-		});
-		this.restButton = gameObject.transform.Find("BtnRest").GetComponent<Button>();
-		this.restButton.onClick.AddListener(new UnityAction(this.ButtonSettle));
+			this.btnSettle = gameObject.transform.Find("Settle/BtnSettle").gameObject.GetComponent<Button>();
+			this.btnSettle.onClick.AddListener(delegate()
+			{
+				this.ButtonSettle();
+			});
+			this.restButton = gameObject.transform.Find("BtnRest").GetComponent<Button>();
+			this.restButton.onClick.AddListener(new UnityAction(this.ButtonSettle));
+		}
 		this.tooltip.AddLink("mansio", "RestButton", "", this.tooltip.gameObject, this.restButton.gameObject, true);
 		this.titleText = gameObject.transform.Find("Title").gameObject.GetComponent<TextMeshProUGUI>();
 		this.typeText = gameObject.transform.Find("Type").gameObject.GetComponent<TextMeshProUGUI>();
 		this.locationGO = gameObject.transform.Find("LocationMask/Location").gameObject;
-		this.crewButton = gameObject.transform.Find("CrewBeastFrame/BtnCrew").GetComponent<Toggle>();
-		this.beastButton = gameObject.transform.Find("CrewBeastFrame/BtnBeasts").GetComponent<Toggle>();
-		this.crewButton.onValueChanged.AddListener(new UnityAction<bool>(this.CrewButtonClick));
-		this.beastButton.onValueChanged.AddListener(new UnityAction<bool>(this.BeastButtonClick));
-		this.rumorButton = gameObject.transform.Find("RumorPassFrame/BtnRumor").GetComponent<Toggle>();
-		this.passButton = gameObject.transform.Find("RumorPassFrame/BtnPass").GetComponent<Toggle>();
-		this.rumorButton.onValueChanged.AddListener(new UnityAction<bool>(this.RumorButtonClick));
-		this.passButton.onValueChanged.AddListener(new UnityAction<bool>(this.PassButtonClick));
+		if (this.crewButton == null)
+		{
+			this.crewButton = gameObject.transform.Find("CrewBeastFrame/BtnCrew").GetComponent<Toggle>();
+			this.beastButton = gameObject.transform.Find("CrewBeastFrame/BtnBeasts").GetComponent<Toggle>();
+			this.crewButton.onValueChanged.AddListener(new UnityAction<bool>(this.CrewButtonClick));
+			this.beastButton.onValueChanged.AddListener(new UnityAction<bool>(this.BeastButtonClick));
+			this.rumorButton = gameObject.transform.Find("RumorPassFrame/BtnRumor").GetComponent<Toggle>();
+			this.passButton = gameObject.transform.Find("RumorPassFrame/BtnPass").GetComponent<Toggle>();
+			this.rumorButton.onValueChanged.AddListener(new UnityAction<bool>(this.RumorButtonClick));
+			this.passButton.onValueChanged.AddListener(new UnityAction<bool>(this.PassButtonClick));
+		}
 		this.crewHolder = gameObject.transform.Find("Crew").gameObject;
 		this.beastHolder = gameObject.transform.Find("Beasts").gameObject;
 		this.mountImage = this.beastHolder.transform.Find("Mounts/Icon").GetComponent<Image>();
 		this.beastImage = this.beastHolder.transform.Find("Beasts/Icon").GetComponent<Image>();
 		// The toggles are wired only once, because Init calls FindComponents again. The crew,
-		// rumor and passenger lists below are not guarded the same way.
+		// rumor and passenger lists below are likewise filled only once.
 		if (this.btnInsectiod == null)
 		{
 			this.btnInsectiod = this.beastHolder.transform.Find("ButtonInsectoid").GetComponent<Toggle>();
@@ -186,33 +192,42 @@ public class MansioUI : BaseUI
 			this.btnInsectiod.isOn = true;
 			this.selectBeastType = BeastType.Insectoid;
 		}
-		this.mansioCrewList.Add(new MansioCrew(this.tooltip, "slaveLink", this.instance, this.crewHolder.transform.Find("Slave").gameObject, Prop.Slave, "BuyButtonBox", "SellButtonBox", new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
-		this.mansioCrewList.Add(new MansioCrew(this.tooltip, "workerLink", this.instance, this.crewHolder.transform.Find("Worker").gameObject, Prop.Worker, "HireButtonBox", null, new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
-		this.mansioCrewList.Add(new MansioCrew(this.tooltip, "scoutLink", this.instance, this.crewHolder.transform.Find("Scout").gameObject, Prop.Scout, "HireButtonBox", null, new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
-		this.mansioCrewList.Add(new MansioCrew(this.tooltip, "fighterLink", this.instance, this.crewHolder.transform.Find("Fighter").gameObject, Prop.Fighter, "HireButtonBox", null, new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
-		this.mansioCrewList.Add(new MansioCrew(this.tooltip, "mountLink", this.instance, this.beastHolder.transform.Find("Mounts").gameObject, Prop.Mount, "BuyButtonBox", "SellButtonBox", new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
-		this.mansioCrewList.Add(new MansioCrew(this.tooltip, "beastLink", this.instance, this.beastHolder.transform.Find("Beasts").gameObject, Prop.Beast, "BuyButtonBox", "SellButtonBox", new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
-		this.mansioCrewList.Add(new MansioCrew(this.tooltip, "swapLink", this.instance, this.beastHolder.transform.Find("Change").gameObject, Prop.None, "ChangeButtonBox", null, new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
+		if (this.mansioCrewList.Count == 0)
+		{
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "slaveLink", this.instance, this.crewHolder.transform.Find("Slave").gameObject, Prop.Slave, "BuyButtonBox", "SellButtonBox", new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "workerLink", this.instance, this.crewHolder.transform.Find("Worker").gameObject, Prop.Worker, "HireButtonBox", null, new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "scoutLink", this.instance, this.crewHolder.transform.Find("Scout").gameObject, Prop.Scout, "HireButtonBox", null, new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "fighterLink", this.instance, this.crewHolder.transform.Find("Fighter").gameObject, Prop.Fighter, "HireButtonBox", null, new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "mountLink", this.instance, this.beastHolder.transform.Find("Mounts").gameObject, Prop.Mount, "BuyButtonBox", "SellButtonBox", new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "beastLink", this.instance, this.beastHolder.transform.Find("Beasts").gameObject, Prop.Beast, "BuyButtonBox", "SellButtonBox", new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "swapLink", this.instance, this.beastHolder.transform.Find("Change").gameObject, Prop.None, "ChangeButtonBox", null, new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
+		}
 		this.rumorHolder = gameObject.transform.Find("Rumors").gameObject;
 		this.passHolder = gameObject.transform.Find("Passengers").gameObject;
 		// Slots are named "1" and up, with at most 15. The first missing child ends the scan.
-		for (int i = 1; i < 16; i++)
+		if (this.mansioRumors.Count == 0)
 		{
-			Transform transform = this.rumorHolder.transform.Find(i.ToString());
-			if (!transform)
+			for (int i = 1; i < 16; i++)
 			{
-				break;
+				Transform transform = this.rumorHolder.transform.Find(i.ToString());
+				if (!transform)
+				{
+					break;
+				}
+				this.mansioRumors.Add(new MansioRumor(this.tooltip, "rumorLink", this.instance, transform.gameObject, "BuyButtonBox", new Action<int>(this.BuyRumorButton), i));
 			}
-			this.mansioRumors.Add(new MansioRumor(this.tooltip, "rumorLink", this.instance, transform.gameObject, "BuyButtonBox", new Action<int>(this.BuyRumorButton), i));
 		}
-		for (int j = 1; j < 16; j++)
+		if (this.mansioPassengers.Count == 0)
 		{
-			Transform transform2 = this.passHolder.transform.Find(j.ToString());
-			if (!transform2)
+			for (int j = 1; j < 16; j++)
 			{
-				break;
+				Transform transform2 = this.passHolder.transform.Find(j.ToString());
+				if (!transform2)
+				{
+					break;
+				}
+				this.mansioPassengers.Add(new MansioPassenger(this.tooltip, "passengerLink", this.instance, transform2.gameObject, "BuyButtonBox", new Action<int>(this.TakePassengerButton), j));
 			}
-			this.mansioPassengers.Add(new MansioPassenger(this.tooltip, "passengerLink", this.instance, transform2.gameObject, "BuyButtonBox", new Action<int>(this.TakePassengerButton), j));
 		}
 		this.SelectCrew();
 		this.SelectRumor();
@@ -1012,7 +1027,7 @@ public class MansioUI : BaseUI
 			game.caravan.SlaveTradeAction(true);
 		}
 		// Selling takes 1, or 10 with Shift, never more than the caravan holds. AddCrew gets a
-		// negative count and returns the signed change. So num2 is zero or negative here.
+		// negative count and returns the size of the change. So num2 is zero or positive here.
 		int num = Mathf.Min((!Game.IsShiftKey()) ? 1 : 10, game.caravan.GetProperty(this.tradeProduct.prop, true));
 		int num2 = game.caravan.AddCrew(this.tradeProduct.prop, -num, false, false, 0, 0, false);
 		if (this.HasSellingValue(this.tradeProduct.prop))
@@ -1021,7 +1036,7 @@ public class MansioUI : BaseUI
 			// given up with no payment, yet still go back into the post's stock.
 			game.caravan.AddMoney(this.tradeProduct.product.sellPrice * num2, true);
 		}
-		// num2 is not positive here, so adding it lowers the post's stock by the number sold. The
+		// num2 is not negative here, so adding it raises the post's stock by the number sold. The
 		// quantity shown and the buy limits read this same product object.
 		this.tradeProduct.product.qty += num2;
 	}
@@ -1060,7 +1075,7 @@ public class MansioUI : BaseUI
 
 	private bool HasSellingValue(Prop prop)
 	{
-		return prop == Prop.Beast || prop == Prop.Money || prop == Prop.Equipment;
+		return prop == Prop.Beast || prop == Prop.Mount || prop == Prop.Slave || prop == Prop.Money || prop == Prop.Equipment;
 	}
 
 	private void CrewButtonClick(bool isOn)
