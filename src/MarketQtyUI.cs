@@ -651,6 +651,9 @@ public class MarketQtyUI : MonoBehaviour
 
 	private Goods GetGoods()
 	{
+		if (goodsDrag == null)
+			return null;
+
 		if (goodsDrag.marketBox != null)
 			return goodsDrag.marketBox.product.goods;
 		else if (goodsDrag.goodsBox != null)
