@@ -357,6 +357,7 @@ public class MenuButtonUI : MonoBehaviour
     /// </summary>
     public void Kill()
     {
+        Destroy(holder);
         Destroy(instance);
         Destroy(this);
     }
