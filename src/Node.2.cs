@@ -230,7 +230,7 @@ public partial class Node : MonoBehaviour
         int assumday = curday - tasklastday;
         int assumcount = tasklastday == 0 || regenerate
                         ? settlementdefault
-                        : Mathf.RoundToInt(assumday / (float)GetTaskAfterDays(faction));
+                        : Mathf.RoundToInt(assumday / (float)Mathf.Max(1, GetTaskAfterDays(faction)));
 
         return Mathf.Min(new int[] { assumcount, settlementdefault, TaskTweak.MaxFactTasksPerSettlement });
     }
@@ -250,7 +250,7 @@ public partial class Node : MonoBehaviour
     public int GetTaskAfterDays(Faction faction)
     {
         // At faction level 6 or above this is 0 or negative, which makes the elapsed-days check
-        // pass every day. GetNumFactionTasksToGenerate would then divide by it.
+        // pass every day. GetNumFactionTasksToGenerate then treats it as 1 day.
         return 6 - GetFactionLevel(faction);
     }
     public int GetRumorGenerateDay() { return rumorGenerateDay; }
@@ -506,7 +506,7 @@ public partial class Node : MonoBehaviour
                 buyPrice = 80;
             }
             int basePrice = buyPrice;
-            int basePriceForNonFaction = MarketTweak.GetSellPrice(buyPrice, false, game.caravan.curNode.GetSettlementLevel());
+            int basePriceForNonFaction = MarketTweak.GetSellPrice(buyPrice, false, this.GetSettlementLevel());
             // Equipment stock is capped at 3 units.
             if (qty > 3)
             {
