@@ -155,11 +155,12 @@ public partial class Node : MonoBehaviour
                     extraTypeFactor++;
                 break;
         }
-        // Only Escort, Eliminate, Defend, Conquer, Abduct and Rescue can pass. Every other type
-        // falls to the default case and is reported unavailable.
+        // Each type is checked against the counter it shares with its paired types. Any other
+        // type falls to the default case and is reported unavailable.
         switch (task.type)
         {
             case MercenaryTaskType.Escort:
+            case MercenaryTaskType.Deliver:
                 if (escortOrDeliver > (extraTasks + extraTypeFactor)) avail = false;
                 break;
             case MercenaryTaskType.Eliminate:
@@ -171,7 +172,16 @@ public partial class Node : MonoBehaviour
                 break;
             case MercenaryTaskType.Abduct:
             case MercenaryTaskType.Rescue:
+            case MercenaryTaskType.Capture:
                 if (abductOrRescueorCapture > (extraTasks + extraTypeFactor)) avail = false;
+                break;
+            case MercenaryTaskType.Pillage:
+            case MercenaryTaskType.Destroy:
+                if (pillageOrDestroy > (extraTasks + extraTypeFactor)) avail = false;
+                break;
+            case MercenaryTaskType.Sabotage:
+            case MercenaryTaskType.Assasinate:
+                if (sabotageOrAssassinate > (extraTasks + extraTypeFactor)) avail = false;
                 break;
             default:
                 avail = false;
