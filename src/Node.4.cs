@@ -279,7 +279,7 @@ public partial class Node : MonoBehaviour
 
         if (centralDistances == null || centralDistances.Count == 0)
         {
-            Debug.LogWarning("centralDistances == null " + (centralDistances == null) + " centralDistances.Count=" + centralDistances.Count + " for " + mTask.GetUID() + " on " + GetName());
+            Debug.LogWarning("centralDistances == null " + (centralDistances == null) + " centralDistances.Count=" + (centralDistances == null ? 0 : centralDistances.Count) + " for " + mTask.GetUID() + " on " + GetName());
             return result;
         }
 
@@ -452,14 +452,14 @@ public partial class Node : MonoBehaviour
                 }                
 
                 // The pool is filtered only when it was not filtered during the scan.
-                if (nodePool.Count >= numberRequired)
+                if (nodePool.Count >= numberRequired || (infinite && nodePool.Count > 0))
                 {
                     if (!poolFiltered) FilterNodePool(ref nodePool, usedNodes);
 
-                    if (nodePool.Count >= numberRequired)
+                    if (nodePool.Count >= numberRequired || (infinite && nodePool.Count > 0))
                     {
                         nodePool.Shuffle();
-                        nodePool.RemoveRange(numberRequired, nodePool.Count - numberRequired);
+                        if (nodePool.Count > numberRequired) nodePool.RemoveRange(numberRequired, nodePool.Count - numberRequired);
                         result = nodePool;
                         break;
                     }
@@ -471,7 +471,7 @@ public partial class Node : MonoBehaviour
         if (nodePool.Count >= numberRequired && result.Count < numberRequired && Game.build.IsDebug())
             Debug.LogWarning("Nodepool.Count=" + nodePool.Count + " but result.Count=" + result.Count + " less than numTargets=" + numberRequired + " for mercenarytask= " + GetUID() + " around " + selectedCenterNode.GetName());
 
-        if (result.Count < numberRequired)
+        if (result.Count < numberRequired && !(infinite && result.Count > 0))
         {
             selectedCenterNode = null;
             return null;
