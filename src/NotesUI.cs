@@ -76,6 +76,8 @@ public class NotesUI : MonoBehaviour
 
     public void SetTooltip(Tooltip tooltip) => this.tooltip = tooltip;
 
+    private string GetSelectedNoteKey() => Game.game.caravan.curNode.uid == SelectedPOI.uid && !SelectedPOI.IsPOI() ? "self" : SelectedPOI.uid;
+
     /// <summary>
     /// Disables the button only when every string is empty or spaces only; tabs or newlines count
     /// as content.
@@ -258,7 +260,7 @@ public class NotesUI : MonoBehaviour
     private void RefreshButtons()
     {
         //max entries button
-        List<Note> notes = GetNotesByNodeUID(SelectedPOI.uid);
+        List<Note> notes = GetNotesByNodeUID(GetSelectedNoteKey());
         // A missing list counts as zero notes; at or above the per-POI limit, new entries are
         // blocked and the tooltip explains why.
         if (notes != null && notes.Count >= GeneralSettings.MaxNoteEntriesPerPOI)
@@ -291,7 +293,7 @@ public class NotesUI : MonoBehaviour
         }
 
         //refresh entries
-        List<Note> notes = GetNotesByNodeUID(SelectedPOI.uid);
+        List<Note> notes = GetNotesByNodeUID(GetSelectedNoteKey());
         if (notes != null)
         {
             for (int i = 0; i < notes.Count; i++)
