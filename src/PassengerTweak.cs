@@ -58,8 +58,8 @@ public class PassengerTweak
         int defaultChance = consumption == 0 ? 1 : Mathf.RoundToInt(Mathf.Min(100, TipDefaultChance + Mathf.Pow(consumption, 3) + distance / 10));
         // Min and max are capped at 1.0 and 1.5 of the payment, so a tip never exceeds 150% of the
         // fare.
-        float min = Mathf.Min(TipMaxMin, Mathf.Pow((consumption - 0.8f) / 100, 0.58f) + (distance / 1200f));
-        float max = Mathf.Min(TipMaxMax, Mathf.Pow((consumption - 0.8f) / 100, 0.28f) + (distance / 800f));
+        float min = Mathf.Min(TipMaxMin, Mathf.Pow(Mathf.Max(0f, consumption - 0.8f) / 100, 0.58f) + (distance / 1200f));
+        float max = Mathf.Min(TipMaxMax, Mathf.Pow(Mathf.Max(0f, consumption - 0.8f) / 100, 0.28f) + (distance / 800f));
         // Floor on min and ceil on max make the shown percentages cover the real rolled rate.
         tipMinRate = (int)Mathf.Floor(100.0f * min);
         tipMaxRate = (int)Mathf.Ceil(100.0f * max);
