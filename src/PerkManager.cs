@@ -274,14 +274,14 @@ public class PerkManager
     }
 
     /// <summary>
-    /// val is also used as the dependency level to check. simulate returns after the checks and
-    /// changes nothing.
+    /// The dependency level checked is the base level that a positive val raises the perk to.
+    /// simulate returns after the checks and changes nothing.
     /// </summary>
     public bool AddBase(Perk perk, int val = 1, bool forceAdd = false, bool simulate = false)
     {
         if (!perk) return false;
         Game.game.caravan.InvalidateUI();
-        int level = val;
+        int level = val > 0 ? GetBaseLevel(perk) + val : val;
         if (!forceAdd && !TestDependencies(perk, true, level)) return false;
         if (simulate) return true;
         PerkEntry perkEntry = null;
@@ -391,9 +391,9 @@ public class PerkManager
     public void RemoveAll()
     {
         Game.game.caravan.InvalidateUI();
-        // The index is rebuilt before the list is cleared, so it still holds the removed perks'
-        // effects until the next rebuild.
-        CollectEntriesWithEffects();
+        // The index is rebuilt after the list is cleared, so it no longer holds the removed perks'
+        // effects.
         entries.Clear();
+        CollectEntriesWithEffects();
     }
 }
