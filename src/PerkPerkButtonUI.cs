@@ -338,10 +338,10 @@ public class PerkPerkButtonUI : MonoBehaviour
         else if (!CheckRequirements()) SetStatus(PerkButtonStatus.InactiveEmpty);
         else if (iCurLevel > 0)
         {
-            // Affordability is priced from the committed level, which differs from the click
-            // handler, where the cost is taken from the virtual level.
-            int reqproficiency = LeaderTweak.GetPerkCost(perk, perkEntryUI.GetCurLevel(), level, 0, 0);
-            if (perk.type == PerkType.CombatTrait) reqproficiency = LeaderTweak.GetPerkCost(perk, perkEntryUI.GetCurLevel(), level, 0, virtualPerk.GetCombatSkillsTraits());
+            // Affordability is priced from the virtual level, matching the click handler, where
+            // the cost is taken from the virtual level.
+            int reqproficiency = LeaderTweak.GetPerkCost(perk, perkEntryUI.GetVirtualLevel(), level, 0, 0);
+            if (perk.type == PerkType.CombatTrait) reqproficiency = LeaderTweak.GetPerkCost(perk, perkEntryUI.GetVirtualLevel(), level, 0, virtualPerk.GetCombatSkillsTraits());
 
             bool availablePoints = (virtualPerk.proficiency >= reqproficiency);
 
