@@ -156,22 +156,22 @@ public class PerkSummaryHolderUI
 
 			s = s + "<color="+VisualTweak.VagrusGold+">";
 			s = s + "<link="+id0+">"+ perk.GetName() +"</link>";
-			s = s + "<indent="+ xpos.ToString() +"%>";
+			s = s + "<indent="+ xpos.ToString(System.Globalization.CultureInfo.InvariantCulture) +"%>";
 			s = s + "<link="+id1+">"+ FormatLevel(totalLevel) +"</link></indent>";
 			s = s + "</color>";
 
 			xpos = xpos + 10.6f;
 			s = s + "<color="+VisualTweak.VagrusGray+">";
 			
-			s = s + "<indent="+ xpos.ToString() +"%>";
+			s = s + "<indent="+ xpos.ToString(System.Globalization.CultureInfo.InvariantCulture) +"%>";
 			s = s + "<link="+id2+">"+ FormatLevel(leaderLevel) +"</link></indent>";
 			
 			xpos = xpos + 10.6f;
-			s = s + "<indent="+ xpos.ToString() +"%>";
+			s = s + "<indent="+ xpos.ToString(System.Globalization.CultureInfo.InvariantCulture) +"%>";
 			s = s + "<link="+id3+">"+ FormatLevel(comitatusLevel) +"</link></indent>";
 			
 			xpos = xpos + 10.6f;
-			s = s + "<indent="+ xpos.ToString() +"%>";
+			s = s + "<indent="+ xpos.ToString(System.Globalization.CultureInfo.InvariantCulture) +"%>";
 			s = s + "<link="+id4+">"+ FormatLevel(companionLevel) +"</link></indent>";
 			
 			xpos = xpos + 10.6f;
