@@ -155,7 +155,7 @@ public class PerkUI : MonoBehaviour
 
     private bool IsCombatAbilitiesChanged()
     {
-        for (var i = 0; i < combatAbilitiesList.Count; i++)
+        for (var i = 0; i < Math.Min(combatAbilitiesList.Count, resetCombatAbilities.Count); i++)
             if (combatAbilitiesList[i].level != resetCombatAbilities[i].level)
                 return true;
 
