@@ -74,17 +74,18 @@ public class RefreshPricesBox
         int distance = Game.game.caravan.curNode.GetMovementDistanceFrom(node);
         // Travel days to the node, capped at 10, assuming MovePointPerDays+2 points per day; e.g.
         // with 8 points per day, a distance of 35 gives round(3.5)=4 days.
-        int tierDays = Mathf.Min(10, Mathf.RoundToInt(distance / (float)(MarketTweak.MovementPointPerDays + 2)));
+        int distanceDays = Mathf.Min(10, Mathf.RoundToInt(distance / (float)(MarketTweak.MovementPointPerDays + 2)));
         // Sorting by name gives a stable row order, so row indexes match what the player sees.
         factions.Sort((a, b) => a.GetName().CompareTo(b.GetName()));
         foreach (Faction faction in factions)
         {
             int maxTier = faction.GetMarketInfoTier();
+            int tierDays = distanceDays;
             for (int tier = 1; tier <= maxTier; ++tier)
             {
                 // Tier 2 rows use a fixed 2-day staleness window and are skipped when the distance
-                // window is already that short; the override carries into every later tier and
-                // faction.
+                // window is already that short; the override carries into every later tier of
+                // this faction.
                 if (tier == 2)
                 {
                     if (tierDays <= 2)
