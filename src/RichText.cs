@@ -108,7 +108,7 @@ public class RichText
     {
         var offsets = new List<int>();
         int l = 0;
-        for (int i = 0; i < textMesh.textInfo.characterInfo.Length; i++)
+        for (int i = 0; i < textMesh.textInfo.characterCount && i < textMesh.textInfo.characterInfo.Length; i++)
         {
             var c = textMesh.textInfo.characterInfo[i];
             if (c.lineNumber > l)
