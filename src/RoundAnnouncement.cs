@@ -44,7 +44,7 @@ public class RoundAnnouncement : MonoBehaviour {
             entry.textRounds.text = "ROUND " + round;
 
         if (entry.destroyAfterSeconds > 0f)
-            Destroy(entry, entry.destroyAfterSeconds);
+            Destroy(entry.gameObject, entry.destroyAfterSeconds);
     }
 
 }
