@@ -119,6 +119,7 @@ public class Scroller
         // Example: 12 rows with 5 visible allow a largest index of 7.
         scrollMaxRows = numRows - visibleRows;
         if (scrollMaxRows < 0) scrollMaxRows = 0;
+        if (scrollIdx > scrollMaxRows) scrollIdx = scrollMaxRows;
         if (autoScrollToBottom && numRows != prevNumRows)
             ScrollToBottom();
         prevNumRows = numRows;
