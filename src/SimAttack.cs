@@ -87,8 +87,8 @@ class SimAttack
 			avgDamageScore /= ct;
 
 			// Half the spread plus the mean, damped by power 0.8. Example: min 10, max 30, avg 20
-			// gives 30^0.8, about 15.2; a negative base yields NaN from Pow.
-			float skewScore = Mathf.Max(0, Mathf.Pow((maxDamageScore - minDamageScore) / 2 + avgDamageScore, 0.8f));
+			// gives 30^0.8, about 15.2; a negative base is clamped to 0 before Pow.
+			float skewScore = Mathf.Max(0, Mathf.Pow(Mathf.Max(0, (maxDamageScore - minDamageScore) / 2 + avgDamageScore), 0.8f));
 			SimStep firstStep = (selectedSimStatList[0].steps.Count > 0) ? selectedSimStatList[0].steps[0] : null;
 
 			//DEBUG
