@@ -525,7 +525,7 @@ public class Sound : MonoBehaviour
 		// The fade works on the square root of the volume and squares it again, so the fade sounds
 		// even. Example: a curVolume of 0.25 steps from 0.5.
 		float num = (this.music.curVolume <= 0f) ? 0f : Mathf.Sqrt(this.music.curVolume);
-		num = Mathf.MoveTowards(num, this.music.volumeTarget, 1f / this.music.volumeFadeTime * Time.deltaTime);
+		num = Mathf.MoveTowards(num, Mathf.Sqrt(this.music.volumeTarget), 1f / this.music.volumeFadeTime * Time.deltaTime);
 		this.music.curVolume = num * num;
 		// Below 0.01 the fade counts as finished and the queued clip starts.
 		if (this.music.fadeOut && this.music.curVolume < 0.01f)
