@@ -290,6 +290,7 @@ public class TutorialUI : MonoBehaviour {
   private void ButtonOpen() {
     Tutorial.minimized = false;
     UpdateActive();
+    showTutorialCursorTime = 0f;
     game.caravan.HideTutorialCursor();
   }
 
