@@ -695,8 +695,8 @@ public class TweakFunctions
 	#region _Convenience Functions
 	public static bool IsEnabledAutoLinkDependencies () {
 		CrewCombat combat = Game.game.crewCombat;
-		// Throws if crewCombat is null, unlike the combat checks above, which test for null first.
-		if (combat.IsRunning())
+		// A null crewCombat means no combat, as in the combat checks above.
+		if (combat != null && combat.IsRunning())
 			return false;
 		return true;
 	}
