@@ -114,7 +114,9 @@ namespace Vagrus.UI
         public void SetLeft(RadialType type, Action fullAction = null, Action topAction = null, Action botAction = null)
         {
             // GetState returns null for an unknown type. Only the Full, Top and Bottom positions
-            // are applied, and buttons for positions not listed keep their previous setup.
+            // are applied. The top and bottom buttons are hidden unless the state lists them.
+            buttonLeftTop.gameObject.SetActive(false);
+            buttonLeftBot.gameObject.SetActive(false);
             foreach (var button in GetState(type).Buttons)
             {
                 switch (button.Position)
@@ -138,6 +140,8 @@ namespace Vagrus.UI
         public void SetRight(RadialType type, Action fullAction = null, Action topAction = null, Action botAction = null)
         {
             // This mirrors SetLeft for the right-hand buttons.
+            buttonRightTop.gameObject.SetActive(false);
+            buttonRightBot.gameObject.SetActive(false);
             foreach (var button in GetState(type).Buttons)
             {
                 switch (button.Position)
@@ -196,7 +200,7 @@ namespace Vagrus.UI
             button.spriteState = info.states;
             ((Image)button.targetGraphic).sprite = info.baseState;
             ((Image)button.targetGraphic).alphaHitTestMinimumThreshold = 0.1f;
-            // Buttons are only activated here. Nothing in this class deactivates them.
+            // Buttons are activated here. SetLeft and SetRight hide unused top and bottom buttons.
             button.gameObject.SetActive(true);
             
             // Tooltips are keyed by the button's instance ID, so setting a button again targets
