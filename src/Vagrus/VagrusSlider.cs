@@ -91,6 +91,7 @@ namespace Vagrus
         /// </summary>
         private void SnapValue(ref float value)
         {
+            value = Mathf.RoundToInt(value);
             int sectionRemainder = Mathf.RoundToInt(value) % SnappingInterval;
             if (sectionRemainder == 0f) return;
             if (sectionRemainder < SnappingInterval / 2f)
