@@ -466,9 +466,9 @@ public class VagrusCreationUI : MonoBehaviour
             fe.leaderFace.ShowBorder(faceId == this.faceId);
             leftVOffset += faceHeight;
         }
-        // If the stored id does not exist for this race, FindFaceById returns null and ClickFace
-        // ignores it, so no border shows until the player picks a face.
-        ClickFace(FindFaceById(faceId));
+        // If the stored id does not exist for this race, the first face of the race is selected
+        // instead.
+        ClickFace(FindFaceById(faceId) ?? FindFaceById(1));
         
         if (leftScroller == null) {
             leftScroller = new Scroller(canvas, leftMask);
