@@ -80,9 +80,9 @@ public class GearHolder
             if (ss.gear.Length > 0)
             {
                 UniGear unigear = new UniGear(Gear.FindByUID(ss.gear), ss.gearuid, Character.FindByUID(ss.mountchar));
-                // Dictionary.Add throws if the save holds the same (character, gear, uid) key
-                // twice.
-                map.Add((ss.mountchar, ss.gear, ss.gearuid), unigear);
+                // A repeated (character, gear, uid) key in the save keeps the first item in the
+                // map; the repeated item is still loaded into the inventory.
+                if (!map.ContainsKey((ss.mountchar, ss.gear, ss.gearuid))) map.Add((ss.mountchar, ss.gear, ss.gearuid), unigear);
                 GearSlot slot = new GearSlot(unigear);
                 // Entries whose gear UID no longer resolves are dropped from the inventory, but
                 // they stay in the map.
@@ -575,8 +575,8 @@ public class GearHolder
         {
             if (slot.unigear != null && slot.character == character)
             {
-                // mountChar on the gear is left as it is here. Only the slot and the perks are
-                // cleared.
+                // The gear's mountChar, the slot and the perks are all cleared.
+                slot.unigear.mountChar = null;
                 slot.unigear.gear.RemoveGrantedPerks(character);
                 slot.unigear = null;
                 clamp = true;
