@@ -606,11 +606,10 @@ public partial class Console : MonoBehaviour
 		string path = game.saveGame.lastLoadedSave;
 		logData = File.Exists(GetLogFile()) ? File.ReadAllText(GetLogFile()) : "";
 		bool savegameExists = path.Length > 0 && File.Exists(path);
-		// The IDs are MD5 hashes of Time.time plus a fixed suffix. Two reports sent in the same
-		// frame would therefore get the same savegame ID. An empty ID means there is nothing to
-		// upload, and the footer then says "none".
-		saveGameID = savegameExists ? Crypto.MD5(Time.time.ToString()+"savegame") : "";
-		debugLogID = logData.Length > 0 ? Crypto.MD5(Time.time.ToString()+"debuglog") : "";
+		// The IDs are MD5 hashes of a fresh random Guid plus a fixed suffix. An empty ID means
+		// there is nothing to upload, and the footer then says "none".
+		saveGameID = savegameExists ? Crypto.MD5(System.Guid.NewGuid().ToString()+"savegame") : "";
+		debugLogID = logData.Length > 0 ? Crypto.MD5(System.Guid.NewGuid().ToString()+"debuglog") : "";
 		// The whole savegame is read into memory and Base64-encoded, which adds about a third to
 		// its size, for example 3 MB becomes 4 MB.
 		savegameFile = savegameExists ? Crypto.Base64Encode(File.ReadAllBytes(path)) : "";
