@@ -215,9 +215,9 @@ public partial class CombatUI : MonoBehaviour
         for (int i = 0; i < 6; ++i) {
             string characterID = game.caravan.savedFormations[currentFormationIdx].CharacterIDs[i];
             if (!String.IsNullOrEmpty(characterID)) {
-                // Assumes every stored ID still resolves to a Character, since the result is
-                // dereferenced without a check.
+                // A stored ID that no longer resolves to a Character is skipped.
                 Character character = Character.FindByUID(characterID);
+                if (character == null) continue;
                 if (character.GetGameCharacter() == null || !character.GetGameCharacter().IsDeployable()) {
                     undeployableList.Add(character.GameName());
                 } else {
@@ -279,7 +279,7 @@ public partial class CombatUI : MonoBehaviour
     private string FormationTooltip(string characterID, bool addTabs)
     {
         string text;
-        if(String.IsNullOrEmpty(characterID))
+        if(String.IsNullOrEmpty(characterID) || Character.FindByUID(characterID) == null)
         {
             text = "<color=#aaa><i>Empty Position</i></color>";
         }
