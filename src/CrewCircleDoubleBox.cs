@@ -165,6 +165,7 @@ public class CrewCircleDoubleBox {
 
 			return;
 		}
+		if(inactive) inactive.SetActive(false);
 		this.iconCS.gameObject.SetActive(true);
 		this.iconCS2.gameObject.SetActive(true);
 		this.valueCS.gameObject.SetActive(true);
