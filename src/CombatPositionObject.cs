@@ -1277,7 +1277,7 @@ public class CombatPositionObject : MonoBehaviour
         if (position < 7) multiplier = 1; else multiplier = -1;
 
         float quantized_Curr = (float)Math.Round(((float)Screen.width / (float)Screen.height), 2);
-        float quantized = (float)Math.Round((float)1.77777779f, 2);
+        float quantized = (float)Math.Round(1.77777779f, 2);
 
         if (quantized_Curr != quantized)
         {

@@ -525,9 +525,9 @@ public partial class CombatUI : MonoBehaviour
 
         for (int i = 1; i <= 3; i++)
         {
-            GameObject obj = uiSide.holder.transform.Find("SkillStat/Eff" + i + "i").gameObject;
-            uiSide.effectIcons.Add(obj.GetComponent<Image>());
-            tooltip.AddLink(uiSide.ui, uiSide.side + "EffIcon" + i, "", instance, obj, false);
+            GameObject effectIcon = uiSide.holder.transform.Find("SkillStat/Eff" + i + "i").gameObject;
+            uiSide.effectIcons.Add(effectIcon.GetComponent<Image>());
+            tooltip.AddLink(uiSide.ui, uiSide.side + "EffIcon" + i, "", instance, effectIcon, false);
         }
         uiSide.portraitLine = uiSide.holder.transform.Find("PortraitLine").gameObject;
     }
@@ -576,7 +576,7 @@ public partial class CombatUI : MonoBehaviour
 
     public void CreateOneTemporaryIinitiativeIcon(CombatCharacter newCchar)
     {
-        GameObject obj = UnityEngine.Object.Instantiate (Resources.Load<GameObject>("Combat/UI/Prefab/InitiativeIcon_FLASHING"), initiativeHolder.transform.Find("Holder").transform);
+        GameObject iconObj = UnityEngine.Object.Instantiate (Resources.Load<GameObject>("Combat/UI/Prefab/InitiativeIcon_FLASHING"), initiativeHolder.transform.Find("Holder").transform);
 
         // The index is fixed at 0, so the temporary icon always sits in the first, large slot and
         // is named "1".
@@ -587,11 +587,11 @@ public partial class CombatUI : MonoBehaviour
 
         float offset = (indexNumberInQueue == 0) ? 0 :initiative_BIG_IconBound;
 
-        obj.transform.localPosition = new Vector3(offset + target * initiativeIconBound, firstIniIconPosition.y, firstIniIconPosition.z);
-        obj.name = (indexNumberInQueue+1).ToString();
+        iconObj.transform.localPosition = new Vector3(offset + target * initiativeIconBound, firstIniIconPosition.y, firstIniIconPosition.z);
+        iconObj.name = (indexNumberInQueue+1).ToString();
 
-        UIInitiativeButton UIinitiative = new UIInitiativeButton(initiativeHolder, indexNumberInQueue+1, obj, newCchar, 0, new Action<UIInitiativeButton>(SelectIniCharacter), tooltip);
-        UIinitiative.iniIconElements = obj.GetComponent<InitiativeIconElementHolder>();
+        UIInitiativeButton UIinitiative = new UIInitiativeButton(initiativeHolder, indexNumberInQueue+1, iconObj, newCchar, 0, new Action<UIInitiativeButton>(SelectIniCharacter), tooltip);
+        UIinitiative.iniIconElements = iconObj.GetComponent<InitiativeIconElementHolder>();
 
         temporarayActualIniIcon = UIinitiative;
 

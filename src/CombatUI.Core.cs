@@ -113,29 +113,29 @@ public partial class CombatUI : MonoBehaviour
     public void CreateNewIinitiativeIcon(CombatCharacter cchar, int index, bool fadeIn, bool moveOthers, bool flashing, bool first)
     {
         if (index < 0 || index > iniButtons.Count) index = iniButtons.Count;
-        GameObject obj = Instantiate(Resources.Load<GameObject>(flashing ? "Combat/UI/Prefab/InitiativeIcon_FLASHING" : "Combat/UI/Prefab/InitiativeIcon"), initiativeHolder.transform.Find("Holder"));
+        GameObject iconObj = Instantiate(Resources.Load<GameObject>(flashing ? "Combat/UI/Prefab/InitiativeIcon_FLASHING" : "Combat/UI/Prefab/InitiativeIcon"), initiativeHolder.transform.Find("Holder"));
         // The entry is the next action of its character after its icons before it; an icon at the
         // head is an action already counted in usedActions once the character took its turn.
         int action = cchar.usedActions + 1;
         for (int i = 0; i < index; i++)
             if (iniButtons[i].cchar == cchar && !(i == 0 && cchar.usedActions > 0)) action++;
-        UIInitiativeButton button = new UIInitiativeButton(initiativeHolder, ++iniIconCount, obj, cchar, action, SelectIniCharacter, tooltip);
-        button.iniIconElements = obj.GetComponent<InitiativeIconElementHolder>();
+        UIInitiativeButton button = new UIInitiativeButton(initiativeHolder, ++iniIconCount, iconObj, cchar, action, SelectIniCharacter, tooltip);
+        button.iniIconElements = iconObj.GetComponent<InitiativeIconElementHolder>();
         iniButtons.Insert(index, button);
-        obj.name = (index + 1).ToString();
+        iconObj.name = (index + 1).ToString();
         Game.UpdateSprite(button.icon, cchar.character.GetIcon(), !cchar.player, false);
         Game.UpdateSprite(button.back, cchar.player ? iniImages.playerBack : iniImages.enemyBack, false, false);
         bool head = index == 0 || first;
-        obj.transform.localPosition = new Vector3(GetIniIconX(index), firstIniIconPosition.y, firstIniIconPosition.z);
+        iconObj.transform.localPosition = new Vector3(GetIniIconX(index), firstIniIconPosition.y, firstIniIconPosition.z);
         float scale = head ? initiative_BIG_IconScale : initiative_IconScale;
         if (fadeIn)
         {
-            StartCoroutine(ModifySizeOverTime(obj, scale, standardIconActionTime));
+            StartCoroutine(ModifySizeOverTime(iconObj, scale, standardIconActionTime));
             FadeInIniButton(button, head);
         }
         else
         {
-            obj.transform.localScale = Vector3.one * scale;
+            iconObj.transform.localScale = Vector3.one * scale;
             button.border.sprite = head ? iniImages.firstBorder : iniImages.normalBorder;
         }
         if (moveOthers) MoveIniButtonsToTheirPositions(false, heroCombat.lockturn, true, false, index);

@@ -12,8 +12,8 @@ public partial class CombatUI : MonoBehaviour {
 
 		// Skill selection.
 		for (int i = 0; i < 5; ++i) {
-			int num = i + 1;
-			if (heroCombat.GetKeyDown(num.ToString()) || heroCombat.GetKeyDown(Game.GetKeypadKeyCode(num))) SkillSelectButton(i);
+			int keyNumber = i + 1;
+			if (heroCombat.GetKeyDown(keyNumber.ToString()) || heroCombat.GetKeyDown(Game.GetKeypadKeyCode(keyNumber))) SkillSelectButton(i);
 		}
 
 		// Combat & skip turn

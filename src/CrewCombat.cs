@@ -3914,7 +3914,7 @@ public class CrewCombat
 		{
 			// Integer halving: 7 leftover damage adds 3 to the accrued target damage. The rest is
 			// lost.
-			accruedTargetDamage += (int)(lDMG /2);
+			accruedTargetDamage += lDMG /2;
 			return;
 		}
 		safeCount = 256;
@@ -4787,7 +4787,7 @@ public class CrewCombat
 		int beastSE = Crew.FindByProperty(Prop.Beast).GetPrice(PriceMode.Local);
 		int mountSE = Crew.FindByProperty(Prop.Mount).GetPrice(PriceMode.Local);
 		int slaveSE = Crew.FindByProperty(Prop.Slave).GetPrice(PriceMode.Local);
-		if (IsEnemyDefender()) return (int)(enemyProp.GetCargoWorth() + enemyProp.money + enemyProp.beasts * beastSE + enemyProp.mounts * mountSE + enemyProp.slaves * slaveSE);
+		if (IsEnemyDefender()) return enemyProp.GetCargoWorth() + enemyProp.money + enemyProp.beasts * beastSE + enemyProp.mounts * mountSE + enemyProp.slaves * slaveSE;
 		else
 		{
 			return game.caravan.GetProperty(Prop.ComitatusWorth);

@@ -28,20 +28,20 @@ public partial class HeroCombat : MonoBehaviour
 
     private struct CounterAttack { public CombatCharacter Attacker; public CombatCharacter Target; public Skill Skill; }
 
-    private sealed partial class bd : IEnumerator<object>, IEnumerator, IDisposable
+    private sealed partial class SimulateCombatRoutine : IEnumerator<object>, IEnumerator, IDisposable
     {
         bool IEnumerator.MoveNext()
         {
-            // The iterator state lives in ra: 0 is a fresh run, 1 resumes a pool entry that
+            // The iterator state lives in state: 0 is a fresh run, 1 resumes a pool entry that
             // yielded part-way through its iterations, and -1 or any other value means finished.
             // It is set to -1 before any work so a throw cannot leave it resumable.
-            int num = ra;
-            HeroCombat heroCombat = rc;
+            int entryState = state;
+            HeroCombat heroCombat = owner;
             bool resume = false;
-            switch (num)
+            switch (entryState)
             {
                 case 0:
-                    ra = -1;
+                    state = -1;
                     heroCombat.CombatVerboseLog("Simulate: Tactical Level = " + simAttacker.character.GetTacticalLevel());
                     heroCombat.CombatVerboseLog("Simulate: Pool Depth = " + AiTweak.GetAttackPoolDepth(simAttacker.character));
                     heroCombat.simResult = new SimResult(SimPhase.Processing);
@@ -53,16 +53,16 @@ public partial class HeroCombat : MonoBehaviour
                         return false;
                     }
                     heroCombat.simCombat.ResetLists();
-                    re = heroCombat.GetCharacterPosition(simAttacker);
+                    startPos = heroCombat.GetCharacterPosition(simAttacker);
                     // A target is added once for every skill and position that reaches it, so
-                    // list2 can hold duplicates. Only its count is read below, as "can attack
+                    // attackableTargets can hold duplicates. Only its count is read below, as "can attack
                     // something from here".
-                    System.Collections.Generic.List<CombatCharacter> list2 = new System.Collections.Generic.List<CombatCharacter>();
+                    System.Collections.Generic.List<CombatCharacter> attackableTargets = new System.Collections.Generic.List<CombatCharacter>();
                     //when taunted, narrowy only attack that character
                     if (simAttacker.tauntedBy != null)
                     {
                         // A taunted attacker considers only the taunter. If that character is dead
-                        // or marked to kill, list2 stays empty and the attacker is treated as
+                        // or marked to kill, attackableTargets stays empty and the attacker is treated as
                         // having nothing to attack.
                         CombatCharacter cc = simAttacker.tauntedBy;
                         if (!cc.IsMarkedToKill() && !cc.IsDead())
@@ -74,7 +74,7 @@ public partial class HeroCombat : MonoBehaviour
                                 {
                                     if (t == heroCombat.GetCharacterPosition(cc))
                                     {
-                                        list2.Add(cc);
+                                        attackableTargets.Add(cc);
                                     }
                                 }
                             }
@@ -95,23 +95,23 @@ public partial class HeroCombat : MonoBehaviour
                                         {
                                             if (t == heroCombat.GetCharacterPosition(cc))
                                             {
-                                                list2.Add(cc);
+                                                attackableTargets.Add(cc);
                                             }
                                         }
                                     }
                                 }
                             }
                     }
-                    bool flag = list2.Count > 0;
-                    // rf is the pool of positions to simulate attacking from. The current position
+                    bool canAttack = attackableTargets.Count > 0;
+                    // positionPool is the pool of positions to simulate attacking from. The current position
                     // always comes first, so pool index 0 is the instant attack and the early
                     // break at the top of the loop can only fire after it has been scored.
-                    rf = new System.Collections.Generic.List<CombatPosition>();
-                    List<CombatPosition> list4 = new List<CombatPosition>();
-                    rf.Add(re);
+                    positionPool = new System.Collections.Generic.List<CombatPosition>();
+                    List<CombatPosition> offPreferencePositions = new List<CombatPosition>();
+                    positionPool.Add(startPos);
                     foreach (CombatPosition combatPosition in heroCombat.allPos)
                     {
-                        if (!rf.Contains(combatPosition) && heroCombat.IsFriendlyNeighboringOtherAvail(re, combatPosition) && heroCombat.GetCharacterAtPosition(combatPosition) == null)
+                        if (!positionPool.Contains(combatPosition) && heroCombat.IsFriendlyNeighboringOtherAvail(startPos, combatPosition) && heroCombat.GetCharacterAtPosition(combatPosition) == null)
                         {
                             // Free neighbouring cells in the row this fighter does not prefer
                             // (back for melee, front for ranged) are queued after the other cells.
@@ -119,63 +119,63 @@ public partial class HeroCombat : MonoBehaviour
                             // candidates for a sideways move.
                             if (simAttacker.GetRowPreference() == CharacterRowPreference.Melee && heroCombat.IsBackRow(combatPosition) || simAttacker.GetRowPreference() == CharacterRowPreference.Ranged && heroCombat.IsFrontRow(combatPosition))
                             {
-                                list4.Add(combatPosition);
+                                offPreferencePositions.Add(combatPosition);
                             }
                             else
                             {
-                                rf.Add(combatPosition);
+                                positionPool.Add(combatPosition);
                             }
                         }
                     }
-                    foreach (CombatPosition combatPosition2 in list4)
+                    foreach (CombatPosition combatPosition2 in offPreferencePositions)
                     {
-                        rf.Add(combatPosition2);
+                        positionPool.Add(combatPosition2);
                     }
-                    rg = null;
-                    if (list4.Count > 0)
+                    sidewaysPos = null;
+                    if (offPreferencePositions.Count > 0)
                     {
                         // One off-preference cell is picked at random as the fallback move, used
                         // only when no attack option is chosen.
-                        rg = list4[Game.GetRandom(0, list4.Count)];
+                        sidewaysPos = offPreferencePositions[Game.GetRandom(0, offPreferencePositions.Count)];
                     }
-                    CombatPosition combatPosition3 = null;
+                    CombatPosition rangedPos = null;
                     // A ranged fighter standing in the front row looks for a ranged cell to step
                     // to. The result only feeds the swap-or-step decision.
                     if (simAttacker.character.IsRangedPreference() && heroCombat.IsFrontRow(simAttacker))
                     {
-                        combatPosition3 = heroCombat.FindRangedPosition(simAttacker, false);
+                        rangedPos = heroCombat.FindRangedPosition(simAttacker, false);
                     }
-                    rh = new System.Collections.Generic.List<CombatPosition>();
+                    freeFrontPositions = new System.Collections.Generic.List<CombatPosition>();
                     foreach (CombatPosition key in heroCombat.allPos)
                     {
                         if (heroCombat.IsFrontRow(key) && heroCombat.GetCharacterAtPosition(key) == null)
                         {
-                            rh.Add(key);
+                            freeFrontPositions.Add(key);
                         }
                     }
-                    CombatPosition combatPosition4 = null;
+                    CombatPosition meleeFrontPos = null;
                     // A melee fighter in the back row looks for a free front cell next to it. With
-                    // no free front cells, combatPosition4 stays null.
-                    if (simAttacker.character.IsMeleePreference() && heroCombat.IsBackRow(simAttacker) && rh.Count > 0)
+                    // no free front cells, meleeFrontPos stays null.
+                    if (simAttacker.character.IsMeleePreference() && heroCombat.IsBackRow(simAttacker) && freeFrontPositions.Count > 0)
                     {
-                        System.Collections.Generic.List<CombatPosition> list5 = new System.Collections.Generic.List<CombatPosition>();
-                        foreach (CombatPosition combatPosition5 in rh)
+                        System.Collections.Generic.List<CombatPosition> neighbouringFrontPositions = new System.Collections.Generic.List<CombatPosition>();
+                        foreach (CombatPosition combatPosition5 in freeFrontPositions)
                         {
-                            if (heroCombat.IsFriendlyNeighboringOtherAvail(re, combatPosition5))
+                            if (heroCombat.IsFriendlyNeighboringOtherAvail(startPos, combatPosition5))
                             {
-                                list5.Add(combatPosition5);
+                                neighbouringFrontPositions.Add(combatPosition5);
                             }
                         }
-                        if (list5.Count > 0)
+                        if (neighbouringFrontPositions.Count > 0)
                         {
-                            combatPosition4 = AiTweak.MeleePreferenceDecision(list5);
+                            meleeFrontPos = AiTweak.MeleePreferenceDecision(neighbouringFrontPositions);
                         }
                     }
-                    ri = new SwapResult();
+                    bestSwap = new SwapResult();
                     // Swapping is only weighed when the fighter is outside an acceptable row, has
-                    // nothing to attack, or is wounded in the front row. Otherwise ri stays empty
+                    // nothing to attack, or is wounded in the front row. Otherwise bestSwap stays empty
                     // and no swap happens later either.
-                    if (!simAttacker.AtAcceptableRow() || !flag || (simAttacker.IsFrontRow() && simAttacker.IsWoundedInCombat()))
+                    if (!simAttacker.AtAcceptableRow() || !canAttack || (simAttacker.IsFrontRow() && simAttacker.IsWoundedInCombat()))
                     {
                         //consider a forced swap if she is not at acceptable row
                         foreach (CombatPosition key in heroCombat.allPos)
@@ -185,74 +185,74 @@ public partial class HeroCombat : MonoBehaviour
                                 CombatCharacter characterAtPosition = heroCombat.GetCharacterAtPosition(key);
                                 // Both fighters must be single-cell and the friend must be able to
                                 // move, because a swap exchanges exactly one cell each.
-                                if (characterAtPosition != null && heroCombat.IsFriendlyNeighboringOtherAvail(re, key) && characterAtPosition.IsMobile() && simAttacker.character.layout == CharacterLayout.SinglePos && characterAtPosition.character.layout == CharacterLayout.SinglePos)
+                                if (characterAtPosition != null && heroCombat.IsFriendlyNeighboringOtherAvail(startPos, key) && characterAtPosition.IsMobile() && simAttacker.character.layout == CharacterLayout.SinglePos && characterAtPosition.character.layout == CharacterLayout.SinglePos)
                                 {
-                                    rd = new SimAttack(simAttacker, key);
-                                    rd.swapWithTarget = true;
-                                    heroCombat.AttackIteration(rd, 0);
-                                    float damageScore = rd.GetFirstSimStatus().damageScore;
+                                    simAttack = new SimAttack(simAttacker, key);
+                                    simAttack.swapWithTarget = true;
+                                    heroCombat.AttackIteration(simAttack, 0);
+                                    float damageScore = simAttack.GetFirstSimStatus().damageScore;
                                     if (Game.aiverbose)
                                     {
                                         heroCombat.CombatVerboseLog("Swap with " + characterAtPosition.GetName() + " score=" + damageScore);
                                     }
                                     // Only positive scores count, and the highest one wins. Ties
                                     // keep the friend found first in allPos order.
-                                    if (damageScore > 0f && damageScore > ri.score)
+                                    if (damageScore > 0f && damageScore > bestSwap.score)
                                     {
-                                        ri.score = damageScore;
-                                        ri.friend = characterAtPosition;
+                                        bestSwap.score = damageScore;
+                                        bestSwap.friend = characterAtPosition;
                                     }
                                 }
                             }
                         }
                         // A forced swap ends the turn before any attack is simulated. If it is
-                        // declined here, ri can still win later against the best attack in
+                        // declined here, bestSwap can still win later against the best attack in
                         // SwapOrAttackDecision.
-                        if (ri.friend != null && AiTweak.SwapOrStepToPreferredRowDecision(simAttacker, ri.friend, ri.score, combatPosition3, combatPosition4, flag))
+                        if (bestSwap.friend != null && AiTweak.SwapOrStepToPreferredRowDecision(simAttacker, bestSwap.friend, bestSwap.score, rangedPos, meleeFrontPos, canAttack))
                         {
-                            heroCombat.CombatVerboseLog("Simulate: Forced Swap with " + ri.friend.GetName());
+                            heroCombat.CombatVerboseLog("Simulate: Forced Swap with " + bestSwap.friend.GetName());
                             heroCombat.simResult.selectedSkill = Skill.GetMove();
-                            heroCombat.simResult.selectedTarget = heroCombat.GetCharacterPosition(ri.friend);
+                            heroCombat.simResult.selectedTarget = heroCombat.GetCharacterPosition(bestSwap.friend);
                             heroCombat.simResult.swapWithTarget = true;
                             heroCombat.simResult.success = true;
                             callback();
                             return false;
                         }
                     }
-                    // rj gathers one scored entry per pool position. rk is the instant entry, and
-                    // rl records whether the expected damage has been reached. These fields
+                    // overalls gathers one scored entry per pool position. instantOverall is the instant entry, and
+                    // reachedExpectedDamage records whether the expected damage has been reached. These fields
                     // persist across yields so a resumed run continues where it stopped.
-                    rj = new List<SimOverall>();
-                    rk = null;
-                    rl = false;
-                    rm = 0;
+                    overalls = new List<SimOverall>();
+                    instantOverall = null;
+                    reachedExpectedDamage = false;
+                    poolIndex = 0;
                     break;
                 case 1:
-                    ra = -1;
+                    state = -1;
                     resume = true;
                     break;
                 default:
                     return false;
             }
 
-            // Each pool entry runs rd.iterations attack iterations. When BreakSimAttack asks for a
-            // pause, the method yields with state 1, and on resume rq is bumped past the iteration
+            // Each pool entry runs simAttack.iterations attack iterations. When BreakSimAttack asks for a
+            // pause, the method yields with state 1, and on resume iteration is bumped past the iteration
             // that already ran.
-            while (rm < rf.Count)
+            while (poolIndex < positionPool.Count)
             {
                 if (resume)
                 {
                     resume = false;
-                    rq++;
+                    iteration++;
                 }
                 else
                 {
-                    rn = rf[rm];
-                    ro = (rn == re);
+                    poolPos = positionPool[poolIndex];
+                    isInstant = (poolPos == startPos);
                     // Once some entry has reached the expected damage, the remaining positions are
                     // skipped if the fighter is already in an acceptable row and is melee, or is a
                     // cover character. The move options are simply not explored.
-                    if (rl && rk != null)
+                    if (reachedExpectedDamage && instantOverall != null)
                     {
                         bool atAcceptableRow = simAttacker.AtAcceptableRow();
                         if (atAcceptableRow && (simAttacker.character.IsMeleePreference() || (!simAttacker.character.IsMeleePreference() && heroCombat.IsCoverCharacter(simAttacker, false))))
@@ -260,119 +260,119 @@ public partial class HeroCombat : MonoBehaviour
                             break;
                         }
                     }
-                    rp = new SimOverall();
-                    rp.cpos = rn;
-                    rp.instant = ro;
-                    if (ro)
+                    overall = new SimOverall();
+                    overall.cpos = poolPos;
+                    overall.instant = isInstant;
+                    if (isInstant)
                     {
-                        rk = rp;
+                        instantOverall = overall;
                     }
-                    rd = new SimAttack(simAttacker, rn);
-                    rd.charMoveToTarget = simAttacker;
+                    simAttack = new SimAttack(simAttacker, poolPos);
+                    simAttack.charMoveToTarget = simAttacker;
                     // The iteration counter is reset only for a fresh entry. On resume it keeps
                     // its value so no iteration is repeated.
-                    rq = 0;
+                    iteration = 0;
                 }
-                while (rq < rd.iterations)
+                while (iteration < simAttack.iterations)
                 {
-                    heroCombat.AttackIteration(rd, rq);
-                    if (heroCombat.BreakSimAttack(rq))
+                    heroCombat.AttackIteration(simAttack, iteration);
+                    if (heroCombat.BreakSimAttack(iteration))
                     {
-                        rb = null;
-                        ra = 1;
+                        current = null;
+                        state = 1;
                         return true;
                     }
-                    rq++;
+                    iteration++;
                 }
                 if (Game.aiverbose)
                 {
-                    if (ro)
+                    if (isInstant)
                     {
-                        heroCombat.CombatVerboseLog("\nPool[" + rm + "]: instant attack");
+                        heroCombat.CombatVerboseLog("\nPool[" + poolIndex + "]: instant attack");
                     }
                     else
                     {
-                        heroCombat.CombatVerboseLog("\nPool[" + rm + "]: attack from " + heroCombat.GetPositionName(rn, false));
+                        heroCombat.CombatVerboseLog("\nPool[" + poolIndex + "]: attack from " + heroCombat.GetPositionName(poolPos, false));
                     }
                 }
-                rd.MergeList(simAttacker, ro, heroCombat);
-                rp.sima = rd;
-                rp.status = rd.GetAttack(simAttacker);
+                simAttack.MergeList(simAttacker, isInstant, heroCombat);
+                overall.sima = simAttack;
+                overall.status = simAttack.GetAttack(simAttacker);
                 // A position with no attack status scores 0. Such entries are still stored, but
                 // the selection below filters them out.
-                rp.damageScore = ((rp.status != null) ? rp.status.sortingScore : 0f);
-                rj.Add(rp);
-                if (!rl)
+                overall.damageScore = ((overall.status != null) ? overall.status.sortingScore : 0f);
+                overalls.Add(overall);
+                if (!reachedExpectedDamage)
                 {
                     // Latches to true; once reached it stays reached for the rest of the pool.
-                    rl = AiTweak.IsExpectedDamage(simAttacker, rp.damageScore);
+                    reachedExpectedDamage = AiTweak.IsExpectedDamage(simAttacker, overall.damageScore);
                 }
-                rn = null;
-                rp = null;
-                rm++;
+                poolPos = null;
+                overall = null;
+                poolIndex++;
             }
 
-            AvailOption availOption = null;
-            AvailOption availOption2 = null;
+            AvailOption instantOption = null;
+            AvailOption stepOption = null;
 
-            if (rk != null && rk.status != null && rk.status.HasSteps())
+            if (instantOverall != null && instantOverall.status != null && instantOverall.status.HasSteps())
             {
-                availOption = new AvailOption();
-                availOption.overall = rk;
-                availOption.status = rk.status;
-                availOption.from = rk.cpos;
+                instantOption = new AvailOption();
+                instantOption.overall = instantOverall;
+                instantOption.status = instantOverall.status;
+                instantOption.from = instantOverall.cpos;
                 // Only the first simulated step is inspected. It may be null, in which case no
                 // bonus is applied.
-                availOption.step = availOption.status.GetSimStat().steps[0];
-                if (availOption.step != null)
+                instantOption.step = instantOption.status.GetSimStat().steps[0];
+                if (instantOption.step != null)
                 {
-                    if (availOption.step.skill.extraType == SkillExtraType.Pre || availOption.step.skill.extraType == SkillExtraType.Post)
+                    if (instantOption.step.skill.extraType == SkillExtraType.Pre || instantOption.step.skill.extraType == SkillExtraType.Post)
                     {
-                        // The 1.2 factor changes rk's stored score in place, so the bonus also
-                        // carries into the loop below when rk appears in rj. For example, a score
+                        // The 1.2 factor changes instantOverall's stored score in place, so the bonus also
+                        // carries into the loop below when instantOverall appears in overalls. For example, a score
                         // of 50 becomes 60 and is compared at 60.
-                        availOption.overall.damageScore *= 1.2f; //give more value to instant attack&move beacuse it produce multiple effect, such as buff+movement or buff+attack
+                        instantOption.overall.damageScore *= 1.2f; //give more value to instant attack&move beacuse it produce multiple effect, such as buff+movement or buff+attack
                     }
                 }
             }
             // The loop picks the highest-scoring entry from the whole pool, the instant entry
             // included. It requires steps and a positive score, except in test builds, where a
             // zero or negative score can also be chosen. Ties keep the earlier pool entry.
-            foreach (SimOverall simOverall in rj)
+            foreach (SimOverall simOverall in overalls)
             {
-                if (simOverall.status != null && simOverall.status.HasSteps() && (Game.IsTest() || simOverall.damageScore > 0f) && (availOption2 == null || simOverall.damageScore > availOption2.overall.damageScore))
+                if (simOverall.status != null && simOverall.status.HasSteps() && (Game.IsTest() || simOverall.damageScore > 0f) && (stepOption == null || simOverall.damageScore > stepOption.overall.damageScore))
                 {
-                    availOption2 = new AvailOption();
-                    availOption2.overall = simOverall;
-                    availOption2.status = simOverall.status;
-                    availOption2.from = simOverall.cpos;
+                    stepOption = new AvailOption();
+                    stepOption.overall = simOverall;
+                    stepOption.status = simOverall.status;
+                    stepOption.from = simOverall.cpos;
                 }
             }
-            AvailOption availOption3 = null;
-            if (availOption != null && availOption2 != null)
+            AvailOption selectedOption = null;
+            if (instantOption != null && stepOption != null)
             {
                 // A true result means taking the best pool option over attacking in place. Both
                 // may point to the same entry when the instant attack is the best.
-                if (AiTweak.MoveAndAttackDecision(simAttacker, availOption.overall.damageScore, availOption2.overall.damageScore))
+                if (AiTweak.MoveAndAttackDecision(simAttacker, instantOption.overall.damageScore, stepOption.overall.damageScore))
                 {
-                    heroCombat.CombatVerboseLog("Simulate: choose move&attack (attack score=" + availOption.overall.damageScore + ", move&attack score=" + availOption2.overall.damageScore + ")");
-                    availOption3 = availOption2;
+                    heroCombat.CombatVerboseLog("Simulate: choose move&attack (attack score=" + instantOption.overall.damageScore + ", move&attack score=" + stepOption.overall.damageScore + ")");
+                    selectedOption = stepOption;
                 }
                 else
                 {
-                    heroCombat.CombatVerboseLog("Simulate: choose attack now (attack score=" + availOption.overall.damageScore + ", move&attack score=" + availOption2.overall.damageScore + ")");
-                    availOption3 = availOption;
+                    heroCombat.CombatVerboseLog("Simulate: choose attack now (attack score=" + instantOption.overall.damageScore + ", move&attack score=" + stepOption.overall.damageScore + ")");
+                    selectedOption = instantOption;
                 }
             }
-            else if (availOption != null)
+            else if (instantOption != null)
             {
                 heroCombat.CombatVerboseLog("Simulate: no attack&move option, choose attack now");
-                availOption3 = availOption;
+                selectedOption = instantOption;
             }
-            else if (availOption2 != null)
+            else if (stepOption != null)
             {
                 heroCombat.CombatVerboseLog("Simulate: no instant attack option, choose move&attack");
-                availOption3 = availOption2;
+                selectedOption = stepOption;
             }
             else
             {
@@ -380,95 +380,95 @@ public partial class HeroCombat : MonoBehaviour
             }
             // In test builds the stats are logged from the instant option even when nothing was
             // selected, but no skill or target is set from it.
-            if (availOption3 != null || (Game.IsTest() && availOption != null))
+            if (selectedOption != null || (Game.IsTest() && instantOption != null))
             {
-                if (availOption3 == null)
+                if (selectedOption == null)
                 {
                     heroCombat.CombatVerboseLog("selectedOption == null...using instantOption instead");
                 }
 
-                StatResult statResult = availOption3 != null ? availOption3.overall.status.GetSimStat().friend : availOption.overall.status.GetSimStat().friend;
-                StatResult statResult2 = availOption3 != null ? availOption3.overall.status.GetSimStat().enemy : availOption.overall.status.GetSimStat().enemy;
-                if (statResult.instantKillCount != 0 || statResult2.instantKillCount != 0)
+                StatResult friendStats = selectedOption != null ? selectedOption.overall.status.GetSimStat().friend : instantOption.overall.status.GetSimStat().friend;
+                StatResult enemyStats = selectedOption != null ? selectedOption.overall.status.GetSimStat().enemy : instantOption.overall.status.GetSimStat().enemy;
+                if (friendStats.instantKillCount != 0 || enemyStats.instantKillCount != 0)
                 {
-                    heroCombat.CombatVerboseLog("Simulate: friend instant kill=" + statResult.instantKillCount + " enemy instant kill=" + statResult2.instantKillCount);
+                    heroCombat.CombatVerboseLog("Simulate: friend instant kill=" + friendStats.instantKillCount + " enemy instant kill=" + enemyStats.instantKillCount);
                 }
-                if (statResult.downToKillCount != 0 || statResult2.downToKillCount != 0)
+                if (friendStats.downToKillCount != 0 || enemyStats.downToKillCount != 0)
                 {
-                    heroCombat.CombatVerboseLog("Simulate: friend down kill=" + statResult.downToKillCount + " enemy down kill=" + statResult2.downToKillCount);
+                    heroCombat.CombatVerboseLog("Simulate: friend down kill=" + friendStats.downToKillCount + " enemy down kill=" + enemyStats.downToKillCount);
                 }
-                if (statResult.downCount != 0 || statResult2.downCount != 0)
+                if (friendStats.downCount != 0 || enemyStats.downCount != 0)
                 {
-                    heroCombat.CombatVerboseLog("Simulate: friend down=" + statResult.downCount + " enemy down=" + statResult2.downCount);
+                    heroCombat.CombatVerboseLog("Simulate: friend down=" + friendStats.downCount + " enemy down=" + enemyStats.downCount);
                 }
-                if (statResult.instantDamage != 0f || statResult2.instantDamage != 0f)
+                if (friendStats.instantDamage != 0f || enemyStats.instantDamage != 0f)
                 {
-                    heroCombat.CombatVerboseLog("Simulate: friend damage=" + statResult.instantDamage + " enemy damage=" + statResult2.instantDamage);
+                    heroCombat.CombatVerboseLog("Simulate: friend damage=" + friendStats.instantDamage + " enemy damage=" + enemyStats.instantDamage);
                 }
-                if (statResult.instantHealing != 0f || statResult2.instantHealing != 0f)
+                if (friendStats.instantHealing != 0f || enemyStats.instantHealing != 0f)
                 {
-                    heroCombat.CombatVerboseLog("Simulate: friend healing=" + statResult.instantHealing + " enemy healing=" + statResult2.instantHealing);
+                    heroCombat.CombatVerboseLog("Simulate: friend healing=" + friendStats.instantHealing + " enemy healing=" + enemyStats.instantHealing);
                 }
-                if (statResult.instantArmor != 0f || statResult2.instantArmor != 0f)
+                if (friendStats.instantArmor != 0f || enemyStats.instantArmor != 0f)
                 {
-                    heroCombat.CombatVerboseLog("Simulate: friend armor=" + statResult.instantArmor + " enemy armor=" + statResult2.instantArmor);
+                    heroCombat.CombatVerboseLog("Simulate: friend armor=" + friendStats.instantArmor + " enemy armor=" + enemyStats.instantArmor);
                 }
-                if (statResult.instantPowerDmg != 0f || statResult2.instantPowerDmg != 0f)
+                if (friendStats.instantPowerDmg != 0f || enemyStats.instantPowerDmg != 0f)
                 {
-                    heroCombat.CombatVerboseLog("Simulate: friend powerdmg=" + statResult.instantPowerDmg + " enemy powerdmg=" + statResult2.instantPowerDmg);
+                    heroCombat.CombatVerboseLog("Simulate: friend powerdmg=" + friendStats.instantPowerDmg + " enemy powerdmg=" + enemyStats.instantPowerDmg);
                 }
-                if (statResult.instantPowerHeal != 0f || statResult2.instantPowerHeal != 0f)
+                if (friendStats.instantPowerHeal != 0f || enemyStats.instantPowerHeal != 0f)
                 {
                     // Friend power heal, effect, buff and debuff are logged with their sign
                     // flipped, while enemy values are shown as stored.
-                    heroCombat.CombatVerboseLog("Simulate: friend powerheal=" + -statResult.instantPowerHeal + " enemy powerheal=" + statResult2.instantPowerHeal);
+                    heroCombat.CombatVerboseLog("Simulate: friend powerheal=" + -friendStats.instantPowerHeal + " enemy powerheal=" + enemyStats.instantPowerHeal);
                 }
-                if (statResult.effectDamage != 0f || statResult2.effectDamage != 0f)
+                if (friendStats.effectDamage != 0f || enemyStats.effectDamage != 0f)
                 {
-                    heroCombat.CombatVerboseLog("Simulate: friend overall effect=" + -statResult.effectDamage + " enemy overall effect=" + statResult2.effectDamage);
+                    heroCombat.CombatVerboseLog("Simulate: friend overall effect=" + -friendStats.effectDamage + " enemy overall effect=" + enemyStats.effectDamage);
                 }
-                if (statResult.buffScore != 0f || statResult2.buffScore != 0f)
+                if (friendStats.buffScore != 0f || enemyStats.buffScore != 0f)
                 {
-                    heroCombat.CombatVerboseLog("Simulate: friend buff=" + -statResult.buffScore + " enemy buff=" + statResult2.buffScore);
+                    heroCombat.CombatVerboseLog("Simulate: friend buff=" + -friendStats.buffScore + " enemy buff=" + enemyStats.buffScore);
                 }
-                if (statResult.debuffScore != 0f || statResult2.debuffScore != 0f)
+                if (friendStats.debuffScore != 0f || enemyStats.debuffScore != 0f)
                 {
-                    heroCombat.CombatVerboseLog("Simulate: friend debuff=" + -statResult.debuffScore + " enemy debuff=" + statResult2.debuffScore);
+                    heroCombat.CombatVerboseLog("Simulate: friend debuff=" + -friendStats.debuffScore + " enemy debuff=" + enemyStats.debuffScore);
                 }
-                if (statResult.positionScore != 0f || statResult2.positionScore != 0f)
+                if (friendStats.positionScore != 0f || enemyStats.positionScore != 0f)
                 {
-                    heroCombat.CombatVerboseLog("Simulate: friend position=" + statResult.positionScore + " enemy position=" + statResult2.positionScore);
+                    heroCombat.CombatVerboseLog("Simulate: friend position=" + friendStats.positionScore + " enemy position=" + enemyStats.positionScore);
                 }
 
-                heroCombat.CombatVerboseLog("Simulate: total damage score=" + (availOption3 ?? availOption).overall.damageScore);
-                if (availOption3 != null)
+                heroCombat.CombatVerboseLog("Simulate: total damage score=" + (selectedOption ?? instantOption).overall.damageScore);
+                if (selectedOption != null)
                 {
                     // The chosen option's first step supplies the skill and target. For a
                     // move-then-attack option, only the step's source cell is used later as the
                     // move target.
-                    availOption3.step = availOption3.status.GetSimStat().steps[0];
-                    if (availOption3.step != null)
+                    selectedOption.step = selectedOption.status.GetSimStat().steps[0];
+                    if (selectedOption.step != null)
                     {
-                        availOption3.skill = availOption3.step.skill;
-                        availOption3.target = availOption3.step.cpos;
+                        selectedOption.skill = selectedOption.step.skill;
+                        selectedOption.target = selectedOption.step.cpos;
                     }
                 }
             }
 
             heroCombat.CombatVerboseLog("Simulate: Expected Damage = " + AiTweak.GetAvgDamage(simAttacker) + " * " + AiTweak.GetExpectedDamageFactor(simAttacker) + " = " + AiTweak.GetExpectedDamage(simAttacker));
-            // rl is recomputed from the chosen option only, replacing the latched value from the
+            // reachedExpectedDamage is recomputed from the chosen option only, replacing the latched value from the
             // pool loop.
-            rl = (availOption3 != null && AiTweak.IsExpectedDamage(simAttacker, availOption3.overall.damageScore));
-            bool flag2 = availOption3 != null && AiTweak.SkipTurnDecision(simAttacker, availOption3.overall.damageScore);
-            CombatPosition combatPosition6 = heroCombat.FindCoverPosition(simAttacker, true);
-            heroCombat.CombatVerboseLog("Simulate: Reach Expected Damage = " + rl);
-            // A swap found earlier can still beat the best attack here. When ri.friend is null,
+            reachedExpectedDamage = (selectedOption != null && AiTweak.IsExpectedDamage(simAttacker, selectedOption.overall.damageScore));
+            bool skipTurn = selectedOption != null && AiTweak.SkipTurnDecision(simAttacker, selectedOption.overall.damageScore);
+            CombatPosition coverPos = heroCombat.FindCoverPosition(simAttacker, true);
+            heroCombat.CombatVerboseLog("Simulate: Reach Expected Damage = " + reachedExpectedDamage);
+            // A swap found earlier can still beat the best attack here. When bestSwap.friend is null,
             // this check never runs.
-            if (ri.friend != null && AiTweak.SwapOrAttackDecision(simAttacker, ri.friend, ri.score, (availOption3 != null) ? availOption3.overall.damageScore : 0f, rl))
+            if (bestSwap.friend != null && AiTweak.SwapOrAttackDecision(simAttacker, bestSwap.friend, bestSwap.score, (selectedOption != null) ? selectedOption.overall.damageScore : 0f, reachedExpectedDamage))
             {
-                heroCombat.CombatVerboseLog("Simulate: (SwapOrAttackDecision) Swap with " + ri.friend.GetName());
+                heroCombat.CombatVerboseLog("Simulate: (SwapOrAttackDecision) Swap with " + bestSwap.friend.GetName());
                 heroCombat.simResult.selectedSkill = Skill.GetMove();
-                heroCombat.simResult.selectedTarget = heroCombat.GetCharacterPosition(ri.friend);
+                heroCombat.simResult.selectedTarget = heroCombat.GetCharacterPosition(bestSwap.friend);
                 heroCombat.simResult.swapWithTarget = true;
                 heroCombat.simResult.success = true;
                 callback();
@@ -479,18 +479,18 @@ public partial class HeroCombat : MonoBehaviour
                 heroCombat.CombatVerboseLog("Simulate: No row preference");
                 // Without a row preference, a cover character that falls short of the expected
                 // damage moves to cover before it considers attacking.
-                if (!rl && combatPosition6 != null && heroCombat.IsCoverCharacter(simAttacker, false))
+                if (!reachedExpectedDamage && coverPos != null && heroCombat.IsCoverCharacter(simAttacker, false))
                 {
                     heroCombat.CombatVerboseLog("Simulate: Move to cover");
                     heroCombat.simResult.selectedSkill = Skill.GetMove();
-                    heroCombat.simResult.selectedTarget = combatPosition6;
+                    heroCombat.simResult.selectedTarget = coverPos;
                     heroCombat.simResult.success = true;
                     callback();
                     return false;
                 }
-                if (availOption3 != null)
+                if (selectedOption != null)
                 {
-                    if (flag2)
+                    if (skipTurn)
                     {
                         heroCombat.CombatVerboseLog("Simulate: Skip Turn Decision");
                     }
@@ -499,13 +499,13 @@ public partial class HeroCombat : MonoBehaviour
                         // An instant option uses its own skill and target. A move option issues a
                         // plain move to the cell it would attack from, and its recursive skill is
                         // dropped.
-                        heroCombat.simResult.selectedSkill = (availOption3.overall.instant ? availOption3.skill : Skill.GetMove());
-                        heroCombat.simResult.selectedTarget = (availOption3.overall.instant ? availOption3.target : availOption3.from);
-                        heroCombat.simResult.recursiveSkill = (availOption3.overall.instant ? availOption3.step.recursiveSkill : null);
-                        if (availOption3.step.extraMovePos != null)
+                        heroCombat.simResult.selectedSkill = (selectedOption.overall.instant ? selectedOption.skill : Skill.GetMove());
+                        heroCombat.simResult.selectedTarget = (selectedOption.overall.instant ? selectedOption.target : selectedOption.from);
+                        heroCombat.simResult.recursiveSkill = (selectedOption.overall.instant ? selectedOption.step.recursiveSkill : null);
+                        if (selectedOption.step.extraMovePos != null)
                         {
-                            heroCombat.simResult.extraMovePos = availOption3.step.extraMovePos;
-                            heroCombat.simResult.chainPhase = availOption3.step.chainPhase;
+                            heroCombat.simResult.extraMovePos = selectedOption.step.extraMovePos;
+                            heroCombat.simResult.chainPhase = selectedOption.step.chainPhase;
                         }
                         heroCombat.CombatVerboseLog("Simulate: skill:" + ((heroCombat.simResult.selectedSkill != null) ? heroCombat.simResult.selectedSkill.GetName() : "none") + " target:" + heroCombat.GetPositionName(heroCombat.simResult.selectedTarget, false));
                         heroCombat.CombatVerboseLog("Simulate: recursiveSkill:" + ((heroCombat.simResult.recursiveSkill != null) ? heroCombat.simResult.recursiveSkill.skill1.GetName() : "none") + " target:" + heroCombat.GetPositionName(heroCombat.simResult.selectedTarget, false));
@@ -514,15 +514,15 @@ public partial class HeroCombat : MonoBehaviour
                         heroCombat.CombatVerboseLog("Simulate: extraMovePos:" + ((heroCombat.simResult.extraMovePos != null) ? (heroCombat.GetPositionName(heroCombat.simResult.extraMovePos, false) + " chainPhase:" + heroCombat.chainPhase) : "none"));
                     }
                 }
-                else if (simAttacker.character.IsMeleePreference() && rh.Count == 0 && heroCombat.IsMidLine(simAttacker))
+                else if (simAttacker.character.IsMeleePreference() && freeFrontPositions.Count == 0 && heroCombat.IsMidLine(simAttacker))
                 {
                     heroCombat.CombatVerboseLog("Simulate: selectedOption, choose to stay in the middle");
                 }
-                else if (rg != null)
+                else if (sidewaysPos != null)
                 {
                     heroCombat.CombatVerboseLog("Simulate: selectedOption, choose to move sideways");
                     heroCombat.simResult.selectedSkill = Skill.GetMove();
-                    heroCombat.simResult.selectedTarget = rg;
+                    heroCombat.simResult.selectedTarget = sidewaysPos;
                     heroCombat.simResult.recursiveSkill = null;
                 }
                 else
@@ -533,36 +533,36 @@ public partial class HeroCombat : MonoBehaviour
             else
             {
                 heroCombat.CombatVerboseLog("Simulate: row preference: " + simAttacker.GetRowPreference());
-                if (availOption3 != null)
+                if (selectedOption != null)
                 {
-                    if (flag2)
+                    if (skipTurn)
                     {
                         heroCombat.CombatVerboseLog("Simulate: Skip Turn Decision");
                     }
                     else
                     {
-                        heroCombat.simResult.selectedSkill = (availOption3.overall.instant ? availOption3.skill : Skill.GetMove());
-                        heroCombat.simResult.selectedTarget = (availOption3.overall.instant ? availOption3.target : availOption3.from);
-                        heroCombat.simResult.recursiveSkill = (availOption3.overall.instant ? availOption3.step.recursiveSkill : null);
-                        if (availOption3.step.extraMovePos != null)
+                        heroCombat.simResult.selectedSkill = (selectedOption.overall.instant ? selectedOption.skill : Skill.GetMove());
+                        heroCombat.simResult.selectedTarget = (selectedOption.overall.instant ? selectedOption.target : selectedOption.from);
+                        heroCombat.simResult.recursiveSkill = (selectedOption.overall.instant ? selectedOption.step.recursiveSkill : null);
+                        if (selectedOption.step.extraMovePos != null)
                         {
-                            heroCombat.simResult.extraMovePos = availOption3.step.extraMovePos;
-                            heroCombat.simResult.chainPhase = availOption3.step.chainPhase;
+                            heroCombat.simResult.extraMovePos = selectedOption.step.extraMovePos;
+                            heroCombat.simResult.chainPhase = selectedOption.step.chainPhase;
                         }
                         heroCombat.CombatVerboseLog("Simulate: skill:" + ((heroCombat.simResult.selectedSkill != null) ? heroCombat.simResult.selectedSkill.GetName() : "none") + " target:" + heroCombat.GetPositionName(heroCombat.simResult.selectedTarget, false));
                         heroCombat.CombatVerboseLog("Simulate: recursiveSkill:" + ((heroCombat.simResult.recursiveSkill != null) ? heroCombat.simResult.recursiveSkill.skill1.GetName() : "none") + " target:" + heroCombat.GetPositionName(heroCombat.simResult.selectedTarget, false));
                         heroCombat.CombatVerboseLog("Simulate: extraMovePos:" + ((heroCombat.simResult.extraMovePos != null) ? (heroCombat.GetPositionName(heroCombat.simResult.extraMovePos, false) + " chainPhase:" + heroCombat.chainPhase) : "none"));
                     }
                 }
-                else if (simAttacker.character.IsMeleePreference() && rh.Count == 0 && heroCombat.IsMidLine(simAttacker) && simAttacker.IsBackRow())
+                else if (simAttacker.character.IsMeleePreference() && freeFrontPositions.Count == 0 && heroCombat.IsMidLine(simAttacker) && simAttacker.IsBackRow())
                 {
                     heroCombat.CombatVerboseLog("Simulate: selectedOption, choose to stay in the middle");
                 }
-                else if (rg != null)
+                else if (sidewaysPos != null)
                 {
                     heroCombat.CombatVerboseLog("Simulate: selectedOption, choose to move sideways");
                     heroCombat.simResult.selectedSkill = Skill.GetMove();
-                    heroCombat.simResult.selectedTarget = rg;
+                    heroCombat.simResult.selectedTarget = sidewaysPos;
                     heroCombat.simResult.recursiveSkill = null;
                 }
                 else
@@ -582,10 +582,10 @@ public partial class HeroCombat : MonoBehaviour
             return false;
         }
 
-        object System.Collections.Generic.IEnumerator<object>.Current { [global::System.Diagnostics.DebuggerHiddenAttribute] get { return rb; } }
+        object System.Collections.Generic.IEnumerator<object>.Current { [global::System.Diagnostics.DebuggerHiddenAttribute] get { return current; } }
         [global::System.Diagnostics.DebuggerHiddenAttribute]
         void IEnumerator.Reset() { throw new global::System.NotSupportedException(); }
-        object IEnumerator.Current { [global::System.Diagnostics.DebuggerHiddenAttribute] get { return rb; } }
+        object IEnumerator.Current { [global::System.Diagnostics.DebuggerHiddenAttribute] get { return current; } }
     }
 
     /// <summary>

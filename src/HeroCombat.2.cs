@@ -196,12 +196,12 @@ public partial class HeroCombat : MonoBehaviour {
 		}
 		// Input is accepted in test builds, on a player-controlled turn, or during deployment. It
 		// is withheld while a simulation runs, except during a control skill.
-		bool flag = Game.IsTest() || this.IsPlayerControlCharacter(this.stepChar) || this.status == CombatStatus.PlayerDeployment;
+		bool acceptInput = Game.IsTest() || this.IsPlayerControlCharacter(this.stepChar) || this.status == CombatStatus.PlayerDeployment;
 		if (this.IsSimulateProcessing() && !this.controlSkill.active)
 		{
-			flag = false;
+			acceptInput = false;
 		}
-		if (flag && this.IsNeedPlayerInput() && this.stepChar != null && !this.IsEvading)
+		if (acceptInput && this.IsNeedPlayerInput() && this.stepChar != null && !this.IsEvading)
 		{
 			// Cancel handling is a chain: the first matching case consumes the key, so a maximized
 			// UI is minimized before any skill is reset.
@@ -267,11 +267,11 @@ public partial class HeroCombat : MonoBehaviour {
 		{
 			this.game.caravan.OpenMainMenuUI(false, true);
 		}
-		if (flag && this.GetKeyDown(KeyType.CombatUseSkill) && this.IsNeedPlayerInput() && this.selectSkill != null && (this.status == CombatStatus.TurnStart || this.status == CombatStatus.SkillUsage))
+		if (acceptInput && this.GetKeyDown(KeyType.CombatUseSkill) && this.IsNeedPlayerInput() && this.selectSkill != null && (this.status == CombatStatus.TurnStart || this.status == CombatStatus.SkillUsage))
 		{
 			this.SkillActionButton();
 		}
-		if (flag && this.status == CombatStatus.PlayerDeployment)
+		if (acceptInput && this.status == CombatStatus.PlayerDeployment)
 		{
 			if (Game.IsTest() && this.IsNeedPlayerInput() && this.IsCancelKey(true))
 			{
@@ -335,19 +335,19 @@ public partial class HeroCombat : MonoBehaviour {
 			if (!this.overWatchPause)
 			{
 				this.status = CombatStatus.SkillDelay;
-				float num = 0f;
+				float delay = 0f;
 				if (this.IsAIControlCharacter(this.stepChar))
 				{
-					num = AiTweak.UseSkillDelay;
+					delay = AiTweak.UseSkillDelay;
 				}
 				if (this.selectSkill.prepareAnim != AnimType.Idle)
 				{
 					this.SetAnimPhase(this.stepChar, this.selectSkill.prepareAnim, 0f, false, false);
 					// The preparation animation's duration replaces the AI delay, scaled by combat
 					// speed. Example: a 1.2 s preparation at speed 2 waits 0.6 s.
-					num = this.selectSkill.prepareDuration / HeroCombat.CombatSpeed;
+					delay = this.selectSkill.prepareDuration / HeroCombat.CombatSpeed;
 				}
-				base.Invoke("InvokeUseSkill", num);
+				base.Invoke("InvokeUseSkill", delay);
 			}
 		}
 		if (this.status == CombatStatus.WaitForClash)
@@ -506,7 +506,7 @@ public partial class HeroCombat : MonoBehaviour {
 		}
 		// Mouse clicks on the board count only when no delayed call is pending and the pointer is
 		// not over UI.
-		if (flag || this.IsSkillControlCharacter(this.stepChar))
+		if (acceptInput || this.IsSkillControlCharacter(this.stepChar))
 		{
 			if (this.status != CombatStatus.Initialize)
 			{
@@ -682,9 +682,9 @@ public partial class HeroCombat : MonoBehaviour {
 		{
 			// Player template music takes priority over enemy music. Index 0 means none, and then
 			// a random available track is picked.
-			int num = this.playerTemplate ? this.playerTemplate.GetRandomMusicIndex() : 0;
-			int num2 = this.enemyTemplate ? this.enemyTemplate.GetRandomMusicIndex() : 0;
-			id = ((num != 0) ? num : num2);
+			int playerMusic = this.playerTemplate ? this.playerTemplate.GetRandomMusicIndex() : 0;
+			int enemyMusic = this.enemyTemplate ? this.enemyTemplate.GetRandomMusicIndex() : 0;
+			id = ((playerMusic != 0) ? playerMusic : enemyMusic);
 			if (id == 0)
 			{
 				int index = Game.GetRandom(0, CombatTweak.AvailableRandomMusicIndices.Count);
@@ -1019,8 +1019,8 @@ public partial class HeroCombat : MonoBehaviour {
 	{
 		this.DestroyCombat();
 		this.DestroyInitialPlacements();
-		int num = 0;
-		while (num < 100)
+		int attempt = 0;
+		while (attempt < 100)
 		{
 			int randomPower = Game.GetRandom(0, 50);
 			foreach (GameCharacter gameCharacter in this.game.caravan.GetAllCharacters())
@@ -1035,29 +1035,29 @@ public partial class HeroCombat : MonoBehaviour {
 					}
 				}
 			}
-			int num2 = 0;
-			int num3 = 0;
+			int playerCount = 0;
+			int enemyCount = 0;
 			foreach (CombatCharacter combatCharacter in this.characters)
 			{
 				if (!combatCharacter.IsObstacle())
 				{
 					if (combatCharacter.player)
 					{
-						num2++;
+						playerCount++;
 					}
 					else
 					{
-						num3++;
+						enemyCount++;
 					}
 				}
 			}
-			if (num2 > 0 && num3 > 0)
+			if (playerCount > 0 && enemyCount > 0)
 			{
 				break;
 			}
 			this.DestroyCombat();
 			this.DestroyInitialPlacements();
-			num++;
+			attempt++;
 		}
 	}
 
@@ -1065,7 +1065,7 @@ public partial class HeroCombat : MonoBehaviour {
 	{
 		this.DestroyCombat();
 		this.DestroyInitialPlacements();
-		GameCharacter[] array = (from c in this.game.caravan.GetAllCharacters()
+		GameCharacter[] nonPlayerChars = (from c in this.game.caravan.GetAllCharacters()
 		where !c.player
 		select c).ToArray<GameCharacter>();
 		for (int i = 1; i < 7; i++)
@@ -1074,7 +1074,7 @@ public partial class HeroCombat : MonoBehaviour {
 			// Picks a random non-player caravan character for each enemy slot from 1 to 6. The
 			// same character may be picked more than once, and a slot is skipped when deployment
 			// there is not available.
-			GameCharacter gameCharacter = array[UnityEngine.Random.Range(0, array.Length)];
+			GameCharacter gameCharacter = nonPlayerChars[UnityEngine.Random.Range(0, nonPlayerChars.Length)];
 			if (this.IsDeployPositionAvailable(combatPosition, gameCharacter.character, true))
 			{
 				this.DeployCharacter(gameCharacter.character, combatPosition, true, null, false);

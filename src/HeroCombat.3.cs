@@ -634,17 +634,17 @@ public partial class HeroCombat : MonoBehaviour
         this.combatUI.DeActivateIniIcons();
         for (int i = 0; i < 6; i++)
         {
-            CombatPosition combatPosition = new CombatPosition(this.combatBoard.boardFields[i], i + 1, true);
-            this.playerPos.Add(combatPosition);
-            this.allPos.Add(combatPosition);
-            this.combatBoard.boardFields[i].cposO.myCpos = combatPosition;
+            CombatPosition playerPosition = new CombatPosition(this.combatBoard.boardFields[i], i + 1, true);
+            this.playerPos.Add(playerPosition);
+            this.allPos.Add(playerPosition);
+            this.combatBoard.boardFields[i].cposO.myCpos = playerPosition;
         }
         for (int j = 6; j < 12; j++)
         {
-            CombatPosition combatPosition2 = new CombatPosition(this.combatBoard.boardFields[j], j - 5, false);
-            this.enemyPos.Add(combatPosition2);
-            this.allPos.Add(combatPosition2);
-            this.combatBoard.boardFields[j].cposO.myCpos = combatPosition2;
+            CombatPosition enemyPosition = new CombatPosition(this.combatBoard.boardFields[j], j - 5, false);
+            this.enemyPos.Add(enemyPosition);
+            this.allPos.Add(enemyPosition);
+            this.combatBoard.boardFields[j].cposO.myCpos = enemyPosition;
         }
     }
 

@@ -324,7 +324,7 @@ public partial class HeroCombat : MonoBehaviour
     void AutoFightSelectSkill(bool excludeMove = true, Skill forceSkill = null)
     {
         List<Skill> selects = new List<Skill>();
-        bool flag = false;
+        bool forceSkillUsable = false;
         List<Skill> skills = stepChar.gchar.GetSkillsForCChar();
         if (!excludeMove)
             skills.Add(Skill.GetMove());
@@ -337,7 +337,7 @@ public partial class HeroCombat : MonoBehaviour
             {
                 // select skill id
                 if (forceSkill == null && skill.mediate) continue;
-                if (forceSkill == skill) flag = true;
+                if (forceSkill == skill) forceSkillUsable = true;
                 selects.Add(skill);
             }
         }
@@ -348,7 +348,7 @@ public partial class HeroCombat : MonoBehaviour
             return;
         }
         stepChar.AIstucked = false;
-        if (flag)
+        if (forceSkillUsable)
             SelectSkill(forceSkill);
         else
         {

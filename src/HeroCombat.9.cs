@@ -90,12 +90,12 @@ public partial class HeroCombat : MonoBehaviour {
       return;
     // Grid starts 150 by 50 scaled pixels in, with 60 by 60 buttons and a 2 pixel gap; at scale 1
     // each column advances 62 pixels.
-    float num1 = 150f * Game.UIScale;
-    float num2 = 50f * Game.UIScale;
+    float startX = 150f * Game.UIScale;
+    float startY = 50f * Game.UIScale;
     float width = 60f * Game.UIScale;
     float height = 60f * Game.UIScale;
-    float num3 = num1;
-    float num4 = num2;
+    float x = startX;
+    float y = startY;
     GUIStyle style1 = new GUIStyle(GUI.skin.label);
     style1.normal.textColor = new Color(0.7f, 1f, 0.7f, 0.75f);
     style1.alignment = TextAnchor.LowerLeft;
@@ -104,43 +104,43 @@ public partial class HeroCombat : MonoBehaviour {
     style2.normal.textColor = new Color(1f, 1f, 0.7f, 0.75f);
     style2.alignment = TextAnchor.LowerLeft;
     style2.padding = new RectOffset(5, 5, 0, 5);
-    List<Character> characterList1 = new List<Character>();
-    List<Character> characterList2 = new List<Character>();
+    List<Character> playerChars = new List<Character>();
+    List<Character> nonPlayerChars = new List<Character>();
     foreach (GameCharacter allCharacter in this.game.caravan.GetAllCharacters()) {
       if (allCharacter.player)
-        characterList1.Add(allCharacter.character);
+        playerChars.Add(allCharacter.character);
       else
-        characterList2.Add(allCharacter.character);
+        nonPlayerChars.Add(allCharacter.character);
     }
-    characterList1.Sort((System.Comparison<Character>)((left, right) =>
+    playerChars.Sort((System.Comparison<Character>)((left, right) =>
       left.GetName().CompareTo(right.GetName())));
-    characterList2.Sort((System.Comparison<Character>)((left, right) =>
+    nonPlayerChars.Sort((System.Comparison<Character>)((left, right) =>
       left.GetName().CompareTo(right.GetName())));
-    foreach (Character character in characterList1) {
+    foreach (Character character in playerChars) {
       // While an invoke is pending no buttons are drawn, yet the cursor still advances so the
       // layout stays the same.
       if (!this.IsInvoking()) {
-        if (GUI.Button(new Rect(num3, num4, width, height), character.GetDevImage()))
+        if (GUI.Button(new Rect(x, y, width, height), character.GetDevImage()))
           this.DeploySelectCharacter(character);
-        GUI.Label(new Rect(num3, num4, width, height), character.GetName(), style1);
+        GUI.Label(new Rect(x, y, width, height), character.GetName(), style1);
       }
-      num3 += width + 2f * Game.UIScale;
+      x += width + 2f * Game.UIScale;
       // Wraps to a new row once the next button would pass the right edge of the screen.
-      if ((double) num3 > (double) Screen.width - (double) width) {
-        num3 = num1;
-        num4 += height + 2f * Game.UIScale;
+      if ((double) x > (double) Screen.width - (double) width) {
+        x = startX;
+        y += height + 2f * Game.UIScale;
       }
     }
-    foreach (Character character in characterList2) {
+    foreach (Character character in nonPlayerChars) {
       if (!this.IsInvoking()) {
-        if (GUI.Button(new Rect(num3, num4, width, height), character.GetDevImage()))
+        if (GUI.Button(new Rect(x, y, width, height), character.GetDevImage()))
           this.DeploySelectCharacter(character);
-        GUI.Label(new Rect(num3, num4, width, height), character.GetName(), style2);
+        GUI.Label(new Rect(x, y, width, height), character.GetName(), style2);
       }
-      num3 += width + 2f * Game.UIScale;
-      if ((double) num3 > (double) Screen.width - (double) width) {
-        num3 = num1;
-        num4 += height + 2f * Game.UIScale;
+      x += width + 2f * Game.UIScale;
+      if ((double) x > (double) Screen.width - (double) width) {
+        x = startX;
+        y += height + 2f * Game.UIScale;
       }
     }
   }
@@ -154,19 +154,19 @@ public partial class HeroCombat : MonoBehaviour {
       return false;
     if ((bool) (Object) skill && !skill.IsAvailable())
       return false;
-    bool flag = false;
+    bool available = false;
     foreach (Skill characterSkill in cchar.gchar.GetSkills(true, false)) {
       if ((Object) skill == (Object) characterSkill || anyLevel &&
           Skill.IsSameSkill(skill, characterSkill))
-        flag = true;
+        available = true;
     }
-    if (!cchar.player && !flag) {
+    if (!cchar.player && !available) {
       foreach (Skill skill1 in cchar.gchar.GetSkillsForCChar(cchar.prowess)) {
         if ((Object) skill == (Object) skill1)
-          flag = true;
+          available = true;
       }
     }
-    return flag;
+    return available;
   }
 
   public bool IsSkillEnabled(CombatCharacter cchar, Skill skill) {
@@ -190,11 +190,11 @@ public partial class HeroCombat : MonoBehaviour {
     // With this perk power cost may be paid from vitality: power alone need not cover the cost,
     // but vitality plus power must exceed it by at least 1. Example: cost 3, power 1, vitality 3
     // is allowed, since 4 >= 1 + 3.
-    bool flag = cchar.gchar.perks.HasPerk(Perk.FindByUID("recspplJUxwKkuVaL"));
-    if ((double) cchar.GetPower(true) < (double) skill.GetPowerCost(cchar) && !flag)
+    bool vitalityPaysPower = cchar.gchar.perks.HasPerk(Perk.FindByUID("recspplJUxwKkuVaL"));
+    if ((double) cchar.GetPower(true) < (double) skill.GetPowerCost(cchar) && !vitalityPaysPower)
       return SkillAvail.NotEnoughPower;
     if ((double) cchar.GetVitality(true) + (double) cchar.GetPower(true) <
-        1.0 + (double) skill.GetPowerCost(cchar) & flag)
+        1.0 + (double) skill.GetPowerCost(cchar) & vitalityPaysPower)
       return SkillAvail.NotEnoughVitality;
     if (!cchar.IsMobile() && skill.group == SkillGroup.Movement)
       return SkillAvail.CharacterImmobilized;

@@ -11,32 +11,32 @@ public partial class HeroCombat : MonoBehaviour
     /// </summary>
     private IEnumerator SimulateCombat(CombatCharacter simAttacker, Action callback, bool verbose = false)
     {
-        return new bd(0) { rc = this, simAttacker = simAttacker, callback = callback };
+        return new SimulateCombatRoutine(0) { owner = this, simAttacker = simAttacker, callback = callback };
     }
 
-    private sealed partial class bd
+    private sealed partial class SimulateCombatRoutine
     {
-        public int ra;
-        private object rb;
-        public HeroCombat rc;
-        private SimAttack rd;
-        private CombatPosition re;
-        private List<CombatPosition> rf;
-        private CombatPosition rg;
-        private List<CombatPosition> rh;
-        private SwapResult ri;
-        private List<SimOverall> rj;
-        private SimOverall rk;
-        private bool rl;
-        private int rm;
-        private CombatPosition rn;
-        private bool ro;
-        private SimOverall rp;
-        private int rq;
+        public int state;
+        private object current;
+        public HeroCombat owner;
+        private SimAttack simAttack;
+        private CombatPosition startPos;
+        private List<CombatPosition> positionPool;
+        private CombatPosition sidewaysPos;
+        private List<CombatPosition> freeFrontPositions;
+        private SwapResult bestSwap;
+        private List<SimOverall> overalls;
+        private SimOverall instantOverall;
+        private bool reachedExpectedDamage;
+        private int poolIndex;
+        private CombatPosition poolPos;
+        private bool isInstant;
+        private SimOverall overall;
+        private int iteration;
         public CombatCharacter simAttacker;
         public Action callback;
 
-        public bd(int initialState) => ra = initialState;
+        public SimulateCombatRoutine(int initialState) => state = initialState;
 
         void IDisposable.Dispose() { }
     }
