@@ -2937,14 +2937,14 @@ public partial class Console : MonoBehaviour
 				if (!character) character = Character.FindByUID(collection2);
 				var gc = game.caravan.GetGameCharacter(character);
 				PropInstance pr;
-				bool val = false;
+				bool parsed = false;
 				bool test = false;
 				if (gc != null)
 				{
 					// With a character named in the second comma entry, the form is
 					// "prop,character,value[,simulate]".
 					pr = gc.FindProperty(collection1);
-					val = int.TryParse(collection3, out num);
+					parsed = int.TryParse(collection3, out num);
 					test = (paramCollection.Length > 3 ? collection4.ToLower() == "simulate" : false);
 				}
 				else
@@ -2952,11 +2952,11 @@ public partial class Console : MonoBehaviour
 					// Without a character the form is space-separated, "prop value [simulate]", so
 					// a comma form without a matching character reads param1 as the whole text.
 					pr = game.caravan.FindProperty(param1);
-					val = int.TryParse(param2, out num);
+					parsed = int.TryParse(param2, out num);
 					test = (paramEntries.Length > 2 ? param3.ToLower() == "simulate" : false);
 				}
 				closelog = false;
-				if (pr == null || !val) break;
+				if (pr == null || !parsed) break;
 				// In simulate mode only the outcome is reported, then the property line is
 				// printed.
 				if (pr.Set(num, test))
@@ -2978,22 +2978,22 @@ public partial class Console : MonoBehaviour
 				if (!character) character = Character.FindByUID(collection2);
 				var gc = game.caravan.GetGameCharacter(character);
 				PropInstance pr;
-				bool val = false;
+				bool parsed = false;
 				bool test = false;
 				if (gc != null)
 				{
 					pr = gc.FindProperty(collection1);
-					val = int.TryParse(collection3, out num);
+					parsed = int.TryParse(collection3, out num);
 					test = (paramCollection.Length > 3 ? collection4.ToLower() == "simulate" : false);
 				}
 				else
 				{
 					pr = game.caravan.FindProperty(param1);
-					val = int.TryParse(param2, out num);
+					parsed = int.TryParse(param2, out num);
 					test = (paramEntries.Length > 2 ? param3.ToLower() == "simulate" : false);
 				}
 				closelog = false;
-				if (pr == null || !val) break;
+				if (pr == null || !parsed) break;
 				if (pr.Add(num, test))
 				{
 					if (test) output.Add("simulate is success");
@@ -3387,9 +3387,9 @@ public partial class Console : MonoBehaviour
 			// ###########################################################
 
 			case "tutorial":
-				bool flag = !Game.GetTutorial();
-				Game.SetTutorial(flag);
-				game.settings.SetTutorial(flag);
+				bool tutorial = !Game.GetTutorial();
+				Game.SetTutorial(tutorial);
+				game.settings.SetTutorial(tutorial);
 				found = true;
 				closelog = false;
 				output.Add("tutorial " + (Game.GetTutorial() ? "on" : "off"));
@@ -3773,14 +3773,14 @@ public partial class Console : MonoBehaviour
 					{
 						try
 						{
-							string text2 = "";
+							string message = "";
 							for (int i = 1; i < paramEntries.Length; i++)
-								text2 += paramEntries[i] + " ";
+								message += paramEntries[i] + " ";
 
 							// Enum.Parse is case-sensitive and throws ArgumentException for an
 							// unknown name, which is caught below. The text is every word after
 							// the type, each followed by a space.
-							GameLogUI.Add((GameLogType)Enum.Parse(typeof(GameLogType), param1), text2);
+							GameLogUI.Add((GameLogType)Enum.Parse(typeof(GameLogType), param1), message);
 						}
 						catch (ArgumentException)
 						{

@@ -479,7 +479,7 @@ public partial class Console : MonoBehaviour
 
 	void InvalidateUI() {
 		game.caravan.InvalidateUI();
-		if (game.IsActiveHeroCombat() && (bool)game.herocombat.combatUI)
+		if (game.IsActiveHeroCombat() && game.herocombat.combatUI)
 			game.herocombat.combatUI.InvalidateUI();
 	}
 

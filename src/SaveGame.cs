@@ -269,7 +269,7 @@ public class SaveGame {
 
 		byte[] data = EncodeSaveData(saveData);
 		File.WriteAllBytes(GetSaveFile(file, saveData), data);
-		if(submit && (bool)game.bugReport)game.bugReport.SubmitSave(GetSaveFile(file, saveData));
+		if(submit && game.bugReport)game.bugReport.SubmitSave(GetSaveFile(file, saveData));
 		return true;
 	}
 

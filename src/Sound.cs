@@ -179,14 +179,14 @@ public class Sound : MonoBehaviour
 	/// </summary>
 	public float GetFinalSfxVolume(float volume, float groupVolume)
 	{
-		float num = volume * groupVolume * this.masterVolume;
-		return Mathf.Clamp(num * num, 0f, 1f);
+		float linearVolume = volume * groupVolume * this.masterVolume;
+		return Mathf.Clamp(linearVolume * linearVolume, 0f, 1f);
 	}
 
 	public float GetFinalMusicVolume(float volume)
 	{
-		float num = volume * this.musicVolume * this.masterVolume;
-		return Mathf.Clamp(num * num, 0f, 1f);
+		float linearVolume = volume * this.musicVolume * this.masterVolume;
+		return Mathf.Clamp(linearVolume * linearVolume, 0f, 1f);
 	}
 
 	/// <summary>
@@ -524,9 +524,9 @@ public class Sound : MonoBehaviour
 		}
 		// The fade works on the square root of the volume and squares it again, so the fade sounds
 		// even. Example: a curVolume of 0.25 steps from 0.5.
-		float num = (this.music.curVolume <= 0f) ? 0f : Mathf.Sqrt(this.music.curVolume);
-		num = Mathf.MoveTowards(num, Mathf.Sqrt(this.music.volumeTarget), 1f / this.music.volumeFadeTime * Time.deltaTime);
-		this.music.curVolume = num * num;
+		float rootVolume = (this.music.curVolume <= 0f) ? 0f : Mathf.Sqrt(this.music.curVolume);
+		rootVolume = Mathf.MoveTowards(rootVolume, Mathf.Sqrt(this.music.volumeTarget), 1f / this.music.volumeFadeTime * Time.deltaTime);
+		this.music.curVolume = rootVolume * rootVolume;
 		// Below 0.01 the fade counts as finished and the queued clip starts.
 		if (this.music.fadeOut && this.music.curVolume < 0.01f)
 		{

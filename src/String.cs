@@ -392,11 +392,11 @@ public static class String {
 
         // Example: 47 gives tens 4 and units 7, so the result is "XL" + "VII". 0 gives "", and
         // anything above 100 gives "?".
-        int num1 = num % 10;
-        int num2 = (int)(num / 10);
+        int units = num % 10;
+        int tens = num / 10;
 
         if (num <= 100) {
-            return romanList2[num2] + romanList1[num1];
+            return romanList2[tens] + romanList1[units];
         } else {
             return "?";
         }
