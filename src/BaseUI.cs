@@ -63,9 +63,9 @@ public class BaseUI : MonoBehaviour
     /// </summary>
     public static int GetIncrementOrder(int add = 1)
     {
-        int o = order;
+        int prevOrder = order;
         order += add;
-        return o;
+        return prevOrder;
     }
     public static void DecreaseOrder(int sub = 1)
     {
@@ -145,11 +145,11 @@ public class BaseUI : MonoBehaviour
         disabledTab.SetActive(false);
         // The leave key is ignored while a tutorial waits for any key, so that key press is not
         // taken as a leave.
-        bool t = Game.IsAnyTutorial() && Tutorial.IsWaitForHoldAnyKey();
+        bool waitingForAnyKey = Game.IsAnyTutorial() && Tutorial.IsWaitForHoldAnyKey();
         bool show = IsMansioUI() || IsStoryUI() || IsMarketUI() || IsFactionUI();
         if (show)
         {
-            if (Game.GetKeyDownSafe(KeyType.LeaveSettlement) && !t)
+            if (Game.GetKeyDownSafe(KeyType.LeaveSettlement) && !waitingForAnyKey)
             {
                 Console.KeyLog("LeaveSettlement");
                 ButtonCloseSettlement();

@@ -1232,8 +1232,7 @@ public class BookUI : MonoBehaviour
         else if (Game.IsTest())
             status = " <color=" + VisualTweak.Red + ">(" + taskInstance.GetStatus() + ")</color>";
 
-        string typeString = "Level " + star + " " + taskInstance.GetTaskType() + " Task" + status;
-        return typeString;
+        return "Level " + star + " " + taskInstance.GetTaskType() + " Task" + status;
     }
 
     public static string DeliverTimeToString(DeliverTime deliverTime, bool lowerCase = false)

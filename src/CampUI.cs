@@ -356,8 +356,7 @@ public class CampUI : MonoBehaviour
         GameObject check = button.gameObject.transform.Find("ActiveCheck").gameObject;
         // The active flag passed here comes from the current defenceMode field, not from idx.
         // UpdateDefenceButtons sets the real per-button selection afterwards.
-        DefenceButton obj = new DefenceButton(button, image, border, selBorder, warnBorder, selShadow, check, game.camp.IsDefenceModeActive(defenceMode));
-        box.buttons.Add(obj);
+        box.buttons.Add(new DefenceButton(button, image, border, selBorder, warnBorder, selShadow, check, game.camp.IsDefenceModeActive(defenceMode)));
         tooltip.AddLink("camp", "ButtonDefence" + idx, "", instance, button.gameObject, true);
     }
 

@@ -431,8 +431,7 @@ public class Cargo
         int mountCargoSpace = GetSizeMount();
         int outriderCargoSpace = GetSizeMount(false);
         int beastsCargoSpace = GetCrewCargoSize(Prop.Beast);
-        int total = fightersCargoSpace + scoutsCargoSpace + workersCargoSpace + slavesCargoSpace + mountCargoSpace + outriderCargoSpace + beastsCargoSpace;
-        return total;
+        return fightersCargoSpace + scoutsCargoSpace + workersCargoSpace + slavesCargoSpace + mountCargoSpace + outriderCargoSpace + beastsCargoSpace;
     }
 
     public int GetUsedQty(bool extra = false)

@@ -846,9 +846,9 @@ public class CargoUI : BaseUI
             // Start drag
             if (mButtonDown)
             {
-                bool a = data.leftIcon && game.IsMouseOverUI(canvas.gameObject, cell.leftIcon.gameObject) && data.leftSlot.equipment;
-                bool b = data.rightIcon && game.IsMouseOverUI(canvas.gameObject, cell.rightIcon.gameObject) && data.rightSlot.equipment;
-                EquipmentSlot slot = a ? data.leftSlot : b ? data.rightSlot : null;
+                bool overLeft = data.leftIcon && game.IsMouseOverUI(canvas.gameObject, cell.leftIcon.gameObject) && data.leftSlot.equipment;
+                bool overRight = data.rightIcon && game.IsMouseOverUI(canvas.gameObject, cell.rightIcon.gameObject) && data.rightSlot.equipment;
+                EquipmentSlot slot = overLeft ? data.leftSlot : overRight ? data.rightSlot : null;
                 if (slot == null || goodsDrag != null) return;
 
                 // Scrolling is paused during a drag so moving the mouse doesn't scroll the list.
@@ -865,8 +865,8 @@ public class CargoUI : BaseUI
                 goodsDrag = new GoodsDrag();
                 goodsDrag.equipmentData = data;
                 goodsDrag.startmousepos = Input.mousePosition;
-                goodsDrag.startholderpos = a ? cell.leftIcon.transform.position : cell.rightIcon.transform.position;
-                goodsDrag.isLeftEquipment = a;
+                goodsDrag.startholderpos = overLeft ? cell.leftIcon.transform.position : cell.rightIcon.transform.position;
+                goodsDrag.isLeftEquipment = overLeft;
                 goodsDrag.qty = qty;
                 CreateGoodsBoxDrag();
                 goodsBoxDrag.holder.gameObject.transform.position = goodsDrag.startholderpos;
@@ -1172,8 +1172,8 @@ public class CargoUI : BaseUI
             if (game.caravan.marketQtyUI.IsConfirmed())
             {
                 int qty = game.caravan.marketQtyUI.GetQty();
-                int c = game.caravan.cargo.AddToSlot(gd.goodsBox.slot.goods, qty, gd.targetslot);
-                game.caravan.cargo.RemoveFromSlot(gd.goodsBox.slot.goods, c, gd.goodsBox.slot);
+                int added = game.caravan.cargo.AddToSlot(gd.goodsBox.slot.goods, qty, gd.targetslot);
+                game.caravan.cargo.RemoveFromSlot(gd.goodsBox.slot.goods, added, gd.goodsBox.slot);
             }
         }
 

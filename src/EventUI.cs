@@ -1408,8 +1408,8 @@ public class EventUI : MonoBehaviour
             string testicon = step.GetTestModifierName(chanceModifier) + " +" + testModifierValue + "%";
             // A modifier that adds nothing, or any modifier on a choice the player cannot pick, is
             // drawn gray.
-            bool flag = allgray || testModifierValue == 0;
-            ChoiceIcon icon = new ChoiceIcon(EventSprite.PerkIcon, "testlink_" + choicelinkidx, flag);
+            bool gray = allgray || testModifierValue == 0;
+            ChoiceIcon icon = new ChoiceIcon(EventSprite.PerkIcon, "testlink_" + choicelinkidx, gray);
             this.choiceIcons.Add(icon);
             this.tooltip.AddLink("event", icon.linkid, testicon, null, null);
         }

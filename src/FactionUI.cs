@@ -1046,8 +1046,7 @@ public class FactionUI : BaseUI
             return 0;
         
         string tooltipName = "";
-        int bottomIconIndex = TaskTweak.GetFactionBottomIconIndex( taskBox.taskInstance, out tooltipName, false );
-        return bottomIconIndex;
+        return TaskTweak.GetFactionBottomIconIndex( taskBox.taskInstance, out tooltipName, false );
     }
     
     TaskBox         CreateTaskBox(int row, TaskInstance taskInstance, TaskInstance prevTaskInstance)

@@ -194,7 +194,7 @@ public class News
 	public int GetPrice(bool actualSell = false)
 	{
 		POILevel pOILevel = source.GetPOILevel(false);
-		int num = (int)Game.game.caravan.curNode.GetPOILevel(false);
+		int curPOILevel = (int)Game.game.caravan.curNode.GetPOILevel(false);
 		int movementDistanceFrom = source.GetMovementDistanceFrom(Game.game.caravan.curNode, false);
 		int daysOld = GetDaysOld();
 		// The achievement is checked only on a real sale, never on price previews.
@@ -202,7 +202,7 @@ public class News
 		{
 			Achievement.Unlock("Vanilla_DistantFreshNews");
 		}
-		return NewsTweak.GetPrice((int)pOILevel, num, movementDistanceFrom, daysOld);
+		return NewsTweak.GetPrice((int)pOILevel, curPOILevel, movementDistanceFrom, daysOld);
 	}
 
 	/// <summary>

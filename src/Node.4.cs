@@ -924,9 +924,9 @@ public partial class Node : MonoBehaviour
     {
         for (int i = 0; i <= TaskTweak.MaximumLevel; i++) tradeTasks.Add(new List<TradeTask>());
 
-        int num, maxSupplyRun, maxHeist, maxScoot;
+        int supplyRunTasks, procureTasks, restockTasks, distributeTasks;
 
-        GetListedTradeTaskTypes(faction, out num, out maxSupplyRun, out maxHeist, out maxScoot);
+        GetListedTradeTaskTypes(faction, out supplyRunTasks, out procureTasks, out restockTasks, out distributeTasks);
 
         foreach (TradeTask possibleTask in TradeTask.GetPool())
         {
@@ -935,7 +935,7 @@ public partial class Node : MonoBehaviour
             if (!possibleTask.IsAvailable()) continue;
 
             // extraTasks = 100 is passed in here while the listing is built.
-            if (!IsTradeTaskTypeAvailable(possibleTask, faction, false, 100, num, maxSupplyRun, maxHeist, maxScoot))
+            if (!IsTradeTaskTypeAvailable(possibleTask, faction, false, 100, supplyRunTasks, procureTasks, restockTasks, distributeTasks))
             {
                 if (Game.build.IsDebug()) Debug.Log(possibleTask.GetUID() + " failed IsTradeTaskTypeAvailable check on " + GetName());
                 continue;
@@ -974,9 +974,9 @@ public partial class Node : MonoBehaviour
 
         for (int i = 0; i <= TaskTweak.MaximumLevel; i++) mercenaryTasks.Add(new List<MercenaryTask>());
 
-        int num, maxOps, maxHouse, maxPatrols, maxEscort, maxEscortCow;
+        int escortOrDeliver, eliminate, conquerOrDefend, abductOrRescueOrCapture, pillageOrDestroy, sabotageOrAssassinate;
 
-        GetListedMercenaryTaskTypes(faction, out num, out maxOps, out maxHouse, out maxPatrols, out maxEscort, out maxEscortCow);
+        GetListedMercenaryTaskTypes(faction, out escortOrDeliver, out eliminate, out conquerOrDefend, out abductOrRescueOrCapture, out pillageOrDestroy, out sabotageOrAssassinate);
 
         foreach (MercenaryTask possibleTask in MercenaryTask.GetPool())
         {
@@ -984,7 +984,7 @@ public partial class Node : MonoBehaviour
 
             if (!possibleTask.IsAvailable()) continue;
 
-            if (!IsMercenaryTaskTypeAvailable(possibleTask, faction, false, 100, num, maxOps, maxHouse, maxPatrols, maxEscort, maxEscortCow))
+            if (!IsMercenaryTaskTypeAvailable(possibleTask, faction, false, 100, escortOrDeliver, eliminate, conquerOrDefend, abductOrRescueOrCapture, pillageOrDestroy, sabotageOrAssassinate))
             {
                 continue;
             }

@@ -84,17 +84,17 @@ public class NotesUI : MonoBehaviour
     /// </summary>
     private void OnNoteTextChanged( Button btn, params string[] text)
     {
-        bool flag = true;
+        bool allBlank = true;
         foreach (var item in text)
         {
             if (item != string.Empty && item.Replace(" ", "") != string.Empty)
             {
-                flag = false;
+                allBlank = false;
                 break;
             }
         }
 
-        if (flag)
+        if (allBlank)
         {
             btn.interactable = false;
         }

@@ -30,11 +30,11 @@ public class PropertyStatus
 		}
 		if (property.durationType == PropertyDurationType.Days)
 		{
-			int num = Game.game.calendar.GetDayStamp() + Game.GetRandom(property.minduration, property.maxduration);
+			int newExpires = Game.game.calendar.GetDayStamp() + Game.GetRandom(property.minduration, property.maxduration);
 			// A renewal only extends the expiry; a shorter new roll keeps the later existing date.
-			if (num > expires)
+			if (newExpires > expires)
 			{
-				expires = num;
+				expires = newExpires;
 				return;
 			}
 		}
@@ -69,8 +69,8 @@ public class PropertyStatus
 		{
 			// Remaining days can be zero or negative once the status has expired but is still
 			// shown.
-			int num = expires - Game.game.calendar.GetDayStamp();
-			str = str + "<b>" + num.ToString() + ((num == 1) ? " day" : " days") + "</b>";
+			int daysLeft = expires - Game.game.calendar.GetDayStamp();
+			str = str + "<b>" + daysLeft.ToString() + ((daysLeft == 1) ? " day" : " days") + "</b>";
         }
 		return str;
 	}

@@ -284,7 +284,7 @@ public class Scroller
         }
 
         if (content)
-            content.transform.position = maskDelta + new Vector3(content.transform.position.x, (float)(contentTopPos.y + scrollY), 0);
+            content.transform.position = maskDelta + new Vector3(content.transform.position.x, contentTopPos.y + scrollY, 0);
 
         if (rowScrollMode)
         {
@@ -367,7 +367,7 @@ public class Scroller
         // Called only while the bar is visible, so the divisor is above zero.
         var data = rowScrollMode ? (float)scrollIdx / scrollMaxRows : scrollTarget / scrollMax;
         var pos = (maskRect.height - pinRect.height) * data;
-        bar.transform.position = maskDelta + new Vector3(bar.transform.position.x, (float)(barTopY - pos), 0);
+        bar.transform.position = maskDelta + new Vector3(bar.transform.position.x, barTopY - pos, 0);
     }
 
     private bool IsEnableWheelScroll()

@@ -533,7 +533,7 @@ namespace Vagrus.UI
             Refresh();
         }
 
-        private void GearSlotClicked(GearDraggable obj)
+        private void GearSlotClicked(GearDraggable slot)
         {
             if (!Locked) ShowGearList();
         }
