@@ -65,6 +65,8 @@ public class CombatTests
 		Assert.Equal(2, Game.game.herocombat.CountPlayerCharacters());
 		Assert.True(UIHost.Click("DeployBeginFight(Clone)/Holder/Button"));
 		bool enemyActed = false;
+		bool secondRound = false;
+		int banners = 0;
 		// The player picks the first skill he can use, a target (Tab) and uses it (Space); the AI
 		// plays the bandits.
 		bool over = GameRun.RunUntil(() =>
@@ -72,6 +74,13 @@ public class CombatTests
 			HeroCombat hc = Game.game.herocombat;
 			if (hc == null) return Game.phase == GamePhase.Playing;
 			if (hc.stepChar != null && !hc.IsNeedPlayerInput() && hc.selectSkill != null) enemyActed = true;
+			// Each round's banner is gone (about 2 s) before the next round's comes up.
+			if (Time.frameCount % 30 == 0)
+			{
+				string screen = UIHost.Print();
+				secondRound |= screen.Contains("Round 2.");
+				banners = System.Math.Max(banners, screen.Split("textRounds \"ROUND ").Length - 1);
+			}
 			if (hc.IsNeedPlayerInput() && hc.status == CombatStatus.TurnStart)
 			{
 				int skill = 1;
@@ -83,6 +92,8 @@ public class CombatTests
 		}, 4000);
 		Assert.True(over, "combat not over, status " + Game.game.herocombat?.status);
 		Assert.True(enemyActed, "the AI never chose a skill");
+		Assert.True(secondRound, "one round only");
+		Assert.Equal(1, banners);
 		Assert.Null(Object.FindObjectOfType<CombatBoard>());
 		Application.logMessageReceived -= count;
 		Assert.Equal(0, overflows);

@@ -234,6 +234,9 @@ public class MenuTests
 		Assert.Equal(0, Game.eventillustrationCamera);
 		Assert.False(Game.vsyncEnabled);
 		Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+		Click("设 置");
+		Click("ButtonOptionsGraphics");
+		Assert.Equal(1, In<TMPro.TMP_Dropdown>("Display Mode").value);
 		Assert.True(game.sound.IsMusicMuted());
 		Assert.Equal(0f, game.sound.GetMasterVolume());
 		Assert.True(game.sound.IsMasterMuted());
