@@ -1,6 +1,6 @@
 // Left out of the build: the called versions of six hero-combat coroutines, moved here unchanged.
 // They call an API that exists nowhere in this game; the callers now start the first commit's own
-// routine classes of HeroCombat.14.cs, which differ: those wait for ClashStart (or 0.2 s, or two
+// routine classes of HeroCombat.Routines.cs, which differ: those wait for ClashStart (or 0.2 s, or two
 // frames) instead of a fixed delay, a frame or nothing, drain no power from the allies, give no
 // destiny point (the leech also drains the target) and add heal decals, not revive procs.
 using System.Collections;
