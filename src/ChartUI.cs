@@ -422,9 +422,9 @@ public class ChartUI : MonoBehaviour {
 	private void OnMarkerClicked(POIAreaMarker area) {
 		// Clicking a selected marker deselects it. Any other click clears all POI and marker
 		// selections and then selects this one.
-		bool wason = !area.Selected;
+		bool willSelect = !area.Selected;
 		DeselectAllPOI();
-		area.Selected = wason;
+		area.Selected = willSelect;
 		if (area.Selected && Game.IsTest())  Console.ClickLog("area marker; node: " + area.Node.GetName() + ", original node: " + (area.NodeOriginal ? area.NodeOriginal.GetName() : "NULL"));
 		UpdateMarkerSorting(area);
 	}

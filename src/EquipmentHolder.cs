@@ -64,8 +64,7 @@ public class EquipmentHolder
 		mounts.Clear();
 		// One index-0 mount per category except Unknown, then the extra indexes below, so
 		// Miscellaneous ends up with indexes 0, 1 and 2.
-		EquipmentCategory[] array = (EquipmentCategory[])Enum.GetValues(typeof(EquipmentCategory));
-		foreach (EquipmentCategory equipmentCategory in array)
+		foreach (EquipmentCategory equipmentCategory in (EquipmentCategory[])Enum.GetValues(typeof(EquipmentCategory)))
 		{
 			if (equipmentCategory != EquipmentCategory.Unknown)
 			{
@@ -139,11 +138,11 @@ public class EquipmentHolder
 	public List<EquipmentSlot> GetFilledSlots(List<EquipmentCategory> categories)
 	{
 		// A null list or one holding Unknown means no filter.
-		bool flag = categories == null || categories.Contains(EquipmentCategory.Unknown);
+		bool noFilter = categories == null || categories.Contains(EquipmentCategory.Unknown);
 		List<EquipmentSlot> list = new List<EquipmentSlot>();
 		foreach (EquipmentSlot slot in slots)
 		{
-			if (slot.filled && (flag || slot.equipment.HasMatchingCategory(categories)))
+			if (slot.filled && (noFilter || slot.equipment.HasMatchingCategory(categories)))
 			{
 				list.Add(slot);
 			}
@@ -224,11 +223,11 @@ public class EquipmentHolder
 				return;
 			}
 		}
-		foreach (EquipmentMountSlot item2 in list)
+		foreach (EquipmentMountSlot mountSlot in list)
 		{
-			if (item2.unlocked)
+			if (mountSlot.unlocked)
 			{
-				item2.unlocked = false;
+				mountSlot.unlocked = false;
 				break;
 			}
 		}
@@ -330,12 +329,12 @@ public class EquipmentHolder
 
 	public int GetTotalWorth(PriceMode mode)
 	{
-		int num = 0;
+		int totalWorth = 0;
 		foreach (Equipment equipment in GetEquipments())
 		{
-			num += equipment.GetPrice(mode);
+			totalWorth += equipment.GetPrice(mode);
 		}
-		return num;
+		return totalWorth;
 	}
 
 	public bool Find(Equipment equipment)
@@ -379,15 +378,15 @@ public class EquipmentHolder
 		{
 			return 0;
 		}
-		int num = 0;
+		int count = 0;
 		foreach (EquipmentSlot slot in slots)
 		{
 			if (slot.filled && slot.equipment == equipment)
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public List<Equipment> GetMountEquipments()
@@ -584,21 +583,21 @@ public class EquipmentHolder
 		}
 		else
 		{
-			EquipmentMountSlot mountSlot = GetMountSlot(equipment);
-			EquipmentMountSlot mountSlot2 = GetMountSlot(forceCategory, slotIndex);
-			if (mountSlot2 == null)
+			EquipmentMountSlot sourceSlot = GetMountSlot(equipment);
+			EquipmentMountSlot targetSlot = GetMountSlot(forceCategory, slotIndex);
+			if (targetSlot == null)
 			{
 				return false;
 			}
 			// When the target's current equipment also fits the source mount's category, the two
 			// are swapped instead of unmounted.
-			if (mountSlot2.equipment != null && mountSlot != null && mountSlot.equipment != null && mountSlot2.equipment.categories.Contains(mountSlot.category))
+			if (targetSlot.equipment != null && sourceSlot != null && sourceSlot.equipment != null && targetSlot.equipment.categories.Contains(sourceSlot.category))
 			{
-				mountSlot.equipment = mountSlot2.equipment;
+				sourceSlot.equipment = targetSlot.equipment;
 			}
 			else
 			{
-				if (mountSlot != null)
+				if (sourceSlot != null)
 				{
 					if (!forceMount)
 					{
@@ -606,7 +605,7 @@ public class EquipmentHolder
 					}
 					Unmount(equipment, callMountChanged: false, dependencyUnmount: false);
 				}
-				if ((bool)mountSlot2.equipment)
+				if ((bool)targetSlot.equipment)
 				{
 					if (!forceMount)
 					{
@@ -615,7 +614,7 @@ public class EquipmentHolder
 					Unmount(forceCategory, slotIndex, callMountChanged: false);
 				}
 			}
-			mountSlot2.equipment = equipment;
+			targetSlot.equipment = equipment;
 			equipmentSlot.mounted = true;
 		}
 		MountChanged();
@@ -661,23 +660,23 @@ public class EquipmentHolder
 		List<Equipment> list = new List<Equipment>();
 		foreach (Equipment equipment in GetEquipments())
 		{
-			bool flag = false;
+			bool wasMounted = false;
 			foreach (EquipmentMountSlot saveMount in saveMounts)
 			{
 				if (saveMount.equipment == equipment)
 				{
-					flag = true;
+					wasMounted = true;
 				}
 			}
-			bool flag2 = false;
+			bool isMounted = false;
 			foreach (EquipmentMountSlot mount in mounts)
 			{
 				if (mount.equipment == equipment)
 				{
-					flag2 = true;
+					isMounted = true;
 				}
 			}
-			if (!flag && flag2)
+			if (!wasMounted && isMounted)
 			{
 				if (!list.Contains(equipment))
 				{
@@ -685,7 +684,7 @@ public class EquipmentHolder
 				}
 				list.Add(equipment);
 			}
-			else if (flag && !flag2)
+			else if (wasMounted && !isMounted)
 			{
 				if (!list.Contains(equipment))
 				{
@@ -706,17 +705,17 @@ public class EquipmentHolder
 		count = 0;
 		foreach (Equipment mountEquipment in GetMountEquipments())
 		{
-			foreach (Perk item in mountEquipment.perkGranted)
+			foreach (Perk grantedPerk in mountEquipment.perkGranted)
 			{
-				if (item == perk)
+				if (grantedPerk == perk)
 				{
 					dictionary.Add(mountEquipment, 1);
 					count++;
 				}
 			}
-			foreach (Perk item2 in mountEquipment.perkGrantedLevel2)
+			foreach (Perk grantedPerk in mountEquipment.perkGrantedLevel2)
 			{
-				if (item2 == perk)
+				if (grantedPerk == perk)
 				{
 					dictionary.Add(mountEquipment, 2);
 					count += 2;
@@ -1048,19 +1047,19 @@ public class EquipmentHolder
 			Unmount(equipment, callMountChanged: true, dependencyUnmount: false);
 		}
 		bool result = false;
-		int num = GetCount(equipment);
-		for (int num2 = slots.Count - 1; num2 >= 0; num2--)
+		int remainingCount = GetCount(equipment);
+		for (int i = slots.Count - 1; i >= 0; i--)
 		{
-			EquipmentSlot equipmentSlot = slots[num2];
+			EquipmentSlot equipmentSlot = slots[i];
 			if (equipmentSlot.equipment == equipment)
 			{
 				equipmentSlot.filled = false;
 				result = true;
 				// The last slot of an equipment is kept emptied rather than removed, so FindSlot
 				// still finds it.
-				if (num > 1)
+				if (remainingCount > 1)
 				{
-					num--;
+					remainingCount--;
 					slots.Remove(equipmentSlot);
 				}
 				if (!removeDuplicates)

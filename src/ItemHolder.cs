@@ -77,15 +77,15 @@ public class ItemHolder
 
 	public int GetTotalWorth(PriceMode mode)
 	{
-		int num = 0;
+		int totalWorth = 0;
 		foreach (ItemSlot slot in GetSlots())
 		{
 			if ((bool)slot.item)
 			{
-				num += slot.qty * slot.item.GetPrice(mode);
+				totalWorth += slot.qty * slot.item.GetPrice(mode);
 			}
 		}
-		return num;
+		return totalWorth;
 	}
 
 	public bool Add(string name, int qty)
@@ -128,8 +128,7 @@ public class ItemHolder
 			return false;
 		}
 		// Removes the whole stack; returns true even if no stack existed.
-		int num = GetCount(item);
-		Remove(item, num, partialRemoveEnabled: true);
+		Remove(item, GetCount(item), partialRemoveEnabled: true);
 		return true;
 	}
 

@@ -53,7 +53,7 @@ public class ItemQty
       return false;
     if (container.num > 0)
       return ItemQty.Add(ref list, container.item, container.num);
-    return (double) container.partial > 0.0 && ItemQty.Add(ref list, container.item, container.partial);
+    return container.partial > 0.0 && ItemQty.Add(ref list, container.item, container.partial);
   }
 
   public static bool Add(ref List<ItemQty> list, ItemQty _itemQty)
@@ -95,7 +95,7 @@ public class ItemQty
 
   public static bool Add(ref List<ItemQty> list, Item item, float qty, int val = 0)
   {
-    if (!(bool) (Object) item || (double) qty == 0.0)
+    if (!(bool) (Object) item || qty == 0.0)
       return false;
     for (int index = 0; index < list.Count; ++index)
     {
@@ -118,28 +118,28 @@ public class ItemQty
   {
     if (!(bool) (Object) item)
       return false;
-    int num = qty;
+    int remaining = qty;
     for (int index = 0; index < list.Count; ++index)
     {
       ItemQty itemQty = list[index];
-      // The loop runs on after num reaches 0 and then subtracts nothing, so duplicate entries of
+      // The loop runs on after remaining reaches 0 and then subtracts nothing, so duplicate entries of
       // one item stay intact.
       if (!((Object) itemQty.item != (Object) item) && itemQty.qty > 0)
       {
-        if (itemQty.qty >= num)
+        if (itemQty.qty >= remaining)
         {
-          itemQty.qty -= num;
-          num = 0;
+          itemQty.qty -= remaining;
+          remaining = 0;
         }
         else
         {
-          num -= itemQty.qty;
+          remaining -= itemQty.qty;
           itemQty.qty = 0;
         }
       }
     }
     ItemQty.Clean(ref list);
-    return num == 0;
+    return remaining == 0;
   }
 
   public static void Clean(ref List<ItemQty> list)
@@ -155,13 +155,13 @@ public class ItemQty
 
   public static int CountQty(ref List<ItemQty> list)
   {
-    int num = 0;
+    int total = 0;
     for (int index = 0; index < list.Count; ++index)
     {
       if ((bool) (Object) list[index].item)
-        num += list[index].GetQty();
+        total += list[index].GetQty();
     }
-    return num;
+    return total;
   }
 
   public string GetName() => this.item.GetName();
@@ -175,7 +175,7 @@ public class ItemQty
     {
       ItemQty itemQty = list[index];
       // No separator is added between entries, so they run together.
-      content = content + (object) itemQty.GetQty() + " " + itemQty.item.GetName();
+      content = content + itemQty.GetQty() + " " + itemQty.item.GetName();
     }
     return content;
   }

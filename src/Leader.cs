@@ -241,7 +241,7 @@ public class Leader : MonoBehaviour
 		{
 			return 0;
 		}
-		int num = 0;
+		int level = 0;
 		// Assigned caravan roles are counted as present or absent, never by level, and companions
 		// are not added for them.
 		if (onlyAssigned && perk.type == PerkType.CaravanRole)
@@ -255,33 +255,33 @@ public class Leader : MonoBehaviour
 				}
 				// With the filter, the role counts only if its holder is among the selected
 				// heroes, matched by airtableUID.
-				bool flag = false;
+				bool holderSelected = false;
 				foreach (GameCharacter gameCharacter in Leader.game.caravan.heroselects)
 				{
 					if (Leader.game.caravan.role.GetCharacter(perk.ToRole()).airtableUID == gameCharacter.character.airtableUID)
 					{
-						flag = true;
+						holderSelected = true;
 						break;
 					}
 				}
-				if (flag)
+				if (holderSelected)
 				{
-					num++;
+					level++;
 				}
 			}
-			return num;
+			return level;
 		}
 		else
 		{
-			num += this.perks.CountLevelSummary(perk, clamped, baseOnly);
+			level += this.perks.CountLevelSummary(perk, clamped, baseOnly);
 		}
 		if (!onlyLeader)
 		{
 			// The highest flag only affects how companions combine; the leader's level is always
 			// added on top.
-			num += this.GetPerkLevelCompanions(perk, highest, onlyHeroSelect, clamped, baseOnly);
+			level += this.GetPerkLevelCompanions(perk, highest, onlyHeroSelect, clamped, baseOnly);
 		}
-		return num;
+		return level;
 	}
 
 	/// <summary>
@@ -290,24 +290,24 @@ public class Leader : MonoBehaviour
 	/// </summary>
 	public int GetPerkLevelCompanions(Perk perk, bool highest = false, bool onlyHeroSelect = false, bool clamped = true, bool baseOnly = false)
 	{
-		int num = 0;
+		int level = 0;
 		using (List<GameCharacter>.Enumerator enumerator = Leader.game.caravan.GetCharacters(onlyHeroSelect, false).GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
 				GameCharacter gameCharacter = enumerator.Current;
-				int num2 = gameCharacter.perks.CountLevelSummary(perk, clamped, baseOnly);
+				int characterLevel = gameCharacter.perks.CountLevelSummary(perk, clamped, baseOnly);
 				if (!highest)
 				{
-					num += num2;
+					level += characterLevel;
 				}
-				else if (num2 > num)
+				else if (characterLevel > level)
 				{
-					num = num2;
+					level = characterLevel;
 				}
 			}
 		}
-		return num;
+		return level;
 	}
 
 	/// <summary>
@@ -333,22 +333,22 @@ public class Leader : MonoBehaviour
 		count = 0;
 		foreach (GameCharacter gameCharacter in Leader.game.caravan.GetCharacters(onlyHeroSelect, false))
 		{
-			// num starts at zero for each character, so both branches of highest store that
+			// level starts at zero for each character, so both branches of highest store that
 			// character's own level.
-			int num = 0;
-			int num2 = gameCharacter.perks.CountLevelSummary(perk, clamped, baseOnly);
+			int level = 0;
+			int characterLevel = gameCharacter.perks.CountLevelSummary(perk, clamped, baseOnly);
 			if (!highest)
 			{
-				num += num2;
+				level += characterLevel;
 			}
-			else if (num2 > num)
+			else if (characterLevel > level)
 			{
-				num = num2;
+				level = characterLevel;
 			}
-			if (num != 0)
+			if (level != 0)
 			{
-				dictionary.Add(gameCharacter.character, num);
-				count += num;
+				dictionary.Add(gameCharacter.character, level);
+				count += level;
 			}
 		}
 		return dictionary;

@@ -170,8 +170,8 @@ public class LeaderUI : MonoBehaviour
 		this.renownValue = this.leaderBlock.transform.Find("Renown/Eagle/Value").GetComponent<TextMeshProUGUI>();
 
 		// tooltip
-		string aa = Property.FindByProp(Prop.Renown).GetDescription();
-		this.tooltip.AddLink("leader", "p_renown", aa, this.instance, this.leaderBlock.transform.Find("Renown/Eagle/TooltipRect").gameObject);
+		string renownDescription = Property.FindByProp(Prop.Renown).GetDescription();
+		this.tooltip.AddLink("leader", "p_renown", renownDescription, this.instance, this.leaderBlock.transform.Find("Renown/Eagle/TooltipRect").gameObject);
 
 		// find
 		this.buttonDeputy = this.leaderBlock.transform.Find("ButtonDeputy").GetComponent<ButtonUI>();
@@ -368,20 +368,20 @@ public class LeaderUI : MonoBehaviour
 		// find
 		GameObject resourcefulnessTitle = header.transform.Find("ResourcefulnessTitle").gameObject;
 		// tooltip
-		string a = Property.FindByProp(Prop.Resourcefulness).GetDescription();
-		this.tooltip.AddLink("leader", "p_rf", a, this.instance, resourcefulnessTitle);
+		string resourcefulnessDescription = Property.FindByProp(Prop.Resourcefulness).GetDescription();
+		this.tooltip.AddLink("leader", "p_rf", resourcefulnessDescription, this.instance, resourcefulnessTitle);
 
 		// find
 		GameObject authorityTitle = header.transform.Find("AuthorityTitle").gameObject;
 		// tooltip
-		string b = Property.FindByProp(Prop.Authority).GetDescription();
-		this.tooltip.AddLink("leader", "p_authority", b, this.instance, authorityTitle);
+		string authorityDescription = Property.FindByProp(Prop.Authority).GetDescription();
+		this.tooltip.AddLink("leader", "p_authority", authorityDescription, this.instance, authorityTitle);
 
 		// find
 		GameObject insightTitle = header.transform.Find("InsightTitle").gameObject;
 		// tooltip
-		string c = Property.FindByProp(Prop.Insight).GetDescription();
-		this.tooltip.AddLink("leader", "p_insight", c, this.instance, insightTitle);
+		string insightDescription = Property.FindByProp(Prop.Insight).GetDescription();
+		this.tooltip.AddLink("leader", "p_insight", insightDescription, this.instance, insightTitle);
 
 		// find
 		this.resourcefulnessValue = header.transform.Find("ResourcefulnessValue").GetComponent<TextMeshProUGUI>();

@@ -336,13 +336,13 @@ public class MansioUI : BaseUI
 			}
 			// The new-kind products are used without a null check. Only the current-kind pair is
 			// checked above.
-			int num = Mathf.Min(game.caravan.GetProperty(Prop.Beast, true), product_Beast.qty);
-			int num2 = Mathf.Min(game.caravan.GetProperty(Prop.Mount, true), product_Mount.qty);
+			int beastQty = Mathf.Min(game.caravan.GetProperty(Prop.Beast, true), product_Beast.qty);
+			int mountQty = Mathf.Min(game.caravan.GetProperty(Prop.Mount, true), product_Mount.qty);
 			// The swap cost is the new kind's buy price minus the old kind's sell price, for each
 			// animal moved. Each count is capped by the post's stock of the new kind. Example: 4
 			// mounts at buy 30 and sell 20, plus 2 beasts at buy 50 and sell 40, gives 4*10 + 2*10
 			// = 60. A negative result means the swap pays the player.
-			swapPrice = (product_Mount.buyPrice - product_Mount2.sellPrice) * num2 + (product_Beast.buyPrice - product_Beast2.sellPrice) * num;
+			swapPrice = (product_Mount.buyPrice - product_Mount2.sellPrice) * mountQty + (product_Beast.buyPrice - product_Beast2.sellPrice) * beastQty;
 		}
 		// GetProduct with Unknown skips the kind filter. This finds the single Prop.None swap
 		// entry, and the price cached there is what buy checks and tooltips read.
@@ -366,28 +366,28 @@ public class MansioUI : BaseUI
 		{
 			crew = Crew.FindByProperty(prop, beastType);
 		}
-		int num = 0;
-		int num2 = 0;
+		int crewQty = 0;
+		int crewPrice = 0;
 		int upkeep = 0;
 		if (crew != null)
 		{
 			upkeep = crew.upkeep;
-			game.caravan.curNode.GetCrew(crew, prop, out num2, out num, beastType);
+			game.caravan.curNode.GetCrew(crew, prop, out crewPrice, out crewQty, beastType);
 		}
 		else
 		{
 			// Only Prop.None has no Crew, so this path prices the swap. qty stays 0 and upkeep
 			// stays 0.
-			this.UpdateSwapPrice(out num2);
+			this.UpdateSwapPrice(out crewPrice);
 		}
 		MansioProduct item = new MansioProduct
 		{
 			prop = prop,
 			beastType = beastType,
-			qty = num,
+			qty = crewQty,
 			upkeep = upkeep,
-			buyPrice = num2,
-			sellPrice = ((prop == Prop.Beast || prop == Prop.Mount) ? MarketTweak.GetSellPrice(num2, true, game.caravan.curNode.GetSettlementLevel()) : MarketTweak.GetSellPrice(num2, false, game.caravan.curNode.GetSettlementLevel()))
+			buyPrice = crewPrice,
+			sellPrice = ((prop == Prop.Beast || prop == Prop.Mount) ? MarketTweak.GetSellPrice(crewPrice, true, game.caravan.curNode.GetSettlementLevel()) : MarketTweak.GetSellPrice(crewPrice, false, game.caravan.curNode.GetSettlementLevel()))
 		};
 		MansioUI.products.Add(item);
 	}
@@ -437,15 +437,15 @@ public class MansioUI : BaseUI
 			{
 				return false;
 			}
-			MansioProduct product2 = this.GetProduct(Prop.Mount, this.selectBeastType);
-			MansioProduct product3 = this.GetProduct(Prop.Beast, this.selectBeastType);
+			MansioProduct newMountProduct = this.GetProduct(Prop.Mount, this.selectBeastType);
+			MansioProduct newBeastProduct = this.GetProduct(Prop.Beast, this.selectBeastType);
 			// The check uses the caravan's whole count against the post's stock. A caravan with 6
 			// mounts cannot swap where only 5 are offered.
-			if (product2 != null && game.caravan.GetProperty(Prop.Mount, true) > product2.qty)
+			if (newMountProduct != null && game.caravan.GetProperty(Prop.Mount, true) > newMountProduct.qty)
 			{
 				return false;
 			}
-			if (product3 != null && game.caravan.GetProperty(Prop.Beast, true) > product3.qty)
+			if (newBeastProduct != null && game.caravan.GetProperty(Prop.Beast, true) > newBeastProduct.qty)
 			{
 				return false;
 			}
@@ -513,13 +513,13 @@ public class MansioUI : BaseUI
 		string text = "";
 		if (prop == Prop.None)
 		{
-			MansioProduct product2 = this.GetProduct(Prop.Mount, this.selectBeastType);
-			MansioProduct product3 = this.GetProduct(Prop.Beast, this.selectBeastType);
+			MansioProduct newMountProduct = this.GetProduct(Prop.Mount, this.selectBeastType);
+			MansioProduct newBeastProduct = this.GetProduct(Prop.Beast, this.selectBeastType);
 			BeastType beastType = game.caravan.GetBeastType();
 			if (enabled)
 			{
-				MansioProduct product4 = this.GetProduct(Prop.Mount, beastType);
-				MansioProduct product5 = this.GetProduct(Prop.Beast, beastType);
+				MansioProduct oldMountProduct = this.GetProduct(Prop.Mount, beastType);
+				MansioProduct oldBeastProduct = this.GetProduct(Prop.Beast, beastType);
 				text += string.Concat(new string[]
 				{
 					"Swap from ",
@@ -528,10 +528,10 @@ public class MansioUI : BaseUI
 					this.selectBeastType.ToString(),
 					" Beast Type\n\n"
 				});
-				int num = Mathf.Min(game.caravan.GetProperty(Prop.Beast, true), product3.qty);
-				int num2 = Mathf.Min(game.caravan.GetProperty(Prop.Mount, true), product2.qty);
-				text = text + "Sell price: " + game.caravan.FormatMoneyTwoCoins((product4.sellPrice * num2 + product5.sellPrice * num), 2) + "\n";
-				text = text + "Buy price: " + game.caravan.FormatMoneyTwoCoins((product2.buyPrice * num2 + product3.buyPrice * num), 2) + "\n";
+				int beastQty = Mathf.Min(game.caravan.GetProperty(Prop.Beast, true), newBeastProduct.qty);
+				int mountQty = Mathf.Min(game.caravan.GetProperty(Prop.Mount, true), newMountProduct.qty);
+				text = text + "Sell price: " + game.caravan.FormatMoneyTwoCoins((oldMountProduct.sellPrice * mountQty + oldBeastProduct.sellPrice * beastQty), 2) + "\n";
+				text = text + "Buy price: " + game.caravan.FormatMoneyTwoCoins((newMountProduct.buyPrice * mountQty + newBeastProduct.buyPrice * beastQty), 2) + "\n";
 			}
 			else
 			{
@@ -546,13 +546,13 @@ public class MansioUI : BaseUI
 					{
 						text += "Not enough money\n";
 					}
-					if (product2 != null && game.caravan.GetProperty(Prop.Mount, true) > product2.qty)
+					if (newMountProduct != null && game.caravan.GetProperty(Prop.Mount, true) > newMountProduct.qty)
 					{
-						text = text + "Not enough Mounts to swap (" + product2.qty.ToString() + " vs " + game.caravan.GetProperty(Prop.Mount, true).ToString() + " in your comitatus)\n";
+						text = text + "Not enough Mounts to swap (" + newMountProduct.qty.ToString() + " vs " + game.caravan.GetProperty(Prop.Mount, true).ToString() + " in your comitatus)\n";
 					}
-					if (product3 != null && game.caravan.GetProperty(Prop.Beast, true) > product3.qty)
+					if (newBeastProduct != null && game.caravan.GetProperty(Prop.Beast, true) > newBeastProduct.qty)
 					{
-						text = text + "Not enough Beasts to swap (" + product3.qty.ToString() + " vs " + game.caravan.GetProperty(Prop.Beast, true).ToString() + " in your comitatus)\n";
+						text = text + "Not enough Beasts to swap (" + newBeastProduct.qty.ToString() + " vs " + game.caravan.GetProperty(Prop.Beast, true).ToString() + " in your comitatus)\n";
 					}
 				}
 			}
@@ -618,8 +618,8 @@ public class MansioUI : BaseUI
 		// herd size.
 		if (prop == Prop.None)
 		{
-			int num;
-			this.UpdateSwapPrice(out num);
+			int swapPrice;
+			this.UpdateSwapPrice(out swapPrice);
 		}
 		if (prop == Prop.Beast)
 		{
@@ -651,8 +651,8 @@ public class MansioUI : BaseUI
 				break;
 			}
 		}
-		bool flag = this.IsBuyProductAllowed(product);
-		bool flag2 = this.IsSellProductAllowed(product);
+		bool buyAllowed = this.IsBuyProductAllowed(product);
+		bool sellAllowed = this.IsSellProductAllowed(product);
 		if (mansioCrew.qty)
 		{
 			mansioCrew.qty.text = product.qty.ToString();
@@ -690,14 +690,14 @@ public class MansioUI : BaseUI
 				mansioCrew.trade1.price.text = text;
 			}
 			LayoutRebuilder.ForceRebuildLayoutImmediate((RectTransform)mansioCrew.trade1.price.transform.parent);
-			mansioCrew.trade1.Enable(flag, 0);
+			mansioCrew.trade1.Enable(buyAllowed, 0);
 			// Rows with only one button use trade1 slot 1 for the sell state. Rows with trade2 set
 			// it there instead.
 			if (mansioCrew.trade2 == null)
 			{
-				mansioCrew.trade1.Enable(flag2, 1);
+				mansioCrew.trade1.Enable(sellAllowed, 1);
 			}
-			mansioCrew.trade1.UpdateTooltip(this.GetBuyTooltip(product, prop, flag));
+			mansioCrew.trade1.UpdateTooltip(this.GetBuyTooltip(product, prop, buyAllowed));
 		}
 		if (mansioCrew.stats != null)
 		{
@@ -707,9 +707,9 @@ public class MansioUI : BaseUI
 		if (mansioCrew.trade2 != null)
 		{
 			mansioCrew.trade2.price.text = game.caravan.FormatMoneyTwoCoins(product.sellPrice, 2);
-			mansioCrew.trade2.Enable(flag2, 0);
+			mansioCrew.trade2.Enable(sellAllowed, 0);
 			LayoutRebuilder.ForceRebuildLayoutImmediate((RectTransform)mansioCrew.trade2.price.transform.parent);
-			mansioCrew.trade2.UpdateTooltip(this.GetSellTooltip(prop, flag2));
+			mansioCrew.trade2.UpdateTooltip(this.GetSellTooltip(prop, sellAllowed));
 		}
 	}
 
@@ -718,39 +718,39 @@ public class MansioUI : BaseUI
 		string result = "";
 		// A positive change turns green, unless swapColors is set. Then lower is better, as for
 		// consumption and workforce need.
-		int num = val2 - val;
-		bool flag;
+		int change = val2 - val;
+		bool improved;
 		if (swapColors)
 		{
-			flag = (num < 0);
+			improved = (change < 0);
 		}
 		else
 		{
-			flag = (num > 0);
+			improved = (change > 0);
 		}
-		int num2 = indent + 20;
-		string text = flag ? String.GreenColorize(Colorize.Paper) : String.RedColorize(Colorize.Paper);
-		string text2 = (num != 0) ? String.Sign(num, false) : "";
-		int num3 = 100;
+		int signIndent = indent + 20;
+		string changeColor = improved ? String.GreenColorize(Colorize.Paper) : String.RedColorize(Colorize.Paper);
+		string changeText = (change != 0) ? String.Sign(change, false) : "";
+		int sizePercent = 100;
 		// These sprite indices get their own size percent, so the icons line up. Other indices
 		// stay at 100.
 		if (spriteidx == 13)
 		{
-			num3 = 75;
+			sizePercent = 75;
 		}
 		else if (spriteidx == 26)
 		{
-			num3 = 120;
+			sizePercent = 120;
 		}
 		else if (spriteidx == 41)
 		{
-			num3 = 85;
+			sizePercent = 85;
 		}
 		result = result + "<link=" + linkid + ">";
-		result = result + "<indent=" + indent.ToString() + "%><size=" + num3.ToString() + "%><sprite=\"icon_collector\" index=" + spriteidx.ToString() + "></size>" + val.ToString() + "</indent>";
-		result = result + "<indent=" + num2.ToString() + "%><color=" + text + ">" + text2 + "</color></indent>";
+		result = result + "<indent=" + indent.ToString() + "%><size=" + sizePercent.ToString() + "%><sprite=\"icon_collector\" index=" + spriteidx.ToString() + "></size>" + val.ToString() + "</indent>";
+		result = result + "<indent=" + signIndent.ToString() + "%><color=" + changeColor + ">" + changeText + "</color></indent>";
 		result += "</link>";
-		this.tooltip.AddLink("mansio", linkid, this.GetStatTooltip(prop, tooltipstat, val.ToString(), val2.ToString(), num.ToString()), null, null, false);
+		this.tooltip.AddLink("mansio", linkid, this.GetStatTooltip(prop, tooltipstat, val.ToString(), val2.ToString(), change.ToString()), null, null, false);
 		return result;
 	}
 
@@ -758,29 +758,29 @@ public class MansioUI : BaseUI
 	{
 		string result = "";
 		// The float change is rounded to one decimal, so tiny float differences show no sign.
-		float num = (float)Math.Round((double)(val2 - val), 1);
-		bool flag;
+		float change = (float)Math.Round((double)(val2 - val), 1);
+		bool improved;
 		if (swapColors)
 		{
-			flag = (num < 0f);
+			improved = (change < 0f);
 		}
 		else
 		{
-			flag = (num > 0f);
+			improved = (change > 0f);
 		}
-		int num2 = indent + 20;
-		string text = flag ? String.GreenColorize(Colorize.Paper) : String.RedColorize(Colorize.Paper);
-		string text2 = (num != 0f) ? String.Sign(num, false, 2) : "";
-		int num3 = 100;
+		int signIndent = indent + 20;
+		string changeColor = improved ? String.GreenColorize(Colorize.Paper) : String.RedColorize(Colorize.Paper);
+		string changeText = (change != 0f) ? String.Sign(change, false, 2) : "";
+		int sizePercent = 100;
 		if (spriteidx == 41)
 		{
-			num3 = 80;
+			sizePercent = 80;
 		}
 		result += "<link=" + linkid + ">";
-		result = result + "<indent=" + indent.ToString() + "%><size=" + num3.ToString() + "%><sprite=\"icon_collector\" index=" + spriteidx.ToString() + "></size>" + val.ToString() + "</indent>";
-		result = result + "<indent=" + num2.ToString() + "%><color=" + text + ">" + text2 + "</color></indent>";
+		result = result + "<indent=" + indent.ToString() + "%><size=" + sizePercent.ToString() + "%><sprite=\"icon_collector\" index=" + spriteidx.ToString() + "></size>" + val.ToString() + "</indent>";
+		result = result + "<indent=" + signIndent.ToString() + "%><color=" + changeColor + ">" + changeText + "</color></indent>";
 		result += "</link>";
-		this.tooltip.AddLink("mansio", linkid, this.GetStatTooltip(prop, tooltipstat, val.ToString(), val2.ToString(), num.ToString()), null, null, false);
+		this.tooltip.AddLink("mansio", linkid, this.GetStatTooltip(prop, tooltipstat, val.ToString(), val2.ToString(), change.ToString()), null, null, false);
 		return result;
 	}
 
@@ -807,9 +807,9 @@ public class MansioUI : BaseUI
 	private string FormatCrewStats(MansioProduct product, Prop prop)
 	{
 		string text = "";
-		int num = 0;
-		int num2 = 33;
-		int num3 = 66;
+		int leftIndent = 0;
+		int middleIndent = 33;
+		int rightIndent = 66;
 		// The stats compare the Unknown-kind base crew against the chosen kind. Both lookups are
 		// assumed to find a crew.
 		Crew crew = Crew.FindByProperty(prop, BeastType.Unknown);
@@ -830,10 +830,10 @@ public class MansioUI : BaseUI
 		int defense2 = crew2.defense;
 		return string.Concat(new string[]
 		{
-			text + this.GetStatBlock("link1" + prop.ToString(), prop, num, 50, "Movement points", movementBase, movementBase2, false) + this.GetStatBlock("link2" + prop.ToString(), prop, num2, 51, "March points", marchBase, marchBase2, false) + "\n",
-			this.GetStatBlock("link3" + prop.ToString(), prop, num, 26, "Cargo", cargo, cargo2, false) + this.GetStatBlock("link4" + prop.ToString(), prop, num2, 19, "Workforce Need", workforceNeed, workforceNeed2, true),
-			this.GetStatBlock("link5" + prop.ToString(), prop, num3, 41, "Consumption", consumption, consumption2, true) + "\n",
-			this.GetStatBlock("link6" + prop.ToString(), prop, num, 13, "Combat Strength", combatStrength, combatStrength2, false) + this.GetStatBlock("link7" + prop.ToString(), prop, num2, 47, "Combat Defense", defense, defense2, false) + "\n"
+			text + this.GetStatBlock("link1" + prop.ToString(), prop, leftIndent, 50, "Movement points", movementBase, movementBase2, false) + this.GetStatBlock("link2" + prop.ToString(), prop, middleIndent, 51, "March points", marchBase, marchBase2, false) + "\n",
+			this.GetStatBlock("link3" + prop.ToString(), prop, leftIndent, 26, "Cargo", cargo, cargo2, false) + this.GetStatBlock("link4" + prop.ToString(), prop, middleIndent, 19, "Workforce Need", workforceNeed, workforceNeed2, true),
+			this.GetStatBlock("link5" + prop.ToString(), prop, rightIndent, 41, "Consumption", consumption, consumption2, true) + "\n",
+			this.GetStatBlock("link6" + prop.ToString(), prop, leftIndent, 13, "Combat Strength", combatStrength, combatStrength2, false) + this.GetStatBlock("link7" + prop.ToString(), prop, middleIndent, 47, "Combat Defense", defense, defense2, false) + "\n"
 		});
 	}
 
@@ -890,17 +890,17 @@ public class MansioUI : BaseUI
 			string hoverLink = RichText.GetHoverLink(mansioPassenger.description);
 			if (hoverLink.Length != 0)
 			{
-				string[] array = hoverLink.Split(new char[]
+				string[] linkParts = hoverLink.Split(new char[]
 				{
 					'_'
 				}, StringSplitOptions.None);
 				// Passenger hover links have the form dest_<number>_<node>. The node name opens
 				// the chart.
-				if (array.Length == 3 && array[0] == "dest")
+				if (linkParts.Length == 3 && linkParts[0] == "dest")
 				{
-					string nodeName = array[2];
+					string nodeName = linkParts[2];
 					int num = 0;
-					int.TryParse(array[1], out num);
+					int.TryParse(linkParts[1], out num);
 					game.sound.ClickSfx();
 					List<Passenger> availPassengers = game.caravan.curNode.GetAvailPassengers();
 					// The passenger is picked by slot position, the same way UpdateMansioPassenger
@@ -981,19 +981,19 @@ public class MansioUI : BaseUI
 	private void SetBeastType()
 	{
 		BeastType beastType = game.caravan.GetBeastType();
-		MansioProduct product = this.GetProduct(Prop.Mount, this.selectBeastType);
-		MansioProduct product2 = this.GetProduct(Prop.Beast, this.selectBeastType);
-		MansioProduct product3 = this.GetProduct(Prop.Mount, beastType);
-		MansioProduct product4 = this.GetProduct(Prop.Beast, beastType);
-		int property = game.caravan.GetProperty(Prop.Beast, true);
-		int property2 = game.caravan.GetProperty(Prop.Mount, true);
+		MansioProduct newMountProduct = this.GetProduct(Prop.Mount, this.selectBeastType);
+		MansioProduct newBeastProduct = this.GetProduct(Prop.Beast, this.selectBeastType);
+		MansioProduct oldMountProduct = this.GetProduct(Prop.Mount, beastType);
+		MansioProduct oldBeastProduct = this.GetProduct(Prop.Beast, beastType);
+		int beastQty = game.caravan.GetProperty(Prop.Beast, true);
+		int mountQty = game.caravan.GetProperty(Prop.Mount, true);
 		// The herd moves as a whole. The new kind's stock drops by the caravan's counts and the
 		// old kind's stock rises by the same amounts. This must run before SetBeastType, because
 		// the old kind is read from the caravan first.
-		product.qty -= property2;
-		product3.qty += property2;
-		product2.qty -= property;
-		product4.qty += property;
+		newMountProduct.qty -= mountQty;
+		oldMountProduct.qty += mountQty;
+		newBeastProduct.qty -= beastQty;
+		oldBeastProduct.qty += beastQty;
 		game.caravan.SetBeastType(this.selectBeastType, false, false);
 		// The charge is the cached swap price and may be negative, in which case money is added.
 		game.caravan.AddMoney(-this.tradeProduct.product.buyPrice, true);
@@ -1005,19 +1005,19 @@ public class MansioUI : BaseUI
 		{
 			game.caravan.SlaveTradeAction(false);
 		}
-		int num = 1;
+		int buyQty = 1;
 		if (Game.IsShiftKey())
 		{
 			// Shift-buying takes up to 10, capped by remaining stock and by how many whole units
 			// the caravan's money covers. Example: 37 coins at a price of 5 gives 7, so 7 are
 			// bought. The division assumes a non-zero buy price.
-			num = Mathf.Min(Mathf.Min(10, this.tradeProduct.product.qty), game.caravan.GetProperty(Prop.Money, true) / this.tradeProduct.product.buyPrice);
+			buyQty = Mathf.Min(Mathf.Min(10, this.tradeProduct.product.qty), game.caravan.GetProperty(Prop.Money, true) / this.tradeProduct.product.buyPrice);
 		}
 		// AddCrew returns how many were actually added. Stock and money move by that count, not by
 		// the count requested, so a partial add charges only for what arrived.
-		int num2 = game.caravan.AddCrew(this.tradeProduct.prop, num, false, false, 0, 0, false);
-		this.tradeProduct.product.qty -= num2;
-		game.caravan.AddMoney(-this.tradeProduct.product.buyPrice * num2, true);
+		int addedQty = game.caravan.AddCrew(this.tradeProduct.prop, buyQty, false, false, 0, 0, false);
+		this.tradeProduct.product.qty -= addedQty;
+		game.caravan.AddMoney(-this.tradeProduct.product.buyPrice * addedQty, true);
 	}
 
 	private void SellCrew()
@@ -1027,18 +1027,18 @@ public class MansioUI : BaseUI
 			game.caravan.SlaveTradeAction(true);
 		}
 		// Selling takes 1, or 10 with Shift, never more than the caravan holds. AddCrew gets a
-		// negative count and returns the size of the change. So num2 is zero or positive here.
-		int num = Mathf.Min((!Game.IsShiftKey()) ? 1 : 10, game.caravan.GetProperty(this.tradeProduct.prop, true));
-		int num2 = game.caravan.AddCrew(this.tradeProduct.prop, -num, false, false, 0, 0, false);
+		// negative count and returns the size of the change. So soldQty is zero or positive here.
+		int sellQty = Mathf.Min((!Game.IsShiftKey()) ? 1 : 10, game.caravan.GetProperty(this.tradeProduct.prop, true));
+		int soldQty = game.caravan.AddCrew(this.tradeProduct.prop, -sellQty, false, false, 0, 0, false);
 		if (this.HasSellingValue(this.tradeProduct.prop))
 		{
 			// Money is paid only for the props HasSellingValue lists. Crew of other kinds can be
 			// given up with no payment, yet still go back into the post's stock.
-			game.caravan.AddMoney(this.tradeProduct.product.sellPrice * num2, true);
+			game.caravan.AddMoney(this.tradeProduct.product.sellPrice * soldQty, true);
 		}
-		// num2 is not negative here, so adding it raises the post's stock by the number sold. The
+		// soldQty is not negative here, so adding it raises the post's stock by the number sold. The
 		// quantity shown and the buy limits read this same product object.
-		this.tradeProduct.product.qty += num2;
+		this.tradeProduct.product.qty += soldQty;
 	}
 
 	private void MansioTradeSellButton(Prop prop)
@@ -1314,13 +1314,13 @@ public class MansioUI : BaseUI
 	{
 		string text = "<b>Trade news</b>\n";
 		int totalPrice = game.caravan.newsHolder.GetTotalPrice();
-		bool flag = this.IsAvailNews();
+		bool hasLocalNews = this.IsAvailNews();
 		text += "<i>Receive:</i> ";
 		if (totalPrice > 0)
 		{
 			text = text + game.caravan.FormatMoney(totalPrice, false, false, 3, "") + " ";
 		}
-		if (flag)
+		if (hasLocalNews)
 		{
 			text += "<i>";
 			if (totalPrice > 0)
@@ -1330,7 +1330,7 @@ public class MansioUI : BaseUI
 			text += "1 local news";
 			text += "</i>";
 		}
-		if (totalPrice == 0 && !flag)
+		if (totalPrice == 0 && !hasLocalNews)
 		{
 			text += "Nothing";
 		}
@@ -1339,19 +1339,19 @@ public class MansioUI : BaseUI
 
 	private void UpdateButtonSettle()
 	{
-		string text;
-		bool flag = game.camp.IsSettlementCampEnabled(out text);
-		float alpha = flag ? 1f : 0.5f;
+		string reason;
+		bool campEnabled = game.camp.IsSettlementCampEnabled(out reason);
+		float alpha = campEnabled ? 1f : 0.5f;
 		this.btnSettle.GetComponent<CanvasGroup>().alpha = alpha;
 		// A failure reason of "cost" picks the cost text. Any other reason is shown as the mansio
 		// level text.
-		string description = Tooltip.GetDescription(flag ? "RestButton" : ((text == "cost") ? "RestButtonInactiveCost" : "RestButtonInactiveMansioLevel"));
+		string description = Tooltip.GetDescription(campEnabled ? "RestButton" : ((reason == "cost") ? "RestButtonInactiveCost" : "RestButtonInactiveMansioLevel"));
 		int defenenceMinimumCost = game.camp.GetDefenenceMinimumCost();
 		String.Replace(ref description, "%money%", game.caravan.FormatMoney(defenenceMinimumCost, false, false, 3, ""));
 		this.tooltip.UpdateLink("RestButton", description);
 		if (this.restButton != null)
 		{
-			this.restButton.interactable = flag;
+			this.restButton.interactable = campEnabled;
 		}
 	}
 

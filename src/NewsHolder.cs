@@ -38,14 +38,14 @@ public class NewsHolder
 	/// </summary>
 	public int Sell(bool simulate = false)
 	{
-		int num = 0;
+		int totalPrice = 0;
 		foreach (News item in list)
 		{
 			if (item.IsEnabledToSell())
 			{
 				if (simulate)
 				{
-					num += item.GetPrice(false);
+					totalPrice += item.GetPrice(false);
 				}
 				else
 				{
@@ -53,20 +53,20 @@ public class NewsHolder
 				}
 			}
 		}
-		return num;
+		return totalPrice;
 	}
 
 	public int GetTotalPrice()
 	{
-		int num = 0;
+		int totalPrice = 0;
 		foreach (News item in list)
 		{
 			if (item.IsEnabledToSell())
 			{
-				num += item.GetPrice(false);
+				totalPrice += item.GetPrice(false);
 			}
 		}
-		return num;
+		return totalPrice;
 	}
 
 	public bool AddRandom(int freshcategory = 1, bool simulate = false)
@@ -100,28 +100,28 @@ public class NewsHolder
 		{
 			game.caravan.InvalidateUI();
 		}
-		int num = News.FreshCategoryToDays(freshcategory);
+		int ageDays = News.FreshCategoryToDays(freshcategory);
 		// Dated back from today, e.g. day 100 with a 3-day category stamps 97.
-		int num2 = game.calendar.GetDayStamp() - num;
+		int daystamp = game.calendar.GetDayStamp() - ageDays;
 		if (Find(node) == null)
 		{
 			result = true;
 			if (!simulate)
 			{
-				list.Add(new News(node, num2));
-				node.BuyNews(game.calendar.GetDayCount(num2));
+				list.Add(new News(node, daystamp));
+				node.BuyNews(game.calendar.GetDayCount(daystamp));
 			}
 		}
 		else
 		{
-			News news = Find(node, forceupdate ? 0 : num2);
+			News news = Find(node, forceupdate ? 0 : daystamp);
 			if (news != null)
 			{
 				result = true;
 				if (!simulate)
 				{
-					news.daystamp = num2;
-					node.BuyNews(game.calendar.GetDayCount(num2));
+					news.daystamp = daystamp;
+					node.BuyNews(game.calendar.GetDayCount(daystamp));
 				}
 			}
 		}
@@ -141,8 +141,8 @@ public class NewsHolder
 		{
 			return false;
 		}
-		int num = News.FreshCategoryToDays(freshcategory);
-		int daystamp = game.calendar.GetDayStamp() - num;
+		int ageDays = News.FreshCategoryToDays(freshcategory);
+		int daystamp = game.calendar.GetDayStamp() - ageDays;
 		// True only if the stored news is fresher than the requested age.
 		if (Find(node, daystamp, older: true) == null)
 		{
@@ -194,9 +194,9 @@ public class NewsHolder
 
 	public void Remove(Node source)
 	{
-		for (int num = list.Count - 1; num >= 0; num--)
+		for (int i = list.Count - 1; i >= 0; i--)
 		{
-			News news = list[num];
+			News news = list[i];
 			if (news.source == source)
 			{
 				list.Remove(news);
@@ -217,11 +217,11 @@ public class NewsHolder
 	public bool Update(bool simulate = false)
 	{
 		bool result = false;
-		int num = News.FreshCategoryToDays(6);
-		for (int num2 = list.Count - 1; num2 >= 0; num2--)
+		int maxAgeDays = News.FreshCategoryToDays(6);
+		for (int i = list.Count - 1; i >= 0; i--)
 		{
-			News news = list[num2];
-			if (news.GetDaysOld() > num)
+			News news = list[i];
+			if (news.GetDaysOld() > maxAgeDays)
 			{
 				result = true;
 				if (!simulate)

@@ -569,10 +569,10 @@ public class PerkUI : MonoBehaviour
         var combinedPerkList = new List<PerkEntry>();
         var allPerkList = new List<PerkEntry>();
 
-        var i4 = 1;
+        var columnIdx = 1;
         foreach (var p in perkColumnsOrder)
         {
-            var instanceT = back.transform.Find("PerkColumns/Column" + i4);
+            var instanceT = back.transform.Find("PerkColumns/Column" + columnIdx);
             if (!instanceT)
                 break;
 
@@ -600,11 +600,11 @@ public class PerkUI : MonoBehaviour
             foreach (var item in combinedPerkList)
                 allPerkList.Add(item);
 
-            var instance = back.transform.Find("PerkColumns/Column" + i4).gameObject;
+            var instance = back.transform.Find("PerkColumns/Column" + columnIdx).gameObject;
             var perkColumnUI = new PerkPerkColumnUI(virtualPerk, p, combinedPerkList, instance, tooltip);
             perkColumns.Add(perkColumnUI);
 
-            i4++;
+            columnIdx++;
         }
 
         RefreshPerkTooltipText();
@@ -656,8 +656,7 @@ public class PerkUI : MonoBehaviour
             }
             else if (virtualPerk.prowess == maxProwess)
             {
-                var prowessMaxLevelReached = "\n[" + Tooltip.GetDescription("ProwessMaxLevelReached") + "]";
-                temp += prowessMaxLevelReached;
+                temp += "\n[" + Tooltip.GetDescription("ProwessMaxLevelReached") + "]";
             }
 
             tooltip.UpdateLink("prowesshint" + i, temp);
@@ -687,24 +686,24 @@ public class PerkUI : MonoBehaviour
 
             for (var j = 0; j < maxCombatAbilityLevel; j++)
             {
-                var x2 = j + 1;
-                skillOnGivenLevel = gchar.GetGivenLevelOfSkill(resetSkill, x2);
+                var level = j + 1;
+                skillOnGivenLevel = gchar.GetGivenLevelOfSkill(resetSkill, level);
                 var combatAbilityCost = -1;
                 if (skillOnGivenLevel != null)
                 {
                     var displayTooltip = skillOnGivenLevel.GetTooltipVirtual(gchar.character, virtualPerk);
-                    combatAbilityCost = LeaderTweak.GetPerkCost(Perk.GetTerrifying(), selectedSkillLevel, x2, 0,
+                    combatAbilityCost = LeaderTweak.GetPerkCost(Perk.GetTerrifying(), selectedSkillLevel, level, 0,
                         virtualPerk.GetCombatSkillsTraits());
-                    if (combatAbilityCost > 0 && x2 > selectedSkillLevel)
+                    if (combatAbilityCost > 0 && level > selectedSkillLevel)
                         displayTooltip += "\n\n[Costs " + combatAbilityCost + " Proficiency]";
 
                     tooltip.UpdateLink("perk_combatability" + combatAbilityCount + j, displayTooltip);
                 }
 
                 var combatAbilityImage = combatAbilitiesList[combatAbilityCount].btnLevels[j].GetComponent<Image>();
-                if (x2 <= maxedSkillLevel)
+                if (level <= maxedSkillLevel)
                     Game.UpdateSprite(combatAbilityImage, spriteButtonOldActive);
-                else if (x2 <= selectedSkillLevel)
+                else if (level <= selectedSkillLevel)
                     Game.UpdateSprite(combatAbilityImage, spriteButtonActive);
                 else if (skillOnGivenLevel != null && TestCombatAbilityDependencies(skillOnGivenLevel) &&
                          virtualPerk.proficiency >= combatAbilityCost)
@@ -739,8 +738,8 @@ public class PerkUI : MonoBehaviour
             return false;
 
         foreach (var perkLevelDependency in skill.dependencies)
-            foreach (var perk2 in perkLevelDependency.perks)
-                if (virtualPerk.LoadPerkLevel(perk2) < perkLevelDependency.level)
+            foreach (var dependencyPerk in perkLevelDependency.perks)
+                if (virtualPerk.LoadPerkLevel(dependencyPerk) < perkLevelDependency.level)
                     return false;
 
         return true;
@@ -760,47 +759,45 @@ public class PerkUI : MonoBehaviour
 
     private List<PerkEntry> GetCombinedPerkList(List<PerkEntry> perkEntryList1, List<PerkEntry> perkEntryList2)
     {
-        var list = new List<PerkEntry>();
-        var list2 = new List<PerkEntry>();
+        var leveledList = new List<PerkEntry>();
+        var effectOnlyList = new List<PerkEntry>();
         // Each perk in the pool is listed once. Its level comes from the character's entry, and
         // the maximum list, when it has the perk, overrides that level.
         foreach (var perk in Perk.GetPool())
         {
-            var num = 0;
+            var baseLevel = 0;
             var effectLevel = 0;
             foreach (var perkEntry in perkEntryList1)
                 if (perkEntry.perk == perk)
                 {
-                    num = perkEntry.GetBaseLevel(true);
+                    baseLevel = perkEntry.GetBaseLevel(true);
                     effectLevel = perkEntry.GetEffectLevel();
                 }
 
-            foreach (var perkEntry2 in perkEntryList2)
-                if (perkEntry2.perk == perk)
-                    num = perkEntry2.GetBaseLevel(true);
+            foreach (var maxEntry in perkEntryList2)
+                if (maxEntry.perk == perk)
+                    baseLevel = maxEntry.GetBaseLevel(true);
 
             // Perks with a level come first and are sorted by name. Level-0 perks that still have
             // an effect level come after them, also sorted by name. Perks with neither are left
             // out.
-            if (num > 0)
+            if (baseLevel > 0)
             {
-                var perkEntry3 = new PerkEntry(perk, num, effectLevel, true);
-                list.Add(perkEntry3);
+                leveledList.Add(new PerkEntry(perk, baseLevel, effectLevel, true));
             }
 
-            if (num == 0 && effectLevel != 0)
+            if (baseLevel == 0 && effectLevel != 0)
             {
-                var perkEntry4 = new PerkEntry(perk, num, effectLevel, true);
-                list2.Add(perkEntry4);
+                effectOnlyList.Add(new PerkEntry(perk, baseLevel, effectLevel, true));
             }
         }
 
-        list.Sort((a, b) => a.perk.GetName().CompareTo(b.perk.GetName()));
-        list2.Sort((a, b) => a.perk.GetName().CompareTo(b.perk.GetName()));
-        foreach (var item in list2)
-            list.Add(item);
+        leveledList.Sort((a, b) => a.perk.GetName().CompareTo(b.perk.GetName()));
+        effectOnlyList.Sort((a, b) => a.perk.GetName().CompareTo(b.perk.GetName()));
+        foreach (var item in effectOnlyList)
+            leveledList.Add(item);
 
-        return list;
+        return leveledList;
     }
 
     private void UpdateCPScroll()
@@ -811,12 +808,12 @@ public class PerkUI : MonoBehaviour
 
         // The scroll range is the overflow rows times 50 units each, scaled by the canvas. For
         // example, 12 perks with 9 visible gives (12 - 9) * 50 = 150, times the scale.
-        var num = (combinedCombatPerks.Count - maxVisibleCombatPerks) * 50;
+        var overflowHeight = (combinedCombatPerks.Count - maxVisibleCombatPerks) * 50;
         if (combatPerkScrollTarget < 0f)
             combatPerkScrollTarget = 0f;
 
-        if (combatPerkScrollTarget > canvas.transform.localScale.y * num)
-            combatPerkScrollTarget = canvas.transform.localScale.y * num;
+        if (combatPerkScrollTarget > canvas.transform.localScale.y * overflowHeight)
+            combatPerkScrollTarget = canvas.transform.localScale.y * overflowHeight;
 
         // Velocity is reset every frame, so SmoothDamp runs without carried momentum and eases
         // toward the target on each call.
@@ -828,11 +825,11 @@ public class PerkUI : MonoBehaviour
 
     private int GetPerkListLevels(List<CombatAbility> perkList)
     {
-        var num = 0;
+        var totalLevel = 0;
         for (var i = 0; i < perkList.Count; i++)
-            num += perkList[i].level;
+            totalLevel += perkList[i].level;
 
-        return num;
+        return totalLevel;
     }
 
     private void ChangeProwess(int idx, ref int _prowess, ref int _insight, ref int _proficiency)
@@ -840,8 +837,8 @@ public class PerkUI : MonoBehaviour
         game.caravan.InvalidateUI();
 
         // Hirelings pay and gain nothing; the hireling branch below rejects the click anyway.
-        var num = hireling ? 0 : LeaderTweak.GetProwessCost(idx, idx + 1);
-        var num2 = hireling ? 0 : LeaderTweak.InsightToProficiency;
+        var prowessCost = hireling ? 0 : LeaderTweak.GetProwessCost(idx, idx + 1);
+        var insightToProficiency = hireling ? 0 : LeaderTweak.InsightToProficiency;
         var prowessTooltipText = "<b>Prowess</b> - The level of a character's experience and efficiency. ";
         prowessTooltipText += hireling
             ? "Hireling character prowess cannot be increased."
@@ -859,16 +856,16 @@ public class PerkUI : MonoBehaviour
         else if (_prowess < maxProwess)
         {
             prowessTooltipText +=
-                "\n[Costs " + num + " Insight; Grants " + num * num2 + " Proficiency]";
+                "\n[Costs " + prowessCost + " Insight; Grants " + prowessCost * insightToProficiency + " Proficiency]";
 
             // Only the next prowess step can be bought: a click on a higher button fails even with
             // enough insight. For example, at prowess 2 only button index 2 (the third button)
             // works, for GetProwessCost(2, 3) insight.
-            if (idx == _prowess && _insight >= num)
+            if (idx == _prowess && _insight >= prowessCost)
             {
                 game.sound.ClickSfx();
-                _insight -= num;
-                _proficiency += num * num2;
+                _insight -= prowessCost;
+                _proficiency += prowessCost * insightToProficiency;
                 _prowess++;
             }
             else
@@ -889,59 +886,59 @@ public class PerkUI : MonoBehaviour
     {
         game.caravan.InvalidateUI();
         var text = "<b>";
-        var num = -1;
-        var num2 = -1;
+        var abilityIdx = -1;
+        var levelIdx = -1;
         for (var i = 0; i < combatAbilitiesList.Count; i++)
         {
             // Find which ability row and which level button were clicked. Both indices stay -1 if
             // the button belongs to no row.
-            var num3 = combatAbilitiesList[i].btnLevels.FindIndex(x => x.Equals(button));
-            if (num3 != -1)
+            var btnIdx = combatAbilitiesList[i].btnLevels.FindIndex(x => x.Equals(button));
+            if (btnIdx != -1)
             {
-                num = i;
-                num2 = num3;
+                abilityIdx = i;
+                levelIdx = btnIdx;
                 break;
             }
         }
 
-        text = text + combatAbilitiesList[num].nameText.text + "</b> - " +
-               combatAbilitiesList[num].description;
+        text = text + combatAbilitiesList[abilityIdx].nameText.text + "</b> - " +
+               combatAbilitiesList[abilityIdx].description;
 
-        var skill = resetCombatAbilities[num];
+        var skill = resetCombatAbilities[abilityIdx];
         if (hireling)
         {
             game.sound.ErrorSfx();
         }
-        else if (combatAbilitiesList[num].level <= num2)
+        else if (combatAbilitiesList[abilityIdx].level <= levelIdx)
         {
             // The results of these two calls are not used here.
             Perk.CountPerkTypeLevel(PerkType.CombatTrait, gchar.character);
             GetPerkListLevels(combatAbilitiesList);
             var perkCost = LeaderTweak.GetPerkCost(Perk.GetTerrifying(), 0, 1, 0, virtualPerk.GetCombatSkillsTraits());
             text = text + " [Costs " + perkCost + " Proficiency]\n";
-            // The level being bought is num2 + 1, so a click on a level above the next one is
+            // The level being bought is levelIdx + 1, so a click on a level above the next one is
             // rejected only if that skill level is missing or its dependencies fail.
-            var skillOnGivenLevel = gchar.GetGivenLevelOfSkill(skill, num2 + 1);
+            var skillOnGivenLevel = gchar.GetGivenLevelOfSkill(skill, levelIdx + 1);
             if (virtualPerk.proficiency >= perkCost && skillOnGivenLevel != null &&
                 TestCombatAbilityDependencies(skillOnGivenLevel))
             {
                 game.sound.ClickSfx();
                 virtualPerk.proficiency -= perkCost;
-                combatAbilitiesList[num].level++;
+                combatAbilitiesList[abilityIdx].level++;
             }
             else
             {
                 game.sound.ErrorSfx();
             }
         }
-        else if (combatAbilitiesList[num].level > resetCombatAbilities[num].level)
+        else if (combatAbilitiesList[abilityIdx].level > resetCombatAbilities[abilityIdx].level)
         {
             Perk.CountPerkTypeLevel(PerkType.CombatTrait, gchar.character);
             GetPerkListLevels(combatAbilitiesList);
             var perkCost = LeaderTweak.GetPerkCost(Perk.GetTerrifying(), 0, 1, 0, virtualPerk.GetCombatSkillsTraits()) - 1;
             game.sound.ClickSfx();
             virtualPerk.proficiency += perkCost;
-            combatAbilitiesList[num].level--;
+            combatAbilitiesList[abilityIdx].level--;
         }
 
         descriptionText.text = text;
@@ -952,10 +949,10 @@ public class PerkUI : MonoBehaviour
         game.caravan.InvalidateUI();
         var text = "<b>";
         _ = LeaderTweak.CostOfCombatAbility;
-        var num2 = combatAbilitiesList.FindIndex(x => x.nameBtn.Equals(button));
-        text = text + combatAbilitiesList[num2].nameText.text + "</b> - " +
-               combatAbilitiesList[num2].description;
-        if (combatAbilitiesList[num2].level < combatAbilitiesList[num2].max)
+        var abilityIdx = combatAbilitiesList.FindIndex(x => x.nameBtn.Equals(button));
+        text = text + combatAbilitiesList[abilityIdx].nameText.text + "</b> - " +
+               combatAbilitiesList[abilityIdx].description;
+        if (combatAbilitiesList[abilityIdx].level < combatAbilitiesList[abilityIdx].max)
             game.sound.ClickSfx();
         else
             game.sound.ErrorSfx();
@@ -1069,14 +1066,14 @@ public class PerkUI : MonoBehaviour
             if (companionsSkillAchievement)
                 continue;
 
-            var num3 = 0;
+            var maxedSkills = 0;
 
             foreach (var skill in character.GetBaseSkills())
                 if (character.GetLevelsOfSkill(skill).level == 3)
-                    num3++;
+                    maxedSkills++;
 
             // The skill achievement needs one character with exactly four base skills at level 3.
-            if (num3 == 4)
+            if (maxedSkills == 4)
                 companionsSkillAchievement = true;
         }
 

@@ -87,18 +87,18 @@ public class TaskTweak
 		{
 			return 0;
 		}
-		int num;
-		int num2;
-		taskInstance.csDefRange.GetIntRange(out num, out num2);
+		int rangeMin;
+		int rangeMax;
+		taskInstance.csDefRange.GetIntRange(out rangeMin, out rangeMax);
 		// Crew strength below the range is red, inside it inclusive is orange, above it is green;
 		// tooltip callers get the VisualTweak colours instead.
 		int property = Game.game.caravan.GetProperty(Prop.CSplusDEFFightingCrew, true);
-		if (property < num)
+		if (property < rangeMin)
 		{
 			color = (tooltip ? VisualTweak.Red : Tooltip.red);
 			return 53;
 		}
-		if (property >= num && property <= num2)
+		if (property >= rangeMin && property <= rangeMax)
 		{
 			color = (tooltip ? VisualTweak.Orange : Tooltip.orange);
 			return 54;
@@ -188,26 +188,26 @@ public class TaskTweak
 	{
 		faction.GetTier();
 		Game.game.calendar.GetDayCount(0, 0);
-		float num = Game.IsEasyMode() ? 45f : 20f;
-		float num2 = GeneralSettings.GetLearningCurveFactor(1f, false);
+		float baseLevel = Game.IsEasyMode() ? 45f : 20f;
+		float learningCurveFactor = GeneralSettings.GetLearningCurveFactor(1f, false);
 		// The incoming expiry factor is inverted so a tighter deadline (smaller factor) pays more;
 		// with factor 2 the result is 0.9 to 1.1.
 		randomFactor = (12f - randomFactor + Game.GetFloatRandom(-1f, 1f)) / 10f;
 		// The learning curve bonus applies only while the factor is below 1, scaling the
 		// base-level gap by up to 2.
-		float num3 = (70f + (num - (float)taskLevel) * ((num2 < 1f) ? (1f + Mathf.Clamp(num2, 0f, 1f)) : 1f)) / 20f;
-		num3 *= (contraband || faction.IsAbolitionists()) ? 1.15f : 1f;
-		num3 *= GeneralSettings.GetTaskCommissionBonusFactor(TaskType.Mercenary, num2);
+		float profitMultiplier = (70f + (baseLevel - (float)taskLevel) * ((learningCurveFactor < 1f) ? (1f + Mathf.Clamp(learningCurveFactor, 0f, 1f)) : 1f)) / 20f;
+		profitMultiplier *= (contraband || faction.IsAbolitionists()) ? 1.15f : 1f;
+		profitMultiplier *= GeneralSettings.GetTaskCommissionBonusFactor(TaskType.Mercenary, learningCurveFactor);
 		// Commission is rounded to a multiple of 100; distances under 5 make the Pow base
 		// negative, which yields NaN.
-		int num4 = Mathf.RoundToInt((num3 * randomFactor * (10.5f - ((taskLevel > 1) ? ((float)(taskLevel + 2)) : ((float)taskLevel))) * (Mathf.Pow((float)csDef, 0.7f) * (0.7f + encounterAVG / 7f)) * (Mathf.Pow(((float)distance - 5f) * 0.8f, 1.01f) / (float)MarketTweak.MovementPointPerDays) + (float)passengerCost * 1.2f) / 100f) * 100;
+		int payment = Mathf.RoundToInt((profitMultiplier * randomFactor * (10.5f - ((taskLevel > 1) ? ((float)(taskLevel + 2)) : ((float)taskLevel))) * (Mathf.Pow((float)csDef, 0.7f) * (0.7f + encounterAVG / 7f)) * (Mathf.Pow(((float)distance - 5f) * 0.8f, 1.01f) / (float)MarketTweak.MovementPointPerDays) + (float)passengerCost * 1.2f) / 100f) * 100;
 		// Test builds log unusually high payouts, above 3500 per level plus one, or every payout
 		// when mercenary testing is on in debug.
-		if (Game.IsTest() && (num4 > (taskLevel + 1) * 3500 || (Game.build.IsDebug() && TaskTweak.MercenaryTaskTesting)))
+		if (Game.IsTest() && (payment > (taskLevel + 1) * 3500 || (Game.build.IsDebug() && TaskTweak.MercenaryTaskTesting)))
 		{
-			Debug.LogWarning("payment=" + num4 + " for " + faction.GetName(false) + " profitMultiplier=" + num3 + " randomFactor=" + randomFactor + " csDef=" + csDef + " encounterAVG=" + encounterAVG + " (Mathf.Pow(csDef,0.7f) * (0.7f+encounterAVG/7f)=" + (Mathf.Pow((float)csDef, 0.7f) * (0.7f + encounterAVG / 7f)) + " distance=" + distance + "\nMathf.Pow((float)distance*0.8f, 1.01f) / MarketTweak.MovementPointPerDays=" + (Mathf.Pow((float)distance * 0.8f, 1.01f) / (float)MarketTweak.MovementPointPerDays) + "  passengerCost*1.2=" + ((float)passengerCost * 1.2f));
+			Debug.LogWarning("payment=" + payment + " for " + faction.GetName(false) + " profitMultiplier=" + profitMultiplier + " randomFactor=" + randomFactor + " csDef=" + csDef + " encounterAVG=" + encounterAVG + " (Mathf.Pow(csDef,0.7f) * (0.7f+encounterAVG/7f)=" + (Mathf.Pow((float)csDef, 0.7f) * (0.7f + encounterAVG / 7f)) + " distance=" + distance + "\nMathf.Pow((float)distance*0.8f, 1.01f) / MarketTweak.MovementPointPerDays=" + (Mathf.Pow((float)distance * 0.8f, 1.01f) / (float)MarketTweak.MovementPointPerDays) + "  passengerCost*1.2=" + ((float)passengerCost * 1.2f));
 		}
-		return num4;
+		return payment;
 	}
 
 	public static int GetTradeTaskExpireDays(int taskLevel, int distance, out float randomFactor)
@@ -221,12 +221,12 @@ public class TaskTweak
 	{
 		faction.GetTier();
 		Game.game.calendar.GetDayCount(0, 0);
-		float num = Game.IsEasyMode() ? 15f : 8f;
-		float num2 = GeneralSettings.GetLearningCurveFactor(1f, false);
-		float num3 = (55f + (num - (float)taskLevel) * ((num2 < 1f) ? (1f + Mathf.Clamp(num2, 0f, 1f)) : 1f)) * (contraband ? 1.3f : (faction.IsAbolitionists() ? 1.1f : 1f)) * GeneralSettings.GetTaskCommissionBonusFactor(TaskType.Trade, num2);
+		float baseLevel = Game.IsEasyMode() ? 15f : 8f;
+		float learningCurveFactor = GeneralSettings.GetLearningCurveFactor(1f, false);
+		float profitMultiplier = (55f + (baseLevel - (float)taskLevel) * ((learningCurveFactor < 1f) ? (1f + Mathf.Clamp(learningCurveFactor, 0f, 1f)) : 1f)) * (contraband ? 1.3f : (faction.IsAbolitionists() ? 1.1f : 1f)) * GeneralSettings.GetTaskCommissionBonusFactor(TaskType.Trade, learningCurveFactor);
 		randomFactor = (12f - randomFactor + Game.GetFloatRandom(-1f, 1f)) / 10f;
 		// Trade commission is rounded to a multiple of 10; a single stack uses a flat 1.3 instead
 		// of the stack curve.
-		return Mathf.RoundToInt(num3 * randomFactor * Mathf.Pow((float)shipmentWorth, 0.019f) * (((numberOfStacks == 1) ? 1.3f : Mathf.Pow((float)numberOfStacks + 0.82f, 0.85f)) * Mathf.Pow((float)distance - 2f, 1.02f) / (float)MarketTweak.MovementPointPerDays) / 10f) * 10;
+		return Mathf.RoundToInt(profitMultiplier * randomFactor * Mathf.Pow((float)shipmentWorth, 0.019f) * (((numberOfStacks == 1) ? 1.3f : Mathf.Pow((float)numberOfStacks + 0.82f, 0.85f)) * Mathf.Pow((float)distance - 2f, 1.02f) / (float)MarketTweak.MovementPointPerDays) / 10f) * 10;
 	}
 }
