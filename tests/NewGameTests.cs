@@ -223,4 +223,23 @@ public class NewGameTests
 		Assert.Equal(beasts - 1, caravan.GetProperty(Prop.Beast, true));
 		Assert.True(caravan.GetMoney() > money);
 	}
+
+	[Fact]
+	public void TheMansioPaysForAMountSoldAndPricesAChangeOfKind()
+	{
+		Caravan caravan = GameRun.EnterTown();
+		Player.PressKey(HotKey.MansioUI);
+		Player.Run(5);
+		Click("BtnBeasts");
+		for (int i = 0; i < 4; i++) Click("Beasts/Mounts/BuyButtonBox/Button");
+		Assert.Equal(4, caravan.GetProperty(Prop.Mount, true));
+		int money = caravan.GetMoney();
+		Assert.Contains("Beasts/Mounts/SellButtonBox/Price \"3 9\"", UIHost.Print());
+		Click("Beasts/Mounts/SellButtonBox/Button");
+		Assert.Equal(3, caravan.GetProperty(Prop.Mount, true));
+		Assert.Equal(money + 39, caravan.GetMoney());
+		// A change to reptiles costs 113 (3 mounts at 52-39, 2 beasts at 84-47), shown as 11 lyrg 3 changer.
+		Click("ButtonReptile");
+		Assert.Contains("Beasts/Change/ChangeButtonBox/Price \"11 3\"", UIHost.Print());
+	}
 }

@@ -64,6 +64,25 @@ public class SettlementTests
 		Player.Run(5);
 		Assert.Equal(money - 10, caravan.GetMoney());
 		Assert.Equal(used, caravan.cargo.GetUsedQty());
+
+		// 8 supplies go into the first slot, emptied by the sale; a stack dragged onto it tops it up
+		// and the rest goes beside it.
+		Assert.True(UIHost.Click("MarketRow(Clone)/Holder/Buy/Button"));
+		Player.Run(5);
+		Assert.True(UIHost.Click("MarketQty(Clone)/Holder/Back/BtnMinus"));
+		Assert.True(UIHost.Click("MarketQty(Clone)/Holder/Back/BtnMinus"));
+		Assert.True(UIHost.Click("MarketQty(Clone)/Holder/Back/BtnCheck"));
+		Player.Run(5);
+		string slot = "Cargo/Holder/Goods(Clone)/Holder/Qty/Text#1";
+		Assert.Contains(slot.Replace("#1", " \"8\""), UIHost.Print());
+		stock = SupplyStock();
+		money = caravan.GetMoney();
+		int supply = caravan.GetProperty(Prop.Supply, true);
+		Assert.True(UIHost.Drag("MarketRow(Clone)/Holder/Icon", slot));
+		Player.Run(5);
+		Assert.Equal(stock - 10, SupplyStock());
+		Assert.Equal(supply + 10 * Goods.StackOfSupply, caravan.GetProperty(Prop.Supply, true));
+		Assert.Equal(money - 20, caravan.GetMoney());
 	}
 
 	[Fact]
