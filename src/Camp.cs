@@ -1081,11 +1081,11 @@ public class Camp
         {
             list.Add(propertyStatus);
         }
-        foreach (PropertyStatus propertyStatus2 in list)
+        foreach (PropertyStatus propertyStatus in list)
         {
-            if (Camp.game.caravan.HasStatus(propertyStatus2.property))
+            if (Camp.game.caravan.HasStatus(propertyStatus.property))
             {
-                Effect[] campEffects = propertyStatus2.property.campEffects;
+                Effect[] campEffects = propertyStatus.property.campEffects;
                 for (int i = 0; i < campEffects.Length; i++)
                 {
                     campEffects[i].ApplyOnBaseProperty(false, null, false);
@@ -1714,7 +1714,7 @@ public class Camp
             return;
         }
         list.Shuffle();
-        List<Goods> list2 = new List<Goods>();
+        List<Goods> pickedGoods = new List<Goods>();
         int i = 0;
         // Runs while i < loot − 1, so loot 3.5 gives 3 picks and loot 1 or less gives none.
         while ((float)i < loot - 1f)
@@ -1726,13 +1726,13 @@ public class Camp
             {
                 hfgoodsCollection = list[Game.GetRandom(0, list.Count)];
             }
-            else if (list2.Count > 0)
+            else if (pickedGoods.Count > 0)
             {
-                hfgoodsCollection = list2[Game.GetRandom(0, list2.Count)];
+                hfgoodsCollection = pickedGoods[Game.GetRandom(0, pickedGoods.Count)];
             }
             if (hfgoodsCollection)
             {
-                list2.Add(hfgoodsCollection);
+                pickedGoods.Add(hfgoodsCollection);
                 hfresult.Add(hfgoodsCollection, 1);
             }
             i++;

@@ -483,20 +483,20 @@ public class GameCharacter : ICharacterDisplay
         foreach (PropertyStatus status in propertyStatusList)
         {
             Property property = status.property;
-            foreach (Perk perk2 in property.perkGranted)
-                if (perk2 == perk)
+            foreach (Perk statusPerk in property.perkGranted)
+                if (statusPerk == perk)
                 {
                     returnstatus.Add(property, 1);
                     count += 1;
                 }
-            foreach (Perk perk2 in property.perkGrantedLevel2)
-                if (perk2 == perk)
+            foreach (Perk statusPerk in property.perkGrantedLevel2)
+                if (statusPerk == perk)
                 {
                     returnstatus.Add(property, 2);
                     count += 2;
                 }
-            foreach (Perk perk2 in property.perkRemoved)
-                if (perk2 == perk)
+            foreach (Perk statusPerk in property.perkRemoved)
+                if (statusPerk == perk)
                 {
                     returnstatus.Add(property, -1);
                     count -= 1;

@@ -1169,16 +1169,16 @@ public partial class HeroCombat : MonoBehaviour
         bool isDefended = this.IsDefendedCharacter(cchar, out isGuarded);
         if (isDefended || isGuarded)
         {
-            foreach (EffectProp effectProp2 in EffectProp.GetPool(false))
+            foreach (EffectProp effectProp in EffectProp.GetPool(false))
             {
-                if (isDefended && effectProp2.linkTo == EffectLink.Defended)
+                if (isDefended && effectProp.linkTo == EffectLink.Defended)
                 {
-                    this.AddEffect(cchar, null, null, effectProp2, false, null);
+                    this.AddEffect(cchar, null, null, effectProp, false, null);
                     this.CharacterExecuteStatEffects(cchar, true, false);
                 }
-                if (isGuarded && effectProp2.linkTo == EffectLink.Guarded)
+                if (isGuarded && effectProp.linkTo == EffectLink.Guarded)
                 {
-                    this.AddEffect(cchar, null, null, effectProp2, false, null);
+                    this.AddEffect(cchar, null, null, effectProp, false, null);
                 }
             }
         }

@@ -127,9 +127,9 @@ public partial class HeroCombat : MonoBehaviour
                             }
                         }
                     }
-                    foreach (CombatPosition combatPosition2 in offPreferencePositions)
+                    foreach (CombatPosition offPos in offPreferencePositions)
                     {
-                        positionPool.Add(combatPosition2);
+                        positionPool.Add(offPos);
                     }
                     sidewaysPos = null;
                     if (offPreferencePositions.Count > 0)
@@ -159,11 +159,11 @@ public partial class HeroCombat : MonoBehaviour
                     if (simAttacker.character.IsMeleePreference() && heroCombat.IsBackRow(simAttacker) && freeFrontPositions.Count > 0)
                     {
                         System.Collections.Generic.List<CombatPosition> neighbouringFrontPositions = new System.Collections.Generic.List<CombatPosition>();
-                        foreach (CombatPosition combatPosition5 in freeFrontPositions)
+                        foreach (CombatPosition frontPos in freeFrontPositions)
                         {
-                            if (heroCombat.IsFriendlyNeighboringOtherAvail(startPos, combatPosition5))
+                            if (heroCombat.IsFriendlyNeighboringOtherAvail(startPos, frontPos))
                             {
-                                neighbouringFrontPositions.Add(combatPosition5);
+                                neighbouringFrontPositions.Add(frontPos);
                             }
                         }
                         if (neighbouringFrontPositions.Count > 0)

@@ -130,13 +130,13 @@ public partial class HeroCombat : MonoBehaviour {
 			}
 			else if (this.selectSkill == null)
 			{
-				foreach (CombatPosition combatPosition2 in this.allPos)
+				foreach (CombatPosition pos in this.allPos)
 				{
-					if (combatPosition2.select || combatPosition2.selectEmpty)
+					if (pos.select || pos.selectEmpty)
 					{
-						if (this.GetCharacterAtPosition(combatPosition2) != null)
+						if (this.GetCharacterAtPosition(pos) != null)
 						{
-							list.Add(combatPosition2);
+							list.Add(pos);
 							break;
 						}
 					}
@@ -148,21 +148,21 @@ public partial class HeroCombat : MonoBehaviour {
 				// ready reaction (RF) always highlights the player side.
 				if (this.IsAnyRFActive() || this.selectedSkillTargets[0].player)
 				{
-					foreach (CombatPosition combatPosition3 in this.playerPos)
+					foreach (CombatPosition pos in this.playerPos)
 					{
-						if (combatPosition3.select || combatPosition3.selectEmpty)
+						if (pos.select || pos.selectEmpty)
 						{
-							list.Add(combatPosition3);
+							list.Add(pos);
 						}
 					}
 				}
 				else
 				{
-					foreach (CombatPosition combatPosition4 in this.enemyPos)
+					foreach (CombatPosition pos in this.enemyPos)
 					{
-						if (combatPosition4.select || combatPosition4.selectEmpty)
+						if (pos.select || pos.selectEmpty)
 						{
-							list.Add(combatPosition4);
+							list.Add(pos);
 						}
 					}
 				}
@@ -431,31 +431,31 @@ public partial class HeroCombat : MonoBehaviour {
 		}
 		if (this.status == CombatStatus.TurnEnd)
 		{
-			foreach (CombatPosition combatPosition5 in this.allPos)
+			foreach (CombatPosition pos in this.allPos)
 			{
-				CombatCharacter characterAtPosition = this.GetCharacterAtPosition(combatPosition5);
+				CombatCharacter characterAtPosition = this.GetCharacterAtPosition(pos);
 				if (characterAtPosition != null)
 				{
-					if (this.GetCharacterAtPosition(combatPosition5).vitChangedLastTurn < 0)
+					if (this.GetCharacterAtPosition(pos).vitChangedLastTurn < 0)
 					{
 						// The bar is first set to its value before this turn's change (current
 						// vitality minus the change), then animated to the current rate. Example:
 						// vitality 40 after losing 10 (vitChangedLastTurn -10) starts the bar at
 						// 50 and slides it down to 40.
-						combatPosition5.field.cposO.SetHealthBarToValue(this.GetCharacterAtPosition(combatPosition5).GetVitality(true) - (float)this.GetCharacterAtPosition(combatPosition5).vitChangedLastTurn);
-						combatPosition5.field.cposO.StartBarDelayedUpdate(combatPosition5.field.cposO.actual_healthBar_Mask.transform, combatPosition5.field.cposO.actual_HealthBar_Mask_Full_Position.x * characterAtPosition.GetVitalityRate());
+						pos.field.cposO.SetHealthBarToValue(this.GetCharacterAtPosition(pos).GetVitality(true) - (float)this.GetCharacterAtPosition(pos).vitChangedLastTurn);
+						pos.field.cposO.StartBarDelayedUpdate(pos.field.cposO.actual_healthBar_Mask.transform, pos.field.cposO.actual_HealthBar_Mask_Full_Position.x * characterAtPosition.GetVitalityRate());
 					}
-					else if (this.GetCharacterAtPosition(combatPosition5).vitChangedLastTurn > 0)
+					else if (this.GetCharacterAtPosition(pos).vitChangedLastTurn > 0)
 					{
-						combatPosition5.field.cposO.SetHealthBarToValue(this.GetCharacterAtPosition(combatPosition5).GetVitality(true) - (float)this.GetCharacterAtPosition(combatPosition5).vitChangedLastTurn);
-						combatPosition5.field.cposO.StartBarDelayedUpdate(combatPosition5.field.cposO.actual_healthBar_Mask.transform, combatPosition5.field.cposO.actual_HealthBar_Mask_Full_Position.x * characterAtPosition.GetVitalityRate());
+						pos.field.cposO.SetHealthBarToValue(this.GetCharacterAtPosition(pos).GetVitality(true) - (float)this.GetCharacterAtPosition(pos).vitChangedLastTurn);
+						pos.field.cposO.StartBarDelayedUpdate(pos.field.cposO.actual_healthBar_Mask.transform, pos.field.cposO.actual_HealthBar_Mask_Full_Position.x * characterAtPosition.GetVitalityRate());
 					}
 					else
 					{
 						// With no change this turn, the bars snap straight to their values and any
 						// delayed bar animation is marked finished.
-						combatPosition5.field.cposO.UpdateHealthAndPowerBarByValue();
-						combatPosition5.field.cposO.barUpdateHappening = false;
+						pos.field.cposO.UpdateHealthAndPowerBarByValue();
+						pos.field.cposO.barUpdateHappening = false;
 					}
 					// Reset here so the next TurnEnd only animates changes made during that turn.
 					characterAtPosition.vitChangedLastTurn = 0;

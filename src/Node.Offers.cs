@@ -335,10 +335,10 @@ public partial class Node : MonoBehaviour
                 {
                     int basePrice = _goods.GetPrice(PriceMode.Base, null);
                     int stackSize = _goods.GetStackSize();
-                    float limidCond = 1f;
-                    float limidCond2 = 1f;
-                    MarketTweak.GetRarityModifier(_goods.rarity, _goods.IsContraband(), ref limidCond, ref limidCond2);
-                    int outlierThreshold = Mathf.RoundToInt(limidCond * basePrice * (0.5f + (offerTier + factionInterest) / 10f));
+                    float rarityPriceFactor = 1f;
+                    float rarityQtyFactor = 1f;
+                    MarketTweak.GetRarityModifier(_goods.rarity, _goods.IsContraband(), ref rarityPriceFactor, ref rarityQtyFactor);
+                    int outlierThreshold = Mathf.RoundToInt(rarityPriceFactor * basePrice * (0.5f + (offerTier + factionInterest) / 10f));
 
                     // GetWareAtDay fills minQty and hardUnits here, but both are overwritten just
                     // below with faction-scaled quantities.
@@ -346,7 +346,7 @@ public partial class Node : MonoBehaviour
                     int buyPrice = Caravan.GetRoundedMoneyNoChanger(normalizedPrice * stackSize);
                     int sellPrice = Caravan.GetRoundedMoneyNoChanger(MarketTweak.GetSellPrice(normalizedPrice, this, _goods.GetID(), false, sourceCat, GetSettlementLevel(), false) * stackSize);
 
-                    float extraQtyFactor = tradeOfferUnlimited_result ? offerTier : Mathf.Clamp(totalChance * offerTier * limidCond2, 1f, maxQtyFactor * limidCond2);
+                    float extraQtyFactor = tradeOfferUnlimited_result ? offerTier : Mathf.Clamp(totalChance * offerTier * rarityQtyFactor, 1f, maxQtyFactor * rarityQtyFactor);
                     // The quantity range is about ±20% around extraQtyFactor. An unlimited faction
                     // gets exactly offerTier units.
                     float minUnits = Mathf.Max(1, Mathf.RoundToInt(tradeOfferUnlimited_result ? offerTier : extraQtyFactor / 1.2f));
