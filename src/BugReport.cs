@@ -326,7 +326,7 @@ public class BugReport : MonoBehaviour
 		if (!description_disabled)
 		{
 			GUI.SetNextControlName("description");
-			description = GUI.TextArea(new Rect(x, y, w2, h2), description, (int)10000); // default Text-Input-Field
+			description = GUI.TextArea(new Rect(x, y, w2, h2), description, 10000); // default Text-Input-Field
 		}
 		y += h2 + syp2;
 
@@ -351,21 +351,21 @@ public class BugReport : MonoBehaviour
 		y += syp4;
 
 		GUI.SetNextControlName("email");
-		email = GUI.TextField(new Rect(x, y, w3, h3), email, (int)64);
+		email = GUI.TextField(new Rect(x, y, w3, h3), email, 64);
 		y += h3 + syp2;
 
 		GUI.Label(new Rect(x, y, w600, h80), "Discord", textStyle);
 		y += syp4;
 
 		GUI.SetNextControlName("discord");
-		discord = GUI.TextField(new Rect(x, y, w3, h3), discord, (int)32);
+		discord = GUI.TextField(new Rect(x, y, w3, h3), discord, 32);
 		y += h3 + syp2;
 
 		GUI.Label(new Rect(x, y, w600, h80), "Game portal user name", textStyle);
 		y += syp4;
 
 		GUI.SetNextControlName("portaluser");
-		portaluser = GUI.TextField(new Rect(x, y, w3, h3), portaluser, (int)32);
+		portaluser = GUI.TextField(new Rect(x, y, w3, h3), portaluser, 32);
 		y += h3 + syp2;
 
 

@@ -701,12 +701,7 @@ public class Camp
                     PropQty huntingVigor = new PropQty(Prop.Vigor, -HuntingTweak.HuntingVigorCost);
                     if (show)
                     {
-                        return string.Concat(new string[]
-                        {
-                            String.Sign(huntingVigor.qty, true),
-                            " ",
-                            huntingVigor.prop.ToString()
-                        });
+                        return String.Sign(huntingVigor.qty, true) + " " + huntingVigor.prop.ToString();
                     }
                     Camp.game.caravan.AddProperty(huntingVigor.prop, huntingVigor.qty, false);
                 }
@@ -937,7 +932,7 @@ public class Camp
         // set, or for healing results unless silentHeal is set.
         if (((Camp.game.camp.huntingScouts || Camp.game.camp.foragingWorkers || Camp.game.camp.foragingSlaves) && !Camp.game.camp.IsSettlementCamp() && !Camp.game.camp.silentHF) || (!Camp.game.camp.silentHeal && Camp.game.camp.healingResult.HasResult()))
         {
-            Camp.game.caravan.OpenHFResultUI(new Action(this.ContinueEndCamp));
+            Camp.game.caravan.OpenHFResultUI(this.ContinueEndCamp);
             return;
         }
         this.ContinueEndCamp();
@@ -961,7 +956,7 @@ public class Camp
     {
         if (Camp.game.camp.IsEndCampEventEnabled())
         {
-            Camp.game.caravan.EndCampEvent(new Action(this.CampingEnd));
+            Camp.game.caravan.EndCampEvent(this.CampingEnd);
             return;
         }
         this.CampingEnd();
@@ -1363,14 +1358,7 @@ public class Camp
             {
                 Camp.game.caravan.AddProperty(crewLoss.Key, -crewLoss.Value, false);
                 // Builds text such as "2 Fighters, 1 Worker and 1 Slave".
-                casualties += string.Concat(new string[]
-                {
-                    crewLoss.Value.ToString(),
-                    " ",
-                    crewLoss.Key.ToString(),
-                    (crewLoss.Value > 1) ? "s" : "",
-                    (entry < crewLosses.Count - 1) ? ((entry == crewLosses.Count - 2) ? " and " : ", ") : ""
-                });
+                casualties += crewLoss.Value.ToString() + " " + crewLoss.Key.ToString() + ((crewLoss.Value > 1) ? "s" : "") + ((entry < crewLosses.Count - 1) ? ((entry == crewLosses.Count - 2) ? " and " : ", ") : "");
                 entry++;
             }
             string crewLog = TextTemplate.GetText(TextTemplateType.GameLog, "BlackRotCrew", true);

@@ -334,7 +334,7 @@ public class CampFireUI : MonoBehaviour {
 
     private void VagrusCreation() {
         Game.SetMode(GameMode.Vanilla);
-        game.caravan.OpenVagrusCreationUI(false, new Action(this.VagrusCreationCallback));
+        game.caravan.OpenVagrusCreationUI(false, this.VagrusCreationCallback);
     }
 
     private void VagrusCreationCallback() {

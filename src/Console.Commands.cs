@@ -22,7 +22,7 @@ public partial class Console : MonoBehaviour
 		// Comma form used by multi-argument commands. Entries are not trimmed, so "node, Fire"
 		// gives collection2 " Fire" with a leading space, which name lookups and enum parsing then
 		// see.
-		string[] paramCollection = param.Split(new char[] {','}, StringSplitOptions.None);
+		string[] paramCollection = param.Split(',');
 		// Missing positions fall back to "" so every case can read param1..param3 and
 		// collection1..collection4 without bounds checks.
 		string param1 = paramEntries.Length > 0 ? paramEntries[0] : "";

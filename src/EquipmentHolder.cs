@@ -172,7 +172,7 @@ public class EquipmentHolder
 		}
 		foreach (EquipmentMountSlot mount in mounts)
 		{
-			if (!(mount.equipment == null) && !mount.unlocked)
+			if (mount.equipment != null && !mount.unlocked)
 			{
 				string text = TextTemplate.GetText(TextTemplateType.GameLog, "DeputyChangeEquipmentUnmounted");
 				text = text.Replace("%equipment%", mount.equipment.GetName());
@@ -295,7 +295,7 @@ public class EquipmentHolder
 			mountedEquipmentsWithEffects.Add(mountedEquipment);
 			foreach (Effect effect in mountedEquipment.effects)
 			{
-				if (!(effect.property != null))
+				if (effect.property == null)
 				{
 					continue;
 				}
@@ -701,7 +701,7 @@ public class EquipmentHolder
 	/// </summary>
 	public Dictionary<Equipment, int> FindEquipmentsByGrantedPerk(Perk perk, out int count)
 	{
-		Dictionary<Equipment, int> dictionary = new Dictionary<Equipment, int>();
+		Dictionary<Equipment, int> grantedLevels = new Dictionary<Equipment, int>();
 		count = 0;
 		foreach (Equipment mountEquipment in GetMountEquipments())
 		{
@@ -709,7 +709,7 @@ public class EquipmentHolder
 			{
 				if (grantedPerk == perk)
 				{
-					dictionary.Add(mountEquipment, 1);
+					grantedLevels.Add(mountEquipment, 1);
 					count++;
 				}
 			}
@@ -717,12 +717,12 @@ public class EquipmentHolder
 			{
 				if (grantedPerk == perk)
 				{
-					dictionary.Add(mountEquipment, 2);
+					grantedLevels.Add(mountEquipment, 2);
 					count += 2;
 				}
 			}
 		}
-		return dictionary;
+		return grantedLevels;
 	}
 
 	/// <summary>

@@ -43,17 +43,12 @@ public partial class HeroCombat : MonoBehaviour
         }
         combatCharacter.gchar = character.GetGameCharacter();
         combatCharacter.heroCombat = this;
-        this.CombatVerboseLog(string.Concat(new string[]
-        {
-            character.GetName(),
-            " deploys to ",
-            this.GetPositionName(cpos, false)
-        }), true, "");
+        this.CombatVerboseLog(character.GetName() + " deploys to " + this.GetPositionName(cpos, false), true, "");
         combatCharacter.containerGO = new GameObject();
         combatCharacter.containerGO.name = character.GetAssetRef();
         combatCharacter.characterGO = UnityEngine.Object.Instantiate<GameObject>(character.gameObject);
         combatCharacter.characterGO.transform.SetParent(combatCharacter.containerGO.transform);
-        combatCharacter.idleGO = ((!Game.IsAnimationEnabledCoC() || !character.animationEnabled || !(character.GetIdleGO() != null)) ? null : UnityEngine.Object.Instantiate<GameObject>(character.GetIdleGO()));
+        combatCharacter.idleGO = ((!Game.IsAnimationEnabledCoC() || !character.animationEnabled || character.GetIdleGO() == null) ? null : UnityEngine.Object.Instantiate<GameObject>(character.GetIdleGO()));
         combatCharacter.SaveAnimationLayerOrder();
         // ccharUID is static and shared across combats, so ids stay unique for the whole session.
         combatCharacter.uid = HeroCombat.ccharUID++;
@@ -411,12 +406,7 @@ public partial class HeroCombat : MonoBehaviour
             CombatCharacter combatCharacter = new CombatCharacter();
             combatCharacter.gchar = character.GetGameCharacter();
             combatCharacter.heroCombat = this;
-            this.CombatVerboseLog(string.Concat(new string[]
-            {
-                character.GetName(),
-                " deploys to ",
-                this.GetPositionName(cpos, false)
-            }), true, "");
+            this.CombatVerboseLog(character.GetName() + " deploys to " + this.GetPositionName(cpos, false), true, "");
             combatCharacter.uid = HeroCombat.ccharUID++;
             combatCharacter.character = character;
             combatCharacter.player = isPlayer;
@@ -860,7 +850,7 @@ public partial class HeroCombat : MonoBehaviour
         foreach (Skill skill in Skill.GetPool(false))
         {
             Skill skillNextLevel = this.stepChar.gchar.GetSkillNextLevel(skill);
-            if (!(skillNextLevel == null) && this.IsSkillAvailable(this.stepChar, skill, false) && !skill.IsMove() && skillNextLevel != skill)
+            if (skillNextLevel != null && this.IsSkillAvailable(this.stepChar, skill, false) && !skill.IsMove() && skillNextLevel != skill)
             {
                 canBoost = true;
             }

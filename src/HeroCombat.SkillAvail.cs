@@ -10,7 +10,7 @@ public partial class HeroCombat : MonoBehaviour {
     // Temporarily moves the character to the given position (swapping with any occupant) so the
     // target query sees the board as if the move had happened; every change made here must be
     // undone below before returning.
-    int position1 = character.position;
+    int originalPosition = character.position;
     CombatCharacter characterAtPosition = this.GetCharacterAtPosition(position);
     if (characterAtPosition != null)
       characterAtPosition.position = character.position;
@@ -25,16 +25,16 @@ public partial class HeroCombat : MonoBehaviour {
       new List<CombatCharacter>();
     // A unit is a target only if it is on the side the skill affects, alive, not marked to kill,
     // and its position is one of the positions the skill can reach.
-    foreach (CombatCharacter character1 in this.characters) {
-      if (skill.IsFriendly() && character1.player == character.player ||
-          skill.IsEnemy() && character1.player != character.player) {
-        if (!character1.IsMarkedToKill() && !character1.IsDead()) {
-          foreach (CombatPosition availablePositionsForSkill in this
+    foreach (CombatCharacter target in this.characters) {
+      if (skill.IsFriendly() && target.player == character.player ||
+          skill.IsEnemy() && target.player != character.player) {
+        if (!target.IsMarkedToKill() && !target.IsDead()) {
+          foreach (CombatPosition reachable in this
                      .GetAvailablePositionsForSkill(character, skill, null, true)) {
             // Reference comparison: a target matches only when the reachable position is the same
             // object as the unit's current position.
-            if ((object) availablePositionsForSkill == (object) this.GetCharacterPosition(character1))
-              availableTargetListFromPositionSkillPhase2.Add(character1);
+            if (reachable == this.GetCharacterPosition(target))
+              availableTargetListFromPositionSkillPhase2.Add(target);
           }
         }
       }
@@ -45,7 +45,7 @@ public partial class HeroCombat : MonoBehaviour {
     this.extraMovePos = extraMovePos;
     if (characterAtPosition != null)
       characterAtPosition.position = character.position;
-    character.position = position1;
+    character.position = originalPosition;
     return availableTargetListFromPositionSkillPhase2;
   }
 
@@ -70,8 +70,8 @@ public partial class HeroCombat : MonoBehaviour {
   /// Units matched by UID; dead combat entries do not count as deployed.
   /// </summary>
   public bool IsCharacterDeployed(Character character) {
-    foreach (CombatCharacter character1 in this.characters) {
-      if (character1.IsAlive() && character1.character.GetUID() == character.GetUID())
+    foreach (CombatCharacter unit in this.characters) {
+      if (unit.IsAlive() && unit.character.GetUID() == character.GetUID())
         return true;
     }
     return false;

@@ -542,13 +542,9 @@ public partial class HeroCombat : MonoBehaviour {
 	{
 		if (this.sfxPoolList != null)
 		{
-			using (List<SfxPool>.Enumerator enumerator = this.sfxPoolList.GetEnumerator())
+			foreach (SfxPool sfxPool in this.sfxPoolList)
 			{
-				while (enumerator.MoveNext())
-				{
-					SfxPool sfxPool = enumerator.Current;
-					sfxPool.Destroy();
-				}
+				sfxPool.Destroy();
 			}
 		}
 		Character.DestroyAllSounds();
@@ -561,16 +557,12 @@ public partial class HeroCombat : MonoBehaviour {
 		{
 			return null;
 		}
-		using (List<SfxPool>.Enumerator enumerator = this.sfxPoolList.GetEnumerator())
+		foreach (SfxPool sfxPool in this.sfxPoolList)
 		{
-			while (enumerator.MoveNext())
+			// Pools are matched by category and by folder name equal to the asset's enum name.
+			if (sfxPool.category == category && sfxPool.folder == asset.ToString())
 			{
-				SfxPool sfxPool = enumerator.Current;
-				// Pools are matched by category and by folder name equal to the asset's enum name.
-				if (sfxPool.category == category && sfxPool.folder == asset.ToString())
-				{
-					return sfxPool;
-				}
+				return sfxPool;
 			}
 		}
 		return null;

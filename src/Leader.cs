@@ -291,20 +291,16 @@ public class Leader : MonoBehaviour
 	public int GetPerkLevelCompanions(Perk perk, bool highest = false, bool onlyHeroSelect = false, bool clamped = true, bool baseOnly = false)
 	{
 		int level = 0;
-		using (List<GameCharacter>.Enumerator enumerator = Leader.game.caravan.GetCharacters(onlyHeroSelect, false).GetEnumerator())
+		foreach (GameCharacter gameCharacter in Leader.game.caravan.GetCharacters(onlyHeroSelect, false))
 		{
-			while (enumerator.MoveNext())
+			int characterLevel = gameCharacter.perks.CountLevelSummary(perk, clamped, baseOnly);
+			if (!highest)
 			{
-				GameCharacter gameCharacter = enumerator.Current;
-				int characterLevel = gameCharacter.perks.CountLevelSummary(perk, clamped, baseOnly);
-				if (!highest)
-				{
-					level += characterLevel;
-				}
-				else if (characterLevel > level)
-				{
-					level = characterLevel;
-				}
+				level += characterLevel;
+			}
+			else if (characterLevel > level)
+			{
+				level = characterLevel;
 			}
 		}
 		return level;
@@ -329,7 +325,7 @@ public class Leader : MonoBehaviour
 	/// </summary>
 	public Dictionary<Character, int> FindCharactersByGrantedPerks(Perk perk, out int count, bool highest = false, bool onlyHeroSelect = false, bool clamped = true, bool baseOnly = false)
 	{
-		Dictionary<Character, int> dictionary = new Dictionary<Character, int>();
+		Dictionary<Character, int> levels = new Dictionary<Character, int>();
 		count = 0;
 		foreach (GameCharacter gameCharacter in Leader.game.caravan.GetCharacters(onlyHeroSelect, false))
 		{
@@ -347,11 +343,11 @@ public class Leader : MonoBehaviour
 			}
 			if (level != 0)
 			{
-				dictionary.Add(gameCharacter.character, level);
+				levels.Add(gameCharacter.character, level);
 				count += level;
 			}
 		}
-		return dictionary;
+		return levels;
 	}
 
 	/// <summary>
@@ -367,7 +363,7 @@ public class Leader : MonoBehaviour
 	/// </summary>
 	public bool HasPerk(Perk perk, int minlevel = 1)
 	{
-		return !(perk == null) && this.perks.Find(perk, minlevel, false);
+		return perk != null && this.perks.Find(perk, minlevel, false);
 	}
 
 	public static Game game;

@@ -2282,7 +2282,7 @@ public class MainMenuUI : MonoBehaviour
 			if (curMenu == MMButton.LoadGame) slot.btnBox.interactable = !slot.header.disabled;
 			else if (isSaveMenu)
 			{
-				slot.btnBox.interactable = !slot.header.disabled && !(slot == saveSlot);
+				slot.btnBox.interactable = !slot.header.disabled && slot != saveSlot;
 				isMouseOver = !slot.header.disabled && slot == saveSlot && !isInputSelected;
 			}
 			slot.frame.SetActive(!isMouseOver);

@@ -119,7 +119,7 @@ public class MansioUI : BaseUI
 				this.ButtonSettle();
 			});
 			this.restButton = gameObject.transform.Find("BtnRest").GetComponent<Button>();
-			this.restButton.onClick.AddListener(new UnityAction(this.ButtonSettle));
+			this.restButton.onClick.AddListener(this.ButtonSettle);
 		}
 		this.tooltip.AddLink("mansio", "RestButton", "", this.tooltip.gameObject, this.restButton.gameObject, true);
 		this.titleText = gameObject.transform.Find("Title").gameObject.GetComponent<TextMeshProUGUI>();
@@ -194,13 +194,13 @@ public class MansioUI : BaseUI
 		}
 		if (this.mansioCrewList.Count == 0)
 		{
-			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "slaveLink", this.instance, this.crewHolder.transform.Find("Slave").gameObject, Prop.Slave, "BuyButtonBox", "SellButtonBox", new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
-			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "workerLink", this.instance, this.crewHolder.transform.Find("Worker").gameObject, Prop.Worker, "HireButtonBox", null, new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
-			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "scoutLink", this.instance, this.crewHolder.transform.Find("Scout").gameObject, Prop.Scout, "HireButtonBox", null, new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
-			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "fighterLink", this.instance, this.crewHolder.transform.Find("Fighter").gameObject, Prop.Fighter, "HireButtonBox", null, new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
-			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "mountLink", this.instance, this.beastHolder.transform.Find("Mounts").gameObject, Prop.Mount, "BuyButtonBox", "SellButtonBox", new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
-			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "beastLink", this.instance, this.beastHolder.transform.Find("Beasts").gameObject, Prop.Beast, "BuyButtonBox", "SellButtonBox", new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
-			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "swapLink", this.instance, this.beastHolder.transform.Find("Change").gameObject, Prop.None, "ChangeButtonBox", null, new Action<Prop>(this.MansioTradeBuyButton), new Action<Prop>(this.MansioTradeSellButton)));
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "slaveLink", this.instance, this.crewHolder.transform.Find("Slave").gameObject, Prop.Slave, "BuyButtonBox", "SellButtonBox", this.MansioTradeBuyButton, this.MansioTradeSellButton));
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "workerLink", this.instance, this.crewHolder.transform.Find("Worker").gameObject, Prop.Worker, "HireButtonBox", null, this.MansioTradeBuyButton, this.MansioTradeSellButton));
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "scoutLink", this.instance, this.crewHolder.transform.Find("Scout").gameObject, Prop.Scout, "HireButtonBox", null, this.MansioTradeBuyButton, this.MansioTradeSellButton));
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "fighterLink", this.instance, this.crewHolder.transform.Find("Fighter").gameObject, Prop.Fighter, "HireButtonBox", null, this.MansioTradeBuyButton, this.MansioTradeSellButton));
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "mountLink", this.instance, this.beastHolder.transform.Find("Mounts").gameObject, Prop.Mount, "BuyButtonBox", "SellButtonBox", this.MansioTradeBuyButton, this.MansioTradeSellButton));
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "beastLink", this.instance, this.beastHolder.transform.Find("Beasts").gameObject, Prop.Beast, "BuyButtonBox", "SellButtonBox", this.MansioTradeBuyButton, this.MansioTradeSellButton));
+			this.mansioCrewList.Add(new MansioCrew(this.tooltip, "swapLink", this.instance, this.beastHolder.transform.Find("Change").gameObject, Prop.None, "ChangeButtonBox", null, this.MansioTradeBuyButton, this.MansioTradeSellButton));
 		}
 		this.rumorHolder = gameObject.transform.Find("Rumors").gameObject;
 		this.passHolder = gameObject.transform.Find("Passengers").gameObject;
@@ -214,19 +214,19 @@ public class MansioUI : BaseUI
 				{
 					break;
 				}
-				this.mansioRumors.Add(new MansioRumor(this.tooltip, "rumorLink", this.instance, transform.gameObject, "BuyButtonBox", new Action<int>(this.BuyRumorButton), i));
+				this.mansioRumors.Add(new MansioRumor(this.tooltip, "rumorLink", this.instance, transform.gameObject, "BuyButtonBox", this.BuyRumorButton, i));
 			}
 		}
 		if (this.mansioPassengers.Count == 0)
 		{
 			for (int j = 1; j < 16; j++)
 			{
-				Transform transform2 = this.passHolder.transform.Find(j.ToString());
-				if (!transform2)
+				Transform passengerRow = this.passHolder.transform.Find(j.ToString());
+				if (!passengerRow)
 				{
 					break;
 				}
-				this.mansioPassengers.Add(new MansioPassenger(this.tooltip, "passengerLink", this.instance, transform2.gameObject, "BuyButtonBox", new Action<int>(this.TakePassengerButton), j));
+				this.mansioPassengers.Add(new MansioPassenger(this.tooltip, "passengerLink", this.instance, passengerRow.gameObject, "BuyButtonBox", this.TakePassengerButton, j));
 			}
 		}
 		this.SelectCrew();
@@ -520,14 +520,7 @@ public class MansioUI : BaseUI
 			{
 				MansioProduct oldMountProduct = this.GetProduct(Prop.Mount, beastType);
 				MansioProduct oldBeastProduct = this.GetProduct(Prop.Beast, beastType);
-				text += string.Concat(new string[]
-				{
-					"Swap from ",
-					beastType.ToString(),
-					" to ",
-					this.selectBeastType.ToString(),
-					" Beast Type\n\n"
-				});
+				text += "Swap from " + beastType.ToString() + " to " + this.selectBeastType.ToString() + " Beast Type\n\n";
 				int beastQty = Mathf.Min(game.caravan.GetProperty(Prop.Beast, true), newBeastProduct.qty);
 				int mountQty = Mathf.Min(game.caravan.GetProperty(Prop.Mount, true), newMountProduct.qty);
 				text = text + "Sell price: " + game.caravan.FormatMoneyTwoCoins((oldMountProduct.sellPrice * mountQty + oldBeastProduct.sellPrice * beastQty), 2) + "\n";
@@ -791,17 +784,7 @@ public class MansioUI : BaseUI
 		{
 			return "?";
 		}
-		return string.Concat(new string[]
-		{
-			"",
-			propInstance.GetTooltip(0, false, false, false),
-			"\n",
-			tooltipstat,
-			"\nvalue:",
-			v1,
-			"\nchange:",
-			change
-		});
+		return propInstance.GetTooltip(0, false, false, false) + "\n" + tooltipstat + "\nvalue:" + v1 + "\nchange:" + change;
 	}
 
 	private string FormatCrewStats(MansioProduct product, Prop prop)
@@ -828,13 +811,10 @@ public class MansioUI : BaseUI
 		int consumption2 = crew2.consumption;
 		int combatStrength2 = crew2.combatStrength;
 		int defense2 = crew2.defense;
-		return string.Concat(new string[]
-		{
-			text + this.GetStatBlock("link1" + prop.ToString(), prop, leftIndent, 50, "Movement points", movementBase, movementBase2, false) + this.GetStatBlock("link2" + prop.ToString(), prop, middleIndent, 51, "March points", marchBase, marchBase2, false) + "\n",
-			this.GetStatBlock("link3" + prop.ToString(), prop, leftIndent, 26, "Cargo", cargo, cargo2, false) + this.GetStatBlock("link4" + prop.ToString(), prop, middleIndent, 19, "Workforce Need", workforceNeed, workforceNeed2, true),
-			this.GetStatBlock("link5" + prop.ToString(), prop, rightIndent, 41, "Consumption", consumption, consumption2, true) + "\n",
-			this.GetStatBlock("link6" + prop.ToString(), prop, leftIndent, 13, "Combat Strength", combatStrength, combatStrength2, false) + this.GetStatBlock("link7" + prop.ToString(), prop, middleIndent, 47, "Combat Defense", defense, defense2, false) + "\n"
-		});
+		return text + this.GetStatBlock("link1" + prop.ToString(), prop, leftIndent, 50, "Movement points", movementBase, movementBase2, false) + this.GetStatBlock("link2" + prop.ToString(), prop, middleIndent, 51, "March points", marchBase, marchBase2, false) + "\n"
+			+ this.GetStatBlock("link3" + prop.ToString(), prop, leftIndent, 26, "Cargo", cargo, cargo2, false) + this.GetStatBlock("link4" + prop.ToString(), prop, middleIndent, 19, "Workforce Need", workforceNeed, workforceNeed2, true)
+			+ this.GetStatBlock("link5" + prop.ToString(), prop, rightIndent, 41, "Consumption", consumption, consumption2, true) + "\n"
+			+ this.GetStatBlock("link6" + prop.ToString(), prop, leftIndent, 13, "Combat Strength", combatStrength, combatStrength2, false) + this.GetStatBlock("link7" + prop.ToString(), prop, middleIndent, 47, "Combat Defense", defense, defense2, false) + "\n";
 	}
 
 	private bool CanBuyRumor(Rumor rumor)
@@ -890,17 +870,12 @@ public class MansioUI : BaseUI
 			string hoverLink = RichText.GetHoverLink(mansioPassenger.description);
 			if (hoverLink.Length != 0)
 			{
-				string[] linkParts = hoverLink.Split(new char[]
-				{
-					'_'
-				}, StringSplitOptions.None);
+				string[] linkParts = hoverLink.Split('_');
 				// Passenger hover links have the form dest_<number>_<node>. The node name opens
 				// the chart.
 				if (linkParts.Length == 3 && linkParts[0] == "dest")
 				{
 					string nodeName = linkParts[2];
-					int num = 0;
-					int.TryParse(linkParts[1], out num);
 					game.sound.ClickSfx();
 					List<Passenger> availPassengers = game.caravan.curNode.GetAvailPassengers();
 					// The passenger is picked by slot position, the same way UpdateMansioPassenger
@@ -959,7 +934,7 @@ public class MansioUI : BaseUI
 			{
 				// Swapping may overflow cargo, so the player confirms first. SetBeastType then
 				// runs from the message box.
-				game.caravan.OpenMessageBoxUI(TextTemplate.GetText(TextTemplateType.General, "CargoThrowOutWarning", true), new Action(this.SetBeastType), null, "");
+				game.caravan.OpenMessageBoxUI(TextTemplate.GetText(TextTemplateType.General, "CargoThrowOutWarning", true), this.SetBeastType, null, "");
 				return;
 			}
 			this.SetBeastType();
@@ -970,7 +945,7 @@ public class MansioUI : BaseUI
 		{
 			if (game.caravan.IsCargoOverflowIfChangeCrewMember(prop, BeastType.Unknown, 1))
 			{
-				game.caravan.OpenMessageBoxUI(TextTemplate.GetText(TextTemplateType.General, "CargoThrowOutWarning", true), new Action(this.BuyCrew), null, "");
+				game.caravan.OpenMessageBoxUI(TextTemplate.GetText(TextTemplateType.General, "CargoThrowOutWarning", true), this.BuyCrew, null, "");
 				return;
 			}
 			this.BuyCrew();
@@ -1067,7 +1042,7 @@ public class MansioUI : BaseUI
 		{
 			// This is set only on the sell path, before asking about throwing out cargo.
 			CargoUI.ThrowOutWasUserInitiated = true;
-			game.caravan.OpenMessageBoxUI(TextTemplate.GetText(TextTemplateType.General, "CargoThrowOutWarning", true), new Action(this.SellCrew), null, "");
+			game.caravan.OpenMessageBoxUI(TextTemplate.GetText(TextTemplateType.General, "CargoThrowOutWarning", true), this.SellCrew, null, "");
 			return;
 		}
 		this.SellCrew();

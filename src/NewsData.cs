@@ -82,7 +82,7 @@ public class News
 
 	public string GetTitle()
 	{
-		if (!(source != null))
+		if (source == null)
 		{
 			return "?";
 		}

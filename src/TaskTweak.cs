@@ -176,12 +176,12 @@ public class TaskTweak
 		randomFactor = 2.5f - Game.GetFloatRandom(0f, (float)(taskLevel + 2)) / 5f;
 		// Example: distance 8, randomFactor 2, 10 movement points a day, encounterAVG 1 gives
 		// round(2*10^1.02*2/10 + 5), about 9 days.
-		int num = Mathf.RoundToInt(2f * Mathf.Pow((float)distance + 2f, 1.02f) * randomFactor / (float)MarketTweak.MovementPointPerDays + encounterAVG * 5f);
+		int expireDays = Mathf.RoundToInt(2f * Mathf.Pow((float)distance + 2f, 1.02f) * randomFactor / (float)MarketTweak.MovementPointPerDays + encounterAVG * 5f);
 		if (Game.build.IsDebug() && TaskTweak.MercenaryTaskTesting)
 		{
-			Debug.Log("expireDays=" + num + " randomFactor=" + randomFactor + " distance=" + distance + "  Mathf.Pow((float)distance+2f, 1.02f) / MarketTweak.MovementPointPerDays=" + (Mathf.Pow((float)distance + 2f, 1.02f) / (float)MarketTweak.MovementPointPerDays) + " encounterAVG*5=" + (encounterAVG * 5f));
+			Debug.Log("expireDays=" + expireDays + " randomFactor=" + randomFactor + " distance=" + distance + "  Mathf.Pow((float)distance+2f, 1.02f) / MarketTweak.MovementPointPerDays=" + (Mathf.Pow((float)distance + 2f, 1.02f) / (float)MarketTweak.MovementPointPerDays) + " encounterAVG*5=" + (encounterAVG * 5f));
 		}
-		return num;
+		return expireDays;
 	}
 
 	public static int GetMercenaryTaskCommission(Faction faction, int taskLevel, float encounterAVG, int distance, int csDef, float randomFactor, bool contraband, int passengerCost = 0)
