@@ -1514,9 +1514,9 @@ public class Camp
     {
         Faction result = null;
         Faction faction = Faction.FindByUID("reclXBoZGM0sdIEzK");
-        Faction faction2 = Faction.FindByUID("reclXBoZGM0sdIEzK");
+        Faction faction2 = Faction.FindByUID("rec3KrHbFI1xZe3co");
         int tier = faction.GetTier();
-        int tier2 = faction.GetTier();
+        int tier2 = faction2.GetTier();
         Node curNode = Camp.game.caravan.curNode;
         int factionLevel = curNode.GetFactionLevel(faction);
         int factionLevel2 = curNode.GetFactionLevel(faction2);

@@ -511,9 +511,8 @@ public partial class CombatUI : MonoBehaviour
     void UpdateDeployBeginFight()
     {
         bool enabled = heroCombat.IsBeginCombatEnabled();
-        uiDeployBeginFight.inactive.SetActive(enabled);
-        // Both children are set to the same flag, so "Inactive" and "Active" are always shown or
-        // hidden together and are never opposites.
+        // "Inactive" shows while combat cannot begin and "Active" once it can.
+        uiDeployBeginFight.inactive.SetActive(!enabled);
         uiDeployBeginFight.active.SetActive(enabled);
     }
 
@@ -631,15 +630,15 @@ public partial class CombatUI : MonoBehaviour
                 // NOTE: Swapped here to keep left/right on whatever hidden side they are on, until the side is hidden
                 if (heroCombat.IsPlayerCharacter(heroCombat.stepChar))
                 {
-                    // The full sheets are given the same characters as the closed sides without
-                    // swapping positions; the second argument marks a non-player character.
-                    leftCharSheetFull.ApplyCharacter(theStepChar, (theStepChar != null) && !theStepChar.player);
-                    rightCharSheetFull.ApplyCharacter(theSelectChar, (theSelectChar != null) && !theSelectChar.player);
+                    // The full sheets are inverted: each shows the character of the other closed side.
+                    // The second argument marks a non-player character.
+                    leftCharSheetFull.ApplyCharacter(theSelectChar, (theSelectChar != null) && !theSelectChar.player);
+                    rightCharSheetFull.ApplyCharacter(theStepChar, (theStepChar != null) && !theStepChar.player);
                 }
                 else
                 {
-                    leftCharSheetFull.ApplyCharacter(theSelectChar, (theSelectChar != null) && !theSelectChar.player);
-                    rightCharSheetFull.ApplyCharacter(theStepChar, (theStepChar != null) && !theStepChar.player);
+                    leftCharSheetFull.ApplyCharacter(theStepChar, (theStepChar != null) && !theStepChar.player);
+                    rightCharSheetFull.ApplyCharacter(theSelectChar, (theSelectChar != null) && !theSelectChar.player);
                 }
             }
 

@@ -513,8 +513,7 @@ public class CrewCombatUnit
                 group.stat.healFromDeadCount++;
                 group.stat.killCount--;
                 
-                // A revived or healed outrider returns its mount, so the enemy loses one
-                // reclaimable mount.
+                // A revived outrider returns its mount, so the enemy loses one reclaimable mount.
                 if (prop == Prop.Outrider)
                     Game.game.crewCombat.enemyProp.reclaimableMounts -= 1;
 
@@ -524,8 +523,6 @@ public class CrewCombatUnit
             {
                 HealToMax();
                 group.stat.healFromWoundedCount++;
-
-                if (prop == Prop.Outrider) Game.game.crewCombat.enemyProp.reclaimableMounts -= 1;
                 healed = true;
             }
         }

@@ -152,8 +152,12 @@ public class EnemyProp {
 				takenQty = Mathf.Min(slaves, maxQty);
 				slaves -= takenQty;
 				break;
+			case Prop.Crew:
+				takenQty = Mathf.Min(crew, maxQty);
+				crew -= takenQty;
+				break;
 			default:
-				Debug.LogError("prop != Mount/Beast/Slave");
+				Debug.LogError("prop != Mount/Beast/Slave/Crew");
 				break;
 		}
 

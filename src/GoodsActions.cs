@@ -219,14 +219,14 @@ public class GoodsQty
 
     /// <summary>
     /// Walks backwards so removal doesn't skip the next element. Rows with only a float quantity
-    /// have qty 0 and are dropped too.
+    /// are kept.
     /// </summary>
     public static void Clean(ref List<GoodsQty> list)
     {
         for (int i = list.Count - 1; i >= 0; i--)
         {
             GoodsQty gq = list[i];
-            if (gq.qty == 0) list.Remove(gq);
+            if (gq.qty == 0 && gq.floatqty == 0) list.Remove(gq);
         }
     }
 

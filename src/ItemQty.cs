@@ -147,8 +147,8 @@ public class ItemQty
     for (int index = list.Count - 1; index >= 0; --index)
     {
       ItemQty itemQty = list[index];
-      // Drops an entry only when its integer qty is 0, so a fraction-only entry is also removed.
-      if (itemQty.qty == 0)
+      // Drops an entry only when both its integer qty and its fraction are 0.
+      if (itemQty.qty == 0 && itemQty.floatqty == 0.0)
         list.Remove(itemQty);
     }
   }

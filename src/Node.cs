@@ -229,7 +229,8 @@ public partial class Node : MonoBehaviour
             case SettlementType.OasisCamp: return 2; 
             case SettlementType.Encampment: return 3; 
             case SettlementType.Village: return 4; 
-            case SettlementType.Town: return 5; 
+            case SettlementType.Town:
+            case SettlementType.Harbour: return 5; 
             case SettlementType.City: return 6;
             default: return 0;
         }

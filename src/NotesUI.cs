@@ -389,7 +389,7 @@ public class NotesUI : MonoBehaviour
         noteData.Clear();
         foreach (Note note in noteSaves)
         {
-            AddEntry(GetUIDSeparate(note.uid).name, note.title, note.contentText);
+            AddEntry(GetUIDSeparate(note.uid).name, note.title, note.contentText).daystamp = note.daystamp;
         }
     }
 

@@ -285,7 +285,7 @@ public class PerkManager
         if (!forceAdd && !TestDependencies(perk, true, level)) return false;
         if (simulate) return true;
         PerkEntry perkEntry = null;
-        foreach (PerkEntry entry in GetEntries())
+        foreach (PerkEntry entry in entries)
             if (entry.perk == perk)
                 perkEntry = entry;
         if (perkEntry == null)

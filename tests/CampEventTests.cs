@@ -209,11 +209,15 @@ public class CampEventTests
 	{
 		GameRun.EnterTown();
 		int day = Day;
+		// The labourers, of tier 2 and with a hall here, are offered the odd jobs.
+		Console("addreputation rec3KrHbFI1xZe3co,300");
+		Faction.FindByUID("rec3KrHbFI1xZe3co").OverrideLocationLevel(Caravan.curNode, 2);
 		Player.PressKey(HotKey.MansioUI);
 		Player.Run(5);
 		Assert.True(UIHost.Click("BtnRest"));
 		Assert.True(GameRun.RunUntil(() => Caravan.IsOpenCampUI(), 100), "camp not open");
 		Player.Run(5);
+		Assert.Contains("SuppliesUI/Manual/Left/FactionTitle \"Labourers' Union\"", UIHost.Print());
 		Assert.True(UIHost.Click("BtnEndDay"), UIHost.Print());
 		Assert.True(GameRun.RunUntil(() => !Caravan.IsOpenCampUI() && Day == day + 1, 300), "day not ended");
 	}

@@ -38,6 +38,12 @@ public class CombatTests
 		Assert.True(UIHost.Click(field));
 		Player.Run(1);
 		Assert.Equal(CombatStatus.TurnStart, hc.status);
+		// The full sheets are inverted: on the player's turn the left one shows the picked bandit.
+		Player.PressKey(HotKey.CombatSheet);
+		Player.Run(5);
+		Assert.Contains("Full/CharUI2-SmallLeft/labelName \"Bandit\"", UIHost.Print());
+		Player.PressKey(HotKey.CombatSheet);
+		Player.Run(5);
 		Assert.True(UIHost.Click(field));
 		Assert.True(GameRun.RunUntil(() => UIHost.Print().Contains(" with Strike"), 300), UIHost.Print());
 	}
@@ -58,6 +64,7 @@ public class CombatTests
 		Assert.True(GameRun.RunUntil(() => Game.game.herocombat != null && Game.game.herocombat.status == CombatStatus.PlayerDeployment, 600), "no deployment");
 		Player.Run(30);
 		Assert.False(Game.game.herocombat.IsBeginCombatEnabled());
+		Assert.True(UIHost.Find("DeployBeginFight(Clone)/Holder/Button/Inactive").activeSelf);
 		Assert.True(UIHost.Drag("DeploySelectHolder(Clone)/Left/CharacterIconHolder/1", "CombatBoard/Field(Clone)#1"));
 		Assert.Equal(1, Game.game.herocombat.CountPlayerCharacters());
 		// The second icon is deployed by its own drag, beside the first.

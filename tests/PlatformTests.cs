@@ -248,6 +248,19 @@ public class PlatformTests
 		UIHost.Click("ButtonAccept");
 		Player.Run(3);
 		Assert.Equal("Salt road", NotesUI.GetNotesByNodeUID("self")[0].title);
+		// Saved days after it was written, the note is loaded with the day it was written.
+		int written = NotesUI.GetNotesByNodeUID("self")[0].daystamp;
+		Command("nextday 2");
+		Assert.True(Game.game.saveGame.Save("notes"));
+		Assert.True(Game.game.saveGame.Load("notes"));
+		Assert.True(GameRun.RunUntil(() => Game.phase == GamePhase.Playing && Game.game.caravan.curNode != null));
+		Assert.Equal(written, NotesUI.GetNotesByNodeUID("self")[0].daystamp);
+		Player.PressKey(Game.game.hotKeys.DevConsole);
+		Player.Run(3);
+		Player.PressKey(HotKey.NotesUI);
+		Player.Run(10);
+		Assert.True(UIHost.Click("BookEntry(Clone)/Holder/Button"));
+		Player.Run(3);
 
 		Assert.True(UIHost.Click("ButtonDeleteNote"));
 		Player.Run(3);
